@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
+
+namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans
+{
+    [DataContract]
+    public class ReferenceDynamicParamStandard : IReferenceDynamicParam
+    {
+        public ReferenceDynamicParamStandard()
+        {
+        }
+
+
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Runtime.CompilerServices;
+using Zenralix.Interfaces.Components.Logger;
+
+namespace Zenralix.Implementations.Components.Logger.AppLoggersNLog;
+
+public class AppLoggerNLog : IAppLogger
+{
+    private readonly ILoggerSettings _loggerSettings;
+    private readonly NLog.ILogger _logger;
+
+    private AppLogLevel MinLogLevel => _loggerSettings.MinLogLevel;
+
+    public ITaskScheduler TaskScheduler { private get; set; } = new DefaultTaskScheduler();
+
+    public AppLoggerNLog
+    (
+        ILoggerSettings loggerSettings,
+        NLog.ILogger logger
+    )
+    {
+        _loggerSettings = loggerSettings;
+        _logger = logger;
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Debug(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Debug)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Debug(message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Debug(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Debug)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Debug(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Error(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Error)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Error(message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Error(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Error)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Error(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Fatal(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Fatal)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Fatal(message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Fatal(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Fatal)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Fatal(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Info(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Info)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Info(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Info(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Info)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Info(message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Trace(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Trace)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Trace(message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Trace(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Trace)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Trace(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Warn(string message, Exception ex = null)
+    {
+        if (MinLogLevel > AppLogLevel.Warn)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Warn(ex, message));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Warn(string message, params object[] ps)
+    {
+        if (MinLogLevel > AppLogLevel.Warn)
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Warn(message, ps));
+    }
+
+    private void RunInSeparateThreadWithLock(Action actionToRun)
+    {
+        TaskScheduler.Run(() =>
+        {
+            lock (_logger)
+            {
+                try
+                {
+                    actionToRun?.Invoke();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message + " " + e.StackTrace);
+                }
+            }
+        });
+    }
+}

@@ -1,0 +1,25 @@
+namespace Zenralix.Interfaces.Components.CommonComponents.LocationsProvider;
+
+/// <summary>
+/// Numeric values are metres where positive; Best and BestForNavigation use negative markers
+/// instead.
+/// </summary>
+public enum AccuracyType: int
+{
+   [System.ComponentModel.Description("Best")] Best = -1,
+
+   [System.ComponentModel.Description("HundredMeters")] HundredMeters = 100,
+
+   [System.ComponentModel.Description("Kilometer")] Kilometer = 1000,
+
+   [System.ComponentModel.Description("NearestTenMeters")] NearestTenMeters = 10,
+
+   /// <summary>
+   /// Reduced carries a very large distance value, unlike the other metre steps.
+   /// </summary>
+   [System.ComponentModel.Description("Reduced")] Reduced = 6380000,
+
+   [System.ComponentModel.Description("ThreeKilometers")] ThreeKilometers = 3000,
+
+   [System.ComponentModel.Description("BestForNavigation")] BestForNavigation = -2,
+}

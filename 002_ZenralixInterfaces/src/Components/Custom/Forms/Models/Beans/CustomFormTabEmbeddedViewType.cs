@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace Zenralix.Interfaces.Components.Custom.Forms.Models.Beans;
+
+/// <summary>
+/// Description strings are the serialised names; keep them in step with the server values.
+/// </summary>
+public enum CustomFormTabEmbeddedViewType : byte {
+	[Description("unknown")] Unknown = 0,
+	[Description("current_model")] CurrentModel = 1,
+	[Description("referenced_model")] ReferencedModel = 2,
+	[Description("any_model")] AnyModel = 3
+}

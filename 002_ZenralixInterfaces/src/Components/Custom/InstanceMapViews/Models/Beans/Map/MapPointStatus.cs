@@ -1,0 +1,11 @@
+namespace Zenralix.Interfaces.Components.Custom.InstanceMapViews.Models.Beans.Map;
+
+/// <summary>
+/// Sync state of a map point.
+/// </summary>
+public enum MapPointStatus : byte {
+	Synchronized = 0,
+	NotSynchronized = 1,
+	Error = 2,
+	Deleted = 3
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel;
+
+namespace Zenralix.Interfaces.Components.Logger
+{
+    /// <summary>
+    /// Stored as a byte; the order from Trace up to Fatal gives rising severity, so comparisons
+    /// rely on these numeric values.
+    /// </summary>
+    public enum AppLogLevel : byte
+    {
+        /// <summary>
+        /// The Description text is the display name; renaming a member does not change it.
+        /// </summary>
+        [Description("Trace")]
+        Trace = 0,
+
+        [Description("Debug")]
+        Debug,
+
+        [Description("Info")]
+        Info,
+
+        [Description("Warn")]
+        Warn,
+
+        [Description("Error")]
+        Error,
+
+        [Description("Fatal")]
+        Fatal
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenralix.Interfaces.Components.Network.RequestParams;
+
+/// <summary>
+/// Stored as a byte; High is 0 and Background is 100, leaving room for other levels in between.
+/// </summary>
+public enum RequestPriority : byte {
+    High,
+    Background = 100
+}

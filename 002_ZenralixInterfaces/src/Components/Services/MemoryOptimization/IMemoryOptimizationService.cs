@@ -1,0 +1,9 @@
+namespace Zenralix.Interfaces.Components.Services.MemoryOptimization;
+
+/// <summary>
+/// Cleans up the logs folder.
+/// </summary>
+public interface IMemoryOptimizationService
+{
+    void OptimizeLogsDirectory();
+}

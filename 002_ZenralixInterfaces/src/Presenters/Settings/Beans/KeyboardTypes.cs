@@ -1,0 +1,11 @@
+namespace Zenralix.Interfaces.Presenters.Settings.Beans
+{
+    /// <summary>
+    /// Settings keyboard choice, separate from the form KeyboardTypes.
+    /// </summary>
+    public enum KeyboardTypes : byte
+    {
+        Default,
+        Numeric
+    }
+}

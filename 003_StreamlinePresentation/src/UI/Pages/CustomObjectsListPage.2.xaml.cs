@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace Streamline.Presentation.UI.Pages
+{
+    public partial class CustomObjectsListPage : ContentPage
+    {
+    }
+}
