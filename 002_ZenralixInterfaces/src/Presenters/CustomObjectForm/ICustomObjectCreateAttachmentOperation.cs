@@ -4,6 +4,7 @@ using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
 using System;
 using System.Collections.Generic;
+using FileInfo = Zenralix.Interfaces.Presenters.PresenterItems.Beans.FileInfo;
 
 namespace Zenralix.Interfaces.Presenters.CustomObjectForm
 {

@@ -29,7 +29,11 @@ namespace Zenralix.Interfaces.Components.Events.Models
 			/// <summary>
 			/// Включая подзадачи.
 			/// </summary>
-			WithSubResources
+			WithSubResources,
+			/// <summary>
+			/// В фоновом режиме и внутри вызывающего требования.
+			/// </summary>
+			Both
 			}
 		}
 	}

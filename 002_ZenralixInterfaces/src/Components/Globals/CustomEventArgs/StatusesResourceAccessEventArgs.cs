@@ -1,5 +1,4 @@
 using System;
-using Zenralix.Interfaces.Components.Custom.Statuses;
 
 namespace Zenralix.Interfaces.Components.Globals.CustomEventArgs
     {

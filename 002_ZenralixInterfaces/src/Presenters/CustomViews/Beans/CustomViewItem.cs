@@ -3,7 +3,6 @@ using Zenralix.Interfaces.Components.JsEnvironments.Wrappers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Zenralix.Interfaces.Components.Custom.CustomInstance;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Layouts.Models.Beans;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;

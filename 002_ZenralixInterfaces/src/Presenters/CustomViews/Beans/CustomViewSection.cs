@@ -1,4 +1,3 @@
-using Zenralix.Interfaces.Components.Custom.CustomInstance;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Presenters.PresenterItems;
 using System.Collections.Generic;

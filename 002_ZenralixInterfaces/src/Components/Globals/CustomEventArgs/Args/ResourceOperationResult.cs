@@ -1,4 +1,3 @@
-using Zenralix.Interfaces.Components.Custom.Statuses;
 
 // Аргументы событий
 namespace Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args

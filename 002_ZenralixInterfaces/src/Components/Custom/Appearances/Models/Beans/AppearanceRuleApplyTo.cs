@@ -8,4 +8,6 @@ public enum AppearanceRuleApplyTo: int
    [System.ComponentModel.Description("row")] Row = 0,
 
    [System.ComponentModel.Description("column")] Column = 1,
+
+   Cell = Row,
 }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Zenralix.Interfaces.Components.Globals.Extensions;
-using Zenralix.Interfaces.Components.Custom.ConfigurationObjects.Models.Beans.ScriptParser;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

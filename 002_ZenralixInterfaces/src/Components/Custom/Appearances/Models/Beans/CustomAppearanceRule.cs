@@ -1,6 +1,4 @@
-using Zenralix.Interfaces.Components.Custom.Resources.Models.Enums;
 using System.Runtime.Serialization;
-using Zenralix.Interfaces.Components.Custom.ConfigurationObjects.Models.Beans.ScriptParser;
 using Zenralix.Interfaces.Components.Custom.InstanceMapViews.Models.Beans.Map;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 

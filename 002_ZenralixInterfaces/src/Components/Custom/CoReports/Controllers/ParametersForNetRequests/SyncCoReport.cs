@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Zenralix.Interfaces.Components.Responses;
 
 namespace Zenralix.Interfaces.Components.Custom.CoReports.Controllers.ParametersForNetRequests
 {

@@ -1,5 +1,4 @@
 using System;
-using Zenralix.Interfaces.Components.Custom.Resources.Models.Enums;
 using System.Runtime.Serialization;
 
 namespace Zenralix.Interfaces.Components.Custom.CoReports.Models.Beans

@@ -2,8 +2,6 @@ namespace Zenralix.Interfaces.Components.Custom.FieldAudits.Models.Beans
 {
 	using System;
 	using Zenralix.Interfaces.Components.Globals.Extensions;
-	using Zenralix.Interfaces.Components.Custom.Controllers.Json;
-	using Zenralix.Interfaces.Components.Custom.Resources.Models.Enums;
 	using System.Runtime.Serialization;
 	using Newtonsoft.Json.Linq;
 	using Zenralix.Interfaces.Components.Globals;

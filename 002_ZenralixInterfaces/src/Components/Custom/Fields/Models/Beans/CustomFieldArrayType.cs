@@ -8,4 +8,6 @@ public enum CustomFieldArrayType: byte
    IntValue = 0,
 
    StringValue = 1,
+
+   NumericValue = IntValue,
 }

@@ -88,4 +88,14 @@ public enum CustomFieldType: int
 
    [System.ComponentModel.Description("Blank")]
    Blank = 28,
+
+   /// <summary>
+   /// No field: the type of an empty cell.
+   /// </summary>
+   [System.ComponentModel.Description("None")]
+   None = -1,
+
+   Instance = Reference,
+
+   Collection = ReferenceToList,
 }
