@@ -142,6 +142,15 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
         }
 
         /// <summary>
+        /// Milliseconds since 1970-01-01 00:00 UTC to a UTC DateTime, e.g. 86400000 gives
+        /// 1970-01-02 00:00 UTC.
+        /// </summary>
+        public static DateTime FromUnixTimestamp(this long milliseconds)
+        {
+            return DateTime.UnixEpoch.AddMilliseconds(milliseconds);
+        }
+
+        /// <summary>
         /// Reads the value as Unix seconds; if that is out of DateTime range it is read again as
         /// milliseconds.
         /// </summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
 using Newtonsoft.Json;
 using Zenralix.Interfaces.Components.Globals.Converters;
 
@@ -38,6 +40,25 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
                 }
             };
             return JsonConvert.SerializeObject(arg, serializerSettings);
+        }
+
+        /// <summary>
+        /// The T attribute on the field or property memberName of the instance's type, public or
+        /// not, base classes included; null when the member or the attribute is missing.
+        /// </summary>
+        public static T GetAttributeFrom<T>(this object instance, string memberName) where T : Attribute
+        {
+            const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+            for (var type = instance?.GetType(); type != null; type = type.BaseType)
+            {
+                MemberInfo member = (MemberInfo)type.GetField(memberName, Flags) ?? type.GetProperty(memberName, Flags);
+                if (member != null)
+                {
+                    return member.GetCustomAttribute<T>();
+                }
+            }
+
+            return null;
         }
     }
 }

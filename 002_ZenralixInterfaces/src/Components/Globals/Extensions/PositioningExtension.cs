@@ -25,7 +25,7 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
         /// the start-to-end azimuth.
         /// </summary>
         public static double DeterminingDistances(
-            double startLongitude,
+            this double startLongitude,
             double startLatitude,
             double endLongitude,
             double endLatitude)
@@ -142,7 +142,7 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
         /// Converts a north-south shift in metres to degrees of latitude; 6378 m comes to about
         /// 0.0573°.
         /// </summary>
-        public static double ShiftLatitude(double longitude, double latitude, int shift)
+        public static double ShiftLatitude(this double longitude, double latitude, int shift)
         {
             var shiftLatitude = shift * 1d / EarthRadius;
             return shiftLatitude * 180 / Math.PI;
@@ -152,7 +152,7 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
         /// Degrees of longitude for a shift in metres at the given latitude; the divisor approaches
         /// zero at the poles.
         /// </summary>
-        public static double ShiftLongitude(double longitude, double latitude, int shift)
+        public static double ShiftLongitude(this double longitude, double latitude, int shift)
         {
             var shiftLongitude = shift / (EarthRadius * Math.Cos(Math.PI * latitude / 180.0));
             return shiftLongitude * 180 / Math.PI;
