@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zenralix.Interfaces.Components.ActivityEvents.Models.ActivityEvent;
+using static Zenralix.Interfaces.Components.ActivityEvents.Models.ActivityEvent;
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.Beans.FlexObjects;
 using Zenralix.Interfaces.Components.Compilations.Models;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zenralix.Interfaces.Components.ActivityEvents.Models.ActivityEvent;
+using static Zenralix.Interfaces.Components.ActivityEvents.Models.ActivityEvent;
 
 namespace Zenralix.Interfaces.Components.Compilations.Models.Dao;
 
