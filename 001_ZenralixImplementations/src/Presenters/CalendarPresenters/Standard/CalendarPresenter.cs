@@ -30,7 +30,6 @@ using Zenralix.Interfaces.Components.JsEnvironments;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.TimeProviders;
-using Zenralix.Interfaces.Presenters.Beans;
 using Zenralix.Interfaces.Presenters.CalendarPresenters;
 using Zenralix.Interfaces.Presenters.CalendarPresenters.Beans;
 using Zenralix.Interfaces.Presenters.CalendarPresenters.Beans.EventsArgs;
@@ -44,9 +43,7 @@ using Zenralix.Interfaces.Components.Custom.Resources.Controllers;
 using Zenralix.Interfaces.Components.Custom.Resources.Models.Beans;
 using Zenralix.Interfaces.Components.Services.FilterCalculation;
 using Zenralix.Interfaces.Components.BusinessLogics.Cache;
-using Zenralix.Interfaces.Components.Custom.Utils.Helpers.Enums;
 using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker;
-using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker.Args;
 using Zenralix.Interfaces.Components.ApplicationStateResources;
 
 namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard

@@ -18,7 +18,6 @@ using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.Logger;
-using Zenralix.Interfaces.Components.Services.ResourceOperators;
 using Zenralix.Interfaces.Components.TimeProviders;
 using Zenralix.Interfaces.Components.UserProfiles.Controllers;
 using Zenralix.Interfaces.Presenters.Common.NullActions;

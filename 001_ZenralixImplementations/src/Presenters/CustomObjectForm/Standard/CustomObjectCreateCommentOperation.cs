@@ -6,7 +6,6 @@ using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
-using Zenralix.Interfaces.Components.Globals.RequestItems.CustomRequestResult;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.TimeProviders;

@@ -59,7 +59,6 @@ using Zenralix.Interfaces.Presenters.JsUiActions;
 using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
 using CustomObjectFormItem = Zenralix.Interfaces.Presenters.PresenterItems.CustomObjectFormItem;
-using Zenralix.Interfaces.Presenters.CustomObjectForm.Extensions;
 using Zenralix.Interfaces.Presenters.Extensions;
 
 namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard;

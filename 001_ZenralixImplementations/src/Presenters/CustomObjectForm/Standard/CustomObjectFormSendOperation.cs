@@ -20,7 +20,6 @@ using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Presenters.CustomObjectForm.Beans;
 using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
-using Zenralix.Interfaces.Components.ApplicationSettings.Resources;
 
 namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
 {

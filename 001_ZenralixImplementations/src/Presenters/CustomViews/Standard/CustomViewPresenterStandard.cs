@@ -52,7 +52,6 @@ using Zenralix.Interfaces.Components.Custom.Resources.Controllers;
 using Zenralix.Interfaces.Components.Custom.Presavers.Models.Beans;
 using Zenralix.Interfaces.Components.JsEnvironments.Helpers;
 using Zenralix.Interfaces.Components.JsEnvironments.Wrappers;
-using Zenralix.Interfaces.Presenters.FieldsDialog;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Dao;
 using Zenralix.Interfaces.Components.BusinessLogics.Cache;
 using Zenralix.Interfaces.Components.TimeProviders;

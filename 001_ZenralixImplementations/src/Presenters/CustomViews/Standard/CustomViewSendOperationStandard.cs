@@ -10,7 +10,6 @@ using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Instances.Models.QueryParams;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
 using Zenralix.Interfaces.Components.Custom.Permissions.Controllers;
 using Zenralix.Interfaces.Components.Custom.Permissions.Models.Beans;
@@ -25,13 +24,11 @@ using Zenralix.Interfaces.Components.JsEnvironments.Wrappers;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.BusinessLogics.ActionExecutionLogics;
 using Zenralix.Interfaces.Components.Services.FilterCalculation;
-using Zenralix.Interfaces.Components.Services.FilterCalculation.Invokers;
 using Zenralix.Interfaces.Presenters.Common.NullActions;
 using Zenralix.Interfaces.Presenters.CustomViews;
 using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
-using Zenralix.Interfaces.Components.Globals.Environment.Preloader;
 
 namespace Zenralix.Implementations.Presenters.CustomViews.Standard
 {

@@ -1,7 +1,6 @@
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans.Base.References;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
@@ -22,7 +21,6 @@ using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
 using System.Diagnostics;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
-using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans.Base.List;
 using Zenralix.Interfaces.Presenters.Extensions;
 
 namespace Zenralix.Implementations.Presenters.JsBgActions.Standard;

@@ -7,7 +7,6 @@ using GeoJson.Net.Feature;
 using GeoJson.Net.Geometry;
 using Zenralix.Interfaces.Components.Custom.Actions.Controllers;
 using Zenralix.Interfaces.Components.Custom.Actions.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForLocalRequests;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.MapViewCaches;

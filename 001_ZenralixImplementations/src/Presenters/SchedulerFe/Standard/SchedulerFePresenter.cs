@@ -1,4 +1,3 @@
-using Zenralix.Interfaces.Components.Barcode.Beans;
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Events.Controllers;

@@ -13,7 +13,6 @@ using Zenralix.Interfaces.Components.Custom.MapViewCaches;
 using Zenralix.Interfaces.Components.Custom.MapViewCaches.Beans;
 using Zenralix.Interfaces.Components.Custom.MapViewCaches.ParametersForNetRequests;
 using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker;
-using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker.Models;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Models.Beans;

@@ -9,7 +9,6 @@ using Zenralix.Implementations.Components.Events.Standard.Models.Dao;
 using Zenralix.Interfaces.Components.ActivityEvents.Models;
 using Zenralix.Interfaces.Components.Beans;
 using Zenralix.Interfaces.Components.Beans.FlexObjects;
-using Zenralix.Interfaces.Components.Deserialization.ByJson.Model.EventsAssigned;
 using Zenralix.Interfaces.Components.Events.Models;
 using Zenralix.Interfaces.Components.Events.Models.Dao;
 using Zenralix.Interfaces.Components.TimeProviders;

@@ -3,7 +3,6 @@ using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Helpers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Fields.Models.Configurations;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Utils.Converters;

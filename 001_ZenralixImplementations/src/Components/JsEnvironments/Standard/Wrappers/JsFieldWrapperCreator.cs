@@ -1,7 +1,6 @@
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Helpers;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
-using Zenralix.Interfaces.Components.Custom.Prototype.Controllers;
 using Zenralix.Interfaces.Components.JsEnvironments.Wrappers;
 using Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers;
 using System;

@@ -23,7 +23,6 @@ using Zenralix.Interfaces.Components.Custom.Utils.Helpers;
 using Zenralix.Interfaces.Components.Globals;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Globals.Extensions;
-using Zenralix.Interfaces.Components.Globals.Instances;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.JsEnvironments;
 using Zenralix.Interfaces.Components.JsEnvironments.Beans;

@@ -11,7 +11,6 @@ using Zenralix.Interfaces.Components.Globals;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.JsEnvironments;
 using Zenralix.Interfaces.Components.JsEnvironments.Wrappers;
-using Zenralix.Interfaces.Components.ServerInfoProviders;
 using Zenralix.Interfaces.Components.TimeProviders;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker;
-using Zenralix.Interfaces.Components.Custom.Configs.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.FieldAudits.Controllers;

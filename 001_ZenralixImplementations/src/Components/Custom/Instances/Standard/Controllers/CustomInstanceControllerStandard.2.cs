@@ -9,7 +9,6 @@ using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
-using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests.Types;
 using Zenralix.Interfaces.Components.Custom.Instances.Models;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Globals;

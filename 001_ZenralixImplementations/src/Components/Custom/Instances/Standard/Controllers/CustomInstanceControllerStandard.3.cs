@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers.JsEnvironments;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans;
-using Zenralix.Interfaces.Components.Basic;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.FieldAudits.Controllers;

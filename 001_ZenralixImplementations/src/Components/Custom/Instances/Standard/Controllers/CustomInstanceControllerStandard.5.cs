@@ -17,28 +17,17 @@ using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Labels.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Labels.Models.EventArgs;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Models.Beans;
-using Zenralix.Interfaces.Components.Device.Controllers;
-using Zenralix.Interfaces.Components.Device.Models.Beans;
 using Zenralix.Interfaces.Components.Globals;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Logger;
-using Zenralix.Interfaces.Components.Network.Controllers;
-using Zenralix.Interfaces.Components.Network.MessageRules.Models.Beans;
-using Zenralix.Interfaces.Components.Network.MessageRules.Models.EventArgs;
-using Zenralix.Interfaces.Components.Network.MessageRules.Params;
 using Zenralix.Interfaces.Components.Network.Reply;
-using Zenralix.Interfaces.Components.Network.Request;
 using Zenralix.Interfaces.Components.Network.TransmissionManagers;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Utils;
 using Zenralix.Interfaces.Components.TimeProviders;
 using Zenralix.Interfaces.Components.Globals.Extensions;
-using Zenralix.Interfaces.Components.Network.Headers;
-using Zenralix.Interfaces.Components.Network.Request.Headers;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers;
 

@@ -19,9 +19,7 @@ using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.Network;
-using Zenralix.Interfaces.Components.Network.EventsArg;
 using Zenralix.Interfaces.Components.Network.Reply;
-using Zenralix.Interfaces.Components.Network.Request;
 using Zenralix.Interfaces.Components.TimeProviders;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers

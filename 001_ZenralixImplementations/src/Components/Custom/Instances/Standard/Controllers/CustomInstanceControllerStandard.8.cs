@@ -5,7 +5,6 @@ using Zenralix.Implementations.Components.Globals.EventArguments;
 using Zenralix.Implementations.Components.Globals.Extensions;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Providers;
-using Zenralix.Interfaces.Components.Globals.Configs;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 
@@ -15,11 +14,7 @@ using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
-using Zenralix.Interfaces.Components.Custom.Instances.Models.Events;
-using Zenralix.Interfaces.Components.Custom.Instances.ValueEmulation;
 using Zenralix.Interfaces.Components.Network.Reply;
-using Zenralix.Interfaces.Components.Network.Request;
-using Zenralix.Interfaces.Exceptions;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers;
 

@@ -2,7 +2,6 @@ using Zenralix.Interfaces.Components.ActivityEvents.Controllers;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.Events.Controllers;
-using Zenralix.Interfaces.Components.Events.Models.Beans;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 using Zenralix.Interfaces.Components.Services.CustomInstanceMapViewSynchronisation;

@@ -1,4 +1,3 @@
-using Ninject;
 
 using Zenralix.Implementations.Components.Custom.Filters.Standard.Models.Beans;
 using Zenralix.Implementations.Components.Custom.Resources.Standard.Models.Dao;

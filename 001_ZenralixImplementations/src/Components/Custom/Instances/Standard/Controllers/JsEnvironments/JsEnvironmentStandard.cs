@@ -2,7 +2,6 @@ using Jint;
 using Jint.Native;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Logger;
-using Zenralix.Interfaces.Components.Custom.Instances.ValueEmulation;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers.JsEnvironments;
 
