@@ -13,8 +13,8 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
     public static class EnumExtension
     {
         /// <summary>
-        /// The member's [Description] text, else its name; a combined or undefined value gives its
-        /// ToString text and null gives null.
+        /// The [Description] text of the member or of an alias of it, else its name; a combined or
+        /// undefined value gives its ToString text and null gives null.
         /// </summary>
         public static string GetDescription(this Enum value)
         {
@@ -23,9 +23,14 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
                 return null;
             }
 
+            // An alias shares its value with the member it spells differently, and ToString may
+            // give either name, so the description is looked up across every member of the value.
             var name = value.ToString();
-            var field = value.GetType().GetField(name, BindingFlags.Public | BindingFlags.Static);
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? name;
+            return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                       .Where(field => Equals(field.GetValue(null), value))
+                       .Select(field => field.GetCustomAttribute<DescriptionAttribute>()?.Description)
+                       .FirstOrDefault(description => description != null)
+                   ?? name;
         }
 
         /// <summary>
