@@ -27,6 +27,18 @@ namespace Zenralix.Interfaces.Components.Logger
         Error,
 
         [Description("Fatal")]
-        Fatal
+        Fatal,
+
+        /// <summary>
+        /// Another version's spelling of Info.
+        /// </summary>
+        [Description("Info")]
+        Information = Info,
+
+        /// <summary>
+        /// No logging: above Fatal, so every level is filtered out. Only other versions have it.
+        /// </summary>
+        [Description("None")]
+        None = 6
     }
 }

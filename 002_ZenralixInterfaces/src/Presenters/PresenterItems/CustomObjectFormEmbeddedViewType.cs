@@ -8,6 +8,11 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems
         Unknown = 0,
         CurrentModel = 1,
         ReferencedModel = 2,
-        AnyModel = 3
+        AnyModel = 3,
+
+        // Other spellings from callers of other versions, as in CustomFormTabEmbeddedViewType.
+        View = CurrentModel,
+        Reference = ReferencedModel,
+        RelatedView = AnyModel
     }
 }

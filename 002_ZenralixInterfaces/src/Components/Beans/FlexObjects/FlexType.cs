@@ -35,6 +35,38 @@ namespace Zenralix.Interfaces.Components.Beans.FlexObjects
         Set = 8,
 
         [System.ComponentModel.Description("Inventory")]
-        Inventory = 9
+        Inventory = 9,
+
+        // Other spellings from callers of other versions. FlexTypeString.GetValue switches on the
+        // value, so these give the same server text as the members they stand for.
+        [System.ComponentModel.Description("Check")]
+        CHECK = Check,
+
+        [System.ComponentModel.Description("Text")]
+        TEXT = Text,
+
+        [System.ComponentModel.Description("Numeric")]
+        NUMBER = Numeric,
+
+        [System.ComponentModel.Description("Date")]
+        DATE = Date,
+
+        [System.ComponentModel.Description("Time")]
+        TIME = Time,
+
+        [System.ComponentModel.Description("Enum")]
+        ENUM = Enum,
+
+        [System.ComponentModel.Description("Media")]
+        MEDIA = Media,
+
+        /// <summary>
+        /// FlexFolder's own type is Set.
+        /// </summary>
+        [System.ComponentModel.Description("Set")]
+        Folder = Set,
+
+        [System.ComponentModel.Description("Set")]
+        FOLDER = Set
     }
 }

@@ -14,6 +14,12 @@ namespace Zenralix.Interfaces.Presenters.CreateNewEvent.Beans
         Time = 3,
         Autonumber = 4,
         Enum = 5,
-        DateTime = 6       
+        DateTime = 6,
+
+        // Only other versions have these: the activity picker, the site picker (with info) and a
+        // date-only row ("d" format) next to the Date rows ("g" format).
+        Autocomplete = 7,
+        AutocompleteInfo = 8,
+        Day = 9
     }
 }

@@ -6,6 +6,12 @@ namespace Zenralix.Interfaces.Presenters.CustomObjectForm.Beans
 	public enum FormSections : byte
 	{
 		Usual,
-		Related
+		Related,
+
+		// Other spellings from callers of other versions: the default section (Usual) is the
+		// form header, where an RTL field opens a dialog; Related is the body, where it opens a
+		// full view.
+		Header = Usual,
+		Body = Related
 	}
 }

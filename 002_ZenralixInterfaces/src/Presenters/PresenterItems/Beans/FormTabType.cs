@@ -10,6 +10,13 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems.Beans
         [Description("Default")]
         Default,
         [Description("Custom")]
-        Custom
+        Custom,
+
+        // Other spellings from callers of other versions: tabs built from the form layout are
+        // Custom; the single tab of a form without a layout is Default.
+        [Description("Default")]
+        Detail = Default,
+        [Description("Custom")]
+        Tab = Custom
     }
 }

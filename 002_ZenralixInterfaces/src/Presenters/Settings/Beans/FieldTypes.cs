@@ -9,6 +9,15 @@ namespace Zenralix.Interfaces.Presenters.Settings.Beans
         Switch,
         Enum,
         
-        ReadonlyField = 4
+        ReadonlyField = 4,
+
+        // Other spellings from callers of other versions (settings presenter and view model).
+        Text = EditField,
+        String = EditField,
+        Boolean = Switch,
+        Spinner = Enum,
+        Selection = Enum,
+        Label = ReadonlyField,
+        Action = ReadonlyField
     }
 }

@@ -6,6 +6,10 @@ namespace Zenralix.Interfaces.Presenters.Settings.Beans
     public enum KeyboardTypes : byte
     {
         Default,
-        Numeric
+        Numeric,
+
+        // Other spellings from callers of other versions.
+        Plain = Default,
+        Integer = Numeric
     }
 }

@@ -9,5 +9,10 @@ public enum AppearanceRuleApplyTo: int
 
    [System.ComponentModel.Description("column")] Column = 1,
 
-   Cell = Row,
+   [System.ComponentModel.Description("row")] Cell = Row,
+
+   /// <summary>
+   /// Another version's spelling: the rule applies to the one field (column) it names.
+   /// </summary>
+   [System.ComponentModel.Description("column")] Field = Column,
 }

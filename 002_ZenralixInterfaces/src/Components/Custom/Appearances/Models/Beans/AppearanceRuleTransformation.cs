@@ -12,4 +12,9 @@ public enum AppearanceRuleTransformation: int
 
    [System.ComponentModel.Description("uppercase")]
    Uppercase = 2,
+
+   /// <summary>
+   /// Another version's spelling of None: the rule leaves the text case as it is.
+   /// </summary>
+   [System.ComponentModel.Description("none")] Unchanged = None,
 }

@@ -12,4 +12,12 @@ public enum CoReportType: byte
    Table = 2,
 
    Summary = 4,
+
+   // Other spellings from callers of other versions: the report presenter renders Html through
+   // the Highcharts wrapper (graph), Plain as raw data (table) and Custom as gauges or a summary.
+   Html = Graph,
+
+   Plain = Table,
+
+   Custom = Summary,
 }

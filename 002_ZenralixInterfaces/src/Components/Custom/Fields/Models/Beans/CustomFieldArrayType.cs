@@ -10,4 +10,20 @@ public enum CustomFieldArrayType: byte
    StringValue = 1,
 
    NumericValue = IntValue,
+
+   // Other spellings from callers of other versions: each is matched against
+   // CustomFieldArrayItemInteger (int ids) or CustomFieldArrayItemString (string ids) at its call site.
+   Integer = IntValue,
+   INTEGER = IntValue,
+   Number = IntValue,
+   Logical = IntValue,
+   List = IntValue,
+
+   String = StringValue,
+   Names = StringValue,
+   FLOAT = StringValue,
+
+   // Only other versions have these (no parser or DTO produces them here).
+   Ordered = 2,
+   OneValue = 3,
 }

@@ -8,4 +8,9 @@ public enum CustomFieldBooleanType: byte
    Checkbox = 0,
 
    PopUp = 1,
+
+   // Other spellings from callers of other versions: the parser gives Checkbox for "checkbox"
+   // and Switch otherwise; the form opens the yes/no pop-up for Tristate.
+   Switch = PopUp,
+   Tristate = PopUp,
 }

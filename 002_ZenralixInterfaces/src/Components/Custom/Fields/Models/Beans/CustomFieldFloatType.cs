@@ -10,4 +10,19 @@ public enum CustomFieldFloatType: byte
    Single = 100,
 
    Double = 255,
+
+   // Other spellings from callers of other versions (validator ranges: Real +-99999999.99 as
+   // Single, Integer the int range as Double, BigInteger the long range as Decimal; fallbacks
+   // when no subtype is set are Double).
+   Real = Single,
+   Integer = Double,
+   BigInteger = Decimal,
+   Float = Double,
+   FloatNumber = Double,
+   NonNegative = Double,
+
+   /// <summary>
+   /// No known subtype; only other versions have it.
+   /// </summary>
+   Unknown = 1,
 }

@@ -18,4 +18,24 @@ public enum CustomFieldGeoJsonType: byte
 
    [System.ComponentModel.Description("segment")]
    Segment = 8,
+
+   // Other spellings from callers of other versions (GeoJsonBusinessLogic's association switch
+   // names one case for each of the five types above).
+   [System.ComponentModel.Description("unknown")]
+   None = Unknown,
+
+   [System.ComponentModel.Description("drawing")]
+   Polygon = Drawing,
+
+   [System.ComponentModel.Description("link")]
+   Line = Link,
+
+   [System.ComponentModel.Description("segment")]
+   Table = Segment,
+
+   /// <summary>
+   /// Only other versions have it: a field whose objects cannot be edited or drawn.
+   /// </summary>
+   [System.ComponentModel.Description("rectangle")]
+   Rectangle = 16,
 }

@@ -9,4 +9,18 @@ public enum CustomFieldIntegerType: byte
    Short = 1,
    Long = 2,
    BigInt = 3,
+
+   /// <summary>
+   /// 32-bit integer: the parser's default subtype (neither "byte", "short" nor "long").
+   /// </summary>
+   Integer = 4,
+
+   // Other spellings from callers of other versions.
+   SmallInteger = Short,
+   Int16 = Short,
+   Int32 = Integer,
+   Int64 = Long,
+   BigInteger = BigInt,
+   TypeString = Integer,
+   Positive = Integer,
 }

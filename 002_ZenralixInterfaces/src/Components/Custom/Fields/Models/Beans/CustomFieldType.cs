@@ -95,7 +95,119 @@ public enum CustomFieldType: int
    [System.ComponentModel.Description("None")]
    None = -1,
 
+   /// <summary>
+   /// Aliases carry their target's Description, so GetDescription gives the same text (the
+   /// map_dyn_params type column, JS getType) whichever name ToString picks.
+   /// </summary>
+   [System.ComponentModel.Description("Reference")]
    Instance = Reference,
 
+   [System.ComponentModel.Description("ReferenceToList")]
    Collection = ReferenceToList,
+
+   // Other spellings of the types above, used by callers from other versions.
+   [System.ComponentModel.Description("Text")] TEXT = Text,
+
+   [System.ComponentModel.Description("Boolean")] BOOLEAN = Boolean,
+   [System.ComponentModel.Description("Boolean")] Bool = Boolean,
+   [System.ComponentModel.Description("Boolean")] Logic = Boolean,
+   [System.ComponentModel.Description("Boolean")] CHECKBOX = Boolean,
+
+   [System.ComponentModel.Description("DateTime")] Datetime = DateTime,
+   [System.ComponentModel.Description("DateTime")] Date = DateTime,
+   [System.ComponentModel.Description("DateTime")] DateAndTime = DateTime,
+   [System.ComponentModel.Description("DateTime")] DataTime = DateTime,
+   [System.ComponentModel.Description("DateTime")] Time = DateTime,
+
+   [System.ComponentModel.Description("Float")] FLOAT = Float,
+   [System.ComponentModel.Description("Float")] Double = Float,
+   [System.ComponentModel.Description("Float")] Decimal = Float,
+
+   [System.ComponentModel.Description("Integer")] INTEGER = Integer,
+   [System.ComponentModel.Description("Integer")] Int = Integer,
+   [System.ComponentModel.Description("Integer")] Number = Integer,
+
+   [System.ComponentModel.Description("Enum")] Options = Enum,
+   [System.ComponentModel.Description("Enum")] Select = Enum,
+
+   [System.ComponentModel.Description("Reference")] REFERENCE = Reference,
+   [System.ComponentModel.Description("Reference")] FieldTypeReference = Reference,
+   [System.ComponentModel.Description("Reference")] Record = Reference,
+   [System.ComponentModel.Description("Reference")] CustomInstance = Reference,
+   [System.ComponentModel.Description("Reference")] Catalog = Reference,
+
+   [System.ComponentModel.Description("ReferenceToList")] REFTOLIST = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Rtl = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] ReferenceList = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] References = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] FieldTypeReferenceToList = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] RecordList = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Relation = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] CustomMultitype = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Chain = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Set = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] StringCollection = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Grid = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] ListOfInt = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Autocomplete = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Numeric = ReferenceToList,
+   [System.ComponentModel.Description("ReferenceToList")] Colors = ReferenceToList,
+
+   [System.ComponentModel.Description("File")] Attachment = File,
+   [System.ComponentModel.Description("File")] Attachments = File,
+   [System.ComponentModel.Description("File")] CustomReference = File,
+
+   [System.ComponentModel.Description("PrimaryKey")] Id = PrimaryKey,
+
+   [System.ComponentModel.Description("GeoJson")] Geo = GeoJson,
+   [System.ComponentModel.Description("GeoJson")] Shape = GeoJson,
+
+   [System.ComponentModel.Description("FormattedText")] RichText = FormattedText,
+
+   [System.ComponentModel.Description("GlobalReference")] FieldTypeGlobalReference = GlobalReference,
+
+   [System.ComponentModel.Description("FaIcon")] Icon = FaIcon,
+
+   [System.ComponentModel.Description("None")] Unknown = None,
+   [System.ComponentModel.Description("None")] Undefined = None,
+   [System.ComponentModel.Description("None")] Invalid = None,
+
+   // Types only other versions have, with local codes from 100 up, clear of the server's 0-28.
+   // Array is the options field as the 001 field layer names it (parser "enum",
+   // CustomFieldArrayStandard); it stays apart from Enum because switches in 001 handle the two
+   // as separate cases.
+   [System.ComponentModel.Description("Array")] Array = 100,
+   [System.ComponentModel.Description("Array")] ARRAY = Array,
+   [System.ComponentModel.Description("Array")] List = Array,
+   [System.ComponentModel.Description("Language")] Language = 101,
+   [System.ComponentModel.Description("Email")] Email = 102,
+   [System.ComponentModel.Description("Password")] Password = 103,
+   [System.ComponentModel.Description("CustomObject")] CustomObject = 104,
+   [System.ComponentModel.Description("LargeText")] LargeText = 105,
+   [System.ComponentModel.Description("Markdown")] Markdown = 106,
+   [System.ComponentModel.Description("Url")] Url = 107,
+   [System.ComponentModel.Description("Code")] Code = 108,
+   [System.ComponentModel.Description("ColoredText")] ColoredText = 109,
+   [System.ComponentModel.Description("Memo")] Memo = 110,
+   [System.ComponentModel.Description("DateTimeWithinTimezone")] DateTimeWithinTimezone = 111,
+   [System.ComponentModel.Description("Ownership")] Ownership = 112,
+   [System.ComponentModel.Description("DateTimeIana")] DateTimeIana = 113,
+   [System.ComponentModel.Description("DateWithinTimezone")] DateWithinTimezone = 114,
+   [System.ComponentModel.Description("ButtonForm")] ButtonForm = 115,
+   [System.ComponentModel.Description("Linkcount")] Linkcount = 116,
+   [System.ComponentModel.Description("ForeignKey")] ForeignKey = 117,
+   [System.ComponentModel.Description("Formula")] Formula = 118,
+   [System.ComponentModel.Description("Link")] Link = 119,
+   [System.ComponentModel.Description("DateTimeNative")] DateTimeNative = 120,
+   [System.ComponentModel.Description("ExtendedFloat")] ExtendedFloat = 121,
+   [System.ComponentModel.Description("Adress")] Adress = 122,
+   [System.ComponentModel.Description("DataFromTable")] DataFromTable = 123,
+   [System.ComponentModel.Description("ButtonAdd")] ButtonAdd = 124,
+   [System.ComponentModel.Description("LinkedInstance")] LinkedInstance = 125,
+   [System.ComponentModel.Description("ParentLinkedInstance")] ParentLinkedInstance = 126,
+   [System.ComponentModel.Description("RelatedInstance")] RelatedInstance = 127,
+   [System.ComponentModel.Description("IntegrationInstance")] IntegrationInstance = 128,
+   [System.ComponentModel.Description("SmartDocument")] SmartDocument = 129,
+   [System.ComponentModel.Description("Group")] Group = 130,
+   [System.ComponentModel.Description("Money")] Money = 131,
 }

@@ -16,4 +16,11 @@ public enum LastDbOperation : byte {
 	[Description("MassCreate")] MassCreate = 0x08,
 	[Description("MassUpdate")] MassUpdate = 0x10,
 	[Description("MassDelete")] MassDelete = 0x20,
+
+	// Other spellings from callers of other versions; stored as the byte value in __last_db_op.
+	[Description("Init")] EnumEmpty = Init,
+	[Description("Create")] Insert = Create,
+	[Description("Create")] EnumInserted = Create,
+	[Description("Update")] EnumUpdated = Update,
+	[Description("Delete")] EnumDeleted = Delete,
 }

@@ -6,6 +6,10 @@ namespace Zenralix.Interfaces.Components.Custom.Layouts.Models.Beans
     public enum LayoutCellVisibilityType : byte
     {
         Field = 0x00,
-        Label = 0xFF
+        Label = 0xFF,
+
+        // Other spellings from callers of other versions: cells that show a field.
+        FIELD = Field,
+        Visible = Field
     }
 }

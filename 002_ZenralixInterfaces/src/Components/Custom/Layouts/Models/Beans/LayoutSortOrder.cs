@@ -13,6 +13,15 @@ namespace Zenralix.Interfaces.Components.Custom.Layouts.Models.Beans
         /// </summary>
         None = 0x00,
         Asc = 0x01,
-        Desc = 0x02
+        Desc = 0x02,
+
+        // Other spellings from callers of other versions.
+        NONE = None,
+        NotSorted = None,
+        DoNotSort = None,
+        Default = None,
+        Ascending = Asc,
+        Descending = Desc,
+        DESC = Desc
     }
 }
