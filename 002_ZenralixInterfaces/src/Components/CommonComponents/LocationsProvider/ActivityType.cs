@@ -14,4 +14,14 @@ public enum ActivityType: byte
    [System.ComponentModel.Description("OtherNavigation")] OtherNavigation = 4,
 
    [System.ComponentModel.Description("Airborne")] Airborne = 5,
+
+   // Other spellings used by callers from other versions. Each alias repeats its target's
+   // description, which is what settings store and parse.
+
+   [System.ComponentModel.Description("Airborne")] AirborneNavigation = Airborne,
+
+   /// <summary>
+   /// The setting's general choice, listed next to the specific navigation kinds.
+   /// </summary>
+   [System.ComponentModel.Description("Other")] AllNavigation = Other,
 }

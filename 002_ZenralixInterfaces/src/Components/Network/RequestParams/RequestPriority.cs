@@ -5,5 +5,9 @@ namespace Zenralix.Interfaces.Components.Network.RequestParams;
 /// </summary>
 public enum RequestPriority : byte {
     High,
+    /// <summary>
+    /// Between High and Background; only another version of the product has it.
+    /// </summary>
+    Normal = 50,
     Background = 100
 }

@@ -8,6 +8,15 @@ namespace Zenralix.Interfaces.Presenters.CustomObjectForm.Beans
 		NotDefine,
 		Success,
 		SuccessOffline,
-		Fail = 4
+		Fail = 4,
+
+		// Other spellings of the states above used by callers from other versions.
+
+		Ok = Success,
+		/// <summary>
+		/// Not delivered because of the connection, but queued to be sent later.
+		/// </summary>
+		ConnectionError = SuccessOffline,
+		Error = Fail
 	}
 }

@@ -7,6 +7,11 @@ namespace Zenralix.Interfaces.Presenters.CustomObjectForm.Beans
 	{
 		NotDefine,
 		Success,
-		Fail
+		Fail,
+
+		/// <summary>
+		/// Another spelling of Fail.
+		/// </summary>
+		Error = Fail
 	}
 }

@@ -6,6 +6,11 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems.Beans
     public enum AccessMode : byte
     {
         Normal,
-        Show
+        Show,
+
+        /// <summary>
+        /// No access mode given by the caller (only another version of the product has it).
+        /// </summary>
+        ACCESS_MODE_UNDEFINED = 2
     }
 }

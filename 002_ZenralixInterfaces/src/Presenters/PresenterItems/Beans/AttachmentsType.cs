@@ -10,6 +10,11 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems.Beans
     {
         Image = 1,
         Video = 2,
-        All = Image | Video
+        All = Image | Video,
+
+        /// <summary>
+        /// Another spelling of Image.
+        /// </summary>
+        Picture = Image
     }
 }

@@ -24,6 +24,29 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems.Beans
         [Description("Error")]
         Error,
         [Description("Deleted")]
-        Deleted
+        Deleted,
+
+        // Row states that only other versions of the product have; they mirror the record states
+        // of the same names in CustomInstanceStatuses.
+        [Description("Closed")]
+        Closed = 9,
+        [Description("Rejected")]
+        Rejected = 10,
+        [Description("Waiting Close")]
+        WaitingClose = 11,
+
+        // Other spellings of the states above used by callers from other versions. Each alias
+        // repeats its target's description, because GetDescription looks the attribute up by the
+        // name that ToString returns, which may be the alias.
+        [Description("Synchronized")]
+        Opened = Synchronized,
+        [Description("Need Sync")]
+        Waiting = NeedSync,
+        [Description("Editing")]
+        Edit = Editing,
+        [Description("Creating")]
+        New = Creating,
+        [Description("Deleting")]
+        WaitingDelete = Deleting
     }
 }

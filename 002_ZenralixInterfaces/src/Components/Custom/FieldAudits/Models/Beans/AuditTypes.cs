@@ -11,4 +11,13 @@ public enum AuditTypes: int
    [System.ComponentModel.Description("Create")] Create = 1,
    [System.ComponentModel.Description("Update")] Update = 2,
    [System.ComponentModel.Description("Delete")] Delete = 3,
+
+   // Other spellings of the kinds above used by callers from other versions. Each alias repeats
+   // its target's description, because GetDescription looks the attribute up by the name that
+   // ToString returns, which may be the alias.
+
+   [System.ComponentModel.Description("Create")] Created = Create,
+   [System.ComponentModel.Description("Create")] Add = Create,
+   [System.ComponentModel.Description("Update")] Updated = Update,
+   [System.ComponentModel.Description("Delete")] Deleted = Delete,
 }

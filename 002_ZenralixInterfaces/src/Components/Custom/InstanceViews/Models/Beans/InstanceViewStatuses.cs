@@ -20,5 +20,10 @@ public enum InstanceViewStatuses : byte
     /// <summary>
     /// Синхронизированный период
     /// </summary>
-    [Description("Synchronized")] Synchronized = 2
+    [Description("Synchronized")] Synchronized = 2,
+
+    /// <summary>
+    /// Another spelling of Synchronized: the view holds all its records or has just been updated.
+    /// </summary>
+    [Description("Synchronized")] HaveAllInstanceOrUpdated = Synchronized
 }

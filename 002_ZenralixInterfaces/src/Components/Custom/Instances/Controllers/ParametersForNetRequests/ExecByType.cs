@@ -56,5 +56,20 @@ public enum ExecByType : byte
     /// Record form.
     /// </summary>
     [Description("form")]
-    Form
+    Form,
+
+    // Other spellings of the contexts above used by callers from other versions. Each alias
+    // repeats its target's wire name, because GetDescription looks the attribute up by the name
+    // that ToString returns, which may be the alias.
+
+    /// <summary>
+    /// Records created under a parent record's field (embedded inside its form).
+    /// </summary>
+    [Description("embedded_view")]
+    ParentAccordance = EmbeddedView,
+    /// <summary>
+    /// Action run from the record form.
+    /// </summary>
+    [Description("form")]
+    Online = Form
 }

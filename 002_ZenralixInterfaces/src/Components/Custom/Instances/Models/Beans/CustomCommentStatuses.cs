@@ -10,6 +10,20 @@ namespace Zenralix.Interfaces.Components.Custom.Instances.Models.Beans
         NeedSync = 1,
         Synced = 2,
         NeedDelete = 3,
-        Error = 4
+        Error = 4,
+
+        // Other spellings of the states above used by callers from other versions.
+
+        /// <summary>
+        /// Stored locally and still to be sent; these are the comments GetNotSyncComments returns.
+        /// </summary>
+        Submitted = NeedSync,
+        New = NeedSync,
+        Added = NeedSync,
+        WAITING_FOR_CREATION = NeedSync,
+
+        Ok = Synced,
+        AboutToDelete = NeedDelete,
+        Errors = Error
     }
 }

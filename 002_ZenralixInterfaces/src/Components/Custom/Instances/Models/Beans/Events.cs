@@ -10,7 +10,20 @@ namespace Zenralix.Interfaces.Components.Custom.Instances.Models.Beans
         Synced = 0,
         
         [System.ComponentModel.Description("NeedSync")]
-        NeedSync = 1
+        NeedSync = 1,
+
+        // Other spellings of the states above used by callers from other versions. Each alias
+        // repeats its target's description, because GetDescription looks the attribute up by the
+        // name that ToString returns, which may be the alias.
+
+        [System.ComponentModel.Description("Synced")] Actual = Synced,
+
+        /// <summary>
+        /// The server reports changes for the object's records that are not loaded yet.
+        /// </summary>
+        [System.ComponentModel.Description("NeedSync")] ForceUpdate = NeedSync,
+        [System.ComponentModel.Description("NeedSync")] HasNewWork = NeedSync,
+        [System.ComponentModel.Description("NeedSync")] AvailableUpdates = NeedSync
     }
 
     /// <summary>
@@ -36,7 +49,14 @@ namespace Zenralix.Interfaces.Components.Custom.Instances.Models.Beans
         Up = 0,
 
         [System.ComponentModel.Description("down")]
-        Down = 100
+        Down = 100,
+
+        /// <summary>
+        /// Another spelling of Up (records changed after the given time); it repeats Up's wire
+        /// name.
+        /// </summary>
+        [System.ComponentModel.Description("up")]
+        Future = Up
     }
 
 }

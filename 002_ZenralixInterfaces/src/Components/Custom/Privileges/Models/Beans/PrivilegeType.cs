@@ -9,6 +9,16 @@ namespace Zenralix.Interfaces.Components.Custom.Privileges.Models.Beans
         None = 0x00,
         Admin = 0x01,
         Read = 0x02,
-        Rw = 0x04
+        Rw = 0x04,
+
+        // Other spellings of the levels above used by callers from other versions.
+
+        /// <summary>
+        /// The object is hidden from the user: no privilege.
+        /// </summary>
+        Hide = None,
+        READ_ONLY = Read,
+        USER = Rw,
+        ALL = Admin
     }
 }
