@@ -6,5 +6,12 @@ namespace Zenralix.Interfaces.Components.Network;
 public enum PackagesImportance : byte
 {
     NotUseful,
-    Useful
+    Useful,
+
+    /// <summary>
+    /// Older spellings: Private requests are sent once (NotUseful), Shared requests join the
+    /// offline resend queue (Useful).
+    /// </summary>
+    Private = NotUseful,
+    Shared = Useful
 }

@@ -19,6 +19,11 @@ namespace Zenralix.Interfaces.Components.BaseComponents.BaseControllers
     public enum ResourcePriority : byte
     {
         Hight = 0, //Любое обращение к данным ресурса (например онлайн запрос данных)
-        BackGround = 100 //Фоновое обновление данных ресурса
+        BackGround = 100, //Фоновое обновление данных ресурса
+
+        // Spellings used by older callers for a foreground (user-waiting) sync; 0 is already the
+        // highest priority.
+        High = Hight,
+        Realtime = Hight
     }
 }

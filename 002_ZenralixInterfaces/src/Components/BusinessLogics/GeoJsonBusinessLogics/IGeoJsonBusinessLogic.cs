@@ -151,7 +151,20 @@ namespace Zenralix.Interfaces.Components.BusinessLogics.GeoJsonBusinessLogics
             ShowDetails = 8,
 
             [System.ComponentModel.Description("Merge")]
-            Merge = 9
+            Merge = 9,
+
+            [System.ComponentModel.Description("Attribute Editor")]
+            AttributeEditor = 10,
+
+            // Older spellings; each repeats its target's Description.
+            [System.ComponentModel.Description("Not Defined")]
+            None = NotDefined,
+
+            [System.ComponentModel.Description("Re-associate")]
+            ReAssociate = Reassociate,
+
+            [System.ComponentModel.Description("Show Details")]
+            Detail = ShowDetails
         }
 
         /// <summary>
@@ -173,7 +186,38 @@ namespace Zenralix.Interfaces.Components.BusinessLogics.GeoJsonBusinessLogics
             EndStart = 3,
 
             [System.ComponentModel.Description("End with end")]
-            EndEnd = 4
+            EndEnd = 4,
+
+            // Older spellings; each repeats its target's Description.
+            [System.ComponentModel.Description("None")]
+            Undefined = None,
+
+            // Named from the selected line's side and the candidate ("this") line's side.
+            [System.ComponentModel.Description("Start with start")]
+            StartOfSelectedToStartsOfThis = StartStart,
+
+            [System.ComponentModel.Description("Start with end")]
+            StartOfSelectedToEndsOfThis = StartEnd,
+
+            [System.ComponentModel.Description("End with start")]
+            EndOfSelectedToStartsOfThis = EndStart,
+
+            [System.ComponentModel.Description("End with end")]
+            EndOfSelectedToEndsOfThis = EndEnd,
+
+            // Junction = the selected line's end that is joined (Left = first point, Right = last
+            // point); Element = the candidate's end that is joined (Left = first, Right = last).
+            [System.ComponentModel.Description("Start with start")]
+            LeftJunctionLeftElement = StartStart,
+
+            [System.ComponentModel.Description("Start with end")]
+            LeftJunctionRightElement = StartEnd,
+
+            [System.ComponentModel.Description("End with start")]
+            RightJunctionLeftElement = EndStart,
+
+            [System.ComponentModel.Description("End with end")]
+            RightJunctionRightElement = EndEnd
         }
     }
 }

@@ -15,6 +15,13 @@ namespace Zenralix.Interfaces.Components.Globals.CustomEventArgs
         Start = 0,
         Process = 1,
         Success = 2,
+
+        /// <summary>
+        /// Older spellings: Failed is the error state; Preparing is the in-progress state that
+        /// carries the percents while the downloaded archive is parsed.
+        /// </summary>
+        Failed = Error,
+        Preparing = Process,
     }
 
     #endregion

@@ -12,5 +12,12 @@ public enum NetConnectionType : byte {
     /// <summary>
     /// Represents high capacity data exchange between client and server
     /// </summary>
-    BinaryTransmission
+    BinaryTransmission,
+
+    /// <summary>
+    /// Older spellings used by NetManager: REGULAR for JSON requests, BINARY for octet-stream
+    /// uploads.
+    /// </summary>
+    REGULAR = NormalTransmission,
+    BINARY = BinaryTransmission
 }

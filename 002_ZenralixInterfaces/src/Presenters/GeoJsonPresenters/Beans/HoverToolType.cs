@@ -8,6 +8,10 @@ namespace Zenralix.Interfaces.Presenters.GeoJsonPresenters.Beans
 		Error,
 		DrawPoint,
 		DrawLine,
-		DrawTrack
+		DrawTrack,
+
+		// Older spellings.
+		Point = DrawPoint,
+		Line = DrawLine
 	}
 }

@@ -9,6 +9,21 @@ namespace Zenralix.Interfaces.Presenters.MapCo2Presenters.Beans
         DrawLine,
         ToggleSnapping,
         RemoveSelected,
-        ShowContextMenu
+        ShowContextMenu,
+
+        // Older spellings used by the map presenters.
+        AddPoint = DrawPoint,
+        AddLine = DrawLine,
+        Snapping = ToggleSnapping,
+        /// <summary>
+        /// Deletes the selected feature and runs the map draw action.
+        /// </summary>
+        Remove = RemoveSelected,
+        Action = RemoveSelected,
+        /// <summary>
+        /// Opens the popup with the selected feature's long-press actions.
+        /// </summary>
+        SelectedFeatureActions = ShowContextMenu,
+        MapAction = ShowContextMenu
     }
 }

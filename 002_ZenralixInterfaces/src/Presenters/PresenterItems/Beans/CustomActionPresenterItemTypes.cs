@@ -30,5 +30,22 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems.Beans
         Settings,
         Attachments,
         Tag,
+
+        /// <summary>
+        /// Phone icon, the older default for view actions; appended after the icons mirrored from
+        /// CustomActionIcon.
+        /// </summary>
+        Phone = 25,
+
+        // Spellings used by older callers for the same icons.
+        Edit = Pencil,
+        Other = Default,
+        CustomCreate = Create,
+        CustomUpdate = Pencil,
+        CustomDelete = Delete,
+        CustomAttachments = Attachments,
+        CustomUnspecified = Default,
+        HsIconsNew = Create,
+        HsIconsSave = Save,
     }
 }

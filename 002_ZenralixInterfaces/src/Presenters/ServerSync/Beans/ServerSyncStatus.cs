@@ -7,6 +7,17 @@ namespace Zenralix.Interfaces.Presenters.ServerSync.Beans
     {
         Waiting,
         InProgress,
-        Completed
+        Completed,
+
+        /// <summary>
+        /// A resource whose last sync step did not complete (not synchronized).
+        /// </summary>
+        CHANGED = 3,
+
+        // Older spellings.
+        SYNCHRONIZING = InProgress,
+        Pending = InProgress,
+        SYNCHRONIZED = Completed,
+        Done = Completed
     }
 }

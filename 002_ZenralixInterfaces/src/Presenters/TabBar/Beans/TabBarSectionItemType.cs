@@ -24,6 +24,19 @@ namespace Zenralix.Interfaces.Presenters.TabBar.Beans
         
         NotificationPanel,
         DebugMode,
-        ServerSync
+        ServerSync,
+
+        // Older spellings used by the tab bar presenter.
+        CustomObject = Co,
+        Setting = Settings,
+        Notifications = NotificationPanel,
+        /// <summary>
+        /// The connection status entry (ONLINE / BAD INTERNET / OFFLINE).
+        /// </summary>
+        Online = Connection,
+        /// <summary>
+        /// The "Last sync" entry with the metadata sync time; distinct from ServerSync.
+        /// </summary>
+        MetadataSync = LastSync
     }
 }

@@ -57,4 +57,9 @@ public enum CustomActionIcon: byte
    [System.ComponentModel.Description("attachment")] Attachment = 23,
 
    [System.ComponentModel.Description("tag")] Tag = 24,
+
+   /// <summary>
+   /// Older spelling of None (no icon); same empty Description.
+   /// </summary>
+   [System.ComponentModel.Description("")] Default = None,
 }

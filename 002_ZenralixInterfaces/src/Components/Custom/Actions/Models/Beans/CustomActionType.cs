@@ -39,4 +39,50 @@ public enum CustomActionType: byte
 
    [System.ComponentModel.Description("map_item_context")]
    MapItemContext = 10,
+
+   // Spellings of the placements used by older callers. Each alias repeats its target's
+   // Description, so the text of a value is the same whichever name the value prints as.
+
+   /// <summary>
+   /// Form actions (the form presenter's action list next to the built-in create/update/delete).
+   /// </summary>
+   [System.ComponentModel.Description("form_button")] System = FormButton,
+
+   /// <summary>
+   /// Actions bound to one form field (matched by Options.FieldRelated).
+   /// </summary>
+   [System.ComponentModel.Description("field_related")] FieldAction = FieldRelated,
+
+   /// <summary>
+   /// Actions listed for a whole view (the view presenter's action bar, the calendar's actions).
+   /// </summary>
+   [System.ComponentModel.Description("view_button")] CoView = ViewButton,
+
+   [System.ComponentModel.Description("view_button")] Common = ViewButton,
+
+   /// <summary>
+   /// Actions on one record of a view; those with ClientHotButton appear in the record's hot bar.
+   /// </summary>
+   [System.ComponentModel.Description("view_context_menu")] CoRecord = ViewContextMenu,
+
+   [System.ComponentModel.Description("view_context_menu")] HotBar = ViewContextMenu,
+
+   /// <summary>
+   /// Actions of a map view (no built-in create item, UI type "map").
+   /// </summary>
+   [System.ComponentModel.Description("map_button")] MapView = MapButton,
+
+   /// <summary>
+   /// Tap on a map feature: the first valid action runs directly.
+   /// </summary>
+   [System.ComponentModel.Description("map_item")] MapClickResolved = MapItem,
+
+   [System.ComponentModel.Description("map_item")] OnTapFeature = MapItem,
+
+   /// <summary>
+   /// Long press on a map feature: the valid actions are offered in a popup.
+   /// </summary>
+   [System.ComponentModel.Description("map_item_context")] MapLongPressed = MapItemContext,
+
+   [System.ComponentModel.Description("map_item_context")] OnLongTapFeature = MapItemContext,
 }

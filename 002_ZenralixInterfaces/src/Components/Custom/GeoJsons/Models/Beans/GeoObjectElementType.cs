@@ -9,5 +9,18 @@ public enum GeoObjectElementType : byte {
 	FreeLine = 2,
 	AssociatedPoint = 3,
 	AssociatedLine = 4,
-	GeoJson = 5
+	GeoJson = 5,
+
+	/// <summary>
+	/// Point piece of a line break, free or associated (not known when the piece is saved).
+	/// </summary>
+	PointElement = 6,
+
+	/// <summary>
+	/// Line piece of a line break, free or associated (not known when the piece is saved).
+	/// </summary>
+	LineElement = 7,
+
+	// Older spelling.
+	NotValidElement = Undefined
 }

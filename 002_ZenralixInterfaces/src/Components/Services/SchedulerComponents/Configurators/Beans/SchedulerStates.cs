@@ -9,5 +9,8 @@ public enum SchedulerStates : byte {
     /// </summary>
     Stopped,
     Started,
-    Paused
+    Paused,
+
+    // Older spelling.
+    Running = Started
 }

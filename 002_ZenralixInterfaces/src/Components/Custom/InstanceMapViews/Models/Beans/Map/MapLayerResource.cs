@@ -8,5 +8,10 @@ public enum MapLayerResource : byte {
 	User = 1,
 	Custom = 2,
 	Kmz = 3,
-	Unknown = 4
+	Unknown = 4,
+
+	/// <summary>
+	/// Older spelling: a layer of custom object records.
+	/// </summary>
+	Instances = Custom
 }

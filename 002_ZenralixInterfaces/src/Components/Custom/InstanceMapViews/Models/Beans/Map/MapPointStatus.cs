@@ -7,5 +7,14 @@ public enum MapPointStatus : byte {
 	Synchronized = 0,
 	NotSynchronized = 1,
 	Error = 2,
-	Deleted = 3
+	Deleted = 3,
+
+	/// <summary>
+	/// Record changed both locally and on the server.
+	/// </summary>
+	Conflicted = 4,
+
+	// Older spellings.
+	Actual = Synchronized,
+	Outdated = NotSynchronized
 }
