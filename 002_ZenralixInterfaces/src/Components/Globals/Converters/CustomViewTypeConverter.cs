@@ -24,10 +24,10 @@ namespace Zenralix.Interfaces.Components.Globals.Converters
                 }
 
             // Every named member whose bits are all contained in value is listed, in declaration
-            // order. If the enum defines a member that combines other members, that member is
-            // listed as well as its parts.
+            // order, once even when aliases share it. If the enum defines a member that combines
+            // other members, that member is listed as well as its parts.
             var values = 
-                   from CustomViewType v in Enum.GetValues(typeof(CustomViewType)).Cast<CustomViewType>()
+                   from CustomViewType v in Enum.GetValues(typeof(CustomViewType)).Cast<CustomViewType>().Distinct()
                    where v != CustomViewType.Unknown && value.HasFlag(v)
                    select GetDescription(v);
 
