@@ -8,7 +8,6 @@ using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.DependencyInjection;
 using Zenralix.Interfaces.Presenters.MoreMenu;
 using Zenralix.Interfaces.Presenters.MoreMenu.Beans;
-using Zenralix.Interfaces.Presenters.MoreMenu.Callbacks;
 
 namespace Streamline.Presentation.UI.Pages;
 
