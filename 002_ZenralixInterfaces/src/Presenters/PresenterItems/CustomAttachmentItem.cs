@@ -24,7 +24,11 @@ namespace Zenralix.Interfaces.Presenters.PresenterItems
 
             Saved,
 
-            Absent
+            Absent,
+
+            Viewed = Saved,
+
+            NotViewed = Absent
         }
 
         public CustomAttachmentItem()

@@ -45,9 +45,15 @@ namespace Zenralix.Interfaces.Components.Events.Models
 			/// </summary>
 			Closed = 0x6,
 			/// <summary>
+			/// Заполнено, ждёт отправки в сеть.
+			/// </summary>
+			Complete = 0x7,
+			/// <summary>
 			/// Не определено.
 			/// </summary>
-			NotDefined = 0x64
+			NotDefined = 0x64,
+			NotStarted = Empty,
+			Start = Filling
 			}
 
 		#region constants
