@@ -120,7 +120,7 @@ public class DbManagerSqLiteNetPcl : IDbManager, IDbConfig, IDisposable
             catch (Exception ez)
             {
                 Logger.Error("InsertOrReplace: " + ez.Message + " " + ez.StackTrace, ez);
-                Logger.Error("InsertOrReplace: data = " + data.Stringify(), null);
+                Logger.Error("InsertOrReplace: data = " + data.Stringify());
             }
         }
         finally
@@ -161,7 +161,7 @@ public class DbManagerSqLiteNetPcl : IDbManager, IDbConfig, IDisposable
                 catch (Exception ez)
                 {
                     Logger.Error("InsertOrReplace: " + ez.Message + " " + ez.StackTrace, ez);
-                    Logger.Error("InsertOrReplace: item = " + l.Stringify(), null);
+                    Logger.Error("InsertOrReplace: item = " + l.Stringify());
                 }
         }
         finally

@@ -155,6 +155,36 @@ public class AppLoggerNLog : IAppLogger
         RunInSeparateThreadWithLock(() => _logger.Warn(message, ps));
     }
 
+    public bool IsEnabled(AppLogLevel level)
+    {
+        return level >= MinLogLevel;
+    }
+
+    /// <summary>
+    /// AppLogLevel runs from Trace to Fatal in NLog's own order, so the ordinal maps across.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Log(AppLogLevel logLevel, string message, params object[] ps)
+    {
+        if (!IsEnabled(logLevel))
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Log(NLog.LogLevel.FromOrdinal((int)logLevel), message, ps));
+    }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void Log(AppLogLevel logLevel, string message, Exception ex)
+    {
+        if (!IsEnabled(logLevel))
+        {
+            return;
+        }
+
+        RunInSeparateThreadWithLock(() => _logger.Log(NLog.LogLevel.FromOrdinal((int)logLevel), ex, message));
+    }
+
     private void RunInSeparateThreadWithLock(Action actionToRun)
     {
         TaskScheduler.Run(() =>

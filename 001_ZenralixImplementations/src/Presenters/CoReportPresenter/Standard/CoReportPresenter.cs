@@ -266,7 +266,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
                         _isNetOperationComplete = true;
                         return;
                     default:
-                        Logger.Error("Wrong view type", null);
+                        Logger.Error("Wrong view type");
                         ShowErrorMessage?.Invoke(_l10NProvider.GetStringFor("wrong_view_type", "Wrong view type"));
                         _isNetOperationComplete = true;
                         break;
@@ -300,7 +300,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
                 return;
             }
 
-            Logger.Debug("Wrong link path: '" + path + "'", null);
+            Logger.Debug("Wrong link path: '" + path + "'");
             ShowErrorMessage?.Invoke(_l10NProvider.GetStringFor("wrong_link_path", "Wrong link path") + ": '" + path + "'");
         }
 
@@ -454,7 +454,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
 
             if (customObject is null)
             {
-                Logger.Debug("The model '" + result.Groups[2].Value + "' from link is absent", null);
+                Logger.Debug("The model '" + result.Groups[2].Value + "' from link is absent");
                 ShowErrorMessage?.Invoke(string.Format(_l10NProvider.GetStringFor("model_link_absent", "The model '{0}' from link is absent"), result.Groups[2].Value));
                 return;
             }
@@ -463,7 +463,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
 
             if (customView is null)
             {
-                Logger.Debug("The grid view '" + result.Groups[4].Value + "' from link is absent", null);
+                Logger.Debug("The grid view '" + result.Groups[4].Value + "' from link is absent");
                 ShowErrorMessage?.Invoke(string.Format(_l10NProvider.GetStringFor("grid_view_link_absent", "The grid view '{0}' from link is absent"), result.Groups[4].Value));
                 return;
             }
@@ -477,7 +477,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
 
             if (customObject is null)
             {
-                Logger.Debug("The model '" + result.Groups[2].Value + "' from link is absent", null);
+                Logger.Debug("The model '" + result.Groups[2].Value + "' from link is absent");
                 ShowErrorMessage?.Invoke(string.Format(_l10NProvider.GetStringFor("model_link_absent", "The model '{0}' from link is absent"), result.Groups[2].Value));
                 return;
             }
@@ -487,7 +487,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
 
             if (instance is null)
             {
-                Logger.Error("RedirectTo(" + result.Groups[0].Value + ") error: instance is null", null);
+                Logger.Error("RedirectTo(" + result.Groups[0].Value + ") error: instance is null");
                 ShowErrorMessage?.Invoke("RedirectTo(" + result.Groups[0].Value + ") error: instance is null");
                 return;
             }

@@ -58,7 +58,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
                 // Unknown keys are logged but do not stop the remaining options from being
                 // handled.
                 default:
-                    Logger.Error($"Undefined action result option key: {key}", null);
+                    Logger.Error($"Undefined action result option key: {key}");
                     break;
             }
         }

@@ -96,27 +96,27 @@ public class JsBgActionsPresenterStandard : IJsBgActionsPresenter
     /// </summary>
     public void ResetActions()
     {
-        Logger.Debug("Reset actions", null);
+        Logger.Debug("Reset actions");
         FormMode = ContextFormModes.EDIT.GetDescription();
-        SetMapMode = mode => { Logger.Error("SetMapMode stub", null); };
-        OpenFormOnMap = (coId, ciId, formMode) => { Logger.Error("OpenFormOnMap stub", null); };
+        SetMapMode = mode => { Logger.Error("SetMapMode stub"); };
+        OpenFormOnMap = (coId, ciId, formMode) => { Logger.Error("OpenFormOnMap stub"); };
         // ReSharper disable once UnusedParameter.Local
-        OpenForm = (coId, ciId, parentCoId, parentCiId, field, accessMode) => { Logger.Error("OpenForm stub", null); };
-        CloseFormOnMap = () => { Logger.Error("CloseFormOnMap stub", null); };
-        GoBack = () => { Logger.Error("GoBack stub", null); };
+        OpenForm = (coId, ciId, parentCoId, parentCiId, field, accessMode) => { Logger.Error("OpenForm stub"); };
+        CloseFormOnMap = () => { Logger.Error("CloseFormOnMap stub"); };
+        GoBack = () => { Logger.Error("GoBack stub"); };
         // ReSharper disable once UnusedParameter.Local
         OpenView = (coId, ciId, conditions, options, accessMode) =>
         {
-            Logger.Error("OpenView stub", null);
+            Logger.Error("OpenView stub");
         };
         GetMapViewCoordinates = () =>
         {
-            Logger.Error("GetMapViewCoordinates stub", null);
+            Logger.Error("GetMapViewCoordinates stub");
             return new JsCoordinatesNullClass();
         };
         GetMapMode = () =>
         {
-            Logger.Error("GetMapMode stub", null);
+            Logger.Error("GetMapMode stub");
             return "normal";
         };
         _parentCoId = default;

@@ -182,7 +182,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             var result = CalculateFunctionFor(conditionValue, parentRecord, out string errorMsg);
             if (!string.IsNullOrEmpty(errorMsg))
             {
-                Logger.Debug("Error '" + errorMsg + "' during execution utils.getConditionResult(...) script: " + conditionValue, null);
+                Logger.Debug("Error '" + errorMsg + "' during execution utils.getConditionResult(...) script: " + conditionValue);
                 return false;
             }
             return result;

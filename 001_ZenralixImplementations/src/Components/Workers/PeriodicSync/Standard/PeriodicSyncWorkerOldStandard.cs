@@ -117,7 +117,7 @@ namespace Zenralix.Implementations.Components.Workers.PeriodicSync.Standard
                 SyncInstancesFromReferencesInstanceViews(customObject.Id);
                 if (IsCoHidden(customObject))
                 {
-                    Logger.Debug($"Co is hidden, do not sync instances for {customObject.Name}", null);
+                    Logger.Debug($"Co is hidden, do not sync instances for {customObject.Name}");
                     continue;
                 }
 
@@ -196,7 +196,7 @@ namespace Zenralix.Implementations.Components.Workers.PeriodicSync.Standard
                 if (!IsOperationComplete(opResult))
                 {
                     Logger.Error("Sync next instanceView with coId '" + coId + "', viewId '" + viewId + "' " +
-                                  "returns error: " + opResult.ErrorMessage, null);
+                                  "returns error: " + opResult.ErrorMessage);
                     // After a failed view, the remaining views are still tried unless the worker
                     // should skip. In that case the loop stops early.
                     if (IsNeedSkip)
@@ -235,7 +235,7 @@ namespace Zenralix.Implementations.Components.Workers.PeriodicSync.Standard
                         operationResult = opResult;
                         Logger.Error("Sync instances for instanceView with coId '" + coId + "', " +
                                       "viewId '" + viewId + "' " + "returns error: " +
-                                      opResult.ErrorMessage, null);
+                                      opResult.ErrorMessage);
                         if (IsNeedSkip)
                         {
                             return operationResult;
@@ -401,7 +401,7 @@ namespace Zenralix.Implementations.Components.Workers.PeriodicSync.Standard
 
             if (opResult.Status != ResourceAccess.NO_ERROR)
             {
-                Logger.Error($"Error during sync views for coId={coId}: {opResult.ErrorMessage}", null);
+                Logger.Error($"Error during sync views for coId={coId}: {opResult.ErrorMessage}");
             }
             return views.Where(v => v.ViewType == CustomViewType.CLIENT);
         }
@@ -499,7 +499,7 @@ namespace Zenralix.Implementations.Components.Workers.PeriodicSync.Standard
 
             var viewIdsRaw = string.Join(",", viewIds.ToArray());
             Logger.Error("Sync instanceViews with coId '" + coId + "', viewIds '" +
-                          viewIdsRaw + "' " + "returns error: " + opResult.ErrorMessage, null);
+                          viewIdsRaw + "' " + "returns error: " + opResult.ErrorMessage);
 
             return opResult;
         }

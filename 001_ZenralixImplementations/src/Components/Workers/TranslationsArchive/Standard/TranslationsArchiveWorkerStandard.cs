@@ -72,7 +72,7 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
             var task = _translationController.GetArchiveLink();
             if (!task.Wait(TimeSpan.FromMinutes(1)))
             {
-                _logger.Error("Task timeout", null);
+                _logger.Error("Task timeout");
                 RaiseStateChangedEvent(ArchiveWorkerState.Failed);
                 return;
             }
@@ -80,13 +80,13 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
             var archivePath = task.Result;
             if (string.IsNullOrEmpty(archivePath))
             {
-                _logger.Error("Link on file is absent", null);
+                _logger.Error("Link on file is absent");
                 RaiseStateChangedEvent(ArchiveWorkerState.Failed);
                 return;
             }
 
             var fullPath = CombineWithBaseServerPath(archivePath);
-            _logger.Info("Download translations archive: " + fullPath, null);
+            _logger.Info("Download translations archive: " + fullPath);
             _archiveFileName = Path.GetFileName(fullPath);
 
             _fileTransmissionManager.DownloadFileAsync(fullPath, OnDownloadArchiveComplete, OnDownloadProgressChanged,
@@ -138,7 +138,7 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
 
         private void OnDownloadArchiveComplete(bool result)
         {
-            _logger.Debug($"Completed Downloading of translations archive with result {result}", null);
+            _logger.Debug($"Completed Downloading of translations archive with result {result}");
 
             if (result && _storageManager.IsFileExist(_archiveFileName))
             {
@@ -166,7 +166,7 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
                                 _translationWriter.SetCustomTranslations(holder.CoId,
                                     holder.Translations.Items.Cast<CustomTranslation>().ToList(),
                                     holder.Translations.Hash);
-                                _logger.Trace($"Success parsing translations for coId = {holder.CoId}", null);
+                                _logger.Trace($"Success parsing translations for coId = {holder.CoId}");
 
                                 if (holderSize < 0f)
                                 {
@@ -197,27 +197,27 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
         {
             if (_syncCoSettings.SaveCompressedMetaArchive)
             {
-                _logger.Debug("Complete parsing archive and compress it", null);
+                _logger.Debug("Complete parsing archive and compress it");
                 var source = _storageManager.GetAbsolutePath(_archiveFileName);
                 var destination = Path.Combine(_storageManager.GetAbsolutePath(LogsDirectoryName), LogsZipFileName);
                 _storageManager.CompressFile(source, destination);
             }
             else
             {
-                _logger.Debug("Complete parsing archive and delete it", null);
+                _logger.Debug("Complete parsing archive and delete it");
                 _storageManager.DeleteFile(_archiveFileName);
             }
         }
 
         private void RaiseDownloadProgressChangedEvent(int percents)
         {
-            _logger.Trace($"Download progress {percents}%", null);
+            _logger.Trace($"Download progress {percents}%");
             DownloadProgressChangedEvent?.Invoke(this, new IntEventArgs(percents));
         }
 
         private void RaiseStateChangedEvent(ArchiveWorkerState state, int percents = -1)
         {
-            _logger.Trace(state.GetDescription() + (percents < 0 ? string.Empty : $" {percents}%"), null);
+            _logger.Trace(state.GetDescription() + (percents < 0 ? string.Empty : $" {percents}%"));
             StateChangedEvent?.Invoke(this, new StateEventArgs(state, percents));
         }
 

@@ -77,7 +77,7 @@ public class CustomInstanceQuickCacheDaoSqLiteNet : ICustomInstanceQuickCacheDao
         var oldData = _dbManager.Get<CustomInstanceQuickCacheDto>(item.CoId);
         if (oldData == null)
         {
-            Logger.Debug($"Try remove absent item with coId = {item.CoId}", null);
+            Logger.Debug($"Try remove absent item with coId = {item.CoId}");
             return;
         }
 

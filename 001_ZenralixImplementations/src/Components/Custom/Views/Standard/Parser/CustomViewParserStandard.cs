@@ -61,7 +61,7 @@ public class CustomViewParserStandard : IParser
                 default:
                     // Unknown types are logged and skipped, so the other views in the array are
                     // still kept.
-                    Logger.Error("Unknown view type '" + viewType + "'", null);
+                    Logger.Error("Unknown view type '" + viewType + "'");
                     break;
             }
         }

@@ -318,7 +318,7 @@ public class CustomInstanceViewDaoSqLiteNet : ICustomInstanceViewDao
             return;
         }
 
-        Logger.Trace($"Remove query grid from db viewId: {result.Id}", null);
+        Logger.Trace($"Remove query grid from db viewId: {result.Id}");
         RemoveGridQuery();
     }
 
@@ -368,7 +368,7 @@ public class CustomInstanceViewDaoSqLiteNet : ICustomInstanceViewDao
             return;
         }
 
-        Logger.Trace($"Remove query related from db viewId: {result.Id}", null);
+        Logger.Trace($"Remove query related from db viewId: {result.Id}");
         RemoveRelatedQuery();
     }
 
@@ -382,7 +382,7 @@ public class CustomInstanceViewDaoSqLiteNet : ICustomInstanceViewDao
             return;
         }
 
-        Logger.Trace($"Remove related from db coId: {coId} viewId: {result.Id}", null);
+        Logger.Trace($"Remove related from db coId: {coId} viewId: {result.Id}");
         RemoveRelated(data.Id, coId, data.ParentCiId, data.ParentCoId, data.ParentFieldId, null);
     }
 
@@ -394,7 +394,7 @@ public class CustomInstanceViewDaoSqLiteNet : ICustomInstanceViewDao
             return;
         }
 
-        Logger.Trace($"Remove grid from db coId: {coId} viewId: {result.Id}", null);
+        Logger.Trace($"Remove grid from db coId: {coId} viewId: {result.Id}");
         RemoveGrid(result.Id, coId, conditions, null);
     }
 }

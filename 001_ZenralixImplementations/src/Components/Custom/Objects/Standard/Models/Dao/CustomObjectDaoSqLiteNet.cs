@@ -144,13 +144,13 @@ namespace Zenralix.Implementations.Components.Custom.Objects.Standard.Models.Dao
         /// </summary>
         public void ClearTable()
         {
-            Logger.Debug("Clear objects table", null);
+            Logger.Debug("Clear objects table");
             _dbManager.ClearTable<CustomObjectDto>();
         }
 
         public void Remove(int id)
         {
-            Logger.Debug($"Remove object with id = {id}", null);
+            Logger.Debug($"Remove object with id = {id}");
             // The delete goes through Query because the DB manager runs raw SQL only through
             // Query. The returned list is discarded.
             _dbManager.Query<CustomObjectDto>(SqlRequestForDeleteCustomObjectByCoId, id);
