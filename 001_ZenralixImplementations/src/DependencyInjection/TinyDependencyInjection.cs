@@ -18,7 +18,7 @@ namespace Zenralix.Implementations.DependencyInjection
             return TinyIoCContainer.Current.Resolve<T>(name);
         }
 
-        public void AddBinding(Type sourceType, Type targetType, bool isSingleton = false)
+        public void AddBinding(Type sourceType, Type targetType, bool isSingleton = true)
         {
             var container = TinyIoCContainer.Current;
 

@@ -13,9 +13,9 @@ namespace Zenralix.Interfaces.DependencyInjection
         /// </summary>
         T Get<T>(string name) where T : class;
         /// <summary>
-        /// Bindings are transient unless isSingleton is true.
+        /// Bindings are one shared instance unless isSingleton is false.
         /// </summary>
-        void AddBinding(Type sourceType, Type targetType, bool isSingleton = false);
+        void AddBinding(Type sourceType, Type targetType, bool isSingleton = true);
         /// <summary>
         /// Binds a type to one existing object, so every Get returns that object.
         /// </summary>
