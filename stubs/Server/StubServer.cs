@@ -44,7 +44,7 @@ public sealed class Reply
 
 public delegate Reply CommandHandler(Call call);
 
-public sealed class StubServer : IDisposable
+public sealed partial class StubServer : IDisposable
 {
     private const string ApiPrefix = "/api/v1/mc-proxy";
 
@@ -63,6 +63,7 @@ public sealed class StubServer : IDisposable
         Register("users", _ => JsonFileReply("users.json"));
         Register("users/hash", _ => UsersHash());
         Register("files/create", StoreFile);
+        RegisterMetadataCommands();
     }
 
     public string DataFolder { get; }

@@ -188,6 +188,8 @@ namespace Zenralix.Implementations.Components.Workers.TranslationsArchive.Standa
                 var majorCoId = _objectController.GetCustomObjectBy("major_model")?.Id ?? -1;
                 _translationController.SetMajorModel(majorCoId);
                 DeleteOrCompressArchive();
+                RaiseStateChangedEvent(ArchiveWorkerState.Success);
+                return;
             }
 
             RaiseStateChangedEvent(ArchiveWorkerState.Failed);
