@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Provider;
 using Android.Telephony;
 using Java.IO;
+using File = Java.IO.File;
 using Zenralix.Interfaces.Components.CommonComponents.DeviceManagers;
 using Application = Android.App.Application;
 using Microsoft.Maui.Devices;

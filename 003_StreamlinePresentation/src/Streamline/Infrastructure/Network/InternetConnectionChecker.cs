@@ -124,7 +124,9 @@ namespace Streamline.Infrastructure.Network
         private void ConfigChecker()
         {
             var host = _settings.Host?.Replace("https://", "").Replace("http://", "").TrimEnd('/');
-            _hostName = string.IsNullOrEmpty(host) ? DefaultHostName : host;
+            // The probe goes to the server the settings name: Host carries its scheme (from
+            // UseSecureConnection) and Port follows it.
+            _hostName = string.IsNullOrEmpty(host) ? DefaultHostName : $"{_settings.Host.TrimEnd('/')}:{_settings.Port}";
             
             Logger.Debug(
                 $"InternetChecker config: host = {_hostName}, " +

@@ -8,6 +8,11 @@ namespace Streamline.Infrastructure.Network.Pingers.Beans;
 public enum CustomPingResults 
 {
 	/// <summary>
+	/// No ping has run yet; the default, which the checker starts from.
+	/// </summary>
+	[Description("Unknown")]
+	Unknown,
+	/// <summary>
 	/// Description attributes hold the display text for each connection level.
 	/// </summary>
 	[Description("Offline")]
