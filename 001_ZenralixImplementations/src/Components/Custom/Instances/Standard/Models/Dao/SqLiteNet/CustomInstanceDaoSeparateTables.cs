@@ -49,7 +49,7 @@ public class CustomInstanceDaoSeparateTables(IDbManager dbManager)
             // The result's first row is the header, so row 1 holds the mapping row laid out as id,
             // alias, type, column_name.
             var resultDynParamsMap =
-                _dbManager.Get($"[map_dyn_params_{coId}]", dynParam.Id);
+                _dbManager.Get($"[map_dyn_params_{coId}]", dynParam.Id, false);
             if (resultDynParamsMap?.Count is null or < 2)
                 continue;
 
@@ -110,7 +110,7 @@ public class CustomInstanceDaoSeparateTables(IDbManager dbManager)
     public override void DeleteInstance(int coId, int ciId)
     {
         base.DeleteInstance(coId, ciId);
-        _dbManager.Remove($"[dyn_params_{coId}]", ciId);
+        _dbManager.Remove($"[dyn_params_{coId}]", ciId, true);
     }
 
     /// <summary>
@@ -254,7 +254,7 @@ public class CustomInstanceDaoSeparateTables(IDbManager dbManager)
     private IList<object[]> GetFieldsFromMappingTable(int coId, bool mappingAlreadyBeen)
     {
         var mapColumns = mappingAlreadyBeen
-            ? _dbManager.GetList($"[map_dyn_params_{coId}]") ?? new List<object[]>()
+            ? _dbManager.GetList($"[map_dyn_params_{coId}]", false) ?? new List<object[]>()
             : new List<object[]>();
 
         return SkipTableHeaderIfNeed(mapColumns);
