@@ -216,9 +216,8 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
         }
 
         /// <summary>
-        /// Unlike the other send methods, this one does not take Locker, so it can set the shared
-        /// builder's properties while a locked send is doing the same. It never joins the offline
-        /// queue.
+        /// Takes Locker only while the shared builder makes the connection, not while the request
+        /// runs. It never joins the offline queue.
         /// </summary>
         public Task<IReply> PerformRequestAsync(IRequestParamsData requestParamsData)
         {
@@ -226,7 +225,11 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
             {
                 Logger.Trace($"PerformRequestAsync: paramsData {requestParamsData}");
             }
-            var netConnection = this.CreateNetConnection(requestParamsData);
+            INetConnection netConnection;
+            lock (Locker)
+            {
+                netConnection = this.CreateNetConnection(requestParamsData);
+            }
             // Uses the Reply property rather than GetReply, because GetReplyAsync below runs the
             // request.
             var reply = netConnection.Reply;
@@ -254,6 +257,24 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
             }
         }
 
+        /// <summary>
+        /// Like PerformRequestWithBinary with bytes; the returned task finishes with the reply.
+        /// </summary>
+        public Task<IReply> PerformRequestAsyncWithBinary(IRequestParamsData requestParamsData, byte[] binaryData)
+        {
+            INetConnection netConnection;
+            lock (Locker)
+            {
+                netConnection = this.CreateNetConnection(requestParamsData, binaryData);
+            }
+
+            var reply = netConnection.Reply;
+            reply.Id = (int)(DateTime.Now.Ticks % Factor);
+            _requestsSessions.TryAdd(reply.Id, Session);
+            reply.FinishedEvent += this.OnFinished;
+            return netConnection.GetReplyAsync();
+        }
+
         public IReply PerformRequestWithBinary(IRequestParamsData requestParamsData, FileStream fileDataStream)
         {
             Monitor.Enter(Locker);
@@ -274,13 +295,19 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
         
         /// <summary>
         /// These values are static, so setting them on one instance changes them for every
-        /// NetManager. They are copied onto the builder for each connection.
+        /// NetManager. They are copied onto the builder for each connection. Until a portion size
+        /// is set, the PackageSize of the settings is used.
         /// </summary>
         private static int _portionSize;
         public int PortionSize
         {
             get
             {
+                if (_portionSize <= 0 && int.TryParse(_settings?.PackageSize, out var packageSize))
+                {
+                    return packageSize;
+                }
+
                 return _portionSize;
             }
             set

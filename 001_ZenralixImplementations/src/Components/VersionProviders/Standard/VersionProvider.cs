@@ -77,6 +77,6 @@ public class VersionProvider : IVersionProvider
             // the outcome by the access status, not by the message.
             return new ResourceOperationResult<VersionInfo>(reply.Id, Interfaces.Components.Globals.Statuses.ResourceAccess.Available, reply.ErrorMessage, data);
         }
-        return new ResourceOperationResult<VersionInfo>(reply.Id, Interfaces.Components.Globals.Statuses.ResourceAccess.OperationError, reply.ErrorMessage, data: null);
+        return new ResourceOperationResult<VersionInfo>(reply.Id, Interfaces.Components.Globals.Statuses.ResourceAccess.OperationError, reply.ErrorMessage, result: null);
     }
 }

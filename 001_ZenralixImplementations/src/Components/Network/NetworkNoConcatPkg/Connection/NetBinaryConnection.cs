@@ -382,7 +382,7 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Connect
 
             // The first chunk always reports Already-Read as 0. The total size is cast to int, so
             // payloads over int.MaxValue overflow the header value.
-            var request = CreateRequest(firstPartialRequest, 0, (int)requestLength, (requestLength < PortionSize));
+            var request = CreateRequest(firstPartialRequest, 0, (int)requestLength, (requestLength <= PortionSize));
 
             Logger.Debug("--- Try send --- WebRequest created");
 
@@ -424,18 +424,19 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Connect
                 Logger.Error(msg, ex);
             }
 
-            // A single-chunk upload ends here and does not report 100% progress.
-            if (requestLength < PortionSize)
+            // A single-chunk upload (no longer than one portion) ends here and does not report
+            // 100% progress.
+            if (requestLength <= PortionSize)
             {
                 responseData = GetResponseFrom(dataResponse);
                 return responseData;
             }
 
             // From here, i is an offset into the file, starting after the file bytes sent in the
-            // first chunk. The loop sends full portions while more than one portion's worth of the
-            // total request length still lies beyond i.
+            // first chunk. The loop sends full portions while more than one portion of the file
+            // still lies beyond i.
             var i = alreadyRead;
-            for (; i + PortionSize < requestLength; i += PortionSize)
+            for (; i + PortionSize < streamLength; i += PortionSize)
             {
                 // Progress is the percentage of the total request length. For example, i = 1,000
                 // of 4,000 gives 25.0.
@@ -501,8 +502,7 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Connect
                 }
             }
 
-            // The last chunk carries the rest of the file from i. If i already equals the file
-            // length, the array is empty, Read returns 0 and the exception below is thrown.
+            // The last chunk carries the rest of the file from i: between one byte and one portion.
             firstPartialRequest = new byte[BodyStream.Length - i];
             BodyStream.Position = i;
             alreadyRead = BodyStream.Read(firstPartialRequest, 0, firstPartialRequest.Length);
