@@ -69,6 +69,8 @@ public sealed partial class StubServer : IDisposable
     public string DataFolder { get; }
     public Accounts Accounts { get; }
     public int Port { get; private set; }
+    /// <summary>The commands received, in order, as the server's log lists them.</summary>
+    public System.Collections.Concurrent.ConcurrentQueue<string> Received { get; } = new();
     public string Url => $"http://127.0.0.1:{Port}/";
 
     /// <summary>Adds or replaces a command. Commands that need a session answer status 6 without
@@ -233,6 +235,7 @@ public sealed partial class StubServer : IDisposable
     private Reply Dispatch(JObject json, byte[] binary)
     {
         var cmd = json.Value<string>("cmd") ?? "";
+        Received.Enqueue(cmd);
         (CommandHandler Handler, bool NeedsSession) command;
         lock (_commands)
         {

@@ -21,6 +21,7 @@ using Zenralix.Implementations.Components.NetworkStatuses.Standard.Controllers;
 using Zenralix.Implementations.Components.NetworkStatuses.Standard.Models;
 using Zenralix.Implementations.Components.Services.Authorization.Base;
 using Zenralix.Implementations.Components.Services.Crypto.Standard;
+using Zenralix.Implementations.Components.Services.CustomObjectSynchronisation.Standard;
 using Zenralix.Implementations.Components.Services.ResourcesSynchronisation.Standard;
 using Zenralix.Implementations.Components.TimeProviders.Standard;
 using Zenralix.Implementations.Components.UserProfiles.Standard.Controllers;
@@ -49,6 +50,7 @@ using Zenralix.Interfaces.Components.NetworkStatuses.Controllers;
 using Zenralix.Interfaces.Components.NetworkStatuses.Models;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.Services.Crypto;
+using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation;
 using Zenralix.Interfaces.Components.Services.ResourcesSynchronisation;
 using Zenralix.Interfaces.Components.Services.Time;
 using Zenralix.Interfaces.Components.TimeProviders;
@@ -67,7 +69,7 @@ namespace Streamline.Tests.Support;
 /// copy of its sample data, the settings pointed at that server, and the container filled with
 /// the bindings StreamlineBuilder.Build writes for the parts under test, in its order.
 /// </summary>
-internal sealed class AppHost : IDisposable
+internal sealed partial class AppHost : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("streamline-app-").FullName;
 
@@ -156,6 +158,7 @@ internal sealed class AppHost : IDisposable
         instance.AddBinding(typeof(IServerTimeConfig), settings);
         instance.AddBinding(typeof(IServerTimeProviderReadOnly), typeof(ServerTimeProviderTemp));
         instance.AddBinding(typeof(IServerTimeService), typeof(ServerTimeService));
+        instance.AddBinding(typeof(ICustomObjectSynchronisationServiceExtended), typeof(CustomObjectSynchronisationService));
         instance.AddBinding(typeof(IResourcesSynchronisationService), typeof(ResourcesSynchronisationServiceStandard));
         instance.AddBinding(typeof(ICryptoService), typeof(CryptoService));
 
@@ -176,6 +179,7 @@ internal sealed class AppHost : IDisposable
         instance.AddBinding(typeof(IUsersConfig), settings);
         instance.AddBinding(typeof(IUserModel), typeof(UserModelStandard));
         instance.AddBinding(typeof(IUserController), typeof(UserControllerStandard));
+        BindMetadata(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         return instance;
