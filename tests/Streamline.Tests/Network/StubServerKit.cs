@@ -35,7 +35,7 @@ internal sealed class StubServerKit : IDisposable
 
     public StubServerKit()
     {
-        CopyFolder(Path.Combine(AppContext.BaseDirectory, "StubServerData"), Path.Combine(_folder, "server"));
+        CopySampleData(Path.Combine(_folder, "server"));
         Server = new Streamline.StubServer.StubServer(Path.Combine(_folder, "server"));
         Server.Start();
         Storage = new FolderStorage(Path.Combine(_folder, "client"));
@@ -87,8 +87,13 @@ internal sealed class StubServerKit : IDisposable
         Directory.Delete(_folder, true);
     }
 
-    private static void CopyFolder(string source, string target)
+    /// <summary>
+    /// The stub server's sample data folder (copied beside the tests as StubServerData), copied to
+    /// target so that the server can write to it.
+    /// </summary>
+    public static void CopySampleData(string target)
     {
+        var source = Path.Combine(AppContext.BaseDirectory, "StubServerData");
         foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
         {
             var copy = Path.Combine(target, Path.GetRelativePath(source, file));

@@ -30,7 +30,7 @@ public class InternetConnectionCheckerTests : IDisposable
     public void ServerOnItsPortIsReachableAndClosedPortOffline()
     {
         var data = Path.Combine(_folder, "server");
-        CopyFolder(Path.Combine(AppContext.BaseDirectory, "StubServerData"), data);
+        Streamline.Tests.Network.StubServerKit.CopySampleData(data);
         using var server = new Streamline.StubServer.StubServer(data);
         var port = server.Start();
 
@@ -73,16 +73,6 @@ public class InternetConnectionCheckerTests : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
-    }
-
-    private static void CopyFolder(string source, string destination)
-    {
-        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-        {
-            var target = Path.Combine(destination, Path.GetRelativePath(source, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-            File.Copy(file, target);
-        }
     }
 
     public void Dispose()

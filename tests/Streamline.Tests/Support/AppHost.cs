@@ -77,12 +77,7 @@ internal sealed partial class AppHost : IDisposable
     {
         DeviceServices.Install(Path.Combine(_folder, "device"));
         var data = Path.Combine(_folder, "server");
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StubServerData"), "*", SearchOption.AllDirectories))
-        {
-            var copy = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "StubServerData"), file));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-            File.Copy(file, copy);
-        }
+        Network.StubServerKit.CopySampleData(data);
 
         Server = new Streamline.StubServer.StubServer(data);
         var settings = new SettingDefaultUser
