@@ -1,4 +1,3 @@
-using System.Reflection;
 using Newtonsoft.Json;
 using Xunit;
 using Zenralix.Implementations.Components.Custom.Objects.Standard.Models;
@@ -22,7 +21,7 @@ public class ResourceModelTests
     [Fact]
     public void SetEntriesReplacesEntriesAndRecordsHash()
     {
-        LoggerFactoryWrapper.LoggerFactory = DispatchProxy.Create<IAppLoggerFactory, SilentLogging>();
+        LoggerFactoryWrapper.LoggerFactory ??= new Network.TestLoggerFactory();
         var folder = Directory.CreateTempSubdirectory("resources");
         try
         {
@@ -66,16 +65,5 @@ public class ResourceModelTests
         public static readonly long Seconds = new DateTime(2025, 1, 2).Ticks / 10000000;
 
         public DateTime CurrentTime => new(2025, 1, 2);
-    }
-
-    /// <summary>
-    /// Logger factory and loggers that drop everything.
-    /// </summary>
-    public class SilentLogging : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.ReturnType == typeof(IAppLogger) ? DispatchProxy.Create<IAppLogger, SilentLogging>()
-            : method.ReturnType == typeof(bool) ? false
-            : null;
     }
 }
