@@ -184,7 +184,7 @@ public class GeoJsonControllerStandard : IGeoJsonController
     }
 
     public ResourceOperationResult Associate(IGeoElement geoElement, AssociatableRecord record, 
-                                             ParentRecord parent, bool force)
+                                             ParentRecord? parent, bool force = false)
     {
         Logger.Trace($"Associate: {HttpCommandAssociateGeoJson}, geo_json_id {geoElement.GeoJsonId}");
 
@@ -192,7 +192,7 @@ public class GeoJsonControllerStandard : IGeoJsonController
         requestParamsData.HttpCommand = HttpCommandAssociateGeoJson;
         requestParamsData.Parser = _requestParserBuilder.Build();
 
-        var body = AssociateRequestFactory.Create(geoElement, record, parent, force);
+        var body = AssociateRequestFactory.Create(geoElement, record, parent ?? default, force);
 
         requestParamsData.AddHttpParams(HttpParams, body);
 
