@@ -29,7 +29,7 @@ namespace Streamline.Tests.Records;
 
 /// <summary>
 /// The view and notification controllers against the reply shapes written in
-/// /work/tasks/views-reply.md: a first page replaces the stored view, a next page asks from the
+/// stubs/Server answers: a first page replaces the stored view, a next page asks from the
 /// stored count and is merged, a related reply is stored under its view id, and notifications
 /// count their unread records until they are marked read.
 /// </summary>
