@@ -64,6 +64,7 @@ public sealed partial class StubServer : IDisposable
         Register("users/hash", _ => UsersHash());
         Register("files/create", StoreFile);
         RegisterMetadataCommands();
+        RegisterRecordCommands();
     }
 
     public string DataFolder { get; }
@@ -222,7 +223,7 @@ public sealed partial class StubServer : IDisposable
         JObject json;
         try
         {
-            json = JObject.Parse(Encoding.UTF8.GetString(body));
+            json = ParseJson(Encoding.UTF8.GetString(body)) as JObject ?? throw new JsonReaderException();
         }
         catch (JsonException)
         {
@@ -325,7 +326,7 @@ public sealed partial class StubServer : IDisposable
         JObject head;
         try
         {
-            head = JObject.Parse(Encoding.UTF8.GetString(payload, 0, separator));
+            head = ParseJson(Encoding.UTF8.GetString(payload, 0, separator)) as JObject ?? throw new JsonReaderException();
         }
         catch (JsonException)
         {
@@ -354,6 +355,11 @@ public sealed partial class StubServer : IDisposable
         var folder = Path.Combine(DataFolder, "files", type, id);
         Directory.CreateDirectory(folder);
         File.WriteAllBytes(Path.Combine(folder, fileName), call.Binary);
+        if (type == AttachmentFileType)
+        {
+            LinkAttachmentFile(id, fileName);
+        }
+
         return Reply.Ok(new JObject { ["file"] = fileName, ["type"] = type, ["parent_id"] = call.Params["id"] });
     }
 
