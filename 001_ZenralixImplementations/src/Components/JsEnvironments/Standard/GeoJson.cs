@@ -673,14 +673,12 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard {
         }
 
         private object CreateRecordWrapper(CustomInstance instance) {
-            // Without a creator, getRecord yields undefined. The record wrapper opens the parent
-            // instance in Read mode.
+            // Without a creator, getRecord yields undefined.
             if (_instanceWrapperCreator == null) {
                 return JsEngineHelper.JsUndefined;
             }
 
-            var recordWrapper = _instanceWrapperCreator.Create(
-                instance.CoId, instance.CiId, ObjectInstanceMode.Read, ObjectInstanceMode.Read);
+            var recordWrapper = _instanceWrapperCreator.Create(instance.CoId, instance.CiId);
             var result = new JsPlasticineRecordWrapper(_objectController, recordWrapper, true);
             return JsEngineHelper.JsValueFromObject(result);
         }

@@ -241,14 +241,14 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
         /// <summary>
         /// Any status other than Offline counts as online.
         /// </summary>
-        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != Status.Offline;
+        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.Offline;
 
         private bool HasPermissionByName(string name)
         {
             var permission = _permissions?.FirstOrDefault(x => x.Action == name);
             // A missing rule grants the permission; a present rule is run as script, with errors
             // not thrown.
-            return permission == null || _js.CalculateFunction(permission.Rule, throwException: false);
+            return permission == null || _js.CalculateFunction(permission.Rule, false, false);
         }
 
         private void ConstructAndShowMessage(ResourceOperationResult result)

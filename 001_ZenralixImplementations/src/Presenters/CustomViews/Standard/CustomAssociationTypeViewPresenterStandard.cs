@@ -348,6 +348,6 @@ public class CustomAssociationTypeViewPresenterStandard(
                 .SetUiType("view") is var builder
                 && _jsEnvironmentBuilder
                     .Build(builder)
-                    .CalculateFunction(script: script, isUpdateMode: false, isLinksUpdate: false),
+                    .CalculateFunction(script, false, false),
         };
 }

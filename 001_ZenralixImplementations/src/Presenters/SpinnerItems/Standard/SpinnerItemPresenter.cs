@@ -311,7 +311,7 @@ public class SpinnerItemPresenter : ISpinnerItemPresenter
     private static bool IsVisible(CustomView view, IJsEnvironment js)
     {
         return string.IsNullOrEmpty(view.ScriptVisibilityRule) ||
-               js.CalculateFunction<bool>(view.ScriptVisibilityRule);
+               js.CalculateFunction(view.ScriptVisibilityRule);
     }
 
     private static bool IsHasAccessByCondition(CustomView view, IJsEnvironment js)
@@ -319,7 +319,7 @@ public class SpinnerItemPresenter : ISpinnerItemPresenter
         // Unlike the visibility rule, an empty ConditionScript hides the view. Access must be
         // granted by a script that returns true.
         return !string.IsNullOrEmpty(view.ConditionScript) &&
-               js.CalculateFunction<bool>(view.ConditionScript);
+               js.CalculateFunction(view.ConditionScript);
     }
 
     private bool IsEditable(IJsEnvironment js, CustomView view)
@@ -327,7 +327,7 @@ public class SpinnerItemPresenter : ISpinnerItemPresenter
         // With CoEngine above 1 the CellEditCondition script decides. Otherwise the stored
         // IsEditable flag is used.
         return GetCoEngine() > 1
-            ? js.CalculateFunction<bool>(view.CellEditCondition)
+            ? js.CalculateFunction(view.CellEditCondition)
             : view.IsEditable;
     }
 
@@ -390,7 +390,7 @@ public class SpinnerItemPresenter : ISpinnerItemPresenter
     {
         var permission = permissions.FirstOrDefault(x => x.Action == name);
         // A permission that isn't in the list counts as granted.
-        return permission == null || js.CalculateFunction<bool>(permission.Rule);
+        return permission == null || js.CalculateFunction(permission.Rule);
     }
 
     private void OnItemAccessStatusChange(object sender, StatusesResourceItemAccessEventArgs arg)

@@ -69,6 +69,8 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
 
 		#region Public Methods
 
+		public string CalculateValueStr(ICustomField field, object val) => CalculateValueStr(field, val, null);
+
 		/// <summary>
 		/// Builds the stored text for a field from an explicit value, falling back to the dynamic
 		/// parameter's default. Returns empty for a missing or Unknown field, or when both sources
@@ -389,6 +391,8 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
 			}
 			return dynParam.Value;
 		}
+
+		public object CalculateValueObj(int coId, int fieldId, object val) => CalculateValueObj(coId, fieldId, val, null);
 
 		public object CalculateValueObj(int coId, int fieldId, object val, IJsFieldData fieldData)
 		{

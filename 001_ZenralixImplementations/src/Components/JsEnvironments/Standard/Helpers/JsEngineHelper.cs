@@ -29,7 +29,7 @@ public static class JsEngineHelper {
     /// </summary>
     /// <param name="json">строфа JSON для создания JS объекта</param>
     /// <returns>сформированный JS объект</returns>
-    public static JsValue JsValueFromJson(string json) {
+    public static JsValue JsValueFromJson(this string json) {
         return JsValueFromJson(json, new Engine());
     }
 
@@ -62,7 +62,7 @@ public static class JsEngineHelper {
     /// </summary>
     /// <param name="obj"> DTO или любой другой сложный объект</param>
     /// <returns>Сформированный обект</returns>
-    public static JsValue JsValueFromObject(object obj) {
+    public static JsValue JsValueFromObject(this object obj) {
         return JsValueFromObject(obj, new Engine());
     }
 

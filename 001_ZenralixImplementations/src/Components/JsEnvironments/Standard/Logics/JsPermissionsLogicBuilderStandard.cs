@@ -31,5 +31,11 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Logics
                 _permissionController,
                 _objectController);
         }
+
+        private readonly IInternetConnectionChecker _internetConnectionChecker;
+
+        private readonly ICustomPermissionController _permissionController;
+
+        private readonly ICustomObjectController _objectController;
     }
 }

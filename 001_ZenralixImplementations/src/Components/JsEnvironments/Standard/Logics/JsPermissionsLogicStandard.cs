@@ -31,7 +31,7 @@ public class JsPermissionsLogicStandard : IJsPermissionsLogic
         _objectController = objectController;
     }
 
-    private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != HostStatus.Disconnected;
+    private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.Disconnected;
 
     public bool IsCreateAttachmentPermitted(int coId)
     {

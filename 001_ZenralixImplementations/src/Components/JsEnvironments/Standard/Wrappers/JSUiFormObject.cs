@@ -108,6 +108,14 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
         }
 
         /// <summary>
+        /// Implements jsApi "getValue" method. Default value: <see cref="JsEngineHelper.JsUndefined"/>
+        /// </summary>
+        public object getValue(string key)
+        {
+            return JsEngineHelper.JsUndefined;
+        }
+
+        /// <summary>
         /// Sets <see cref="IJsFieldData"/> contract instance which is exposed via jsApi "getRelatedField" method.
         /// </summary>
         /// <param name="relatedField">JS Engine field as the related field.</param>

@@ -116,6 +116,14 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             return _clientType;
         }
 
+        /// <summary>
+        /// Implements jsApi "getValue" method. Default value: <see cref="JsEngineHelper.JsUndefined"/>
+        /// </summary>
+        public object getValue(string key)
+        {
+            return JsEngineHelper.JsUndefined;
+        }
+
         private readonly object _type;
 
         private readonly object _execType;

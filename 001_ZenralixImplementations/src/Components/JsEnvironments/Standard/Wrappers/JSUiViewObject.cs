@@ -127,6 +127,22 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
         }
 
         /// <summary>
+        /// Implements jsApi "getAction" method. Default value: <see cref="JsEngineHelper.JsUndefined"/>
+        /// </summary>
+        public object getAction()
+        {
+            return JsEngineHelper.JsUndefined;
+        }
+
+        /// <summary>
+        /// Implements jsApi "getValue" method. Default value: <see cref="JsEngineHelper.JsUndefined"/>
+        /// </summary>
+        public object getValue(string key)
+        {
+            return JsEngineHelper.JsUndefined;
+        }
+
+        /// <summary>
         /// Sets <see cref="IJsFieldData"/> contract instance which is exposed via jsApi "getRelatedField" method.
         /// </summary>
         /// <param name="relatedField">JS Engine field as the related field.</param>

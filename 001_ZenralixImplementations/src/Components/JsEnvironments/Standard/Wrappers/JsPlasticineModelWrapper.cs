@@ -124,7 +124,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
 
             foreach (var arg in args)
             {
-                var instance = _instanceController.CreateLocalInstance(_coId, 0, 0, 0, useDynParams: true);
+                var instance = _instanceController.CreateLocalInstance(_coId, 0, 0, 0, true);
 
                 // Copies the script object so the added system keys do not change the caller's
                 // object.
@@ -146,7 +146,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
 
                 var state = instance.CiId > 0 ? CustomInstanceStatuses.Modified : CustomInstanceStatuses.Created;
 
-                _instanceController.SetStates(_coId, instance.CiId, state, commit: true);
+                _instanceController.SetStates(_coId, instance.CiId, state, true);
 
                 instanceIds.Add(instance.Id);
             }

@@ -53,14 +53,14 @@ public class JsPlasticineRecordWrapper : IJsonSerializable
                 { "__type", _instanceWrapper.getModelAliasName() },
                 { "__inserted", isPersisted() }
             };
-            foreach (var field in _instanceWrapper.fields ?? [])
+            foreach (var fieldData in _instanceWrapper.fields ?? [])
             {
                 // An empty id field is replaced by Id, so a record not yet saved still shows -1
                 // rather than an empty string.
-                var jsValue = field.alias == "id" && string.IsNullOrEmpty($"{field.value}")
+                var jsValue = fieldData.alias == "id" && string.IsNullOrEmpty($"{fieldData.value}")
                     ? (JsValue)Id
-                    : ((object)field.value).JsValueFromObject();
-                attributes.Add(field.alias, jsValue);
+                    : ((object)fieldData.value).JsValueFromObject();
+                attributes.Add(fieldData.alias, jsValue);
             }
 
             // Guarantees scripts always see an id key, even when the instance has no id field.

@@ -10,13 +10,13 @@ using Newtonsoft.Json.Linq;
 using Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Custom.Common.Beans;
-using Zenralix.Interfaces.Components.Custom.Fields.Beans;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Objects;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
+using Zenralix.Interfaces.Components.Custom.Objects.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Views;
 using Zenralix.Interfaces.Components.Custom.Views.Controllers;
 using Zenralix.Interfaces.Components.Custom.Views.Models.Beans;
@@ -165,7 +165,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
                 : $"Wrong type '{uiObject.GetType().Name}' of ui_object for cmd p.uiUtils.getConditionResult";
             // A null or wrongly typed object is written to the script log at level 3 and gives
             // false instead of throwing.
-            _js.Execute($"utils.addLogRecord(\"{msg}\", 3);", logToJsOut: true, convertErrorMessage: true);
+            _js.Execute($"utils.addLogRecord(\"{msg}\", 3);", true, true);
             return false;
         }
 
@@ -323,7 +323,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
 
         private JsPlasticineRecordWrapper BuildRecord(IdsPair result)
         {
-            return new JsPlasticineRecordWrapper(_objectController, _jsInstanceWrapperCreator.Create(result.CoId, result.CiId, LoadType.Form, 0), true);
+            return new JsPlasticineRecordWrapper(_objectController, _jsInstanceWrapperCreator.Create(result.CoId, result.CiId), true);
         }
 
         private IList<ICustomFieldReferenceData> BuildJsReferenceData(string modelAlias, int viewId, Dictionary<string, object> optionsDic)
@@ -452,7 +452,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             }
             catch (Exception e)
             {
-                _js.Execute($"utils.addLogRecord({JsonConvert.SerializeObject(e.Message)}, 3);", logToJsOut: true, convertErrorMessage: true);
+                _js.Execute($"utils.addLogRecord({JsonConvert.SerializeObject(e.Message)}, 3);", true, true);
                 return null;
             }
         }

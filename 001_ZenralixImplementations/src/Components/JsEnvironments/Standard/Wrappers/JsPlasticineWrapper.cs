@@ -336,7 +336,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             // a local copy exists, so the script sees fresh data.
             if (optionsAsDictionary.IsTrue(ForceLoadKey))
             {
-                _instanceController.SyncInstancesForSync(ciId.ToList(), customObject.Id);
+                _instanceController.SyncInstancesForSync(ciId.ToList(), customObject.Id, 1);
             }
             
             CustomInstance? customInstance = _instanceController.GetInstanceBy(customObject.Id, ciId);
@@ -344,7 +344,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             // retry.
             if (customInstance == null)
             {
-                _instanceController.SyncInstancesForSync(ciId.ToList(), customObject.Id);
+                _instanceController.SyncInstancesForSync(ciId.ToList(), customObject.Id, 1);
                 customInstance = _instanceController.GetInstanceBy(customObject.Id, ciId);
             }
 
@@ -448,7 +448,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
                 return;
             var customInstance = _instanceController.GetInstanceBy(refField.ReferenceCoId, val);
             if (customInstance == null)
-                _instanceController.SyncInstancesForSync(val.ToList(), refField.ReferenceCoId);
+                _instanceController.SyncInstancesForSync(val.ToList(), refField.ReferenceCoId, 1);
         }
 
         private void LoadExtraFieldsFor(CustomInstance instance, ICustomFieldReferenceToList rtlField)
@@ -499,7 +499,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
 
             var foundedInstance = _instanceController.GetInstanceBy(guid.Model, guid.Id);
             if(foundedInstance == null)
-                _instanceController.SyncInstancesForSync(guid.Id.ToList(), guid.Model);
+                _instanceController.SyncInstancesForSync(guid.Id.ToList(), guid.Model, 1);
         }
         
         /// <summary>

@@ -797,6 +797,57 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
             }
         }
         
+        /// <summary>
+        /// The mirror of <see cref="CalculateNotEqual"/>: the same rules per type, with an
+        /// unsupported type giving false.
+        /// </summary>
+        private bool CalculateEqual(
+            IList<string> leftOperands, 
+            IList<string> rightOperands,
+            CustomFieldType type,
+            object subType)
+        {
+            switch (type)
+            {
+                case CustomFieldType.Float:
+                    var leftFloat = leftOperands.FirstOrDefault().ToDouble();
+                    var rightFloat = rightOperands.FirstOrDefault().ToDouble();
+                    return Math.Abs(leftFloat - rightFloat) <= Eps;
+                case CustomFieldType.String when 
+                    leftOperands.FirstOrDefault()?.IsDigitsOnly() == true && 
+                    rightOperands.FirstOrDefault()?.IsDigitsOnly() == true:
+                case CustomFieldType.Integer:
+                case CustomFieldType.Reference:
+                case CustomFieldType.Money:
+                    int? leftInteger = leftOperands.FirstOrDefault()?.ToNumeric();
+                    int? rightInteger = rightOperands.FirstOrDefault()?.ToNumeric();
+                    return leftInteger == rightInteger;
+                case CustomFieldType.String:
+                case CustomFieldType.Text:
+                    return EqualsStrings(leftOperands.FirstOrDefault(), rightOperands.FirstOrDefault());
+                case CustomFieldType.Boolean:
+                    var leftBoolean = leftOperands.FirstOrDefault()?.ToBoolean();
+                    var rightBoolean = rightOperands.FirstOrDefault()?.ToBoolean();
+                    return leftBoolean == rightBoolean;
+                case CustomFieldType.Array when (CustomFieldArrayType)subType == CustomFieldArrayType.Integer:
+                    return leftOperands.Count == rightOperands.Count && leftOperands
+                        .Select(x => x.ToNumeric())
+                        .All(y => rightOperands.Select(z => z.ToNumeric()).Contains(y));
+                case CustomFieldType.Array:
+                    return leftOperands.Count == rightOperands.Count && leftOperands
+                        .Select(NormalizeStrValue)
+                        .All(y => rightOperands.Select(NormalizeStrValue).Contains(y));
+                case CustomFieldType.Date:
+                    var leftDateTime = leftOperands.FirstOrDefault().ToDateTime().ToUniversalTime();
+                    var rightDateTime = rightOperands.FirstOrDefault().ToDateTime().ToUniversalTime();
+                    return leftDateTime.Ticks == rightDateTime.Ticks;
+                case CustomFieldType.Set:
+                    return leftOperands.Count == rightOperands.Count && leftOperands.All(x => rightOperands.Contains(x));
+                default:
+                    return false;
+            }
+        }
+        
         private static bool EqualsStrings(string? a, string? b)
         {
             return Equals(NormalizeStrValue(a?.ToLower()), NormalizeStrValue(b?.ToLower()));
