@@ -19,9 +19,10 @@ public interface ICustomInstanceController : IControllerEventHandler
     public void SyncInstancesFor(IList<int> ids, int coId, int limit);
 
     /// <summary>
-    /// Blocking form of SyncInstancesFor; returns the request outcome.
+    /// Blocking form of SyncInstancesFor; returns the request outcome. A limit of 0 or less
+    /// fetches in the controller's own page size.
     /// </summary>
-    public ResourceOperationResult SyncInstancesForSync(IList<int> ids, int coId, int limit);
+    public ResourceOperationResult SyncInstancesForSync(IList<int> ids, int coId, int limit = 0);
 
     /// <summary>
     /// Syncs records of several COs in one call, keyed by CO id; limit caps the fetch.

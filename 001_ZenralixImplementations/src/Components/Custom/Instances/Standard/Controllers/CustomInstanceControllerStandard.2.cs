@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Network.Parser.Types;
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;

@@ -6,8 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Zenralix.Implementations.Components.Custom.Instances.Controllers;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Comparers;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.ApplicationSettings.Models.Beans;
@@ -25,7 +23,6 @@ using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.Network.Reply;
 using Zenralix.Interfaces.Components.Network.TransmissionManagers;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Utils;
 using Zenralix.Interfaces.Components.TimeProviders;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Concurrent;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans;
-using Zenralix.Implementations.Components.Files;
-using Zenralix.Implementations.Components.Network.Parser;
 using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.FieldAudits.Controllers;
@@ -25,6 +23,7 @@ using Zenralix.Interfaces.Components.TimeProviders;
 using Action = System.Action;
 using Task = System.Threading.Tasks.Task;
 using ResourceAccess = Zenralix.Interfaces.Components.Globals.Statuses.ResourceAccess;
+using ParametersForNetRequests = Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controllers;
 
@@ -78,13 +77,13 @@ public partial class CustomInstanceControllerStandard : ICustomInstanceControlle
             {
                 var requestData = new ParametersForNetRequests.CreateComments
                 {
-                    CoId = GetCommentCustomObjectId(),
-                    CiId = item.CustomInstanceCiId,
+                    CoId = instance.CoId,
+                    CiId = instance.CiId,
                     FieldId = item.FieldId,
-                    Text = item.Content
+                    Text = item.Comment
                 };
-                // The comment's own object id is not used; the request always targets the
-                // sys_comment object.
+                // The comment is sent against the record as it is now: a comment copied from the
+                // temporary record still carries the temporary ids. The offline copy is replaced.
                 CreateCommentSync(requestData, true);
             }
         });

@@ -1,10 +1,6 @@
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
-using Zenralix.Implementations.Components.Globals.Bus.Standard;
-using Zenralix.Implementations.Components.Globals.EventArguments;
-using Zenralix.Implementations.Components.Globals.Extensions;
 using Zenralix.Implementations.Components.Custom.Instances.Standard.Models.Beans;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Providers;
 using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Globals.Statuses;
 

@@ -20,8 +20,6 @@ using Zenralix.Interfaces.Components.Network;
 using Zenralix.Interfaces.Components.Network.Parser;
 using Zenralix.Interfaces.Components.Network.Reply;
 using Zenralix.Interfaces.Components.Network.RequestParams;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Managers.Reactor.Workers;
-using Zenralix.Implementations.Components.Custom.Instances.Standard.Workers;
 using Zenralix.Interfaces.Components.Globals;
 using Newtonsoft.Json;
 using Timer = System.Timers.Timer;
@@ -188,7 +186,7 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controll
             var requestParams = _requestParamsData.Create();
             requestParams.HttpCommand = HttpCommandInstanceUpdate;
             requestParams.Parser = _requestParserBuilder.Build();
-            requestParams.Priority = priority;
+            requestParams.Priority = (RequestPriority)priority;
             requestParams.AddHttpParams(HttpParams, updateInstanceParams);
 
             // Выполняем запрос на сервер

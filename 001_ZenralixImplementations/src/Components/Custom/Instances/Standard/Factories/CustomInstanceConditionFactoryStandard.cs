@@ -70,7 +70,7 @@ public class CustomInstanceConditionFactoryStandard : ICustomInstanceConditionFa
                     {
                         Alias = key,
                         Operand = object.Equals(str, "ISNOTNULL") ? "!=" : "=", 
-                        Values = string.IsNullOrEmpty(str) || object.Equals(str, "ISNULL") || object.Equals(str, "ISNOTNULL") ? new() : new()
+                        Values = string.IsNullOrEmpty(str) || object.Equals(str, "ISNULL") || object.Equals(str, "ISNOTNULL") ? new List<string>() : new List<string>()
                         {
                             field?.FieldType == CustomFieldType.Date ? WrapInQuotes(str) : str
                         }
@@ -93,7 +93,7 @@ public class CustomInstanceConditionFactoryStandard : ICustomInstanceConditionFa
                     {
                         Alias = key, 
                         Operand = "=", 
-                        Values = new() {b ? "true" : "false"}
+                        Values = new List<string>() {b ? "true" : "false"}
                     });
                     break;
                 case IDictionary<string, object> dict:
@@ -116,7 +116,7 @@ public class CustomInstanceConditionFactoryStandard : ICustomInstanceConditionFa
                     {
                         Alias = key,
                         Operand = "=", 
-                        Values = value == null ? new() : new()
+                        Values = value == null ? new List<string>() : new List<string>()
                         {
                             $"{value}"
                         }
@@ -139,7 +139,7 @@ public class CustomInstanceConditionFactoryStandard : ICustomInstanceConditionFa
         {
             Alias = alias,
             Operand = "=",
-            Values = new() {value is string ? $"'{value}'" : $"{value}"}
+            Values = new List<string>() {value is string ? $"'{value}'" : $"{value}"}
         };
     }
     
@@ -149,7 +149,7 @@ public class CustomInstanceConditionFactoryStandard : ICustomInstanceConditionFa
         {
             Alias = alias,
             Operand = operand,
-            Values = new() {value}
+            Values = new List<string>() {value}
         };
     }
 

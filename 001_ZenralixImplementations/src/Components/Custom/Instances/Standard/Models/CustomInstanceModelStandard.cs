@@ -14,7 +14,7 @@ using Zenralix.Interfaces.Components.TimeProviders;
 
 namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Models
 {
-    public class CustomInstanceModelStandard : ICustomInstanceModel
+    public class CustomInstanceModelStandard : ICustomInstanceModel, ICustomInstanceModelFlags
     {
         private const int DefaultNegativeId = -1;
         private readonly Interfaces.Components.Custom.Instances.Models.Dao.ICustomInstanceDao _dao;
