@@ -175,6 +175,7 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(IUserModel), typeof(UserModelStandard));
         instance.AddBinding(typeof(IUserController), typeof(UserControllerStandard));
         BindMetadata(instance, settings);
+        BindRecords(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         return instance;

@@ -1350,7 +1350,7 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
     private void DeletingInstancesIfNeed(IList<CustomInstance> notSyncInstances, ref ResourceOperationResult commonResult)
     {
         const string methodTag = nameof(DeletingInstancesIfNeed) + "| ";
-        var instancesForDelete = notSyncInstances.Where(x => x.Status == CustomInstanceStatuses.Deleted);
+        var instancesForDelete = notSyncInstances.Where(x => x.Status == CustomInstanceStatuses.Deleting);
         foreach (CustomInstance instance in instancesForDelete.ToList())
         {
             try

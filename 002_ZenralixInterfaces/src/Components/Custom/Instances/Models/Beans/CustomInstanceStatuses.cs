@@ -141,8 +141,8 @@ namespace Zenralix.Interfaces.Components.Custom.Instances.Models.Beans
         /// </summary>
         [System.ComponentModel.Description("Synchronized")] Submitted = Synchronized,
 
-        [System.ComponentModel.Description("Updating")] Updated = Updating,
-        [System.ComponentModel.Description("Updating")] Modified = Updating,
+        [System.ComponentModel.Description("Editing")] Updated = Editing,
+        [System.ComponentModel.Description("Editing")] Modified = Editing,
 
         [System.ComponentModel.Description("Editing")] Edit = Editing,
 

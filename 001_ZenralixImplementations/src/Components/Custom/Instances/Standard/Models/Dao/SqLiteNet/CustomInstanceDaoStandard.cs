@@ -332,7 +332,7 @@ public class CustomInstanceDaoStandard : ICustomInstanceDao
             JsonConvert.SerializeObject(CustomInstanceStatuses.Draft, Formatting.None),
             JsonConvert.SerializeObject(CustomInstanceStatuses.AutoFill, Formatting.None),
             JsonConvert.SerializeObject(CustomInstanceStatuses.Edit, Formatting.None),
-            JsonConvert.SerializeObject(CustomInstanceStatuses.OfflineRefused, Formatting.None));
+            JsonConvert.SerializeObject(CustomInstanceStatuses.Deleting, Formatting.None));
         return GetInstancesFromDtoList(instanceDtoList);
     }
 

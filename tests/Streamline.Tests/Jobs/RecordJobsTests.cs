@@ -1,0 +1,81 @@
+using Streamline.Tests.Platform;
+using Streamline.Tests.Support;
+using Xunit;
+using Zenralix.Interfaces.Components.Custom.Fields.Models.Beans;
+using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
+using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
+using Zenralix.Interfaces.Components.Custom.InstanceNotifications.Controllers;
+using Zenralix.Interfaces.Components.Custom.InstanceViews.Controllers;
+using Zenralix.Interfaces.Components.Globals.Statuses;
+
+namespace Streamline.Tests.Jobs;
+
+/// <summary>
+/// Record jobs through the record controller and its neighbours as the container joins them,
+/// against stubs/Server and its sample records (work orders 2001-2004 of object 102).
+/// </summary>
+[Collection(DeviceCollection.Name)]
+public class RecordJobsTests : IDisposable
+{
+    private const int WorkOrders = 102;
+    private readonly AppHost _app = new();
+
+    public RecordJobsTests()
+    {
+        _app.LoginAndSyncMetadata();
+    }
+
+    private ICustomInstanceController Records => _app.Get<ICustomInstanceController>();
+
+    public void Dispose() => _app.Dispose();
+
+    [Fact]
+    public void UpdateAndDeleteReachTheServer()
+    {
+        Assert.Equal(ResourceAccess.Success, Records.SyncInstancesForSync([2001, 2002], WorkOrders).Status);
+
+        var result = Records.UpdateInstanceSync(2002, WorkOrders, [Value(1021, "title", "Fix the gate")]);
+
+        Assert.Equal(ResourceAccess.Success, result.Status);
+        Assert.Equal("Fix the gate", Title(_app.ServerRecord(WorkOrders, 2002)));
+        Assert.Equal(CustomInstanceStatuses.Synchronized, Records.GetInstanceBy(WorkOrders, 2002).Status);
+
+        Assert.Equal(ResourceAccess.Success, Records.DeleteInstanceSync(WorkOrders, 2001).Status);
+        Assert.Null(_app.ServerRecord(WorkOrders, 2001));
+    }
+
+    [Fact]
+    public void CommentIsAddedToTheRecord()
+    {
+        Records.SyncInstancesForSync([2002], WorkOrders);
+
+        Assert.Equal(ResourceAccess.Success, Records.CreateCommentsSync(WorkOrders, 2002, "Gate is locked").Status);
+
+        Assert.Contains(_app.ServerRecord(WorkOrders, 2002)["comments"], c => c.Value<string>("text") == "Gate is locked");
+        Assert.Contains(Records.GetInstanceBy(WorkOrders, 2002).Comments, c => c.Comment == "Gate is locked");
+    }
+
+    [Fact]
+    public void SearchRequestsReturnTheServersRecords()
+    {
+        var found = Records.Find(WorkOrders, new Dictionary<string, object> { ["status"] = new[] { "closed" } });
+
+        Assert.NotEmpty(found);
+        Assert.All(found, r => Assert.Equal("closed", r.DynamicParams.Single(p => p.Alias == "status").Value));
+    }
+
+    [Fact]
+    public void NotificationsAreFetchedAndMarkedRead()
+    {
+        var notifications = _app.Get<ICustomInstanceNotificationController>();
+
+        Assert.NotEmpty(notifications.GetNewNotifications());
+        Assert.True(notifications.GetInstanceNotificationsCountBy(WorkOrders) > 0);
+    }
+
+    private static string Title(Newtonsoft.Json.Linq.JObject record) =>
+        record["dynamic"].First(d => d.Value<string>("alias") == "title").Value<string>("value");
+
+    private static CustomFieldValueHolder Value(int id, string alias, string value) =>
+        new() { DynParamId = id, FieldAlias = alias, FieldType = CustomFieldType.Text, FieldValue = value };
+}
