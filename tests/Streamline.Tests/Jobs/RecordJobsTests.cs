@@ -6,7 +6,10 @@ using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.InstanceNotifications.Controllers;
 using Zenralix.Interfaces.Components.Custom.InstanceViews.Controllers;
+using Zenralix.Interfaces.Components.CommonComponents;
+using Zenralix.Interfaces.Components.Globals.Extensions;
 using Zenralix.Interfaces.Components.Globals.Statuses;
+using Zenralix.Interfaces.Components.Network.TransmissionManagers;
 
 namespace Streamline.Tests.Jobs;
 
@@ -71,6 +74,41 @@ public class RecordJobsTests : IDisposable
 
         Assert.NotEmpty(notifications.GetNewNotifications());
         Assert.True(notifications.GetInstanceNotificationsCountBy(WorkOrders) > 0);
+    }
+
+    [Fact]
+    public void InstanceViewListsTheServersRecordsOfTheView()
+    {
+        var views = _app.Get<ICustomInstanceViewController>();
+
+        Assert.Equal(ResourceAccess.Success, views.SyncInstanceViewFromServerByOffsetSync(WorkOrders, 1201, null, null, 20).Status);
+
+        var ids = views.GetInstanceView(WorkOrders, 1201).ListGroups.SelectMany(g => g.ListCustomInstance).Select(i => i.Id);
+        Assert.Equal([2001, 2002, 2004], ids.Order());
+    }
+
+    [Fact]
+    public void AttachmentIsUploadedAndARecordsAttachmentDownloaded()
+    {
+        Records.SyncInstancesForSync([2001, 2002], WorkOrders);
+        var storage = _app.Get<IStorageManager>();
+        var info = new AttachmentInfo("photo.txt", 5, 0, 0, 0) { TempId = -7 };
+        storage.WriteFile(PathHelper.GetOriginAttachmentSubPath(-7, WorkOrders, 2002, "photo.txt"), "hello"u8.ToArray());
+
+        var result = Records.CreateAttachmentSync(WorkOrders, 2002, info);
+
+        Assert.Equal(ResourceAccess.Success, result.Status);
+        var uploaded = Path.Combine(_app.ServerData, "files", "co_attachment", result.Id.ToString(), "photo.txt");
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(uploaded), TimeSpan.FromSeconds(10)), "the file did not arrive");
+        Assert.Equal("hello", File.ReadAllText(uploaded));
+
+        var attachment = Records.GetInstanceBy(WorkOrders, 2001).Attachments.Single();
+        var done = new TaskCompletionSource<bool>();
+        _app.Get<IFileTransmissionManager>().DownloadFileAsync($"http://127.0.0.1:{_app.Server.Port}{attachment.ServerRelativePath}",
+            "download.txt", (ok, _) => done.SetResult(ok), null);
+        Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)) && done.Task.Result);
+        Assert.Equal(File.ReadAllBytes(Path.Combine(_app.ServerData, "files", "co_attachment", "5001", "checklist.txt")),
+            File.ReadAllBytes(storage.GetAbsolutePath("download.txt")));
     }
 
     private static string Title(Newtonsoft.Json.Linq.JObject record) =>
