@@ -61,6 +61,7 @@ using Zenralix.Interfaces.Components.Users.Controllers;
 using Zenralix.Interfaces.Components.Users.Models;
 using Zenralix.Interfaces.Components.Users.Models.Dao;
 using Zenralix.Interfaces.DependencyInjection;
+using Zenralix.Interfaces.Components.JsEnvironmentConstructors.Utils;
 
 namespace Streamline.Tests.Support;
 
@@ -178,6 +179,7 @@ internal sealed partial class AppHost : IDisposable
         BindRecords(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
+        instance.ConstructJsEnvironmentBuilder();
         return instance;
     }
 }

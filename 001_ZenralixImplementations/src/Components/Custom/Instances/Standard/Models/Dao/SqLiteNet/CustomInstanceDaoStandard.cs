@@ -327,7 +327,7 @@ public class CustomInstanceDaoStandard : ICustomInstanceDao
         // raw enum would match nothing.
         var instanceDtoList = _dbManager.Query<CustomInstanceDto>(SqlRequestForNotSyncInstancesByCoId,
             (object?) coId, 
-            JsonConvert.SerializeObject(CustomInstanceStatuses.Idempotence, Formatting.None),
+            JsonConvert.SerializeObject(CustomInstanceStatuses.Creating, Formatting.None),
             JsonConvert.SerializeObject(CustomInstanceStatuses.Fail, Formatting.None),
             JsonConvert.SerializeObject(CustomInstanceStatuses.Draft, Formatting.None),
             JsonConvert.SerializeObject(CustomInstanceStatuses.AutoFill, Formatting.None),
