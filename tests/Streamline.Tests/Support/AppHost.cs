@@ -174,7 +174,9 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(IUsersConfig), settings);
         instance.AddBinding(typeof(IUserModel), typeof(UserModelStandard));
         instance.AddBinding(typeof(IUserController), typeof(UserControllerStandard));
+        BindEvents(instance, settings);
         BindMetadata(instance, settings);
+        BindUSchedulers(instance);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         return instance;

@@ -1,7 +1,7 @@
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.Events.Controllers;
 using Zenralix.Interfaces.Components.Events.Models;
-using Zenralix.Interfaces.Components.Events.Models.EventOptions;
+using static Zenralix.Interfaces.Components.Events.Models.EventOptions;
 using Zenralix.Interfaces.Components.Globals;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs;
 using Zenralix.Interfaces.Presenters.Bucket;

@@ -18,5 +18,6 @@ namespace Zenralix.Implementations.Presenters.Bucket.Standard
         public string SiteName { get; set; }
         public string EndDate { get; set; }
         public string EndTime { get; set; }
+        public string ImageName { get; set; }
     }
 } 

@@ -28,6 +28,12 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
     {
         private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<CreateNewEventPresenter>();
 
+        /// <summary>
+        /// The rows hold dates in en-GB text, so they are read back in en-GB whatever the device's
+        /// culture.
+        /// </summary>
+        private static readonly CultureInfo EnGb = CultureInfo.GetCultureInfo("en-GB");
+
         private readonly ISlSiteController _siteController;
         private readonly IActivityEventController _activityController;
         private readonly IEventController _eventController;
@@ -328,7 +334,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
             // Values are held as text in the table and parsed back here. They are written in the
             // en-GB "g" and "d" forms, such as "25/12/2024 14:30" and "25/12/2024".
             var startTime =
-                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startDateHeader))?.Value);
+                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startDateHeader))?.Value, EnGb);
             // The start time is compared with midnight of the current server day, so an earlier
             // hour today still passes. For example, 09:00 entered at 14:00 is accepted.
             if (startTime.Ticks - _serverTimeProvider.CurrentTime.Date.Ticks < 0)
@@ -338,7 +344,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
             }
 
             var endTime =
-                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_endDateHeader))?.Value);
+                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_endDateHeader))?.Value, EnGb);
             if (endTime.Ticks - startTime.Ticks < 0)
             {
                 ShowErrorMessage?.Invoke(_l10NProvider.GetStringFor("end_date_earlier_start_date", "End date can’t be earlier than Start date"));
@@ -346,7 +352,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
             }
 
             var dueDate =
-                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_dueDateHeader))?.Value);
+                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_dueDateHeader))?.Value, EnGb);
             // Only the calendar dates are compared, so a due date on the same day as the end time
             // passes even if its time of day is earlier.
             if (dueDate.Date.Ticks - endTime.Date.Ticks < 0)
@@ -356,7 +362,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
             }
 
             var fromDate =
-                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startFromHeader))?.Value);
+                Convert.ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startFromHeader))?.Value, EnGb);
             // Start from may equal the end date, but it may not fall on a later day.
             if (endTime.Date.Ticks - fromDate.Date.Ticks < 0)
             {
@@ -401,13 +407,13 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
             }
 
             template.StartFromDate = Convert
-                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startFromHeader))?.Value);
+                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startFromHeader))?.Value, EnGb);
             template.EndTime = Convert
-                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_endDateHeader))?.Value);
+                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_endDateHeader))?.Value, EnGb);
             template.StartTime = Convert
-                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startDateHeader))?.Value);
+                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_startDateHeader))?.Value, EnGb);
             template.DueDate = Convert
-                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_dueDateHeader))?.Value);
+                .ToDateTime(_createNewEventTableItems.FirstOrDefault(y => y.Header.Equals(_dueDateHeader))?.Value, EnGb);
 
             return template;
         }

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using Zenralix.Implementations.Components.DateHelper;
 using Zenralix.Implementations.Components.Events.Standard.Models.Dao;
 using Zenralix.Interfaces.Components.ActivityEvents.Models;
 using Zenralix.Interfaces.Components.Beans;

@@ -4,7 +4,8 @@ using Newtonsoft.Json;
 namespace Zenralix.Interfaces.Components.Compilations.Models.Dao
 {
   /// <summary>
-  /// Only the id is serialized; KeyHash is declared but is not used in this class.
+  /// An action template of a compilation: its id, and its hash so a changed template is fetched
+  /// again.
   /// </summary>
   [DataContract]
   public class CompilationAction
@@ -21,6 +22,9 @@ namespace Zenralix.Interfaces.Components.Compilations.Models.Dao
     [DataMember(Name = KeyId)]
     private int _id;
 
+    [DataMember(Name = KeyHash)]
+    private string _hash;
+
     #endregion
 
     #region Свойства
@@ -28,6 +32,11 @@ namespace Zenralix.Interfaces.Components.Compilations.Models.Dao
     public int Id
     {
       get { return _id; }
+    }
+
+    public string Hash
+    {
+      get { return _hash; }
     }
     #endregion
   }
