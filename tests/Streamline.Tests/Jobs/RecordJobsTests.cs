@@ -62,9 +62,14 @@ public class RecordJobsTests : IDisposable
     public void SearchRequestsReturnTheServersRecords()
     {
         var found = Records.Find(WorkOrders, new Dictionary<string, object> { ["status"] = new[] { "closed" } });
-
         Assert.NotEmpty(found);
         Assert.All(found, r => Assert.Equal("closed", r.DynamicParams.Single(p => p.Alias == "status").Value));
+
+        var sites = Records.GetAutocompleteInstancesSync(WorkOrders, 2001, [], 1022, 101, 1101, "head", 0, 10);
+        Assert.Equal("Head office", Assert.Single(sites).Name);
+        Assert.Contains(Records.GetRtlInstancesSync(WorkOrders, 2001, 1022, 0, [], "", null, 0, 10), s => s.Id == 301);
+        Assert.Equal("Head office", Records.GetReferenceFieldSync(WorkOrders, 301, 1022).Name);
+        Assert.Equal("Filters ordered", Assert.Single(Records.GetJournalFieldSync(WorkOrders, 2001, 1021)).Text);
     }
 
     [Fact]
@@ -73,7 +78,14 @@ public class RecordJobsTests : IDisposable
         var notifications = _app.Get<ICustomInstanceNotificationController>();
 
         Assert.NotEmpty(notifications.GetNewNotifications());
-        Assert.True(notifications.GetInstanceNotificationsCountBy(WorkOrders) > 0);
+        Assert.True(notifications.IsInstanceNotifiedBy(WorkOrders, 1201, 2004));
+        Assert.Equal(1, notifications.GetInstanceNotificationsCountBy(WorkOrders));
+
+        notifications.SetReadNotifiedInstanceBy(WorkOrders, 1201, 2004);
+
+        Assert.False(notifications.IsInstanceNotifiedBy(WorkOrders, 1201, 2004));
+        Assert.Equal(0, notifications.GetInstanceNotificationsCountBy(WorkOrders));
+        Assert.Empty(notifications.GetNewNotifications());
     }
 
     [Fact]
