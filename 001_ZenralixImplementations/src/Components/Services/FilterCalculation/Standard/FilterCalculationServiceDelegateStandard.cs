@@ -798,8 +798,8 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
         }
         
         /// <summary>
-        /// The mirror of <see cref="CalculateNotEqual"/>: the same rules per type, with an
-        /// unsupported type giving false.
+        /// The negation of <see cref="CalculateNotEqual"/> for the types it compares; any other
+        /// type gives false.
         /// </summary>
         private bool CalculateEqual(
             IList<string> leftOperands, 
@@ -807,45 +807,10 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
             CustomFieldType type,
             object subType)
         {
-            switch (type)
-            {
-                case CustomFieldType.Float:
-                    var leftFloat = leftOperands.FirstOrDefault().ToDouble();
-                    var rightFloat = rightOperands.FirstOrDefault().ToDouble();
-                    return Math.Abs(leftFloat - rightFloat) <= Eps;
-                case CustomFieldType.String when 
-                    leftOperands.FirstOrDefault()?.IsDigitsOnly() == true && 
-                    rightOperands.FirstOrDefault()?.IsDigitsOnly() == true:
-                case CustomFieldType.Integer:
-                case CustomFieldType.Reference:
-                case CustomFieldType.Money:
-                    int? leftInteger = leftOperands.FirstOrDefault()?.ToNumeric();
-                    int? rightInteger = rightOperands.FirstOrDefault()?.ToNumeric();
-                    return leftInteger == rightInteger;
-                case CustomFieldType.String:
-                case CustomFieldType.Text:
-                    return EqualsStrings(leftOperands.FirstOrDefault(), rightOperands.FirstOrDefault());
-                case CustomFieldType.Boolean:
-                    var leftBoolean = leftOperands.FirstOrDefault()?.ToBoolean();
-                    var rightBoolean = rightOperands.FirstOrDefault()?.ToBoolean();
-                    return leftBoolean == rightBoolean;
-                case CustomFieldType.Array when (CustomFieldArrayType)subType == CustomFieldArrayType.Integer:
-                    return leftOperands.Count == rightOperands.Count && leftOperands
-                        .Select(x => x.ToNumeric())
-                        .All(y => rightOperands.Select(z => z.ToNumeric()).Contains(y));
-                case CustomFieldType.Array:
-                    return leftOperands.Count == rightOperands.Count && leftOperands
-                        .Select(NormalizeStrValue)
-                        .All(y => rightOperands.Select(NormalizeStrValue).Contains(y));
-                case CustomFieldType.Date:
-                    var leftDateTime = leftOperands.FirstOrDefault().ToDateTime().ToUniversalTime();
-                    var rightDateTime = rightOperands.FirstOrDefault().ToDateTime().ToUniversalTime();
-                    return leftDateTime.Ticks == rightDateTime.Ticks;
-                case CustomFieldType.Set:
-                    return leftOperands.Count == rightOperands.Count && leftOperands.All(x => rightOperands.Contains(x));
-                default:
-                    return false;
-            }
+            return type is CustomFieldType.Float or CustomFieldType.String or CustomFieldType.Integer
+                       or CustomFieldType.Reference or CustomFieldType.Money or CustomFieldType.Text
+                       or CustomFieldType.Boolean or CustomFieldType.Array or CustomFieldType.Date or CustomFieldType.Set
+                   && !CalculateNotEqual(leftOperands, rightOperands, type, subType);
         }
         
         private static bool EqualsStrings(string? a, string? b)
