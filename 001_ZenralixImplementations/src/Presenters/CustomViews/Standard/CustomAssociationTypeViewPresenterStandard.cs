@@ -97,7 +97,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         submittedManager: submittedManager,
         instanceConditionFactory: instanceConditionFactory,
         prepareJsHelper: prepareJsHelper,
-        cacheLogic: cacheLogic,
+        fieldsCache: cacheLogic,
         notificationController: notificationController), ICustomAssociationTypeViewPresenter
 {
     private const string GeoJsonTypeAlias = "geo_json_type";
@@ -142,7 +142,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         var instance = _instanceController.GetInstanceBy(coId, ciId);
         if (instance is null)
         {
-            Logger.Done($"Instance with id = {ciId} and coId = {coId} is not found");
+            Logger.Error($"Instance with id = {ciId} and coId = {coId} is not found");
             ShowErrorMessage($"Instance with id = {ciId} and coId = {coId} is not found");
 
             return;
@@ -154,7 +154,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         var modelIdField = GetFieldSafe(_coId, ModelIdAlias) as ICustomFieldReference;
         if (modelIdField is null)
         {
-            Logger.Done("Field 'model_id' is not found");
+            Logger.Error("Field 'model_id' is not found");
             ShowErrorMessage("Field 'model_id' is not found");
 
             return;
@@ -165,7 +165,7 @@ public class CustomAssociationTypeViewPresenterStandard(
             ?.FirstOrDefault(x => x.Id == modelIdField.Id);
         if (modelIdParam is null)
         {
-            Logger.Done($"Instance with id = {ciId} and coId = {coId} doesn't have " +
+            Logger.Error($"Instance with id = {ciId} and coId = {coId} doesn't have " +
                         $"field with id = {modelIdField.Id}");
             ShowErrorMessage($"Instance with id = {ciId} and coId = {coId} doesn't have " +
                              $"field with id = {modelIdField.Id}");
@@ -183,7 +183,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         // or from the parsed text.
         if (modelId <= 0)
         {
-            Logger.Done($"Instance with id = {ciId} and coId = {coId} has empty " +
+            Logger.Error($"Instance with id = {ciId} and coId = {coId} has empty " +
                         $"field with id = {modelIdField.Id}");
             ShowErrorMessage($"Instance with id = {ciId} and coId = {coId} has empty " +
                              $"field with id = {modelIdField.Id}");
@@ -194,7 +194,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         var fieldIdField = GetFieldSafe(_coId, FieldIdAlias) as ICustomFieldReference;
         if (fieldIdField is null)
         {
-            Logger.Done("Field 'field_id' is not found");
+            Logger.Error("Field 'field_id' is not found");
             ShowErrorMessage("Field 'field_id' is not found");
 
             return;
@@ -205,7 +205,7 @@ public class CustomAssociationTypeViewPresenterStandard(
             ?.FirstOrDefault(x => x.Id == fieldIdField.Id);
         if (fieldIdParam is null)
         {
-            Logger.Done($"Instance with id = {ciId} and coId = {coId} doesn't have " +
+            Logger.Error($"Instance with id = {ciId} and coId = {coId} doesn't have " +
                         $"field with id = {fieldIdField.Id}");
             ShowErrorMessage($"Instance with id = {ciId} and coId = {coId} doesn't have " +
                              $"field with id = {fieldIdField.Id}");
@@ -220,7 +220,7 @@ public class CustomAssociationTypeViewPresenterStandard(
             : fieldIdParam.Value.ToNumeric();
         if (fieldIdValue <= 0)
         {
-            Logger.Done($"Instance with id = {ciId} and coId = {coId} has empty " +
+            Logger.Error($"Instance with id = {ciId} and coId = {coId} has empty " +
                         $"field with id = {fieldIdField.Id}");
             ShowErrorMessage($"Instance with id = {ciId} and coId = {coId} has empty " +
                              $"field with id = {fieldIdField.Id}");
@@ -323,7 +323,7 @@ public class CustomAssociationTypeViewPresenterStandard(
         var permission = _permissionController.GetEntriesBy(coId: coId);
         if (permission.Count == 0)
         {
-            _permissionController.SyncForCoBySync(coId: coId, timestamp: 0);
+            _permissionController.SyncForCoBySync(coId: coId, timeOfLastSync: 0);
             permission = _permissionController.GetEntriesBy(coId: coId);
         }
 

@@ -91,7 +91,7 @@ public class CustomAssociationViewPresenterStandard(
         submittedManager: submittedManager,
         instanceConditionFactory: instanceConditionFactory,
         prepareJsHelper: prepareJsHelper,
-        cacheLogic: cacheLogic,
+        fieldsCache: cacheLogic,
         notificationController: notificationController), ICustomAssociationViewPresenter
 {
     // The injected business logic is kept so selections can be handed to it. This presenter adds

@@ -411,6 +411,15 @@ namespace Zenralix.Implementations.Presenters.MapPresenters.Standard
             return view?.QuickLegend ?? false;
         }
 
+        /// <summary>
+        /// The quick search is offered when the view searches on the map by fields or geo.
+        /// </summary>
+        public bool ShowQuickSearch(int coId, int viewId)
+        {
+            var view = _customViewController.GetEntryBy(coId, viewId);
+            return view != null && view.SearchOnMap != SearchOnMapStates.Disabled;
+        }
+
         public GeoPoint? GetRecordCoordinates(int coId, int ciId)
         {
             if (ciId > 0)

@@ -69,8 +69,8 @@ public class MapViewCacheControllerStandard : IMapViewCacheController
     private readonly ConcurrentDictionary<int, object> _replyParams = new ConcurrentDictionary<int, object>();
 
     /// <summary>
-    /// Any status other than Undefined counts as online, so a slow or partial measurement still
-    /// sends GetCache to the server.
+    /// Any status other than Offline counts as online, so a poor connection still sends GetCache
+    /// to the server.
     /// </summary>
     private bool IsInternetConnectionAvailable
     {
@@ -78,7 +78,7 @@ public class MapViewCacheControllerStandard : IMapViewCacheController
         {
             var result = _internetConnectionChecker.RemoteHostStatus();
             
-            return result != ConnectionMeasureStatus.Undefined;
+            return result != NetworkConnectionStatuses.Offline;
         }
     }
     

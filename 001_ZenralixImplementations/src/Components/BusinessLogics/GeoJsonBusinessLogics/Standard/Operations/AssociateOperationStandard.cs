@@ -127,23 +127,23 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
         {
             InitGeoElement();
             // The first attempt passes false so a record that already has coordinates comes back
-            // as ResourceAccess instead of being overwritten.
+            // as Conflict (the server asks for force) instead of being overwritten.
             var operationResult = _geoJsonController.Associate(_geoElement, _recordForAssociation, _parentRecord, false);
             switch (operationResult.Status)
             {
-                case Statuses.ResourceAccess:
+                case Statuses.ResourceAccess.Conflict:
                     // Stops here and waits. The confirmation callback later resumes through
                     // ForceAssociate, which reuses the state stored in the fields, so another
                     // Associate call before the answer replaces that state.
                     RaiseNeedConfirmAssociateEvent(operationResult.ErrorMessage);
                     return;
-                case Statuses.Ok:
+                case Statuses.ResourceAccess.Ok:
                     if (_isAssociation)
                     {
                         // Runs only when the feature was neither associated nor linked before,
                         // since only then can it still be a free helper element.
                         operationResult = RemoveFreeElementAndProcessRelations((int)operationResult.Id);
-                        if (operationResult.Status != Statuses.Ok)
+                        if (operationResult.Status != Statuses.ResourceAccess.Ok)
                         {
                             RaiseErrorEvent(operationResult.ErrorMessage);
                             // An error after the remote state has already changed still syncs and
@@ -203,17 +203,17 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
         private void ForceAssociate()
         {
             // true overwrites the coordinates the user has just confirmed may change, so
-            // ResourceAccess is not expected and falls to the error branch.
+            // Conflict is not expected and falls to the error branch.
             var operationResult = _geoJsonController.Associate(_geoElement, _recordForAssociation, _parentRecord, true);
             switch (operationResult.Status)
             {
-                case Statuses.Ok:
+                case Statuses.ResourceAccess.Ok:
                     if (_isAssociation)
                     {
                         // Same relation handling as the first attempt, with the id of the
                         // associated record.
                         operationResult = RemoveFreeElementAndProcessRelations((int)operationResult.Id);
-                        if (operationResult.Status != Statuses.Ok)
+                        if (operationResult.Status != Statuses.ResourceAccess.Ok)
                         {
                             RaiseErrorEvent(operationResult.ErrorMessage);
                             if(!_needSync)
@@ -251,7 +251,7 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
                         var curvePointFree = FeatureCollectionsHelper.FindCurvePointFreeParent(_featureCollections, freePoint);
                         var geoElement = _geoElementFactory.Create(_geoJsonId, -1, curvePointFree, _featureCollections);
                         var operationResult = _geoJsonController.CreateNotDrawingElement(_geoJsonId, geoElement);
-                        if (operationResult.Status != Statuses.Ok)
+                        if (operationResult.Status != Statuses.ResourceAccess.Ok)
                             return operationResult;
                         // Set as soon as the element exists remotely, so that a failure in the
                         // later parent request still leads the caller to sync and report success,
@@ -262,13 +262,13 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
                         // dropped before the collections are saved below.
                         FeatureCollectionsHelper.TryRemoveFreeElementFeature(_featureCollections, geoElement);
                         operationResult = _geoJsonController.RequestAddParents(_geoJsonId, associatedDataId, new[] { freePointId });
-                        if (operationResult.Status != Statuses.Ok)
+                        if (operationResult.Status != Statuses.ResourceAccess.Ok)
                             return operationResult;
                     }
                     else
                     {
                         var operationResult = _geoJsonController.RequestAddParents(_geoJsonId, associatedDataId, parents);
-                        if (operationResult.Status != Statuses.Ok)
+                        if (operationResult.Status != Statuses.ResourceAccess.Ok)
                             return operationResult;
                         // Set only after the parent request succeeds, unlike the branch above, so
                         // a failed request here produces just the error event with no sync.

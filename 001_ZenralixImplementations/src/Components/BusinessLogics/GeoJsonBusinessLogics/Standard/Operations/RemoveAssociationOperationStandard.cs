@@ -87,7 +87,7 @@ public class RemoveAssociationOperationStandard : IRemoveAssociationOperation
         // the still-associated feature.
         _associatedElement = (IAssociatedElement)_geoElementFactory
             .Create(geoJsonId: _geoJsonId, 
-                currentDataId: -1, 
+                fieldId: -1, 
                 feature: _feature, 
                 featureCollections: _featureCollections);
     }

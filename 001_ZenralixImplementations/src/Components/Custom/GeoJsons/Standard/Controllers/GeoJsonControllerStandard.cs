@@ -762,6 +762,9 @@ public class GeoJsonControllerStandard : IGeoJsonController
             case NetOperation.NOTFOUND:
                 return new ResourceOperationResult(reply.Id, ResourceAccess.NOT_FOUND, reply.ErrorMessage);
             
+            case NetOperation.NeedAdditionalForce:
+                return new ResourceOperationResult(reply.Id, ResourceAccess.Conflict, reply.ErrorMessage);
+
             case NetOperation.OPNOTAVAIL:
                 return new ResourceOperationResult(reply.Id, ResourceAccess.NOT_AVAILABLE,
                            reply.ErrorMessage);
