@@ -492,25 +492,26 @@ namespace Zenralix.Implementations.Presenters.GeoJsonPresenters.Standard
             foreach (var geoObject in _geoObjects.OfType<GeoPolyline>().Where(x => x.IsDefault && !x.IsSelected && !x.IsLinkedWithSelected).ToList())
             {
                 // The endpoint pairs are tried in this order, and the first one within range
-                // decides the MergeWay. Only one merge happens per move.
+                // decides the MergeWay (the moved line's end, then the other line's end). Only one
+                // merge happens per move.
                 if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.FirstOrDefault(), geoObject.Coordinates.FirstOrDefault()))
-                {
-                    _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.EndOfSelectedToStartsOfThis);
-                    return;
-                }
-                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.FirstOrDefault(), geoObject.Coordinates.LastOrDefault()))
-                {
-                    _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.EndOfSelectedToEndsOfThis);
-                    return;
-                }
-                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.LastOrDefault(), geoObject.Coordinates.FirstOrDefault()))
                 {
                     _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.StartOfSelectedToStartsOfThis);
                     return;
                 }
-                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.LastOrDefault(), geoObject.Coordinates.LastOrDefault()))
+                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.FirstOrDefault(), geoObject.Coordinates.LastOrDefault()))
                 {
                     _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.StartOfSelectedToEndsOfThis);
+                    return;
+                }
+                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.LastOrDefault(), geoObject.Coordinates.FirstOrDefault()))
+                {
+                    _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.EndOfSelectedToStartsOfThis);
+                    return;
+                }
+                if (touchDiameterInMetersFrom >= PositioningExtension.DeterminingDistances(blockPolyWay.Coordinates.LastOrDefault(), geoObject.Coordinates.LastOrDefault()))
+                {
+                    _businessLogic.MergeSelectedWith(GetGeoJsonElement(geoObject), MergeWay.EndOfSelectedToEndsOfThis);
                     return;
                 }
             }

@@ -169,9 +169,9 @@ public class GeoJsonBusinessLogicStandard : IGeoJsonBusinessLogic
             FeatureCollections = _geoJsonController.GetGeoJson(geoJsonId);
         }
 
-        // Any status other than NotModified is reported, Updated included; ErrorMessage may be
-        // null there, hence the fallback text.
-        if (syncResult.Status != Statuses.ResourceAccess.NotModified)
+        // A failed sync is reported; the local copy stays loaded. ErrorMessage may be null, hence
+        // the fallback text.
+        if (syncResult.Status != Statuses.ResourceAccess.NotModified && syncResult.Status != Statuses.ResourceAccess.Updated)
         {
             _contract?.ShowError(syncResult.ErrorMessage ?? "Unknown error");
         }

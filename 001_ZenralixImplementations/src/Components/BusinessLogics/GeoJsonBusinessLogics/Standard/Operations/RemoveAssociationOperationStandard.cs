@@ -113,7 +113,7 @@ public class RemoveAssociationOperationStandard : IRemoveAssociationOperation
         }
 
         var syncResult = _geoJsonController.SyncGeoJson(_geoJsonId);
-        if (syncResult.Status != Statuses.ResourceAccess.Available)
+        if (syncResult.Status != Statuses.ResourceAccess.Updated && syncResult.Status != Statuses.ResourceAccess.NotModified)
         {
             RaiseErrorEvent(syncResult.ErrorMessage);
         }

@@ -507,12 +507,17 @@ public class GeoJsonControllerStandard : IGeoJsonController
             return new ResourceOperationResult(geoJsonId, ResourceAccess.ERROR, "");
         }
 
+        // Updated when the stored collections differ from the server's, NotModified otherwise.
+        string stored = JsonConvert.SerializeObject(_geoJsonsModel.GetGeoJson(geoJsonId));
         if (!TrySaveGeoJson(geoJsonId, data.GeoJson, out string errorMessage))
         {
             return new ResourceOperationResult(geoJsonId, ResourceAccess.ERROR, errorMessage);
         }
 
-        return new ResourceOperationResult(geoJsonId, ResourceAccess.SUCCESS, "");
+        return new ResourceOperationResult(geoJsonId,
+            stored == JsonConvert.SerializeObject(_geoJsonsModel.GetGeoJson(geoJsonId))
+                ? ResourceAccess.NotModified
+                : ResourceAccess.Updated, "");
     }
 
     private bool TrySaveGeoJson(int geoJsonId, string geoJson, out string errorMsg)
