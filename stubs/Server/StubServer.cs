@@ -65,6 +65,7 @@ public sealed partial class StubServer : IDisposable
         Register("files/create", StoreFile);
         RegisterMetadataCommands();
         RegisterRecordCommands();
+        RegisterMapCommands();
     }
 
     public string DataFolder { get; }

@@ -57,9 +57,9 @@ public class MetadataSyncJobsTests : IDisposable
         Assert.True(RunSync());
 
         var objects = _app.Get<ICustomObjectController>().GetCustomObjects();
-        Assert.Equal(new[] { "site", "work_order" }, objects.Select(co => co.Alias).OrderBy(a => a));
-        Assert.Equal(5, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
-        Assert.Equal(4, _app.Get<ICustomFieldController>().GetCustomFields(101).Count);
+        Assert.Equal(new[] { "map_view_cache", "site", "work_order" }, objects.Select(co => co.Alias).OrderBy(a => a));
+        Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
+        Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(101).Count);
         Assert.Equal("Work order", _app.Get<ICustomFormController>().GetEntriesBy(102).Single().Name);
         Assert.Single(_app.Get<ICustomViewController>().GetEntriesBy(102));
         Assert.Single(_app.Get<ICustomLayoutController>().GetEntriesBy(101));
@@ -98,7 +98,7 @@ public class MetadataSyncJobsTests : IDisposable
         list.RemoveAt(0);
         File.WriteAllText(objects, list.ToString());
         Assert.True(RunSync());
-        Assert.Equal(new[] { 102 }, _app.Get<ICustomObjectController>().GetCustomObjects().Select(co => co.Id));
+        Assert.Equal(new[] { 102, 103 }, _app.Get<ICustomObjectController>().GetCustomObjects().Select(co => co.Id).OrderBy(id => id));
     }
 
     [Fact]
@@ -119,7 +119,7 @@ public class MetadataSyncJobsTests : IDisposable
         Assert.Equal(ServerSyncStatus.CHANGED, seen.Last());
         Assert.Empty(_app.Get<ICustomViewController>().GetEntriesBy(102));
         Assert.Single(_app.Get<ICustomFormController>().GetEntriesBy(102));
-        Assert.Single(_app.Get<ICustomViewController>().GetEntriesBy(101));
+        Assert.Equal(4, _app.Get<ICustomViewController>().GetEntriesBy(101).Count);
         Assert.Single(_app.Get<ICustomFilterController>().GetEntriesBy(101));
     }
 

@@ -100,13 +100,14 @@ public class MoveOperationStandard : IMoveOperation
         foreach (var point in _geoJsonElements.OfType<GeoJsonPoint>())
         {
             var feature = FindElementFeature(point);
-            // A point with parents is a curve point on lines; its parent references are checked
-            // instead of updating it as a record.
+            // A point with parents is a curve point on lines: the lines it was moved off are
+            // dropped from its parents first, then its new place is stored like any element's.
             if (FeatureHelper.GetParentsDataId(feature).Length > 0)
             {
                 UpdateRefsForElement(feature, ref result);
             }
-            else if (FeatureHelper.IsAssociated(feature) || FeatureHelper.IsLinked(feature))
+
+            if (FeatureHelper.IsAssociated(feature) || FeatureHelper.IsLinked(feature))
             {
                 UpdateAssociatedElement(feature, ref result);
             }
