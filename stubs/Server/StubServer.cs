@@ -66,6 +66,7 @@ public sealed partial class StubServer : IDisposable
         RegisterMetadataCommands();
         RegisterRecordCommands();
         RegisterMapCommands();
+        RegisterEventCommands();
     }
 
     public string DataFolder { get; }

@@ -61,6 +61,7 @@ using Zenralix.Interfaces.Components.Users.Controllers;
 using Zenralix.Interfaces.Components.Users.Models;
 using Zenralix.Interfaces.Components.Users.Models.Dao;
 using Zenralix.Interfaces.DependencyInjection;
+using Zenralix.Interfaces.Components.JsEnvironmentConstructors.Utils;
 
 namespace Streamline.Tests.Support;
 
@@ -174,9 +175,13 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(IUsersConfig), settings);
         instance.AddBinding(typeof(IUserModel), typeof(UserModelStandard));
         instance.AddBinding(typeof(IUserController), typeof(UserControllerStandard));
+        BindEvents(instance, settings);
         BindMetadata(instance, settings);
+        BindUSchedulers(instance);
+        BindRecords(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
+        instance.ConstructJsEnvironmentBuilder();
         return instance;
     }
 }
