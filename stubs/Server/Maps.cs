@@ -189,8 +189,8 @@ public sealed partial class StubServer
     // ---- Geo objects ----
 
     /// <summary>Associates an element (the one named by current_data_id, or a new one made from the
-    /// sent coordinates) with the record; a record that already has another position asks for force,
-    /// and with force takes the element's position.</summary>
+    /// sent coordinates) with the record. A point places a record whose object has position fields:
+    /// a record already placed elsewhere asks for force, and with force takes the point's place.</summary>
     private Reply Associate(Call call)
     {
         var p = call.Params;
@@ -208,7 +208,8 @@ public sealed partial class StubServer
         }
 
         var coordinates = JToken.Parse(p.Value<string>("coordinates"));
-        var position = IsLine(coordinates) ? null : (JArray)coordinates;
+        var placed = Fields(co).Any(f => f.Value<string>("alias") == "sys_position_lat");
+        var position = IsLine(coordinates) || !placed ? null : (JArray)coordinates;
         var (lat, lon) = (Text(ValueOf(record, "sys_position_lat")), Text(ValueOf(record, "sys_position_long")));
         if (position != null && lat != "" && (lat != Coordinate(position[1]) || lon != Coordinate(position[0])) && p.Value<bool?>("force") != true)
         {
