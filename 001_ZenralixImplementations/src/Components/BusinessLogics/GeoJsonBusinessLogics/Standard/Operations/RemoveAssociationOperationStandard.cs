@@ -87,7 +87,7 @@ public class RemoveAssociationOperationStandard : IRemoveAssociationOperation
         // the still-associated feature.
         _associatedElement = (IAssociatedElement)_geoElementFactory
             .Create(geoJsonId: _geoJsonId, 
-                currentDataId: -1, 
+                fieldId: -1, 
                 feature: _feature, 
                 featureCollections: _featureCollections);
     }
@@ -113,7 +113,7 @@ public class RemoveAssociationOperationStandard : IRemoveAssociationOperation
         }
 
         var syncResult = _geoJsonController.SyncGeoJson(_geoJsonId);
-        if (syncResult.Status != Statuses.ResourceAccess.Available)
+        if (syncResult.Status != Statuses.ResourceAccess.Updated && syncResult.Status != Statuses.ResourceAccess.NotModified)
         {
             RaiseErrorEvent(syncResult.ErrorMessage);
         }
