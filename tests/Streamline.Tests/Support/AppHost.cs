@@ -179,6 +179,7 @@ internal sealed partial class AppHost : IDisposable
         BindMetadata(instance, settings);
         BindUSchedulers(instance);
         BindRecords(instance, settings);
+        BindScripts(instance);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         instance.ConstructJsEnvironmentBuilder();

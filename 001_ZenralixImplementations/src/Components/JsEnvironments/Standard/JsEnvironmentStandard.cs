@@ -70,6 +70,8 @@ public class JsEnvironmentStandard : IJsEnvironment
             // A null script evaluates "true", so the completion value becomes true rather than
             // staying at its previous value.
             script ??= "true";
+            // A script that fails leaves no value, rather than the one of the script run before.
+            _completionValue = JsValue.Undefined;
             try
             {
                 //important: replace const with var to get values after execution
@@ -143,6 +145,7 @@ public class JsEnvironmentStandard : IJsEnvironment
             var stopWatch = Stopwatch.StartNew();
 
             script ??= "true";
+            _completionValue = JsValue.Undefined;
             try
             {
                 _completionValue = _engine.Evaluate(script.RemoveSubstrings("await ", "async "));
