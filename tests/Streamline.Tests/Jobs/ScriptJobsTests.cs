@@ -35,7 +35,7 @@ public class ScriptJobsTests : IDisposable
 {
     private const int Sites = 101;
     private const int WorkOrders = 102;
-    private const int SyncTasks = 103;
+    private const int SyncTasks = 104;
     private readonly AppHost _app = new();
 
     public ScriptJobsTests()
@@ -259,25 +259,25 @@ public class ScriptJobsTests : IDisposable
         File.WriteAllText(Path.Combine(metadata, $"{SyncTasks}", "fields.json"), new JArray(
             new JObject
             {
-                ["id"] = 1031, ["alias"] = "status", ["name"] = "Status", ["type"] = "enum", ["sub_type"] = "string",
+                ["id"] = 1041, ["alias"] = "status", ["name"] = "Status", ["type"] = "enum", ["sub_type"] = "string",
                 ["options"] = new JArray(new[] { "New", "Error", "Completed" }.Select(o => new JObject { ["name"] = o, ["value"] = o.ToLowerInvariant() }))
             },
-            new JObject { ["id"] = 1032, ["alias"] = "user", ["name"] = "User", ["type"] = "reference" },
-            new JObject { ["id"] = 1033, ["alias"] = "obsolescence_time", ["name"] = "Obsolete at", ["type"] = "datetime" },
-            new JObject { ["id"] = 1034, ["alias"] = "sync_started_at", ["name"] = "Started at", ["type"] = "datetime" },
-            new JObject { ["id"] = 1035, ["alias"] = "condition", ["name"] = "Condition", ["type"] = "text" },
-            new JObject { ["id"] = 1036, ["alias"] = "error", ["name"] = "Error", ["type"] = "text" },
-            new JObject { ["id"] = 1037, ["alias"] = "scope", ["name"] = "Scope", ["type"] = "text" },
-            new JObject { ["id"] = 1038, ["alias"] = "duration", ["name"] = "Duration", ["type"] = "float" }).ToString());
+            new JObject { ["id"] = 1042, ["alias"] = "user", ["name"] = "User", ["type"] = "reference" },
+            new JObject { ["id"] = 1043, ["alias"] = "obsolescence_time", ["name"] = "Obsolete at", ["type"] = "datetime" },
+            new JObject { ["id"] = 1044, ["alias"] = "sync_started_at", ["name"] = "Started at", ["type"] = "datetime" },
+            new JObject { ["id"] = 1045, ["alias"] = "condition", ["name"] = "Condition", ["type"] = "text" },
+            new JObject { ["id"] = 1046, ["alias"] = "error", ["name"] = "Error", ["type"] = "text" },
+            new JObject { ["id"] = 1047, ["alias"] = "scope", ["name"] = "Scope", ["type"] = "text" },
+            new JObject { ["id"] = 1048, ["alias"] = "duration", ["name"] = "Duration", ["type"] = "float" }).ToString());
         var records = new JArray(tasks.Select(t => new JObject
         {
             ["id"] = t.Id, ["co_id"] = SyncTasks, ["time"] = DateTime.UtcNow.Ticks, ["inserted"] = true,
             ["dynamic"] = new JArray(
-                new JObject { ["id"] = 1031, ["alias"] = "status", ["value"] = "new" },
-                new JObject { ["id"] = 1032, ["alias"] = "user", ["value"] = "1", ["default_value"] = new JObject { ["id"] = 1, ["name"] = "Dana Demo" } },
-                new JObject { ["id"] = 1033, ["alias"] = "obsolescence_time", ["value"] = "2099-01-01 00:00:00 +00:00" },
-                new JObject { ["id"] = 1035, ["alias"] = "condition", ["value"] = t.Condition },
-                new JObject { ["id"] = 1037, ["alias"] = "scope", ["value"] = $"[{{\"co_id\": {WorkOrders}, \"ids\": [{t.WorkOrder}]}}]" })
+                new JObject { ["id"] = 1041, ["alias"] = "status", ["value"] = "new" },
+                new JObject { ["id"] = 1042, ["alias"] = "user", ["value"] = "1", ["default_value"] = new JObject { ["id"] = 1, ["name"] = "Dana Demo" } },
+                new JObject { ["id"] = 1043, ["alias"] = "obsolescence_time", ["value"] = "2099-01-01 00:00:00 +00:00" },
+                new JObject { ["id"] = 1045, ["alias"] = "condition", ["value"] = t.Condition },
+                new JObject { ["id"] = 1047, ["alias"] = "scope", ["value"] = $"[{{\"co_id\": {WorkOrders}, \"ids\": [{t.WorkOrder}]}}]" })
         }));
         File.WriteAllText(Path.Combine(_app.ServerData, "records", $"{SyncTasks}.json"),
             new JObject { ["records"] = records, ["deleted"] = new JArray() }.ToString());
