@@ -22,10 +22,12 @@ public static class Status
 }
 
 /// <summary>One command call: its params, the signed-in account (null when no valid session),
-/// the session token as sent, and the file bytes for binary uploads (null for JSON calls).</summary>
+/// the session token as sent, the envelope's gps point (null when none) and the file bytes for
+/// binary uploads (null for JSON calls).</summary>
 public sealed class Call
 {
     public JObject Params;
+    public JObject Gps;
     public Account Account;
     public string Session;
     public byte[] Binary;
@@ -67,6 +69,7 @@ public sealed partial class StubServer : IDisposable
         RegisterRecordCommands();
         RegisterMapCommands();
         RegisterEventCommands();
+        RegisterDeviceCommands();
     }
 
     public string DataFolder { get; }
@@ -258,6 +261,7 @@ public sealed partial class StubServer : IDisposable
         var call = new Call
         {
             Params = json["params"] as JObject ?? new JObject(),
+            Gps = json["gps"] as JObject,
             Account = account,
             Session = session,
             Binary = binary,

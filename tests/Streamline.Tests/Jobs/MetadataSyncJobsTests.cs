@@ -20,7 +20,6 @@ using Zenralix.Interfaces.Components.Custom.Privileges.Controllers;
 using Zenralix.Interfaces.Components.Custom.Translations.Controllers;
 using Zenralix.Interfaces.Components.Custom.UIRules.Controllers;
 using Zenralix.Interfaces.Components.Custom.Views.Controllers;
-using Zenralix.Interfaces.Components.Globals.CustomEventArgs;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation.EventsArgs;
 using Zenralix.Interfaces.Components.Services.CustomRecordSynchronisation;
@@ -108,7 +107,7 @@ public class MetadataSyncJobsTests : IDisposable
             ? Reply.Error(Status.Error, "Views are not available")
             : _app.Server.JsonFileReply($"metadata/{call.Params["co_id"]}/views.json"));
         var presenter = new ServerSyncPresenterStandard(_app.Get<IResourcesSynchronisationService>(), Sync,
-            new IdleRecordSync(), _app.Get<IL10NProvider>());
+            _app.Get<ICustomRecordSynchronisationService>(), _app.Get<IL10NProvider>());
         var seen = new List<ServerSyncStatus>();
         presenter.StatesChangedEvent += (_, _) =>
             seen.Add(presenter.GetItems().Single(i => i.Resource == ServiceStateResource.Models).Status);
@@ -133,7 +132,7 @@ public class MetadataSyncJobsTests : IDisposable
             File.WriteAllText(forms, File.ReadAllText(forms).Replace("\"name\": \"", "\"name\": \"New "));
         }
 
-        var presenter = new DebugModePresenterStandard(new IdleRecordSync(), Sync,
+        var presenter = new DebugModePresenterStandard(_app.Get<ICustomRecordSynchronisationService>(), Sync,
             _app.Get<ICustomObjectController>(), _app.Get<IL10NProvider>());
         IList<Zenralix.Interfaces.Presenters.DebugMode.Beans.DebugModeModelItem> models = null;
         presenter.ShowChooseCoMetaDialog = items => models = items;
@@ -182,21 +181,4 @@ public class MetadataSyncJobsTests : IDisposable
 
     private string[] ResourceRequests() => _app.Server.Received
         .Where(cmd => ResourceCommands.Any(r => cmd == "custom_objects/" + r)).ToArray();
-
-    /// <summary>
-    /// The record sync service the two presenters also watch; records sync is not part of these
-    /// jobs, so it stays idle.
-    /// </summary>
-    private sealed class IdleRecordSync : ICustomRecordSynchronisationService
-    {
-        public event EventHandler<ServiceStatesArgs> StateChangedEvent;
-        public event EventHandler<StringEventArgs> StartSynchronisationEvent;
-        public event EventHandler<StringEventArgs> StopSynchronisationEvent;
-        public IList<ServiceState> States { get; } = new List<ServiceState>();
-        public void SyncCustomRecords() { }
-        public void SyncCustomRecordsIfNeed() { }
-        public void SyncCustomRecordsInBG() { }
-        public void SyncCustomRecordsInBGIfNeed() { }
-        public void SwitchMode(bool isBackground) { }
-    }
 }

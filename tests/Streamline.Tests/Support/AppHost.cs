@@ -180,6 +180,7 @@ internal sealed partial class AppHost : IDisposable
         BindUSchedulers(instance);
         BindRecords(instance, settings);
         BindMaps(instance, settings);
+        BindAppPresenters(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         instance.ConstructJsEnvironmentBuilder();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Zenralix.Implementations.Presenters.CalendarPresenters.Standard.Helpers;
 using Zenralix.Interfaces.Components.Custom.Actions.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Appearances.Controllers;
 using Zenralix.Interfaces.Components.Custom.Appearances.Models.Beans;
@@ -913,7 +912,7 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 			UpdateTitle(name, lastSync);
 		}
 
-		private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() == InternetConnectionStatus.Connected;
+		private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.NotReachable;
 
 		/// <summary>
 		/// Online only update permission is needed. Offline both create and update are needed.

@@ -298,7 +298,7 @@ public class MoreMenuPresenter : IMoreMenuPresenter
             string.Empty,
             "arrows-rotate",
             "#0891B2",
-            !isRunning,
+            isRunning,
             "serversync");
     }
 

@@ -360,20 +360,20 @@ public class TabBarPresenter : ITabBarPresenter
             case NetworkConnectionStatuses.OnlineOnlyHostAlive:
                 connectionSection.Items.Add(new TabBarSectionItem(_l10NProvider.GetStringFor("online_caps", "ONLINE"),
                     TabBarSectionItemType.Online, string.Empty, false, FakeId,
-                    MaterialColor: "#00B22D"));
+                    headingColor: "#00B22D"));
                 break;
 
             case NetworkConnectionStatuses.BadInternet:
             case NetworkConnectionStatuses.BadInternetOnlyHostAlive:
                 connectionSection.Items.Add(new TabBarSectionItem(
                     _l10NProvider.GetStringFor("bad_internet_caps", "BAD INTERNET"), TabBarSectionItemType.Online,
-                    string.Empty, false, FakeId, MaterialColor: "#FF8000"));
+                    string.Empty, false, FakeId, headingColor: "#FF8000"));
                 break;
 
             default:
                 connectionSection.Items.Add(new TabBarSectionItem(_l10NProvider.GetStringFor("offline_caps", "OFFLINE"),
                     TabBarSectionItemType.Online, string.Empty, false, FakeId,
-                    MaterialColor: "#FF0000"));
+                    headingColor: "#FF0000"));
                 break;
         }
 #pragma warning restore IDE0010
@@ -684,9 +684,9 @@ public class TabBarPresenter : ITabBarPresenter
     private IOrderedEnumerable<CustomObject> GetSortedCustomObjects()
     {
         var customObjects = _customObjectController.GetCustomObjects();
-        // Placeholder result for the no-sync path; its status is assumed to pass IsOk so no error
-        // is logged when the cache was already filled.
-        var syncResult = new ResourceOperationResult(FakeId);
+        // Placeholder result for the no-sync path; its Ok status keeps the error below from being
+        // logged when the cache was already filled.
+        var syncResult = new ResourceOperationResult(FakeId, Statuses.ResourceAccess.Ok);
         if (customObjects.Count == 0)
         {
             syncResult = _customObjectController.SyncCustomObjectsSync(ResourcePriority.Realtime);
@@ -725,7 +725,7 @@ public class TabBarPresenter : ITabBarPresenter
     private IEnumerable<CustomView> GetViews(int coId)
     {
         var customViews = _customViewController.GetEntriesBy(coId);
-        var syncResult = new ResourceOperationResult(FakeId);
+        var syncResult = new ResourceOperationResult(FakeId, Statuses.ResourceAccess.Ok);
         if (customViews.Count == 0)
         {
             syncResult = _customViewController.SyncForCoBySync(coId);
