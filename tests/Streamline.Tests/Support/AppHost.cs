@@ -181,6 +181,7 @@ internal sealed partial class AppHost : IDisposable
         BindRecords(instance, settings);
         BindMaps(instance, settings);
         BindScripts(instance);
+        BindAppPresenters(instance, settings);
 
         instance.Get<IDbConfig>().UpdateDbConnection(instance.Get<ISettings>().Host);
         instance.ConstructJsEnvironmentBuilder();
