@@ -111,7 +111,7 @@ public class RecordJobsTests : IDisposable
 
         Assert.Equal(ResourceAccess.Success, result.Status);
         var uploaded = Path.Combine(_app.ServerData, "files", "co_attachment", result.Id.ToString(), "photo.txt");
-        Assert.True(SpinWait.SpinUntil(() => File.Exists(uploaded), TimeSpan.FromSeconds(10)), "the file did not arrive");
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(uploaded) && new FileInfo(uploaded).Length == 5, TimeSpan.FromSeconds(20)), "the file did not arrive");
         Assert.Equal("hello", File.ReadAllText(uploaded));
 
         var attachment = Records.GetInstanceBy(WorkOrders, 2001).Attachments.Single();

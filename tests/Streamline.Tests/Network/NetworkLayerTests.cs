@@ -17,8 +17,10 @@ namespace Streamline.Tests.Network;
 
 /// <summary>
 /// The error paths of the network layer (NetManager, NetConnection, NetBinaryConnection,
-/// FileTransmissionManager) against the stub server.
+/// FileTransmissionManager) against the stub server. In the device collection: the portion size
+/// it sets is shared by every NetManager.
 /// </summary>
+[Collection(Platform.DeviceCollection.Name)]
 public sealed class NetworkLayerTests : IDisposable
 {
     private readonly StubServerKit _kit = new StubServerKit();
@@ -118,6 +120,8 @@ public sealed class NetworkLayerTests : IDisposable
         {
             Assert.Equal(file.Bytes, File.ReadAllBytes(Path.Combine(_kit.Server.DataFolder, "files", "co_attachment", "7", file.Name)));
         }
+
+        net.PortionSize = 0;
     }
 
     private static Task<NetOperation> NextFinish(IReply reply)
