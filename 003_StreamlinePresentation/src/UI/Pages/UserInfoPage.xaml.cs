@@ -169,7 +169,7 @@ public partial class UserInfoPage : ContentPage
 
 	private async void OnCheckUpdatesButtonClicked(object sender, EventArgs e)
 	{
-		_updateService?.CheckUpdates(forced: true);
+		_updateService?.CheckUpdates(forcibly: true);
 
 		// The message appears only when the service reports false right after the check returns;
 		// null means no service, and no alert is shown.

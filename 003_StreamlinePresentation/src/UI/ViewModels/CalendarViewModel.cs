@@ -22,7 +22,6 @@ using Streamline.Presentation.Helpers;
 using Streamline.Presentation.Services;
 using Streamline.Presentation.UI.Controls;
 using Streamline.Presentation.UI.Controls.WeekView.Core.Models;
-using Streamline.Presentation.UI.Global.LocalizationInfo;
 using Streamline.Presentation.UI.Implementations;
 using static Zenralix.Interfaces.Components.Logger.LoggerFactoryWrapper;
 using static Streamline.Presentation.Services.SpinnerService;
@@ -272,7 +271,7 @@ public partial class CalendarViewModel : ObservableObject
     {
         if (CustomViewActionsPresenter == null)
         {
-            LoggerInstance.Error("CustomViewActionsPresenter is null — skipping init", null);
+            LoggerInstance.Error("CustomViewActionsPresenter is null — skipping init");
             return;
         }
 
@@ -281,7 +280,7 @@ public partial class CalendarViewModel : ObservableObject
         CustomViewActionsPresenter.OpenForm = OpenForm;
         CustomViewActionsPresenter.OpenFormPopup = (coId, ciId, viewId, instance, readOnly) =>
         {
-            LoggerInstance.Warn($"OpenFormPopup not implemented from CalendarPage: coId={coId}, ciId={ciId}", null);
+            LoggerInstance.Warn($"OpenFormPopup not implemented from CalendarPage: coId={coId}, ciId={ciId}");
             ToastService.ShowInfoAsync("Form popup is not yet supported here");
         };
         CustomViewActionsPresenter.OpenMapView = OpenMapView;
@@ -292,7 +291,7 @@ public partial class CalendarViewModel : ObservableObject
         CustomViewActionsPresenter.OpenView = OpenView;
         CustomViewActionsPresenter.ReloadView = () =>
         {
-            LoggerInstance.Warn("ReloadView not implemented from CalendarPage", null);
+            LoggerInstance.Warn("ReloadView not implemented from CalendarPage");
             ToastService.ShowInfoAsync("Reload view is not yet supported here");
         };
         CustomViewActionsPresenter.ShowLockMessage = (string msg) =>
@@ -307,7 +306,7 @@ public partial class CalendarViewModel : ObservableObject
         };
         CustomViewActionsPresenter.ShowMessage = (message, type) =>
         {
-            LoggerInstance.Info($"ShowMessage: {message}, type={type}", null);
+            LoggerInstance.Info($"ShowMessage: {message}, type={type}");
 
             // The type string is matched to a MessageType through its enum description attributes.
             var messageType = type.GetValueFromDescription<MessageType>();
@@ -345,7 +344,7 @@ public partial class CalendarViewModel : ObservableObject
         CalendarPresenter.OpenMapView = OpenMapView;
         CalendarPresenter.ShowErrorMessage = (msg) =>
         {
-            LoggerInstance.Error($"ShowErrorMessage: {msg}", null);
+            LoggerInstance.Error($"ShowErrorMessage: {msg}");
             // The alert is skipped when the app has no main page, but the message is still logged
             // above.
             MainThread.BeginInvokeOnMainThread(async () =>
@@ -361,7 +360,7 @@ public partial class CalendarViewModel : ObservableObject
         };
         CalendarPresenter.UpdateTitle = (title, subtitle) =>
         {
-            LoggerInstance.Info($"UpdateTitle: {title}, {subtitle}", null);
+            LoggerInstance.Info($"UpdateTitle: {title}, {subtitle}");
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 // Null values from the presenter fall back to the default title and an empty
@@ -375,7 +374,7 @@ public partial class CalendarViewModel : ObservableObject
         // first one.
         CalendarPresenter.ConfirmModel = async (title, models, date, onModelSelected) =>
         {
-            LoggerInstance.Info($"ConfirmModel: {title}, models.Count={models?.Count}", null);
+            LoggerInstance.Info($"ConfirmModel: {title}, models.Count={models?.Count}");
 
             if (models == null || models.Count == 0)
                 return;
@@ -399,11 +398,11 @@ public partial class CalendarViewModel : ObservableObject
         // The time picker is offered with the presenter's date. Dismissing it calls nothing.
         CalendarPresenter.ConfirmDate = async (title, coId, date, onDateSelected) =>
         {
-            LoggerInstance.Info($"ConfirmDate: {title}, coId={coId}, date={date}", null);
+            LoggerInstance.Info($"ConfirmDate: {title}, coId={coId}, date={date}");
 
             if (_dateTimePickerService == null)
             {
-                LoggerInstance.Warn("DateTimePickerService is not available", null);
+                LoggerInstance.Warn("DateTimePickerService is not available");
                 return;
             }
 
@@ -428,7 +427,7 @@ public partial class CalendarViewModel : ObservableObject
     /// </summary>
     private void OnNewData(object sender, CalendarEventArgs args)
     {
-        LoggerInstance.Debug($"OnNewData: received {args.Value.Count} events", null);
+        LoggerInstance.Debug($"OnNewData: received {args.Value.Count} events");
         
         var intraEvents = GetIntraEventsByDate(args.Value);
 
@@ -456,7 +455,7 @@ public partial class CalendarViewModel : ObservableObject
     /// </summary>
     private void OnLegendItemsEvent(object sender, LegendGroupsEventArgs args)
     {
-        LoggerInstance.Debug($"OnLegendItemsEvent: received {args.Value.Count} groups", null);
+        LoggerInstance.Debug($"OnLegendItemsEvent: received {args.Value.Count} groups");
         
         _legendGroups = args.Value;
         MainThread.BeginInvokeOnMainThread(() =>
@@ -471,7 +470,7 @@ public partial class CalendarViewModel : ObservableObject
     /// </summary>
     private void OnCompleteCustomViewActionsDataEvent(object sender, ActionPresenterItemsGroupsEventArgs args)
     {
-        LoggerInstance.Debug($"OnCompleteCustomViewActionsDataEvent: received {args.Value.Count} action groups", null);
+        LoggerInstance.Debug($"OnCompleteCustomViewActionsDataEvent: received {args.Value.Count} action groups");
 
         _actions = args.Value;
         
@@ -483,7 +482,7 @@ public partial class CalendarViewModel : ObservableObject
 
     private void OnCustomViewActionsCompleted(object sender, CustomActionPresenterItemArgs args)
     {
-        LoggerInstance.Debug($"OnCustomViewActionsCompleted: {args.Value.Count} actions from CustomViewActionsPresenter", null);
+        LoggerInstance.Debug($"OnCustomViewActionsCompleted: {args.Value.Count} actions from CustomViewActionsPresenter");
     }
 
     /// <summary>
@@ -492,7 +491,7 @@ public partial class CalendarViewModel : ObservableObject
     /// <param name="actionId">The action ID of the invoked action.</param>
     public async Task HandleActionInvokedAsync(int actionId)
     {
-        LoggerInstance.Info($"HandleActionInvokedAsync: actionId={actionId}", null);
+        LoggerInstance.Info($"HandleActionInvokedAsync: actionId={actionId}");
 
         // The date action is checked before custom actions, and the first group whose items hold
         // the id is used. An unknown id does nothing.
@@ -519,7 +518,7 @@ public partial class CalendarViewModel : ObservableObject
     /// <param name="selectedDate">The selected date.</param>
     public void OnDateSelected(DateTime selectedDate)
     {
-        LoggerInstance.Info($"OnDateSelected: {selectedDate:yyyy-MM-dd}", null);
+        LoggerInstance.Info($"OnDateSelected: {selectedDate:yyyy-MM-dd}");
         InitDate = selectedDate;
         RequestData();
     }
@@ -530,7 +529,7 @@ public partial class CalendarViewModel : ObservableObject
     /// <param name="dateTime">The date and time of the tap.</param>
     public void HandleTapFreeSpace(DateTime dateTime)
     {
-        LoggerInstance.Info($"HandleTapFreeSpace: {dateTime}", null);
+        LoggerInstance.Info($"HandleTapFreeSpace: {dateTime}");
         CalendarPresenter?.OnTapFreeSpace(dateTime);
     }
 
@@ -752,7 +751,7 @@ public partial class CalendarViewModel : ObservableObject
     {
         if (_dateTimePickerService == null)
         {
-            LoggerInstance.Warn("DateTimePickerService is not available", null);
+            LoggerInstance.Warn("DateTimePickerService is not available");
             return;
         }
 
@@ -767,7 +766,7 @@ public partial class CalendarViewModel : ObservableObject
 
     private void OnTimeSelected(DateTime selectedDateTime)
     {
-        LoggerInstance.Debug($"On tap free space with date: {selectedDateTime:yyyy-MM-dd HH:mm}", null);
+        LoggerInstance.Debug($"On tap free space with date: {selectedDateTime:yyyy-MM-dd HH:mm}");
         CalendarPresenter?.OnTapFreeSpace(selectedDateTime);
     }
 
@@ -777,14 +776,14 @@ public partial class CalendarViewModel : ObservableObject
     /// </summary>
     private void OpenForm(int coId, int ciId, int viewId, CustomInstance? instance)
     {
-        LoggerInstance.Info($"OpenForm: coId={coId}, ciId={ciId}, viewId={viewId}", null);
+        LoggerInstance.Info($"OpenForm: coId={coId}, ciId={ciId}, viewId={viewId}");
         SpinnerService.Instance.HideSpinner();
         WeakReferenceMessenger.Default.Send(new OpenFormMessage(coId, ciId, viewId, instance));
     }
 
     private void OpenFormFromJs(int coId, int ciId, int parentCoId, int parentCiId, string field, AccessMode accessMode)
     {
-        LoggerInstance.Info($"OpenFormFromJs: coId={coId}, ciId={ciId}", null);
+        LoggerInstance.Info($"OpenFormFromJs: coId={coId}, ciId={ciId}");
         SpinnerService.Instance.HideSpinner();
         WeakReferenceMessenger.Default.Send(new OpenFormMessage(coId, ciId, parentCoId, parentCiId, field, accessMode));
     }
@@ -799,7 +798,7 @@ public partial class CalendarViewModel : ObservableObject
 
     private void OpenViewFromJs(int coId, int viewId, string conditions, IDictionary<string, object>? options, AccessMode accessMode)
     {
-        LoggerInstance.Info($"OpenView: coId={coId}, viewId={viewId}", null);
+        LoggerInstance.Info($"OpenView: coId={coId}, viewId={viewId}");
         SpinnerService.Instance.HideSpinner();
         MainThread.BeginInvokeOnMainThread(() =>
             OpenGridViewRequested?.Invoke(coId, viewId, conditions, options, accessMode));
@@ -807,7 +806,7 @@ public partial class CalendarViewModel : ObservableObject
 
     private void OpenMapView(int coId, int viewId, string conditions, string mapLayers, string mapMode, int mapRecord, FormModes formMode)
     {
-        LoggerInstance.Info($"OpenMapView: coId={coId}, viewId={viewId}", null);
+        LoggerInstance.Info($"OpenMapView: coId={coId}, viewId={viewId}");
         SpinnerService.Instance.HideSpinner();
         WeakReferenceMessenger.Default.Send(new OpenMapViewMessage(coId, viewId, conditions, mapLayers, mapMode, mapRecord, formMode));
     }

@@ -98,7 +98,7 @@ public class L10NProvider : IL10NProvider
         return localeName;
     }
 
-    private static CultureInfo GetCultureInfo(string languageAcronym)
+    internal static CultureInfo GetCultureInfo(string languageAcronym)
     {
         // Maps the app's acronyms and culture names onto .NET culture names; "ua" and "mm" are not
         // valid cultures themselves. Unknown values get "en".

@@ -47,6 +47,20 @@ namespace Streamline.Presentation.UI.ViewModels.Beans
         private bool _allowChangeNotifications;
 
         /// <summary>
+        /// A group with no header (null or empty) has HasHeader false. An expanded group shows its
+        /// items at once; a collapsed one keeps them for when it is expanded.
+        /// </summary>
+        public Group(string id, string? header, bool isExpanded, IList<IGroupItem> items)
+        {
+            Id = id;
+            Header = header;
+            HasHeader = !string.IsNullOrEmpty(header);
+            _items = items;
+            _isExpanded = isExpanded;
+            if (isExpanded) AddRange(items);
+        }
+
+        /// <summary>
         /// Applies a new backing model and refreshes the items in the group.
         /// </summary>
         /// <param name="newItems">The updated list of elements.</param>

@@ -1,0 +1,15 @@
+using System.Globalization;
+
+namespace Streamline.Presentation.Converters;
+
+/// <summary>
+/// True to false and false to true, both ways.
+/// </summary>
+public class InvertedBoolConverter : IValueConverter
+{
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is not true;
+
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is not true;
+}

@@ -1,0 +1,75 @@
+using Streamline.Presentation.Services;
+
+namespace Streamline.Presentation.UI.Implementations;
+
+/// <summary>
+/// Asks for a date or a time on a modal page over the app's window: the title, a date or time
+/// picker starting at the given value, and OK and Cancel. Cancel, the back button or no window
+/// give null.
+/// </summary>
+public class DateTimePickerService : IDateTimePickerService
+{
+    public Task<DateTime?> ShowDatePickerAsync(string title, DateTime initialDate)
+    {
+        return MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            var picker = new DatePicker { Date = initialDate.Date };
+            return AskAsync(title, picker, () => picker.Date is { } date ? date.Date : null);
+        });
+    }
+
+    public Task<DateTime?> ShowTimePickerAsync(string title, DateTime initialDateTime)
+    {
+        return MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            var picker = new TimePicker { Time = initialDateTime.TimeOfDay };
+            return AskAsync(title, picker, () => picker.Time is { } time ? initialDateTime.Date + time : null);
+        });
+    }
+
+    private static async Task<DateTime?> AskAsync(string title, View picker, Func<DateTime?> pickedValue)
+    {
+        var window = Application.Current?.Windows.FirstOrDefault();
+        if (window?.Page == null) return null;
+
+        var result = new TaskCompletionSource<DateTime?>();
+        var ok = new Button { Text = "OK" };
+        var cancel = new Button { Text = "Cancel" };
+        var page = new PickerPage(() => result.TrySetResult(null))
+        {
+            Content = new VerticalStackLayout
+            {
+                Padding = 20,
+                Spacing = 16,
+                VerticalOptions = LayoutOptions.Center,
+                Children =
+                {
+                    new Label { Text = title, FontAttributes = FontAttributes.Bold, FontSize = 16 },
+                    picker,
+                    new HorizontalStackLayout { Spacing = 12, HorizontalOptions = LayoutOptions.End, Children = { cancel, ok } }
+                }
+            }
+        };
+        ok.Clicked += (_, _) => result.TrySetResult(pickedValue());
+        cancel.Clicked += (_, _) => result.TrySetResult(null);
+
+        var navigation = window.Page.Navigation;
+        await navigation.PushModalAsync(page, false);
+        var picked = await result.Task;
+        if (navigation.ModalStack.Count > 0 && navigation.ModalStack[^1] == page)
+            await navigation.PopModalAsync(false);
+        return picked;
+    }
+
+    /// <summary>
+    /// The modal page of a picker; the back button cancels it.
+    /// </summary>
+    private sealed class PickerPage(Action onBack) : ContentPage
+    {
+        protected override bool OnBackButtonPressed()
+        {
+            onBack();
+            return true;
+        }
+    }
+}
