@@ -1,11 +1,6 @@
-using CommunityToolkit.Maui.Core;
-using Zenralix.Implementations.Presenters;
 using Zenralix.Interfaces.Components.Globals;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Presenters.MapCo2Presenters.Beans;
-using Streamline.Domain.Catalog;
-using Streamline.Presentation.Commands;
-using Streamline.Presentation.Commands.MapActionTriggerStrategies;
 using Streamline.Presentation.Services;
 using Streamline.Presentation.UI.Controls;
 using Streamline.Presentation.UI.ViewModels;
@@ -31,16 +26,6 @@ public partial class MapPage : ContentPage
         _bridge = new MapWebViewBridge();
         BindingContext = new MapPageViewModel(coId, viewId, embeddedCoId, recordId, formId, _bridge);
 
-        ViewModel!.ShowErrorRequested += ShowError;
-        ViewModel.ShowInfoRequested += ShowInfo;
-        ViewModel.DrawLegendRequested += OnDrawLegendRequested;
-        ViewModel.BuildHoverToolsRequested += OnBuildHoverToolsRequested;
-        ViewModel.LegendViewModel.VisibilityChanged += OnLegendVisibilityChanged;
-
-        ViewModel.ShowPopupRequested += OnShowPopupRequested;
-        ViewModel.StartLoadingRequested += OnStartLoadingRequested;
-        ViewModel.StopLoadingRequested += OnStopLoadingRequested;
-
         // Initialize the bridge with the WebView
         _bridge.Initialize(MapWebView);
     }
@@ -53,15 +38,24 @@ public partial class MapPage : ContentPage
         // The bridge is attached again on every appearance because OnDisappearing detaches it.
         // Without this, a page shown a second time would have a detached bridge.
         _bridge.Initialize(MapWebView);
-        ViewModel!.OnAppearing();
+        // Subscribed on every appearance, as OnDisappearing unsubscribes, so a page shown again
+        // still gets the view model's requests.
+        ViewModel!.ShowErrorRequested += ShowError;
+        ViewModel.ShowInfoRequested += ShowInfo;
+        ViewModel.DrawLegendRequested += OnDrawLegendRequested;
+        ViewModel.BuildHoverToolsRequested += OnBuildHoverToolsRequested;
+        ViewModel.LegendViewModel.VisibilityChanged += OnLegendVisibilityChanged;
+        ViewModel.ShowPopupRequested += OnShowPopupRequested;
+        ViewModel.StartLoadingRequested += OnStartLoadingRequested;
+        ViewModel.StopLoadingRequested += OnStopLoadingRequested;
+        ViewModel.OnAppearing();
     }
 
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
-        // The view model is disposed and events are unsubscribed each time the page disappears,
-        // yet the constructor subscribes only once. Handlers raised after a return to this page
-        // therefore no longer reach it.
+        // The view model lets go of the map and the presenter each time the page disappears;
+        // OnAppearing takes them again.
         ViewModel?.Dispose();
         _bridge.Detach();
         // The flag is also cleared here because the page can disappear while a sheet is pending.
@@ -273,11 +267,11 @@ public partial class MapPage : ContentPage
     /// </summary>
     private static string GetHoverToolIcon(HoverToolType type) => type switch
     {
-        HoverToolType.ZoomToExtent => "\uf3c5",   // location-dot
-        HoverToolType.ClearAll => "\uf5ee",        // draw-polygon
-        HoverToolType.Edit => "\uf076",            // magnet
-        HoverToolType.Find => "\uf1f8",            // trash
-        HoverToolType.Navigate => "\uf142",        // ellipsis-vertical
+        HoverToolType.DrawPoint => "\uf3c5",       // location-dot
+        HoverToolType.DrawLine => "\uf5ee",        // draw-polygon
+        HoverToolType.ToggleSnapping => "\uf076",  // magnet
+        HoverToolType.RemoveSelected => "\uf1f8",  // trash
+        HoverToolType.ShowContextMenu => "\uf142", // ellipsis-vertical
         _ => "\uf128"
     };
 

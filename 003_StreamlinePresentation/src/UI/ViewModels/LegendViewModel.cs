@@ -55,8 +55,8 @@ public partial class LegendViewModel : ObservableObject {
 
         // Pre-construir el mapa de IDs
         foreach (var section in sections) {
-            // Only leaves are recorded: direct items of a section, and items one level inside its
-            // groups. Group ids never enter the sets.
+            // Only leaves are recorded: direct items of a section, items one level inside its
+            // groups, and groups without items (their features carry the group's id).
             BuildItemsMap(section);
         }
 
@@ -80,8 +80,8 @@ public partial class LegendViewModel : ObservableObject {
     public void OnItemToggled(ObservableGeoLegendItem item) {
         if (item == null || _isUpdatingProgrammatically) { return; }
 
-        // Si es un grupo con hijos, delegamos
-        if (item is ObservableGeoLegendGroup group) {
+        // Si es un grupo con hijos, delegamos; a group without items switches its own id
+        if (item is ObservableGeoLegendGroup { Items.Count: > 0 } group) {
             OnGroupToggled(group);
             return;
         }
@@ -138,7 +138,7 @@ public partial class LegendViewModel : ObservableObject {
 
     private void BuildItemsMap(GeoLegendSection section) {
         foreach (var child in section.Groups) {
-            if (child is GeoLegendGroup childGroup) {
+            if (child is GeoLegendGroup { Items.Count: > 0 } childGroup) {
                 foreach (var item in childGroup.Items) {
                     AddItemToMap(item);
                 }
@@ -164,7 +164,7 @@ public partial class LegendViewModel : ObservableObject {
         item.IsSelected = selected;
         item.SyncToBean();
 
-        if (item is ObservableGeoLegendGroup group) {
+        if (item is ObservableGeoLegendGroup { Items.Count: > 0 } group) {
             foreach (var child in group.Items) {
                 UpdateItemRecursively(child, selected, changedIds);
             }

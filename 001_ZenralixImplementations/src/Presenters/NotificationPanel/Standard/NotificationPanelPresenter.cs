@@ -1,5 +1,6 @@
 using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
+using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Components.Custom.InstanceNotifications.Controllers;
 using Zenralix.Interfaces.Components.Custom.InstanceNotifications.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Views.Controllers;
@@ -15,7 +16,8 @@ namespace Zenralix.Implementations.Presenters.NotificationPanel.Standard;
 /// <summary>
 /// The notifications panel: one row per stored message, newest first, read marks, and where a
 /// selected message leads: its record's form when it targets a form with one record, the map when
-/// its view is a map view, otherwise the view.
+/// its view is a map view, otherwise the view. A record or view that is no longer there is reported
+/// instead.
 /// </summary>
 public class NotificationPanelPresenter : INotificationPanelPresenter
 {
@@ -24,6 +26,7 @@ public class NotificationPanelPresenter : INotificationPanelPresenter
     private readonly INotificationService _notificationService;
     private readonly ICustomInstanceNotificationController _notificationController;
     private readonly ICustomViewController _customViewController;
+    private readonly ICustomInstanceController _instanceController;
     private readonly INotificationsSettings _notificationsSettings;
     private readonly IL10NProvider _l10NProvider;
     private volatile bool _isRequesting;
@@ -31,12 +34,14 @@ public class NotificationPanelPresenter : INotificationPanelPresenter
     public NotificationPanelPresenter(INotificationService notificationService,
         ICustomInstanceNotificationController notificationController,
         ICustomViewController customViewController,
+        ICustomInstanceController instanceController,
         INotificationsSettings notificationsSettings,
         IL10NProvider l10NProvider)
     {
         _notificationService = notificationService;
         _notificationController = notificationController;
         _customViewController = customViewController;
+        _instanceController = instanceController;
         _notificationsSettings = notificationsSettings;
         _l10NProvider = l10NProvider;
         // New notifications fetched by the scheduler refresh the panel too.
@@ -126,11 +131,18 @@ public class NotificationPanelPresenter : INotificationPanelPresenter
         var coId = message.CoId > 0 ? message.CoId : notification.CoId;
         var viewId = message.ViewId > 0 ? message.ViewId : notification.ViewId;
         var records = message.Records;
-        if (message.Target == NotificationInstanceTarget.Form && records.Count == 1)
+        var view = _customViewController.GetEntryBy(coId, viewId);
+        var isForm = message.Target == NotificationInstanceTarget.Form && records.Count == 1;
+        // A record not stored here is asked of the server; one it no longer has is gone.
+        if (isForm ? !HasRecord(coId, records[0].Id) : view == null)
+        {
+            ShowMessage?.Invoke(_l10NProvider.GetStringFor("notification_target_not_found", "What the notification points at is no longer available"));
+        }
+        else if (isForm)
         {
             OpenForm?.Invoke(coId, viewId, records[0].Id);
         }
-        else if (_customViewController.GetEntryBy(coId, viewId)?.ViewType is CustomViewType.Map or CustomViewType.MapCo2)
+        else if (view.ViewType is CustomViewType.Map or CustomViewType.MapCo2)
         {
             OpenMap?.Invoke(coId, viewId);
         }
@@ -143,6 +155,17 @@ public class NotificationPanelPresenter : INotificationPanelPresenter
     public void SetReadFor(string notificationId, string messageId)
     {
         _notificationController.SetReadFor(notificationId, messageId);
+    }
+
+    private bool HasRecord(int coId, int ciId)
+    {
+        if (_instanceController.GetInstanceBy(coId, ciId) != null)
+        {
+            return true;
+        }
+
+        _instanceController.SyncInstancesForSync([ciId], coId);
+        return _instanceController.GetInstanceBy(coId, ciId) != null;
     }
 
     private void RaiseNewDataEvent()
