@@ -1,6 +1,7 @@
 // Stand-ins for the phone's main (UI) thread and MAUI's Dispatcher on it: one thread runs the
 // posted actions in order. MAUI MainThread and every Dispatcher (bound values, pages' Dispatch
-// and timers) use it. An action that throws is written to the error output; the thread goes on.
+// and timers) use it, and so does an await begun on it, which goes on there as on the phone. An
+// action that throws is written to the error output; the thread goes on.
 using System.Collections.Concurrent;
 using Microsoft.Maui.Dispatching;
 
@@ -25,6 +26,7 @@ public sealed class MainThreadStandIn
 
     private void Run()
     {
+        SynchronizationContext.SetSynchronizationContext(new MainThreadSynchronizationContext(this));
         foreach (var action in _actions.GetConsumingEnumerable())
         {
             try
@@ -37,6 +39,36 @@ public sealed class MainThreadStandIn
             }
         }
     }
+}
+
+public sealed class MainThreadSynchronizationContext(MainThreadStandIn mainThread) : SynchronizationContext
+{
+    public override void Post(SendOrPostCallback d, object state) => mainThread.Post(() => d(state));
+
+    public override void Send(SendOrPostCallback d, object state)
+    {
+        if (mainThread.IsCurrent)
+        {
+            d(state);
+            return;
+        }
+
+        using var done = new ManualResetEventSlim();
+        mainThread.Post(() =>
+        {
+            try
+            {
+                d(state);
+            }
+            finally
+            {
+                done.Set();
+            }
+        });
+        done.Wait();
+    }
+
+    public override SynchronizationContext CreateCopy() => this;
 }
 
 public sealed class DispatcherStandIn(MainThreadStandIn mainThread) : IDispatcher

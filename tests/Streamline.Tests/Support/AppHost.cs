@@ -7,6 +7,8 @@ using Streamline.Infrastructure.Persistence;
 using Streamline.Infrastructure.Providers;
 using Streamline.Infrastructure.Services;
 using Streamline.Infrastructure.Storage;
+using Streamline.Platforms.Android.Presentation.UI.Managers;
+using Streamline.Presentation.UI.Interfaces;
 using Zenralix.Implementations.Components.ApplicationSettings.Standard.Controllers;
 using Zenralix.Implementations.Components.ApplicationSettings.Standard.Models;
 using Zenralix.Implementations.Components.ApplicationSettings.Standard.Models.Dao;
@@ -119,6 +121,7 @@ internal sealed partial class AppHost : IDisposable
     {
         IDependencyInjection instance = new TinyDependencyInjection();
         instance.AddBinding(typeof(ILocationProvider), typeof(LocationProviderDroid));
+        instance.AddBinding(typeof(ILocalNotificationsManager), typeof(LocalNotificationsManagerDroid));
         instance.AddBinding(typeof(ISettings), typeof(SettingDefaultUser));
         var settings = instance.Get<ISettings>();
         instance.AddBinding(typeof(IUserProfileSettings), settings);

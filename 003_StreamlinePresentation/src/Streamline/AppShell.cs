@@ -1,0 +1,128 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Streamline.Messages;
+using Streamline.Presentation.UI.Pages;
+using Zenralix.Interfaces.Components.Logger;
+using Zenralix.Interfaces.Components.Services.Authorization;
+using Zenralix.Interfaces.Presenters.TabBar;
+using Zenralix.Interfaces.Presenters.TabBar.Beans;
+
+namespace Streamline;
+
+/// <summary>
+/// The app's shell once a user is logged in: the tab bar that the tab bar presenter builds from
+/// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes), the routes
+/// the pages navigate to, and the start page of the login.
+/// </summary>
+public class AppShell : Shell, IRecipient<ConstructTabsMessage>
+{
+    // The more menu's routes (MoreMenuPresenter) and the pages opened with a query.
+    private const string UserInfoRoute = "userinfo";
+    private const string DebugModeRoute = "debugmode";
+    private const string SettingsRoute = "settings";
+    private const string ServerSyncRoute = "serversync";
+    private const string GridRoute = "GridViewPage";
+    private const string FormRoute = "COFormPage";
+
+    private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<AppShell>();
+
+    /// <summary>
+    /// The page a tab of each kind shows; tabs of the other kinds (scheduler, TX manager) have no
+    /// page in this app and are left out.
+    /// </summary>
+    private static readonly Dictionary<TabBarSectionItemType, Func<TabBarSectionItem, Page>> TabPages = [];
+
+    private readonly ITabBarPresenter _tabBarPresenter;
+    private readonly IAuthorizationService _authorizationService;
+
+    static AppShell()
+    {
+        Routing.RegisterRoute(ServerSyncRoute, typeof(ServerSyncPage));
+        TabPages[TabBarSectionItemType.ServerSync] = _ => new ServerSyncPage();
+        TabPages[TabBarSectionItemType.More] = _ => new MoreMenuPage();
+        // ==== NOT YET COMPILING on wt-p13b: these pages compile on wt-p13a. Enable at merge. ====
+        // Routing.RegisterRoute(UserInfoRoute, typeof(UserInfoPage));
+        // Routing.RegisterRoute(DebugModeRoute, typeof(DebugModePage));
+        // Routing.RegisterRoute(SettingsRoute, typeof(SettingsPage));
+        // Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
+        // Routing.RegisterRoute(FormRoute, typeof(COFormPage));
+        // TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
+        // TabPages[TabBarSectionItemType.NotificationPanel] = _ => new NotificationsPage();
+        // TabPages[TabBarSectionItemType.Info] = _ => new UserInfoPage();
+        // TabPages[TabBarSectionItemType.Settings] = _ => new SettingsPage();
+        // TabPages[TabBarSectionItemType.DebugMode] = _ => new DebugModePage();
+        // ==== end ====
+    }
+
+    public AppShell()
+    {
+        _tabBarPresenter = MauiProgram.Container.Get<ITabBarPresenter>();
+        _authorizationService = MauiProgram.Container.Get<IAuthorizationService>();
+        _tabBarPresenter.NeedUpdateTabBarsEvent += OnTabsChanged;
+        _tabBarPresenter.NeedRemoveTabEvent += OnTabsChanged;
+        _tabBarPresenter.NeedUpdateTabsNamesEvent += OnTabsChanged;
+        WeakReferenceMessenger.Default.Register(this);
+        _ = BuildTabsAsync(true);
+    }
+
+    public void Receive(ConstructTabsMessage message) => _ = BuildTabsAsync(message.Value);
+
+    /// <summary>
+    /// A shell that has left the window (logout) no longer follows the presenter.
+    /// </summary>
+    protected override void OnParentSet()
+    {
+        base.OnParentSet();
+        if (Parent != null)
+            return;
+        _tabBarPresenter.NeedUpdateTabBarsEvent -= OnTabsChanged;
+        _tabBarPresenter.NeedRemoveTabEvent -= OnTabsChanged;
+        _tabBarPresenter.NeedUpdateTabsNamesEvent -= OnTabsChanged;
+        WeakReferenceMessenger.Default.Unregister<ConstructTabsMessage>(this);
+    }
+
+    private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);
+
+    /// <summary>
+    /// The presenter builds the tabs off the main thread (it reads the metadata and may sync
+    /// permissions); the shell takes them on it.
+    /// </summary>
+    private async Task BuildTabsAsync(bool showStartPage)
+    {
+        try
+        {
+            var items = await Task.Run(_tabBarPresenter.BuildInitialTabBars);
+            await Dispatcher.DispatchAsync(() =>
+            {
+                var tabBar = new TabBar();
+                foreach (var item in items)
+                {
+                    if (TabPages.TryGetValue(item.ItemType, out var create))
+                        tabBar.Items.Add(new ShellContent { Title = item.Heading, ContentTemplate = new DataTemplate(() => create(item)) });
+                }
+
+                Items.Clear();
+                if (tabBar.Items.Count > 0)
+                    Items.Add(tabBar);
+            });
+            if (showStartPage)
+                await Dispatcher.DispatchAsync(ShowStartPageAsync);
+        }
+        catch (Exception ex)
+        {
+            Logger.Error($"Building the tabs failed: {ex.Message}", ex);
+        }
+    }
+
+    /// <summary>
+    /// The page the login names to open first: a record's form or an object's records.
+    /// </summary>
+    private Task ShowStartPageAsync()
+    {
+        var start = _authorizationService.StartPage;
+        if (start == null)
+            return Task.CompletedTask;
+        if (start.CiId > 0)
+            return GoToAsync($"{FormRoute}?coId={start.CoId}&ciId={start.CiId}&viewId={start.ViewId}");
+        return start.CoId > 0 ? GoToAsync($"{GridRoute}?coId={start.CoId}") : Task.CompletedTask;
+    }
+}

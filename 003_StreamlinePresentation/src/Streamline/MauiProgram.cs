@@ -1,0 +1,51 @@
+using Streamline.Presentation.Services;
+using Zenralix.Interfaces.Components.Logger;
+using Zenralix.Interfaces.DependencyInjection;
+
+namespace Streamline;
+
+/// <summary>
+/// The app's start: builds the container that every page and view model reaches through
+/// Container, then the MAUI app with the toolkit and the fonts the pages name.
+/// </summary>
+public static class MauiProgram
+{
+    public static IDependencyInjection Container { get; set; }
+
+    public static MauiApp CreateMauiApp()
+    {
+        // ==== NOT YET COMPILING on wt-p13b: StreamlineBuilder compiles once issue 12's presenters
+        // are in. Enable this line and drop the throw at merge. ====
+        // return CreateMauiApp(new DI.StreamlineBuilder().Build());
+        throw new NotSupportedException("StreamlineBuilder is not in the build yet.");
+        // ==== end ====
+    }
+
+    /// <summary>
+    /// The start over a container that is already built (tests build theirs).
+    /// </summary>
+    public static MauiApp CreateMauiApp(IDependencyInjection container)
+    {
+        Container = container;
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            // ==== NOT YET COMPILING on wt-p13b: UseMauiCommunityToolkit comes with
+            // stubs/CommunityToolkit.Maui (wt-p13a). Enable at merge. ====
+            // .UseMauiCommunityToolkit()
+            // ==== end ====
+            .ConfigureFonts(fonts =>
+            {
+                // The font files are not in the repository; the aliases are the names the pages use.
+                fonts.AddFont("fa-solid-900.ttf", "FontAwesomeSolid");
+                fonts.AddFont("fa-regular-400.ttf", "FontAwesomeRegular");
+                fonts.AddFont("fa-brands-400.ttf", "FontAwesomeBrands");
+                fonts.AddFont("OpenSans-Semibold.ttf", "OpenSansSemibold");
+                fonts.AddFont("OpenSans-Bold.ttf", "bold");
+            });
+
+        LocalNotificationService.Initialize(Container);
+        _ = FontAwesomeService.InitializeAsync(LoggerFactoryWrapper.GetLogger(typeof(FontAwesomeService)));
+        return builder.Build();
+    }
+}

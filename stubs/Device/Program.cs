@@ -1,0 +1,110 @@
+// Starts the app on this stand-in phone against a server, for local runs:
+//   dotnet run --project stubs/Device -- <server url, e.g. http://127.0.0.1:8080/> [device folder]
+// Installs the device services over the device folder (kept from run to run; by default
+// streamline-device in the temp folder), points the app's Host, Port and UseSecureConnection
+// preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
+// and takes touches from the input, one a line:
+//   tap <text> | type <field> <text> | back | show | quit
+using Streamline.Infrastructure.Persistence;
+
+namespace Streamline.Device;
+
+public static class Program
+{
+    /// <summary>
+    /// How long the screen must stay the same after a touch before it is printed, and how long to
+    /// wait at most for that.
+    /// </summary>
+    private static readonly TimeSpan Still = TimeSpan.FromMilliseconds(300);
+    private static readonly TimeSpan StillAtMost = TimeSpan.FromSeconds(10);
+
+    public static int Main(string[] args)
+    {
+        if (args.Length < 1 || !Uri.TryCreate(args[0], UriKind.Absolute, out var server))
+        {
+            Console.Error.WriteLine("usage: Streamline.Device <server url, e.g. http://127.0.0.1:8080/> [device folder]");
+            return 2;
+        }
+
+        DeviceServices.Install(args.Length > 1 ? args[1] : Path.Combine(Path.GetTempPath(), "streamline-device"));
+        _ = new SettingDefaultUser
+        {
+            UseSecureConnection = server.Scheme == Uri.UriSchemeHttps,
+            Host = server.Host,
+            Port = server.Port.ToString(),
+        };
+
+        using var device = DeviceHost.Start(MauiProgram.CreateMauiApp);
+        Console.WriteLine(WhenStill(device));
+        while (Console.ReadLine() is { } line)
+        {
+            var (command, rest) = Split(line.Trim());
+            try
+            {
+                switch (command)
+                {
+                    case "tap":
+                        device.Tap(rest);
+                        break;
+                    case "type":
+                        var field = device.Fields().Where(name => rest.StartsWith(name + " ", StringComparison.OrdinalIgnoreCase))
+                            .MaxBy(name => name.Length);
+                        if (field != null)
+                            device.Type(field, rest[(field.Length + 1)..]);
+                        else
+                        {
+                            var (name, text) = Split(rest);
+                            device.Type(name, text);
+                        }
+
+                        break;
+                    case "back":
+                        device.Back();
+                        break;
+                    case "show":
+                        break;
+                    case "quit":
+                        return 0;
+                    default:
+                        Console.WriteLine("tap <text> | type <field> <text> | back | show | quit");
+                        continue;
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                Console.WriteLine(ex.Message);
+                continue;
+            }
+
+            Console.WriteLine("----");
+            Console.WriteLine(WhenStill(device));
+        }
+
+        return 0;
+    }
+
+    private static (string, string) Split(string text)
+    {
+        var space = text.IndexOf(' ');
+        return space < 0 ? (text, string.Empty) : (text[..space], text[(space + 1)..]);
+    }
+
+    /// <summary>
+    /// The screen once the app has stopped changing it (or after StillAtMost).
+    /// </summary>
+    private static string WhenStill(DeviceHost device)
+    {
+        var screen = device.Screen();
+        var since = DateTime.UtcNow;
+        var start = since;
+        while (DateTime.UtcNow - since < Still && DateTime.UtcNow - start < StillAtMost)
+        {
+            Thread.Sleep(50);
+            var now = device.Screen();
+            if (now != screen)
+                (screen, since) = (now, DateTime.UtcNow);
+        }
+
+        return screen;
+    }
+}

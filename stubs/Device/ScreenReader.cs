@@ -1,0 +1,370 @@
+// What the phone's screen shows, as text: the page's title (or its title view) and toolbar items,
+// its labels, entries, buttons and switches in order, the items of its lists as their templates
+// draw them, the shell's tabs and flyout items. Each text that can be touched is noted with what a
+// touch on it does, as the platform would do it: a button is clicked, the nearest tap gesture
+// fires, a list item is selected, a tab or flyout item is chosen.
+using System.Collections;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+
+namespace Streamline.Device;
+
+/// <summary>
+/// A text on the screen that a touch reaches, and what the touch does.
+/// </summary>
+internal sealed record Touch(string Text, Action Act);
+
+/// <summary>
+/// An entry on the screen: the names it goes by (placeholder, the label before it, its
+/// accessible name) and how typing into it sets its text.
+/// </summary>
+internal sealed record Field(IReadOnlyList<string> Names, Action<string> Type);
+
+internal sealed class ScreenReader
+{
+    private static readonly MethodInfo SendTapped =
+        typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+    /// <summary>
+    /// The views a list has drawn for its items, kept as the platform keeps realised rows, so what
+    /// is typed into a row stays while the item is there.
+    /// </summary>
+    private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> ItemViews = new();
+
+    private readonly List<string> _lines = [];
+    private string _lastLabel;
+
+    public List<Touch> Touches { get; } = [];
+
+    public List<Field> Fields { get; } = [];
+
+    public string Text => string.Join(Environment.NewLine, _lines);
+
+    public void Line(string line) => _lines.Add(line);
+
+    public void Page(Page page)
+    {
+        switch (page)
+        {
+            case Shell shell:
+                ReadShell(shell);
+                break;
+            case NavigationPage navigation:
+                Page(navigation.CurrentPage);
+                break;
+            case FlyoutPage flyout:
+                Page(flyout.Detail);
+                break;
+            case TabbedPage tabbed:
+                Page(tabbed.CurrentPage);
+                Tabs("tabs", tabbed.Children.Select(child => ((Element)child, child.Title)).ToList(), tabbed.CurrentPage,
+                    child => tabbed.CurrentPage = (Page)child);
+                break;
+            default:
+                ReadContentPage(page);
+                break;
+        }
+    }
+
+    private void ReadShell(Shell shell)
+    {
+        var section = shell.CurrentItem?.CurrentItem;
+        if (section != null && section.Items.Count > 1)
+        {
+            Tabs("top tabs", section.Items.Select(content => ((Element)content, content.Title)).ToList(), section.CurrentItem,
+                content => section.CurrentItem = (ShellContent)content);
+        }
+
+        if (shell.CurrentPage is { } page)
+            ReadContentPage(page);
+
+        var item = shell.CurrentItem;
+        if (item != null)
+        {
+            var sections = ((IShellItemController)item).GetItems();
+            if (sections.Count > 1)
+            {
+                Tabs("tabs", sections.Select(s => ((Element)s, s.Title)).ToList(), section, s =>
+                {
+                    if (((IShellItemController)item).ProposeSection((ShellSection)s))
+                        item.CurrentItem = (ShellSection)s;
+                });
+            }
+        }
+
+        if (shell.FlyoutBehavior != FlyoutBehavior.Disabled)
+        {
+            var controller = (IShellController)shell;
+            var entries = controller.GenerateFlyoutGrouping().SelectMany(group => group)
+                .Select(element => (element, element is BaseShellItem shellItem ? shellItem.Title : (element as MenuItem)?.Text))
+                .Where(entry => !string.IsNullOrEmpty(entry.Item2))
+                .ToList();
+            if (entries.Count > 0)
+                Tabs("menu", entries, shell.CurrentItem, element => controller.OnFlyoutItemSelected(element));
+        }
+    }
+
+    private void Tabs(string heading, IList<(Element Element, string Title)> tabs, Element current, Action<Element> choose)
+    {
+        _lines.Add(heading + ": " + string.Join(" | ", tabs.Select(tab => tab.Element == current ? $"[{tab.Title}]" : tab.Title)));
+        foreach (var (element, title) in tabs)
+            Touches.Add(new Touch(title, () => choose(element)));
+    }
+
+    private void ReadContentPage(Page page)
+    {
+        if ((Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page)) is { } titleView)
+            Walk(titleView, null, false);
+        else if (!string.IsNullOrEmpty(page.Title))
+            _lines.Add("# " + page.Title);
+
+        foreach (var toolbarItem in page.ToolbarItems.Where(toolbarItem => toolbarItem.IsEnabled))
+            Control($"({toolbarItem.Text})", toolbarItem.Text, () => ((IMenuItemController)toolbarItem).Activate());
+
+        if (page is ContentPage { Content: { } content })
+            Walk(content, null, false);
+    }
+
+    /// <summary>
+    /// Reads an element and what it holds. A touch on a text goes to the element itself when it
+    /// takes touches, else to the nearest one around it that does (tap); an input-transparent
+    /// element and, by default, what a transparent layout holds let touches through to it.
+    /// </summary>
+    private void Walk(Element element, Action tap, bool transparent)
+    {
+        if (element is VisualElement visual)
+        {
+            if (!visual.IsVisible)
+                return;
+            transparent |= visual.InputTransparent;
+            if (!visual.IsEnabled)
+                tap = null;
+        }
+
+        var view = element as View;
+        if (view != null && !transparent && view.IsEnabled &&
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } gesture)
+        {
+            tap = () => SendTapped.Invoke(gesture, [view, null]);
+        }
+
+        switch (element)
+        {
+            case Label label:
+                AddText(LabelText(label), tap);
+                return;
+            case Button button:
+                Control($"({button.Text})", button.Text, Enabled(button, transparent, () => ((IButtonController)button).SendClicked()) ?? tap);
+                return;
+            case ImageButton imageButton:
+                var name = NameOf(imageButton) ?? SourceName(imageButton.Source);
+                Control($"({name})", name, Enabled(imageButton, transparent, () => ((IButtonController)imageButton).SendClicked()) ?? tap);
+                return;
+            case InputView input:
+                ReadField(input, transparent);
+                return;
+            case Switch toggle:
+                Control($"[{(toggle.IsToggled ? "on" : "off")}] {NameOf(toggle)}".TrimEnd(), NameOf(toggle),
+                    Enabled(toggle, transparent, () => toggle.IsToggled = !toggle.IsToggled) ?? tap);
+                return;
+            case CheckBox check:
+                Control($"[{(check.IsChecked ? "x" : " ")}] {NameOf(check)}".TrimEnd(), NameOf(check),
+                    Enabled(check, transparent, () => check.IsChecked = !check.IsChecked) ?? tap);
+                return;
+            case ActivityIndicator indicator:
+                if (indicator.IsRunning)
+                    _lines.Add("(busy)");
+                return;
+            case Image image:
+                // An image is read only where it is a button of its own (an icon with a tap).
+                if (tap != null && image.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                {
+                    var icon = NameOf(image) ?? SourceName(image.Source);
+                    Control($"({icon})", icon, tap);
+                }
+
+                return;
+            case WebView:
+                _lines.Add("(web page)");
+                return;
+            case ItemsView items:
+                ReadItems(items, tap, transparent);
+                return;
+        }
+
+        var cascade = element is not Layout layout || layout.CascadeInputTransparent;
+        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
+            Walk(child, tap, transparent && cascade);
+    }
+
+    private void ReadField(InputView input, bool transparent)
+    {
+        var placeholder = input.Placeholder;
+        var names = new[] { placeholder, NameOf(input), _lastLabel }.Where(name => !string.IsNullOrEmpty(name)).Distinct().ToList();
+        var text = input.Text ?? string.Empty;
+        var shown = input is Entry { IsPassword: true } ? new string('•', text.Length) : text;
+        _lines.Add($"[{names.FirstOrDefault()}: {shown}]");
+        if (!transparent && input.IsEnabled && !input.IsReadOnly)
+            Fields.Add(new Field(names, value => input.Text = value));
+    }
+
+    private void ReadItems(ItemsView items, Action tap, bool transparent)
+    {
+        if (items is StructuredItemsView structured)
+            ReadDecoration(structured.Header, items, tap, transparent);
+
+        var views = ItemViews.GetOrCreateValue(items);
+        var shown = new HashSet<object>(ReferenceEqualityComparer.Instance);
+        List<object> source = items is CarouselView carousel
+            ? carousel.CurrentItem == null ? [] : [carousel.CurrentItem]
+            : items.ItemsSource?.Cast<object>().ToList() ?? [];
+
+        if (source.Count == 0)
+            ReadDecoration(items.EmptyView, items, tap, transparent);
+        else if (items is GroupableItemsView { IsGrouped: true } grouped)
+        {
+            foreach (var group in source)
+            {
+                ReadItem(items, group, grouped.GroupHeaderTemplate, views, shown, "## ", tap, transparent);
+                foreach (var item in group as IEnumerable ?? Array.Empty<object>())
+                    ReadItem(items, item, items.ItemTemplate, views, shown, "- ", tap, transparent);
+            }
+        }
+        else
+        {
+            foreach (var item in source)
+                ReadItem(items, item, items.ItemTemplate, views, shown, "- ", tap, transparent);
+        }
+
+        if (items is StructuredItemsView withFooter)
+            ReadDecoration(withFooter.Footer, items, tap, transparent);
+
+        foreach (var gone in views.Keys.Where(item => !shown.Contains(item)).ToList())
+        {
+            items.RemoveLogicalChild(views[gone]);
+            views.Remove(gone);
+        }
+    }
+
+    private void ReadDecoration(object decoration, ItemsView items, Action tap, bool transparent)
+    {
+        switch (decoration)
+        {
+            case string text:
+                AddText(text, tap);
+                break;
+            case View view:
+                if (view.Parent == null)
+                    items.AddLogicalChild(view);
+                Walk(view, tap, transparent);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Reads one item (or group header) through its template, drawn once and kept; its lines are
+    /// marked with the prefix ("* " for a selected item). A touch on an item that has no tap of its own selects it where the
+    /// list lets items be selected.
+    /// </summary>
+    private void ReadItem(ItemsView items, object item, DataTemplate template, Dictionary<object, View> views,
+        HashSet<object> shown, string prefix, Action tap, bool transparent)
+    {
+        if (item == null || !shown.Add(item))
+            return;
+
+        if (items is SelectableItemsView { SelectionMode: not SelectionMode.None } selectable && !transparent)
+        {
+            tap = () => Select(selectable, item);
+            if (prefix == "- " && (selectable.SelectedItem == item || selectable.SelectedItems.Contains(item)))
+                prefix = "* ";
+        }
+
+        var start = _lines.Count;
+        if (template is DataTemplateSelector selector)
+            template = selector.SelectTemplate(item, items);
+        if (template == null)
+            AddText(item.ToString(), tap);
+        else
+        {
+            if (!views.TryGetValue(item, out var view))
+            {
+                var content = template.CreateContent();
+                view = content as View ?? (content as ViewCell)?.View;
+                if (view == null)
+                    return;
+                view.BindingContext = item;
+                items.AddLogicalChild(view);
+                views[item] = view;
+            }
+
+            Walk(view, tap, transparent);
+        }
+
+        for (var i = start; i < _lines.Count; i++)
+            _lines[i] = (i == start ? prefix : new string(' ', prefix.Length)) + _lines[i];
+    }
+
+    private static void Select(SelectableItemsView items, object item)
+    {
+        if (items.SelectionMode == SelectionMode.Single)
+        {
+            items.SelectedItem = item;
+            return;
+        }
+
+        var selected = items.SelectedItems.ToList();
+        if (!selected.Remove(item))
+            selected.Add(item);
+        items.SelectedItems = selected;
+    }
+
+    private void AddText(string text, Action tap)
+    {
+        if (string.IsNullOrEmpty(text))
+            return;
+        _lines.Add(text);
+        _lastLabel = text;
+        if (tap != null)
+            Touches.Add(new Touch(text, tap));
+    }
+
+    private void Control(string line, string name, Action act)
+    {
+        _lines.Add(line);
+        if (act != null && !string.IsNullOrEmpty(name))
+            Touches.Add(new Touch(name, act));
+    }
+
+    private static Action Enabled(VisualElement control, bool transparent, Action act) =>
+        !transparent && control.IsEnabled ? act : null;
+
+    private static string LabelText(Label label)
+    {
+        var text = label.FormattedText is { } formatted
+            ? string.Concat(formatted.Spans.Select(span => span.Text))
+            : label.Text;
+        return label.TextTransform switch
+        {
+            TextTransform.Uppercase => text?.ToUpperInvariant(),
+            TextTransform.Lowercase => text?.ToLowerInvariant(),
+            _ => text,
+        };
+    }
+
+    private static string NameOf(VisualElement element)
+    {
+        var name = AutomationProperties.GetName(element);
+        if (string.IsNullOrEmpty(name))
+            name = SemanticProperties.GetDescription(element);
+        return string.IsNullOrEmpty(name) ? null : name;
+    }
+
+    private static string SourceName(ImageSource source) => source switch
+    {
+        FileImageSource file => Path.GetFileNameWithoutExtension(file.File),
+        FontImageSource font => font.Glyph,
+        _ => "image",
+    };
+}
