@@ -75,8 +75,7 @@ public partial class CalendarPage : ContentPage
         if (index < 0)
             return;
 
-        _viewModel.NumOfDays = Modes[index];
-        _viewModel.CurrentModeText = titles[index];
+        _viewModel.ChangeMode(Modes[index]);
     }
 
     private void OnVisibleMonthChanged(DateTime date) => _viewModel.MonthYearText = FormatMonth(date);

@@ -559,6 +559,17 @@ public partial class CalendarViewModel : ObservableObject
     }
 
     /// <summary>
+    /// Shows the given number of days from now on; the presenter keeps it for this view.
+    /// </summary>
+    public void ChangeMode(int numOfDays)
+    {
+        NumOfDays = numOfDays;
+        CurrentModeText = GetModeBtnTitle(numOfDays);
+        if (CalendarPresenter != null)
+            CalendarPresenter.NumOfDays = numOfDays;
+    }
+
+    /// <summary>
     /// Gets the mode button title based on the number of days.
     /// </summary>
     /// <param name="numOfDays">The number of days.</param>
