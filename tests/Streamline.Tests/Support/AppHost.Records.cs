@@ -1,3 +1,4 @@
+using Zenralix.Implementations.Components.BusinessLogics.ActionExecutionLogics.Standard;
 using Zenralix.Implementations.Components.BusinessLogics.Cache.Standard;
 using Zenralix.Implementations.Components.BusinessLogics.InstanceViews.Standard;
 using Zenralix.Implementations.Components.Custom.FieldAudits.Standard.Controllers;
@@ -28,6 +29,7 @@ using Zenralix.Implementations.Components.Services.FilterCalculation.Standard;
 using Zenralix.Implementations.Components.Workers.CustomSyncTasks.Standard;
 using Zenralix.Implementations.Components.Workers.DataCaching.Quick.Standard;
 using Zenralix.Implementations.Components.Workers.PeriodicSync.Standard;
+using Zenralix.Interfaces.Components.BusinessLogics.ActionExecutionLogics;
 using Zenralix.Interfaces.Components.BusinessLogics.Cache;
 using Zenralix.Interfaces.Components.BusinessLogics.InstanceViews;
 using Zenralix.Interfaces.Components.CommonComponents;
@@ -132,5 +134,6 @@ internal sealed partial class AppHost
         instance.AddBinding(typeof(IPrepareJsHelper), typeof(PrepareJsHelper));
         instance.AddBinding(typeof(IJsPermissionsLogicBuilder), typeof(JsPermissionsLogicBuilderStandard));
         instance.AddBinding(typeof(IInstanceViewsLogic), typeof(InstanceViewsLogicStandard));
+        instance.AddBinding(typeof(IActionExecutionLogicFactory), typeof(ActionExecutionLogicFactoryStandard));
     }
 }

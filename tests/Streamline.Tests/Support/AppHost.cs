@@ -36,6 +36,7 @@ using Zenralix.Interfaces.Components.ApplicationSettings.Models;
 using Zenralix.Interfaces.Components.ApplicationSettings.Models.Dao;
 using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.CommonComponents.DeviceManagers;
+using Zenralix.Interfaces.Components.CommonComponents.IImageTransformDecorators;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker;
 using Zenralix.Interfaces.Components.CommonComponents.LocationsProvider;
@@ -122,12 +123,17 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(ISettings), typeof(SettingDefaultUser));
         var settings = instance.Get<ISettings>();
         instance.AddBinding(typeof(IUserProfileSettings), settings);
+        instance.AddBinding(typeof(IPhotosCompressionSettings), settings);
         instance.AddBinding(typeof(ISyncCoSettings), settings);
         instance.AddBinding(typeof(IConnectionCheckingSettings), settings);
+        instance.AddBinding(typeof(IMapViewSettings), settings);
         instance.AddBinding(typeof(ILoggerSettings), settings);
+        instance.AddBinding(typeof(ISearchBehaviourSettings), settings);
+        instance.AddBinding(typeof(INotificationsSettings), settings);
         instance.AddBinding(typeof(ITranslationSettings), settings);
         instance.AddBinding(typeof(IDeviceSettings), settings);
         instance.AddBinding(typeof(ILocationSettings), settings);
+        instance.AddBinding(typeof(ISsoSettings), settings);
         instance.AddBinding(typeof(ICertificatesSettings), settings);
 
         instance.AddBinding(typeof(IRemoteSettingsDao), typeof(RemoteSettingsDaoSqLiteNet));
@@ -140,6 +146,7 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(IInternetConnectionChecker), typeof(InternetConnectionChecker));
         instance.AddBinding(typeof(IL10NProvider), typeof(L10NProvider));
         instance.AddBinding(typeof(IStorageManager), typeof(StorageManager));
+        instance.AddBinding(typeof(IImageTransformDecoratorFactory), typeof(ImageTransformDecoratorFactory));
         instance.AddBinding(typeof(IDeviceManager), typeof(DeviceManager));
         instance.AddBinding(typeof(IParser), typeof(ParserGeneral));
         instance.AddBinding(typeof(IParserFactory), typeof(ParserFactory));
@@ -176,6 +183,7 @@ internal sealed partial class AppHost : IDisposable
         instance.AddBinding(typeof(IUserModel), typeof(UserModelStandard));
         instance.AddBinding(typeof(IUserController), typeof(UserControllerStandard));
         BindEvents(instance, settings);
+        BindViewPresenters(instance);
         BindMetadata(instance, settings);
         BindUSchedulers(instance);
         BindRecords(instance, settings);

@@ -5,6 +5,7 @@ using Zenralix.Interfaces.Components.Custom.Fields.Controllers;
 using Zenralix.Interfaces.Components.Custom.Permissions.Controllers;
 using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.Globals.Extensions;
+using Zenralix.Interfaces.Components.Globals.Wrappers;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.Network.TransmissionManagers;
 using Zenralix.Interfaces.Components.CommonComponents.InternetConnectionChecker;
@@ -111,10 +112,9 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
         
 
         /// <summary>
-        /// Only an Unknown host status counts as offline; every other status is treated as
-        /// connected.
+        /// Only an unreachable host counts as offline; every other status is treated as connected.
         /// </summary>
-        private bool IsInternetConnectionAvailable => (_internetConnectionChecker.RemoteHostStatus() != InternetConnectionStatus.Unknown);
+        private bool IsInternetConnectionAvailable => (_internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.NotReachable);
         
         private bool IsCo1()
         {

@@ -89,10 +89,9 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
         private readonly string _nameForCustomAttachmentsAction;
 
         /// <summary>
-        /// Any status other than NotAvailable counts as online, including statuses that are not yet
-        /// known.
+        /// Any status other than NotReachable counts as online.
         /// </summary>
-        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != RemoteHostStatus.NotAvailable;
+        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.NotReachable;
 
         #region ICustomObjectFormActionsPresenter  implementation
 

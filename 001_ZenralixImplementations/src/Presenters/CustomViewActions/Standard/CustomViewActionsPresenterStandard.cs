@@ -32,6 +32,7 @@ using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
 using Zenralix.Interfaces.Presenters.PresenterItems.EventsArgs;
 using Newtonsoft.Json;
+using ParametersForNetRequests = Zenralix.Interfaces.Components.Custom.Instances.Controllers.ParametersForNetRequests;
 
 namespace Zenralix.Implementations.Presenters.CustomViewActions.Standard
 {
@@ -354,7 +355,7 @@ namespace Zenralix.Implementations.Presenters.CustomViewActions.Standard
         }
 
         private bool IsInternetConnectionAvailable =>
-            _internetConnectionChecker.RemoteHostStatus() != InternetConnectionChecker.RemoteHostStatus.Unavailable;
+            _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.NotReachable;
 
         private void SetViewToJs(int coId, int viewId)
         {

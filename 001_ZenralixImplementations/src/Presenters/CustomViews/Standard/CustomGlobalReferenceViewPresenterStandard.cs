@@ -293,7 +293,7 @@ public class CustomGlobalReferenceViewPresenterStandard : CustomViewPresenterSta
 
     private void RequestModelsListSync(int coId, int fieldId)
     {
-        UpdateTitle?.Invoke(_l10NProvider.GetStringFor("loading", "Loading..."), string.Empty);
+        UpdateTitle?.Invoke(_l10NProvider.GetStringFor("loading", "Loading..."), string.Empty, false);
         
         var field = GetFieldSafe(coId, fieldId) as ICustomFieldGlobalReference;
 
@@ -303,7 +303,7 @@ public class CustomGlobalReferenceViewPresenterStandard : CustomViewPresenterSta
             return;
         }
         var fieldName = _l10NProvider.GetStringFor(coId, $"fields.{field.Id}.name", field.Name) ?? _l10NProvider.GetStringFor("unknown", "Unknown");
-        UpdateTitle?.Invoke(fieldName, _l10NProvider.GetStringFor("global_ref_choose_model_msg", "Click on a model below to see records"));
+        UpdateTitle?.Invoke(fieldName, _l10NProvider.GetStringFor("global_ref_choose_model_msg", "Click on a model below to see records"), false);
 
         // A field with explicit references offers only those models. With none, every visible
         // model the user may access is offered.
@@ -446,9 +446,9 @@ public class CustomGlobalReferenceViewPresenterStandard : CustomViewPresenterSta
         
         var field = GetFieldSafe(_requestParamsHolder.CoId, _requestParamsHolder.FieldId);
         var currentModelName = _l10NProvider.GetStringFor(_requestParamsHolder.CoId, $"fields.{field?.Id}.name", field?.Name) ?? _l10NProvider.GetStringFor("unknown", "Unknown");
-        UpdateTitle?.Invoke($"{currentModelName}: {GetModelName(_requestParamsHolder.RefCoId)}", _l10NProvider.GetStringFor("global_ref_choose_record_msg", "Click on a record to select"));
+        UpdateTitle?.Invoke($"{currentModelName}: {GetModelName(_requestParamsHolder.RefCoId)}", _l10NProvider.GetStringFor("global_ref_choose_record_msg", "Click on a record to select"), false);
         
-        RequestToBuildViewDataWithModes(_requestParamsHolder.RefCoId, _requestParamsHolder.RefViewId);
+        RequestToBuildViewDataWithModes(_requestParamsHolder.RefCoId, _requestParamsHolder.RefViewId, string.Empty, null);
     }
     
     private IList<int> RequestAutocomplete()

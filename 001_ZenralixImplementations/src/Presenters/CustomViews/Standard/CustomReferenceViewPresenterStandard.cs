@@ -219,7 +219,7 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
 
         private ICondition CreateOrderCondition(SortCondition sortCondition, ICustomField sortField)
         {
-            return _instanceConditionFactory.CreateOrderCondition(sortField.Alias, sortCondition.Direction.Equals(LayoutSortOrder.DESC), 
+            return _instanceConditionFactory.CreateOrderCondition(sortField.Alias, sortCondition.Direction.Equals(LayoutSortOrder.Asc), 
                 IsNumberType(sortField));
         }
         

@@ -1,5 +1,4 @@
 using Zenralix.Implementations.Presenters.CustomViewActions.Standard;
-using Zenralix.Implementations.Presenters.CustomViews.Enums;
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.Custom.Actions.Controllers;
 using Zenralix.Interfaces.Components.Custom.Actions.Models.Beans;
@@ -22,7 +21,6 @@ using Zenralix.Interfaces.Presenters.CustomViewActions;
 using Zenralix.Interfaces.Presenters.CustomViews;
 using Zenralix.Interfaces.Presenters.JsBgActions;
 using Zenralix.Interfaces.Presenters.JsUiActions;
-using Zenralix.ServerApp;
 using Zenralix.Interfaces.Components.ApplicationSettings.Controllers;
 using Zenralix.Interfaces.Components.BusinessLogics.Cache;
 using Zenralix.Interfaces.Components.CommonComponents;
@@ -35,11 +33,6 @@ using Zenralix.Interfaces.Components.Services.FilterCalculation;
 using Zenralix.Interfaces.Components.TimeProviders;
 using Zenralix.Interfaces.Presenters;
 using Zenralix.Interfaces.Presenters.PresenterItems;
-using Zenralix.Utils.Extensions;
-using Zenralix.Utils.Helpers;
-using Zenralix.Utils.Json;
-using Zenralix.Utils.Serialization;
-using Zenralix.Utils.StructLists;
 using System;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;
@@ -133,7 +126,7 @@ public class CustomRelatedViewPresenterStandard : CustomViewPresenterStandard, I
     {
         // This runs before the in-flight check, so a pending row edit is sent even when the page
         // load is skipped.
-        SendLastEditedRowIfNeed();
+        SendLastEditedRowIfNeed(false);
         // This guard stops a second page request while one is in flight. The flag is cleared here
         // and is expected to be set again once the build completes. If it is never reset, paging
         // stays blocked.

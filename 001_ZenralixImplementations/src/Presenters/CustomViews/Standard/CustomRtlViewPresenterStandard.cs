@@ -390,7 +390,7 @@ public class CustomRtlViewPresenterStandard : CustomViewPresenterStandard, ICust
         // wrapper list below is only for the list mode.
         if (isView)
         {
-            RequestToBuildViewDataWithModes(refCoId, refViewId);
+            RequestToBuildViewDataWithModes(refCoId, refViewId, string.Empty, null);
             return;
         }
 
@@ -522,7 +522,7 @@ public class CustomRtlViewPresenterStandard : CustomViewPresenterStandard, ICust
         var sortConditions = sortField is not null
             ? new List<ICondition>
             {
-                _instanceConditionFactory.CreateOrderCondition(sortField.Alias, sortCondition.Direction.Equals(LayoutSortOrder.Descending),
+                _instanceConditionFactory.CreateOrderCondition(sortField.Alias, sortCondition.Direction.Equals(LayoutSortOrder.Ascending),
                     IsNumberType(sortField))
             }
             : new List<ICondition>();

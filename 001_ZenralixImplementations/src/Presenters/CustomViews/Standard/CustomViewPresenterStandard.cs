@@ -1467,7 +1467,7 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
         }
         private CustomActionPresenterItemTypes GetActionType(CustomActionIcon icon)
         {
-            return icon;
+            return (CustomActionPresenterItemTypes)icon;
         }
 
         protected static int GetRowSectionIndex(GridViewRowStatuses status)

@@ -49,7 +49,7 @@ public class ReduceImageTransformDecorator : AbstractReduceImageTransformDecorat
             // Проверить, что loaded не null
             if (loaded == null)
             {
-                Logger.Warn($"Failed to load image from path: {path}", null);
+                Logger.Warn($"Failed to load image from path: {path}");
                 return;
             }
 

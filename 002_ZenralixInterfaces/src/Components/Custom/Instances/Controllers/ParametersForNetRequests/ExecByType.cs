@@ -71,5 +71,10 @@ public enum ExecByType : byte
     /// Action run from the record form.
     /// </summary>
     [Description("form")]
-    Online = Form
+    Online = Form,
+    /// <summary>
+    /// Hot bar button on a row of the main grid.
+    /// </summary>
+    [Description("main_view")]
+    Hotbar = MainView
 }
