@@ -485,12 +485,15 @@ public sealed partial class StubServer
 
     /// <summary>The action of actions.json named by action_id. Sent values are saved first (a new
     /// record when ci_id is missing or negative); the reply carries the record as instance and
-    /// saved_instance.</summary>
+    /// saved_instance. The action's optional "result" stands for what its server script decides:
+    /// its target, message and options go into the reply, and its ci_id (of its co_id, else the
+    /// action's object) names the record the reply points at.</summary>
     private Reply ExecuteAction(Call call)
     {
         var p = call.Params;
         var co = Num(p, "co_id");
-        if (ReadMetadata($"{co}/actions.json").All(a => Num(a, "id") != Num(p, "action_id")))
+        var action = ReadMetadata($"{co}/actions.json").FirstOrDefault(a => Num(a, "id") == Num(p, "action_id"));
+        if (action == null)
         {
             return Reply.Error(Status.Error, $"Unknown action {p["action_id"]} of object {co}");
         }
@@ -509,6 +512,27 @@ public sealed partial class StubServer
         {
             result["instance"] = saved.DeepClone();
             result["saved_instance"] = saved.DeepClone();
+        }
+
+        if (action["result"] is JObject scripted)
+        {
+            foreach (var key in new[] { "target", "message", "options" })
+            {
+                if (scripted[key] != null) result[key] = scripted[key].DeepClone();
+            }
+
+            if (Num(scripted, "ci_id") > 0)
+            {
+                var target = Num(scripted, "co_id") > 0 ? Num(scripted, "co_id") : co;
+                var shown = Find(LoadStore(target), Num(scripted, "ci_id"));
+                if (shown == null)
+                {
+                    return NotFound(target, Num(scripted, "ci_id"));
+                }
+
+                result["co_id"] = target;
+                result["instance"] = shown.DeepClone();
+            }
         }
 
         return Reply.Ok(result);

@@ -186,7 +186,7 @@ public class GridViewField
     /// </summary>
     private static Dictionary<string, string?> GetTranslatedOptions(int fieldId, int coId, IL10NProvider? l10NProvider)
     {
-        var jsonString = l10NProvider?.GetStringFor(coId, $"fields.{fieldId}.values");
+        var jsonString = l10NProvider?.GetStringFor(coId, $"fields.{fieldId}.values", null);
 
         if (!string.IsNullOrEmpty(jsonString))
         {

@@ -994,10 +994,6 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
                     }
 
                     break;
-
-                case CustomFieldType.Array:
-                    // Unlike the other cases, arrays are converted even when the value is empty.
-                    return item.FieldValue.ToNumericArray();
             }
 
             return item.FieldValue;

@@ -137,8 +137,6 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
                                         : GetEnumVisibleValue<string>(field, instFieldValue.Value);
                                 }
                             }
-                            break;
-                        case CustomFieldType.Enum:
                             if (String.IsNullOrEmpty($"{fieldValue}"))
                             {
                                 // The default text is shown only when there is no stored value.

@@ -290,7 +290,7 @@ namespace Zenralix.Interfaces.Components.Custom.Utils.Helpers
         {
             // Translations are stored per reference book under "fields.{fieldId}.values" as a JSON
             // object of option id to name.
-            var value = l10NProvider.GetStringFor(coId, $"fields.{fieldId}.values");
+            var value = l10NProvider.GetStringFor(coId, $"fields.{fieldId}.values", null);
             return !string.IsNullOrEmpty(value)
                 ? JsonConvert.DeserializeObject<Dictionary<string, string>>(value)
                 : new Dictionary<string, string>();

@@ -171,6 +171,7 @@ namespace Zenralix.Interfaces.Presenters.Common.Helpers.EnterValueOperationHelpe
 
                     return CheckIntValue(longValue, shortMin, shortMax);
 
+                case CustomFieldIntegerType.Integer:
                 case CustomFieldIntegerType.Long:
                     if (!long.TryParse(minValue, out var longMin))
                     {

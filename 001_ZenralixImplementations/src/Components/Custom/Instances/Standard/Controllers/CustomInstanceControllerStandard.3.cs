@@ -288,7 +288,6 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controll
                                 
                                 break;
 
-                            case CustomFieldType.Enum:
                             case CustomFieldType.Integer:
 
                                 parsedValueForCurrentField = field.DefaultValueScript.IsDigitsOnly()

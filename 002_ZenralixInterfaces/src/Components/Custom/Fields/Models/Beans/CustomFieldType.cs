@@ -172,13 +172,13 @@ public enum CustomFieldType: int
    [System.ComponentModel.Description("None")] Undefined = None,
    [System.ComponentModel.Description("None")] Invalid = None,
 
-   // Types only other versions have, with local codes from 100 up, clear of the server's 0-28.
    // Array is the options field as the 001 field layer names it (parser "enum",
-   // CustomFieldArrayStandard); it stays apart from Enum because switches in 001 handle the two
-   // as separate cases.
-   [System.ComponentModel.Description("Array")] Array = 100,
-   [System.ComponentModel.Description("Array")] ARRAY = Array,
-   [System.ComponentModel.Description("Array")] List = Array,
+   // CustomFieldArrayStandard); the presenters name the same field Enum/Options.
+   [System.ComponentModel.Description("Enum")] Array = Enum,
+   [System.ComponentModel.Description("Enum")] ARRAY = Enum,
+   [System.ComponentModel.Description("Enum")] List = Enum,
+
+   // Types only other versions have, with local codes from 100 up, clear of the server's 0-28.
    [System.ComponentModel.Description("Language")] Language = 101,
    [System.ComponentModel.Description("Email")] Email = 102,
    [System.ComponentModel.Description("Password")] Password = 103,
