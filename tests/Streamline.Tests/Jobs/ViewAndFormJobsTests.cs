@@ -4,10 +4,8 @@ using Streamline.Device;
 using Streamline.Tests.Platform;
 using Streamline.Tests.Support;
 using Xunit;
-using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.Custom.Actions.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
-using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs;
 using Zenralix.Interfaces.Presenters.CustomObjectForm;
 using Zenralix.Interfaces.Presenters.CustomObjectForm.Beans;
@@ -308,26 +306,44 @@ public class ViewAndFormJobsTests : IDisposable
     }
 
     [Fact]
-    public void ActionWhoseResultTargetsAFormOpensIt()
+    public void OfflinePickersListTheStoredSitesInTheLayoutsSortOrder()
     {
-        EditServerActions(actions => actions.Add(JObject.Parse("""
-            { "id": 1202, "hash": 1, "name": "Follow up", "alias": "follow_up", "type": "view_button",
-              "client_hot_button": false, "order": 2, "icon": "next", "script": "", "mobile_client_script": "",
-              "portal_script": "", "response_script": "", "condition": "true", "client_only": false, "field_ids": [],
-              "view_mode": { "main_view": true }, "view_type": { "grid": true },
-              "result": { "target": "form", "ci_id": 2003 } }
-            """)));
+        DeviceServices.Connectivity.Set(NetworkAccess.None);
+        var reference = _app.Get<ICustomReferenceViewPresenter>();
+
+        var rows = BuildView(reference, () => reference.RequestReferenceItems(WorkOrders, 2001, 1022, 0, 0));
+        var rtl = _app.Get<ICustomRtlViewPresenter>().RequestRtlInstances(WorkOrders, 2001, 0, 0, 1028, 1201, true, string.Empty, 0, []);
+
+        // The site layout sorts by name ascending: City shop, Head office, North warehouse.
+        Assert.Equal([303, 301, 302], rows);
+        Assert.Equal([303, 301, 302], rtl.Select(i => i.Id));
+    }
+
+    [Theory]
+    [InlineData(null, false)]
+    [InlineData("""{"popup": "preview"}""", true)]
+    public void ActionWhoseResultTargetsAFormOpensIt(string options, bool asPopup)
+    {
+        var result = new JObject { ["target"] = "form", ["ci_id"] = 2003, ["options"] = options };
+        EditServerActions(actions => actions.Add(new JObject
+        {
+            ["id"] = 1202, ["hash"] = 1, ["name"] = "Follow up", ["alias"] = "follow_up", ["type"] = "view_button",
+            ["order"] = 2, ["icon"] = "next", ["script"] = "", ["condition"] = "true", ["client_only"] = false,
+            ["view_mode"] = new JObject { ["main_view"] = true }, ["view_type"] = new JObject { ["grid"] = true },
+            ["result"] = result
+        }));
         _app.LoginAndSyncMetadata();
         var presenter = _app.Get<ICustomViewActionsPresenter>();
-        var opened = new TaskCompletionSource<(int CoId, int CiId)>();
-        presenter.OpenForm = (coId, ciId, _, _) => opened.TrySetResult((coId, ciId));
+        var opened = new TaskCompletionSource<(int CoId, int CiId, bool Popup)>();
+        presenter.OpenForm = (coId, ciId, _, _) => opened.TrySetResult((coId, ciId, false));
+        presenter.OpenFormPopup = (coId, ciId, _, _, _) => opened.TrySetResult((coId, ciId, true));
 
         var items = presenter.PrepareCustomViewActionsDataSync(WorkOrders, OpenOrders, new CustomActionViewMode { MainView = true }, CustomActionType.ViewButton);
         var followUp = items.Single(a => a.Alias == "follow_up");
         followUp.CustomActionClick(new CustomActionPresenterItemParams { ActionId = followUp.Id, CoId = WorkOrders, CiId = 2001, ViewId = OpenOrders });
 
         Assert.True(opened.Task.Wait(Wait), "no form was opened");
-        Assert.Equal((WorkOrders, 2003), opened.Task.Result);
+        Assert.Equal((WorkOrders, 2003, asPopup), opened.Task.Result);
     }
 
     // ---- helpers
