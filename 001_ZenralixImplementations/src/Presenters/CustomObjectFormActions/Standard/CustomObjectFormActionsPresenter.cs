@@ -89,10 +89,9 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
         private readonly string _nameForCustomAttachmentsAction;
 
         /// <summary>
-        /// Any status other than NotAvailable counts as online, including statuses that are not yet
-        /// known.
+        /// Any status other than NotReachable counts as online.
         /// </summary>
-        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != RemoteHostStatus.NotAvailable;
+        private bool IsInternetConnectionAvailable => _internetConnectionChecker.RemoteHostStatus() != NetworkConnectionStatuses.NotReachable;
 
         #region ICustomObjectFormActionsPresenter  implementation
 
@@ -995,10 +994,6 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
                     }
 
                     break;
-
-                case CustomFieldType.Array:
-                    // Unlike the other cases, arrays are converted even when the value is empty.
-                    return item.FieldValue.ToNumericArray();
             }
 
             return item.FieldValue;
