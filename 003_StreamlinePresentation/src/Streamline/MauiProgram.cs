@@ -15,11 +15,7 @@ public static class MauiProgram
 
     public static MauiApp CreateMauiApp()
     {
-        // ==== NOT YET COMPILING on wt-p13b: StreamlineBuilder compiles once issue 12's presenters
-        // are in. Enable this line and drop the throw at merge. ====
-        // return CreateMauiApp(new DI.StreamlineBuilder().Build());
-        throw new NotSupportedException("StreamlineBuilder is not in the build yet.");
-        // ==== end ====
+        return CreateMauiApp(new DI.StreamlineBuilder().Build());
     }
 
     /// <summary>

@@ -22,6 +22,18 @@ public class StartJobsTests : IDisposable
     public void Dispose() => _app.Dispose();
 
     [Fact]
+    public void TheContainerResolvesEveryInterfaceStreamlineBuilderBinds()
+    {
+        var registrations = (System.Collections.IDictionary)typeof(TinyIoC.TinyIoCContainer)
+            .GetField("_registrations", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .GetValue(TinyIoC.TinyIoCContainer.Current);
+        var bound = registrations.Keys.Cast<(Type Type, string Name)>().Where(k => k.Type.IsInterface).ToList();
+
+        Assert.True(bound.Count > 200, $"{bound.Count} bindings");
+        Assert.All(bound, key => Assert.NotNull(TinyIoC.TinyIoCContainer.Current.Resolve(key.Type)));
+    }
+
+    [Fact]
     public void TheLoginPageShowsTheServersMessageAndLogsIn()
     {
         using var device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
