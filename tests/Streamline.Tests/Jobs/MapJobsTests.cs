@@ -13,8 +13,9 @@ using Zenralix.Interfaces.Presenters.GeoJsonPresenters.Beans;
 using Zenralix.Interfaces.Presenters.MapCo2Presenters;
 using GeoLegendSection = Zenralix.Interfaces.Presenters.MapCo2Presenters.Beans.GeoLegendSection;
 using Zenralix.Interfaces.Presenters.MapPresenters;
+using Zenralix.Interfaces.Presenters.CustomViews;
 
-namespace Streamline.Tests.Jobs;
+
 
 /// <summary>
 /// Map, geo and report jobs through their presenters as the container joins them, against
@@ -100,11 +101,8 @@ public class MapJobsTests : IDisposable
 
         editor.RunAction(freePoint, "Associate");
         Assert.Equal((102, 1026), opened);
-        // The association list hands the picked record to the geo logic it shares with the editor.
-        _app.Get<IGeoJsonBusinessLogic>().AssociateSelectedWith(new AssociatableRecord
-        {
-            AssociatedCoId = 102, AssociatedCiId = 2002, FieldId = 1026
-        });
+        // The association list the editor opened: the user picks work order 2002.
+        _app.Get<ICustomAssociationViewPresenter>().OnSelected(102, 2002, 1026);
         editor.WaitForRedraw();
 
         var associated = Assert.Single(editor.Drawn.OfType<GeoPoint>(), p => p.Id == 2002);
