@@ -3,7 +3,8 @@
 // (IApplication.CreateWindow with the app's MauiContext, then Created and Activated), and from then
 // on does what the platform does for what is shown: makes the shell's current content, gives each
 // page shown a handler, answers the alerts, action sheets and prompts the app asks for, and draws
-// the app's toasts. The screen is read as text (ScreenReader) and touched by text: tap, type, back.
+// the app's toasts. The screen is read as text (ScreenReader) and touched by text: tap, type, draw
+// (a finger's stroke on a drawing surface), back.
 // The device services (DeviceServices.Install) must be in place first.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -85,6 +86,23 @@ public sealed class DeviceHost : IDisposable
                      ?? throw new InvalidOperationException($"No field named '{field}' on the screen:{Environment.NewLine}{_screen.Text}");
         ClearToasts();
         target.Type(text);
+    });
+
+    /// <summary>
+    /// Draws one stroke with a finger through the points (in the surface's units) on the drawing
+    /// surface that goes by the name.
+    /// </summary>
+    public void Draw(string surface, params Point[] points) => OnMainThread(() =>
+    {
+        var target = Read().Surfaces.FirstOrDefault(s => s.Name.Contains(surface, StringComparison.OrdinalIgnoreCase))
+                     ?? throw new InvalidOperationException($"No drawing surface named '{surface}' on the screen:{Environment.NewLine}{_screen.Text}");
+        ClearToasts();
+        IGraphicsView view = target.View;
+        var touches = points.Select(point => new PointF((float)point.X, (float)point.Y)).ToList();
+        view.StartInteraction([touches[0]]);
+        foreach (var touch in touches.Skip(1))
+            view.DragInteraction([touch]);
+        view.EndInteraction([touches[^1]], true);
     });
 
     /// <summary>

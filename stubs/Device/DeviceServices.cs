@@ -26,6 +26,10 @@ public static class DeviceServices
 
     public static FileSystemStandIn FileSystem { get; private set; }
 
+    public static FilePickerStandIn FilePicker { get; private set; }
+
+    public static LauncherStandIn Launcher { get; private set; }
+
     /// <summary>
     /// Installs the device services, process-wide, over the folder: preferences.json, Documents/
     /// (the app's data folder) and cache/. The documents folder of .NET, where the app keeps its
@@ -43,6 +47,8 @@ public static class DeviceServices
         Connectivity = new ConnectivityStandIn();
         Geolocation = new GeolocationStandIn();
         Vibration = new VibrationStandIn();
+        DeviceServices.FilePicker = new FilePickerStandIn();
+        DeviceServices.Launcher = new LauncherStandIn();
         MainThread?.Stop();
         MainThread = new MainThreadStandIn();
 
@@ -54,6 +60,8 @@ public static class DeviceServices
         SetHook(typeof(AppInfo), "SetCurrent", new AppInfoStandIn());
         SetHook(typeof(Microsoft.Maui.Devices.Vibration), "SetDefault", Vibration);
         SetHook(typeof(Microsoft.Maui.Devices.Sensors.Geolocation), "SetDefault", Geolocation);
+        SetHook(typeof(Microsoft.Maui.Storage.FilePicker), "SetDefault", DeviceServices.FilePicker);
+        SetHook(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", DeviceServices.Launcher);
         typeof(Microsoft.Maui.ApplicationModel.MainThread)
             .GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
             .Invoke(null, [(Func<bool>)(() => MainThread.IsCurrent), (Action<Action>)MainThread.Post]);

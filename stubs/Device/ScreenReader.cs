@@ -1,5 +1,5 @@
 // What the phone's screen shows, as text: the page's title (or its title view) and toolbar items,
-// its labels, entries, buttons and switches in order, the items of its lists as their templates
+// its labels, entries, buttons, switches, date and time pickers and drawing surfaces in order, the items of its lists as their templates
 // draw them, the shell's tabs and flyout items. Each text that can be touched is noted with what a
 // touch on it does, as the platform would do it: a button is clicked, the nearest tap gesture
 // fires, a list item is selected, a tab or flyout item is chosen.
@@ -22,6 +22,11 @@ internal sealed record Touch(string Text, Action Act);
 /// </summary>
 internal sealed record Field(IReadOnlyList<string> Names, Action<string> Type);
 
+/// <summary>
+/// A surface on the screen that a finger draws on (a graphics view), by its accessible name.
+/// </summary>
+internal sealed record Surface(string Name, GraphicsView View);
+
 internal sealed class ScreenReader
 {
     private static readonly MethodInfo SendTapped =
@@ -39,6 +44,8 @@ internal sealed class ScreenReader
     public List<Touch> Touches { get; } = [];
 
     public List<Field> Fields { get; } = [];
+
+    public List<Surface> Surfaces { get; } = [];
 
     public string Text => string.Join(Environment.NewLine, _lines);
 
@@ -188,6 +195,18 @@ internal sealed class ScreenReader
                 return;
             case WebView:
                 _lines.Add("(web page)");
+                return;
+            case DatePicker datePicker:
+                _lines.Add($"[date: {datePicker.Date:yyyy-MM-dd}]");
+                return;
+            case TimePicker timePicker:
+                _lines.Add($"[time: {timePicker.Time:hh\\:mm}]");
+                return;
+            case GraphicsView graphics:
+                var surface = NameOf(graphics) ?? "drawing";
+                _lines.Add($"[{surface}: drawing]");
+                if (!transparent && graphics.IsEnabled)
+                    Surfaces.Add(new Surface(surface, graphics));
                 return;
             case ItemsView items:
                 ReadItems(items, tap, transparent);

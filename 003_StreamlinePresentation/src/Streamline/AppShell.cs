@@ -11,9 +11,10 @@ namespace Streamline;
 /// <summary>
 /// The app's shell once a user is logged in: the tab bar that the tab bar presenter builds from
 /// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes), the routes
-/// the pages navigate to, and the start page of the login.
+/// the pages navigate to (a record's form also when an OpenFormMessage asks for it), and the start
+/// page of the login.
 /// </summary>
-public class AppShell : Shell, IRecipient<ConstructTabsMessage>
+public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>
 {
     // The more menu's routes (MoreMenuPresenter) and the pages opened with a query.
     private const string UserInfoRoute = "userinfo";
@@ -45,9 +46,9 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         TabPages[TabBarSectionItemType.Info] = _ => new UserInfoPage();
         TabPages[TabBarSectionItemType.Settings] = _ => new SettingsPage();
         TabPages[TabBarSectionItemType.DebugMode] = _ => new DebugModePage();
-        // ==== Not yet compiling: the grid, form and notifications pages (issues 14-16). ====
+        Routing.RegisterRoute(FormRoute, typeof(COFormPage));
+        // ==== Not yet compiling: the grid and notifications pages (issues 14, 16). ====
         // Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
-        // Routing.RegisterRoute(FormRoute, typeof(COFormPage));
         // TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
         // TabPages[TabBarSectionItemType.NotificationPanel] = _ => new NotificationsPage();
         // ==== end ====
@@ -60,11 +61,18 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         _tabBarPresenter.NeedUpdateTabBarsEvent += OnTabsChanged;
         _tabBarPresenter.NeedRemoveTabEvent += OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent += OnTabsChanged;
-        WeakReferenceMessenger.Default.Register(this);
+        WeakReferenceMessenger.Default.Register<ConstructTabsMessage>(this);
+        WeakReferenceMessenger.Default.Register<OpenFormMessage>(this);
         _ = BuildTabsAsync(true);
     }
 
     public void Receive(ConstructTabsMessage message) => _ = BuildTabsAsync(message.Value);
+
+    /// <summary>
+    /// The record's form over the page on show, by the route query the form page reads.
+    /// </summary>
+    public void Receive(OpenFormMessage message) =>
+        Dispatcher.Dispatch(() => GoToAsync($"{FormRoute}?coId={message.CoId}&ciId={message.CiId}&viewId={message.ViewId ?? -1}"));
 
     /// <summary>
     /// A shell that has left the window (logout) no longer follows the presenter.
@@ -78,6 +86,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         _tabBarPresenter.NeedRemoveTabEvent -= OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent -= OnTabsChanged;
         WeakReferenceMessenger.Default.Unregister<ConstructTabsMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<OpenFormMessage>(this);
     }
 
     private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);

@@ -205,6 +205,8 @@ public partial class NavigationTitleView : ContentView
                 HorizontalOptions = LayoutOptions.Center,
                 IsEnabled = action.IsEnabled
             };
+            // The icon is announced by the action's title.
+            SemanticProperties.SetDescription(icon, action.Title);
             var iconTint = new IconTintColorBehavior { TintColor = Colors.White };
             icon.Behaviors.Add(iconTint);
 

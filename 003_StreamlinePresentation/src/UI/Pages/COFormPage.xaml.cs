@@ -120,7 +120,9 @@ public partial class COFormPage : ContentPage
     /// </summary>
     private async void OnOpenMapCo2Requested(int coId, int viewId, int embeddedCoId, int recordId, int formId)
     {
-        await Navigation.PushAsync(new MapPage(coId, viewId, embeddedCoId, recordId, formId));
+        // ==== Not yet compiling: the map page (issue 16). ====
+        // await Navigation.PushAsync(new MapPage(coId, viewId, embeddedCoId, recordId, formId));
+        // ==== end ====
     }
 
     private void OnFormCarouselCurrentItemChanged(object? sender, CurrentItemChangedEventArgs e)

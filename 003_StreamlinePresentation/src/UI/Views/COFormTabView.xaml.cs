@@ -3,14 +3,43 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using Streamline.Maui;
+using Streamline.Presentation.UI.ViewModels.Beans;
 using Streamline.Presentation.UI.ViewModels.COForm;
 using Streamline.Presentation.UI.Views.DataTemplates.COFormFields;
 
 namespace Streamline.Presentation.UI.Views;
 
+/// <summary>
+/// A form tab's content (its binding context is the tab's view model): the tab's sections as
+/// groups under their headers, field rows and related-list rows by the template selector. A tap on
+/// a row selects it, which hands the row to its group's tap command and clears the selection.
+/// </summary>
 public partial class COFormTabView : ContentView
 {
+    public COFormTabView()
+    {
+        var list = new CollectionView
+        {
+            IsGrouped = true,
+            SelectionMode = SelectionMode.Single,
+            GroupHeaderTemplate = new DataTemplate(() => new SectionHeader()),
+            ItemTemplate = new COFormFieldTemplateSelector
+            {
+                FieldTemplate = CreateFormItemTemplate(),
+                RelatedTemplate = CreateRelatedItemTemplate()
+            }
+        };
+        list.SetBinding(ItemsView.ItemsSourceProperty, nameof(COFormTabViewModel.Sections));
+        list.SelectionChanged += (_, args) =>
+        {
+            if (args.CurrentSelection.FirstOrDefault() is not IGroupItem item)
+                return;
+            list.SelectedItem = null;
+            item.ItemTapCommand?.Execute(item);
+        };
+        Content = list;
+    }
+
     ~COFormTabView()
     {
         System.Diagnostics.Debug.WriteLine("Destructor Has been Called");
@@ -230,6 +259,69 @@ public partial class COFormTabView : ContentView
             grid.Add(bottomDivider, 0, 3);
             Grid.SetColumnSpan(bottomDivider, 4);
 
+            return grid;
+        });
+    }
+
+    /// <summary>
+    /// One option of a row drawn as a radio group: its mark (filled when selected) and its name;
+    /// a tap selects it.
+    /// </summary>
+    private static DataTemplate CreateFieldOptionTemplate()
+    {
+        return new DataTemplate(() =>
+        {
+            var mark = new Label
+            {
+                Text = "\uF111",
+                FontFamily = "FontAwesomeRegular",
+                FontSize = 15,
+                TextColor = Color.FromArgb("#4C70A9"),
+                VerticalOptions = LayoutOptions.Center
+            };
+            var selected = new DataTrigger(typeof(Label)) { Binding = new Binding(nameof(FieldOptionItem.IsSelected)), Value = true };
+            selected.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF192" });
+            mark.Triggers.Add(selected);
+
+            var name = new Label { FontSize = 15, VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, nameof(FieldOptionItem.Name));
+
+            var option = new HorizontalStackLayout { Spacing = 4, Children = { mark, name } };
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(FieldOptionItem.SelectSelfCommand));
+            option.GestureRecognizers.Add(tap);
+            return option;
+        });
+    }
+
+    /// <summary>
+    /// A related list (or reference-to-list entry) of the record: its name and how many records it
+    /// holds, with a divider below all but the last.
+    /// </summary>
+    private DataTemplate CreateRelatedItemTemplate()
+    {
+        return new DataTemplate(() =>
+        {
+            var invertedBoolConverter = (IValueConverter)FindResource("InvertedBoolConverter");
+            var label = new Label { FontSize = 15, TextColor = Color.FromArgb("#212121"), VerticalOptions = LayoutOptions.Center };
+            label.SetBinding(Label.TextProperty, nameof(IRelatedItemViewModel.Label));
+            var count = new Label { FontSize = 12, TextColor = Color.FromArgb("#757575"), VerticalOptions = LayoutOptions.Center };
+            count.SetBinding(Label.TextProperty, nameof(IRelatedItemViewModel.Count));
+            var divider = new BoxView { HeightRequest = 1, BackgroundColor = Color.FromArgb("#E2E8F0") };
+            divider.SetBinding(VisualElement.IsVisibleProperty,
+                new Binding(nameof(IRelatedItemViewModel.IsLast), converter: invertedBoolConverter));
+
+            var grid = new Grid
+            {
+                BackgroundColor = Colors.White,
+                Padding = new Thickness(12, 8),
+                ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) },
+                RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) }
+            };
+            grid.Add(label, 0, 0);
+            grid.Add(count, 1, 0);
+            grid.Add(divider, 0, 1);
+            Grid.SetColumnSpan(divider, 2);
             return grid;
         });
     }

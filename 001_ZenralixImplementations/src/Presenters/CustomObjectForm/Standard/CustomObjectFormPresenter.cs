@@ -814,8 +814,9 @@ public class CustomObjectFormPresenter : ICustomObjectFormPresenter
         var viewId = embeddedView.ViewId ?? 0;
         var customView = _customViewController.GetEntryBy(modelId, viewId);
 
-        // Only list-type views can be embedded in a section.
-        return customView != null && customView.ViewType == CustomViewType.List;
+        // A list view is embedded in a section; a CO2 map view is a section that opens the map of
+        // the record.
+        return customView != null && customView.ViewType is CustomViewType.List or CustomViewType.MapCo2;
     }
 
     private string CreateSectionTitle(CustomFormTabColumn column, bool hasSupportedEmbeddedView)

@@ -69,10 +69,10 @@ public class SettingsPresenterStandard(
     }
 
     /// <summary>
-    /// The stored host and the additional path are joined with no separator. Any slash between them
-    /// has to be part of one of the two values.
+    /// The server's address as the network layer calls it (NetManager): host, port and additional
+    /// path, joined with only the port's colon. Server-relative file paths are appended to it.
     /// </summary>
-    public string Host => settings.Host + settings.AdditionalPath;
+    public string Host => settings.Host + ":" + settings.Port + settings.AdditionalPath;
 
     public string Port => settings.Port;
 
