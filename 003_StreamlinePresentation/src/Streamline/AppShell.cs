@@ -14,7 +14,7 @@ namespace Streamline;
 /// the pages navigate to (a record's form also when an OpenFormMessage asks for it), and the start
 /// page of the login.
 /// </summary>
-public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>
+public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>, IRecipient<OpenMapViewMessage>
 {
     // The more menu's routes (MoreMenuPresenter) and the pages opened with a query.
     private const string UserInfoRoute = "userinfo";
@@ -63,6 +63,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         _tabBarPresenter.NeedUpdateTabsNamesEvent += OnTabsChanged;
         WeakReferenceMessenger.Default.Register<ConstructTabsMessage>(this);
         WeakReferenceMessenger.Default.Register<OpenFormMessage>(this);
+        WeakReferenceMessenger.Default.Register<OpenMapViewMessage>(this);
         _ = BuildTabsAsync(true);
     }
 
@@ -73,6 +74,12 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
     /// </summary>
     public void Receive(OpenFormMessage message) =>
         Dispatcher.Dispatch(() => GoToAsync($"{FormRoute}?coId={message.CoId}&ciId={message.CiId}&viewId={message.ViewId ?? -1}"));
+
+    /// <summary>
+    /// The map of a view over the page on show.
+    /// </summary>
+    public void Receive(OpenMapViewMessage message) =>
+        Dispatcher.Dispatch(() => Navigation.PushAsync(new MapPage(message.CoId, message.ViewId, 0, message.MapRecord, 0)));
 
     /// <summary>
     /// A shell that has left the window (logout) no longer follows the presenter.
@@ -87,6 +94,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         _tabBarPresenter.NeedUpdateTabsNamesEvent -= OnTabsChanged;
         WeakReferenceMessenger.Default.Unregister<ConstructTabsMessage>(this);
         WeakReferenceMessenger.Default.Unregister<OpenFormMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<OpenMapViewMessage>(this);
     }
 
     private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);
