@@ -86,7 +86,16 @@ public sealed class PreferencesStandIn : IPreferences
         return store;
     }
 
-    private void Save() => File.WriteAllText(_file, JsonSerializer.Serialize(_stores));
+    /// <summary>
+    /// Writes the file whole and then puts it in place, as the phone commits its preferences: the
+    /// app starting again on the device folder never reads half a file.
+    /// </summary>
+    private void Save()
+    {
+        var written = $"{_file}.{Guid.NewGuid():N}";
+        File.WriteAllText(written, JsonSerializer.Serialize(_stores));
+        File.Move(written, _file, true);
+    }
 
     public sealed record StoredValue(string Type, string Value)
     {

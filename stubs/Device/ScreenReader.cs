@@ -29,7 +29,8 @@ internal sealed class ScreenReader
 
     /// <summary>
     /// The views a list has drawn for its items, kept as the platform keeps realised rows, so what
-    /// is typed into a row stays while the item is there.
+    /// is typed into a row stays while the item is there. Items are told apart by reference: an
+    /// item that compares by its values may change them while it is shown.
     /// </summary>
     private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> ItemViews = new();
 
@@ -215,7 +216,7 @@ internal sealed class ScreenReader
         if (items is StructuredItemsView structured)
             ReadDecoration(structured.Header, items, tap, transparent);
 
-        var views = ItemViews.GetOrCreateValue(items);
+        var views = ItemViews.GetValue(items, _ => new Dictionary<object, View>(ReferenceEqualityComparer.Instance));
         var shown = new HashSet<object>(ReferenceEqualityComparer.Instance);
         List<object> source = items is CarouselView carousel
             ? carousel.CurrentItem == null ? [] : [carousel.CurrentItem]

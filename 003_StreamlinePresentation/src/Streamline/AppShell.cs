@@ -33,6 +33,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
 
     private readonly ITabBarPresenter _tabBarPresenter;
     private readonly IAuthorizationService _authorizationService;
+    private string _shownTabs;
 
     static AppShell()
     {
@@ -91,8 +92,15 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         try
         {
             var items = await Task.Run(_tabBarPresenter.BuildInitialTabBars);
+            var tabs = string.Join("|", items.Where(item => TabPages.ContainsKey(item.ItemType))
+                .Select(item => $"{item.ItemType} {item.CoId} {item.Heading}"));
             await Dispatcher.DispatchAsync(() =>
             {
+                // Unchanged tabs (each metadata sync renames them, mostly to the names they have)
+                // are kept with the pages open in them.
+                if (tabs == _shownTabs)
+                    return;
+                _shownTabs = tabs;
                 var tabBar = new TabBar();
                 foreach (var item in items)
                 {

@@ -19,7 +19,7 @@ internal sealed class AppHost : IDisposable
 
     public AppHost()
     {
-        DeviceServices.Install(Path.Combine(_folder, "device"));
+        DeviceServices.Install(DeviceFolder);
         var data = Path.Combine(_folder, "server");
         Network.StubServerKit.CopySampleData(data);
 
@@ -36,7 +36,12 @@ internal sealed class AppHost : IDisposable
 
     public Streamline.StubServer.StubServer Server { get; private set; }
 
-    public IDependencyInjection Container { get; }
+    public IDependencyInjection Container { get; private set; }
+
+    /// <summary>
+    /// The phone's folder: its preferences and the app's data.
+    /// </summary>
+    public string DeviceFolder => Path.Combine(_folder, "device");
 
     public string ServerData => Server.DataFolder;
 
@@ -51,6 +56,16 @@ internal sealed class AppHost : IDisposable
         Server.Dispose();
         Server = new Streamline.StubServer.StubServer(ServerData);
         Server.Start(port);
+    }
+
+    /// <summary>
+    /// The app as it starts again on the same phone: the device services read the device folder
+    /// anew and StreamlineBuilder builds a new container.
+    /// </summary>
+    public void RestartApp()
+    {
+        DeviceServices.Install(DeviceFolder);
+        Container = new Streamline.DI.StreamlineBuilder().Build();
     }
 
     /// <summary>

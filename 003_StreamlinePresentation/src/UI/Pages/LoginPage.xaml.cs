@@ -7,7 +7,8 @@ namespace Streamline.Presentation.UI.Pages;
 /// <summary>
 /// The app's first page while no user is logged in: login and password against the server, with
 /// the server's login text and its error message, or the last user again (offline when the server
-/// cannot be reached). Once a user is logged in the app shows its shell in this page's place.
+/// cannot be reached); and the settings. Once a user is logged in the app shows its shell in this
+/// page's place.
 /// </summary>
 public partial class LoginPage : ContentPage
 {
@@ -40,6 +41,8 @@ public partial class LoginPage : ContentPage
     public string PasswordPlaceholder => _l10N.GetStringFor("password", "Password");
 
     public string SignInText => Title;
+
+    public string SettingsText => _l10N.GetStringFor("settings", "Settings");
 
     /// <summary>
     /// The last user by name (and role) when this run knows them, else by login.
@@ -105,6 +108,12 @@ public partial class LoginPage : ContentPage
             OnPropertyChanged();
         }
     }
+
+    /// <summary>
+    /// The settings, which can be changed only while no user is logged in (the server's address
+    /// among them).
+    /// </summary>
+    private void OnSettingsClicked(object sender, EventArgs e) => _ = Navigation.PushModalAsync(new SettingsPage());
 
     /// <summary>
     /// Signs in off the main thread; on failure shows the server's message (the login text may have

@@ -217,12 +217,14 @@ public partial class SettingsViewModel : ObservableObject, IRecipient<Messages.L
             itemModel.DisplayValue = item.Value?.ToString();
             EnqueueSettingUpdate(item);
 
-            // Only settings marked with dependencies trigger a full rebuild from the presenter.
-            // The rebuild runs off the main thread, and the list is refilled on the main thread.
+            // Only settings marked with dependencies trigger a full rebuild from the presenter,
+            // once the queued save has stored the new value. The rebuild runs off the main thread,
+            // and the list is refilled on the main thread.
             if (item.HasDependencies)
             {
-                _ = Task.Run(() =>
+                _ = Task.Run(async () =>
                 {
+                    await _settingsQueue.StopAsync();
                     RebuildTableItems();
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
