@@ -1,3 +1,5 @@
+using Microsoft.Maui.Networking;
+using Streamline.Device;
 using Streamline.Tests.Platform;
 using Streamline.Tests.Support;
 using Xunit;
@@ -97,6 +99,32 @@ public class RecordJobsTests : IDisposable
 
         var ids = views.GetInstanceView(WorkOrders, 1201).ListGroups.SelectMany(g => g.ListCustomInstance).Select(i => i.Id);
         Assert.Equal([2001, 2002, 2004], ids.Order());
+    }
+
+    [Fact]
+    public void ViewPagesAreMergedAndARelatedListIsStoredUnderItsView()
+    {
+        var views = _app.Get<ICustomInstanceViewController>();
+
+        Assert.Equal(ResourceAccess.Success, views.SyncInstanceViewFromServerByOffsetSync(WorkOrders, 1201, null, null, 2).Status);
+        Assert.Equal(2, views.GetInstancesFromViews(WorkOrders).Count);
+        Assert.Equal(ResourceAccess.Success, views.SyncNextInstancesOfViewFromServerByOffsetSync(WorkOrders, 1201).Status);
+        Assert.Equal([2001, 2002, 2004], views.GetInstancesFromViews(WorkOrders).Order());
+
+        Assert.Equal(ResourceAccess.Success, views.SyncRelatedInstanceViewFromServerByTimeSync(1, WorkOrders, 303, 101, 1022).Status);
+        var related = views.GetRelatedInstanceView(1201, WorkOrders, 303, 101, 1022);
+        Assert.Equal([2004], related.ListGroups.SelectMany(g => g.ListCustomInstance).Select(i => i.Id));
+    }
+
+    [Fact]
+    public void ViewOfflineIsNotAvailableAndKeepsWhatWasStored()
+    {
+        var views = _app.Get<ICustomInstanceViewController>();
+        views.SyncInstanceViewFromServerByOffsetSync(WorkOrders, 1201, null, null, 20);
+        DeviceServices.Connectivity.Set(NetworkAccess.None);
+
+        Assert.Equal(ResourceAccess.NotAvailable, views.SyncInstanceViewFromServerByOffsetSync(WorkOrders, 1201, null, null, 20).Status);
+        Assert.Equal(3, views.GetInstancesFromViews(WorkOrders).Count);
     }
 
     [Fact]
