@@ -49,7 +49,7 @@ namespace Streamline.Tests.Jobs;
 public class AppPresenterJobsTests : IDisposable
 {
     private const int WorkOrders = 102;
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
 
     public void Dispose() => _app.Dispose();

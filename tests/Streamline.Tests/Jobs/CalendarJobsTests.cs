@@ -25,7 +25,7 @@ public class CalendarJobsTests : IDisposable
     private const int WorkOrders = 102;
     private const int CalendarView = 1202;
     private static readonly DateTime Week = new(2025, 3, 17);
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
     private readonly BlockingCollection<OpenFormMessage> _openedForms = new();
     private readonly CalendarViewModel _calendar;

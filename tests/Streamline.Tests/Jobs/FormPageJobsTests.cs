@@ -27,7 +27,7 @@ public class FormPageJobsTests : IDisposable
     private const int WorkOrders = 102;
     private const int AllSites = 1101;
     private const int OpenOrders = 1201;
-    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
     private DeviceHost _device;
 

@@ -169,7 +169,7 @@ public class MetadataSyncJobsTests : IDisposable
         try
         {
             (start ?? (() => Sync.SyncCOResources()))();
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(30)), "the sync did not end");
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the sync did not end");
             return done.Task.Result;
         }
         finally

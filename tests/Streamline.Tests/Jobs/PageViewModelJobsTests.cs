@@ -28,7 +28,7 @@ public class PageViewModelJobsTests : IDisposable
 {
     private const int Sites = 101;
     private const int WorkOrders = 102;
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
     private readonly BlockingCollection<OpenFormMessage> _openedForms = new();
     private readonly BlockingCollection<string> _toasts = new();

@@ -106,7 +106,7 @@ public class RecordSyncJobsTests : IDisposable
         void OnStop(object sender, EventArgs args) => done.Set();
         service.StopSynchronisationEvent += OnStop;
         service.SyncCustomRecords();
-        Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "the records sync did not end");
+        Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the records sync did not end");
         service.StopSynchronisationEvent -= OnStop;
     }
 

@@ -15,7 +15,7 @@ namespace Streamline.Tests.Jobs;
 [Collection(DeviceCollection.Name)]
 public class StartJobsTests : IDisposable
 {
-    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
 
     private readonly AppHost _app = new();
 

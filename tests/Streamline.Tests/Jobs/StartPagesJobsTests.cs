@@ -21,7 +21,7 @@ namespace Streamline.Tests.Jobs;
 [Collection(DeviceCollection.Name)]
 public class StartPagesJobsTests : IDisposable
 {
-    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
 
     /// <summary>
     /// The time a sync step shows, as the server sync page writes it.

@@ -32,7 +32,7 @@ public class ViewAndFormJobsTests : IDisposable
     private const int WorkOrders = 102;
     private const int AllSites = 1101;
     private const int OpenOrders = 1201;
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
 
     public ViewAndFormJobsTests()

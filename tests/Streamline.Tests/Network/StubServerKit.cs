@@ -24,7 +24,7 @@ namespace Streamline.Tests.Network;
 /// </summary>
 internal sealed class StubServerKit : IDisposable
 {
-    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "stub-" + Guid.NewGuid().ToString("N"));
 

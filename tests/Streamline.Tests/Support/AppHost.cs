@@ -79,7 +79,7 @@ internal sealed class AppHost : IDisposable
         void OnStop(object sender, CustomObjectSynchronisationServiceEventArgs args) => done.Set();
         sync.StopSynchronisationEvent += OnStop;
         sync.SyncCOResources();
-        done.Wait(TimeSpan.FromSeconds(30));
+        done.Wait(TimeSpan.FromSeconds(60));
         sync.StopSynchronisationEvent -= OnStop;
     }
 

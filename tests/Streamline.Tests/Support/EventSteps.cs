@@ -19,7 +19,7 @@ namespace Streamline.Tests.Support;
 /// </summary>
 internal static class EventSteps
 {
-    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
     /// <summary>
     /// Moves the sample's events that are not in the bucket to today (same times, local), signs

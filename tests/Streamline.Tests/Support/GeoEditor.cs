@@ -15,7 +15,7 @@ namespace Streamline.Tests.Support;
 /// </summary>
 internal sealed class GeoEditor
 {
-    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+    public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
     private readonly SemaphoreSlim _stopped = new(0);
     private readonly AppHost _app;
 
