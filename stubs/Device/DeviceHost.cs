@@ -75,7 +75,8 @@ public sealed class DeviceHost : IDisposable
 
     /// <summary>
     /// Types the text into the field that goes by the name (its placeholder, the label before it
-    /// or its accessible name), replacing what it held.
+    /// or its accessible name), replacing what it held; a line break at the end of the text
+    /// presses the keyboard's return key.
     /// </summary>
     public void Type(string field, string text) => OnMainThread(() =>
     {

@@ -1,8 +1,9 @@
 // What the phone's screen shows, as text: the page's title (or its title view) and toolbar items,
-// its labels, entries, buttons and switches in order, the items of its lists as their templates
-// draw them, the shell's tabs and flyout items. Each text that can be touched is noted with what a
-// touch on it does, as the platform would do it: a button is clicked, the nearest tap gesture
-// fires, a list item is selected, a tab or flyout item is chosen.
+// its labels (*marked* where a part has a background of its own), entries, buttons, switches and
+// images in order, the items of its lists as their templates draw them, the shell's tabs and
+// flyout items. Each text that can be touched is noted with what a touch on it does, as the
+// platform would do it: a button is clicked, the nearest tap gesture fires, a list item is
+// selected, a tab or flyout item is chosen.
 using System.Collections;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -121,7 +122,13 @@ internal sealed class ScreenReader
             _lines.Add("# " + page.Title);
 
         foreach (var toolbarItem in page.ToolbarItems.Where(toolbarItem => toolbarItem.IsEnabled))
-            Control($"({toolbarItem.Text})", toolbarItem.Text, () => ((IMenuItemController)toolbarItem).Activate());
+        {
+            // An item without a text shows its icon.
+            var name = string.IsNullOrEmpty(toolbarItem.Text) && toolbarItem.IconImageSource != null
+                ? SourceName(toolbarItem.IconImageSource)
+                : toolbarItem.Text;
+            Control($"({name})", name, () => ((IMenuItemController)toolbarItem).Activate());
+        }
 
         if (page is ContentPage { Content: { } content })
             Walk(content, null, false);
@@ -178,12 +185,13 @@ internal sealed class ScreenReader
                     _lines.Add("(busy)");
                 return;
             case Image image:
-                // An image is read only where it is a button of its own (an icon with a tap).
+                // An image is touched only where it is a button of its own (an icon with a tap);
+                // other images are read as <name>.
+                var icon = NameOf(image) ?? SourceName(image.Source);
                 if (tap != null && image.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                {
-                    var icon = NameOf(image) ?? SourceName(image.Source);
                     Control($"({icon})", icon, tap);
-                }
+                else if (image.Source != null)
+                    _lines.Add($"<{icon}>");
 
                 return;
             case WebView:
@@ -207,7 +215,19 @@ internal sealed class ScreenReader
         var shown = input is Entry { IsPassword: true } ? new string('•', text.Length) : text;
         _lines.Add($"[{names.FirstOrDefault()}: {shown}]");
         if (!transparent && input.IsEnabled && !input.IsReadOnly)
-            Fields.Add(new Field(names, value => input.Text = value));
+            Fields.Add(new Field(names, value => Type(input, value)));
+    }
+
+    /// <summary>
+    /// Typing replaces the text; a line break at its end presses the keyboard's return key, which
+    /// completes an entry.
+    /// </summary>
+    private static void Type(InputView input, string value)
+    {
+        var enter = value.EndsWith('\n');
+        input.Text = enter ? value[..^1] : value;
+        if (enter && input is Entry entry)
+            entry.SendCompleted();
     }
 
     private void ReadItems(ItemsView items, Action tap, bool transparent)
@@ -343,7 +363,7 @@ internal sealed class ScreenReader
     private static string LabelText(Label label)
     {
         var text = label.FormattedText is { } formatted
-            ? string.Concat(formatted.Spans.Select(span => span.Text))
+            ? string.Concat(formatted.Spans.Select(span => span.BackgroundColor is { Alpha: > 0 } ? $"*{span.Text}*" : span.Text))
             : label.Text;
         return label.TextTransform switch
         {

@@ -1,6 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Streamline.Messages;
+using Streamline.Presentation.Services;
 using Streamline.Presentation.UI.Pages;
+using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Presenters.TabBar;
@@ -10,10 +12,11 @@ namespace Streamline;
 
 /// <summary>
 /// The app's shell once a user is logged in: the tab bar that the tab bar presenter builds from
-/// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes), the routes
-/// the pages navigate to, and the start page of the login.
+/// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes) with the
+/// objects tab, the routes the pages navigate to (a record's form on an OpenFormMessage), and the
+/// start page of the login.
 /// </summary>
-public class AppShell : Shell, IRecipient<ConstructTabsMessage>
+public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>, IRecipient<ObjectsTabIconMessage>
 {
     // The more menu's routes (MoreMenuPresenter) and the pages opened with a query.
     private const string UserInfoRoute = "userinfo";
@@ -22,6 +25,11 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
     private const string ServerSyncRoute = "serversync";
     private const string GridRoute = "GridViewPage";
     private const string FormRoute = "COFormPage";
+
+    /// <summary>
+    /// The objects tab's own icon, which it shows while no object's grid is open on it.
+    /// </summary>
+    private const string ObjectsIcon = "table-list";
 
     private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<AppShell>();
 
@@ -33,6 +41,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
 
     private readonly ITabBarPresenter _tabBarPresenter;
     private readonly IAuthorizationService _authorizationService;
+    private ShellContent _objectsTab;
 
     static AppShell()
     {
@@ -45,10 +54,10 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         TabPages[TabBarSectionItemType.Info] = _ => new UserInfoPage();
         TabPages[TabBarSectionItemType.Settings] = _ => new SettingsPage();
         TabPages[TabBarSectionItemType.DebugMode] = _ => new DebugModePage();
-        // ==== Not yet compiling: the grid, form and notifications pages (issues 14-16). ====
-        // Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
+        Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
+        TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
+        // ==== Not yet compiling: the form and notifications pages (issues 15-16). ====
         // Routing.RegisterRoute(FormRoute, typeof(COFormPage));
-        // TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
         // TabPages[TabBarSectionItemType.NotificationPanel] = _ => new NotificationsPage();
         // ==== end ====
     }
@@ -60,11 +69,45 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         _tabBarPresenter.NeedUpdateTabBarsEvent += OnTabsChanged;
         _tabBarPresenter.NeedRemoveTabEvent += OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent += OnTabsChanged;
-        WeakReferenceMessenger.Default.Register(this);
+        WeakReferenceMessenger.Default.RegisterAll(this);
         _ = BuildTabsAsync(true);
     }
 
     public void Receive(ConstructTabsMessage message) => _ = BuildTabsAsync(message.Value);
+
+    /// <summary>
+    /// Opens the record's form on the tab shown, over the page that asked.
+    /// </summary>
+    public void Receive(OpenFormMessage message)
+    {
+        var route = $"{FormRoute}?coId={message.CoId}&ciId={message.CiId}" + (message.ViewId is { } viewId ? $"&viewId={viewId}" : string.Empty);
+        Dispatcher.Dispatch(async () =>
+        {
+            try
+            {
+                await GoToAsync(route);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Opening {route} failed: {ex.Message}", ex);
+            }
+        });
+    }
+
+    /// <summary>
+    /// The objects tab shows the icon of the object whose grid is open on it, or its own.
+    /// </summary>
+    public void Receive(ObjectsTabIconMessage message) => Dispatcher.Dispatch(() =>
+    {
+        if (_objectsTab != null)
+            _objectsTab.Icon = FaIcon(message.Value ?? ObjectsIcon);
+    });
+
+    private static FontImageSource FaIcon(string name) => new()
+    {
+        Glyph = FontAwesomeService.GetIconUnicode(name) ?? string.Empty,
+        FontFamily = FontAwesomeService.GetFontFamily(name),
+    };
 
     /// <summary>
     /// A shell that has left the window (logout) no longer follows the presenter.
@@ -77,7 +120,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
         _tabBarPresenter.NeedUpdateTabBarsEvent -= OnTabsChanged;
         _tabBarPresenter.NeedRemoveTabEvent -= OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent -= OnTabsChanged;
-        WeakReferenceMessenger.Default.Unregister<ConstructTabsMessage>(this);
+        WeakReferenceMessenger.Default.UnregisterAll(this);
     }
 
     private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);
@@ -100,9 +143,18 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>
                         tabBar.Items.Add(new ShellContent { Title = item.Heading, ContentTemplate = new DataTemplate(() => create(item)) });
                 }
 
+                // The objects the user may see are listed on the objects tab, before "More" (which
+                // the presenter puts last); their grids open on it.
+                _objectsTab = new ShellContent
+                {
+                    Title = MauiProgram.Container.Get<IL10NProvider>().GetStringFor("objects", "Objects"),
+                    Icon = FaIcon(ObjectsIcon),
+                    ContentTemplate = new DataTemplate(() => new CustomObjectsListPage()),
+                };
+                tabBar.Items.Insert(Math.Max(0, tabBar.Items.Count - 1), _objectsTab);
+
                 Items.Clear();
-                if (tabBar.Items.Count > 0)
-                    Items.Add(tabBar);
+                Items.Add(tabBar);
             });
             if (showStartPage)
                 await Dispatcher.DispatchAsync(ShowStartPageAsync);

@@ -11,7 +11,6 @@ using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.DependencyInjection;
 using Zenralix.Interfaces.Presenters.CustomObjectsList;
 using Streamline.Messages;
-using Streamline.Presentation.Forms;
 using Streamline.Presentation.Helpers;
 using Streamline.Presentation.Services;
 
@@ -126,6 +125,9 @@ public partial class CustomObjectsListPage : ContentPage {
 	public CustomObjectsListPage() {
 		Objects = [];
 		InitializeComponent();
+		ListCollectionView.GroupHeaderTemplate = new DataTemplate(LoadDataTemplate);
+		TilesCollectionView.GroupHeaderTemplate = new DataTemplate(LoadDataTemplate);
+		ListCollectionView.ItemTemplate = new DataTemplate(CreateObjectMenuItemView);
 		var il10n = DiContainer?.Get<IL10NProvider>();
 		Title = il10n?.GetStringFor("custom_objects", "Custom Objects") ?? "Custom Objects";
 		SearchEntry.Placeholder = il10n?.GetStringFor("search_objects", "Search objects...") ?? "Search objects...";

@@ -6,12 +6,52 @@ using Streamline.Presentation.UI.ViewModels.Beans;
 [QueryProperty(nameof(CoId), "coId")]
 public partial class GridViewPage : ContentPage
 {
+    /// <summary>
+    /// Height of a group header, the gap it leaves between the cards of two groups.
+    /// </summary>
+    public const double CardSpacing = 32d;
+
+    private readonly GridViewPageVM _vm;
+
+    /// <summary>
+    /// The page a route opens; the object comes with the route's coId.
+    /// </summary>
+    public GridViewPage() : this(MauiProgram.Container.Get<GridViewPageVM>())
+    {
+    }
+
+    /// <summary>
+    /// The records of the object, as the objects list and the object's tab open them.
+    /// </summary>
+    public GridViewPage(int coId) : this()
+    {
+        CoId = coId;
+    }
+
     public GridViewPage(GridViewPageVM vm)
     {
         InitializeComponent();
-        // The view model comes in through the constructor, so the page has to be resolved from the
+        // The view model comes in through the constructor; the other constructors take it from the
         // service container.
-        BindingContext = vm;
+        BindingContext = _vm = vm;
+    }
+
+    public int CoId
+    {
+        get => _vm.CoId;
+        set => _vm.CoId = value;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        _vm.OnAppearing();
+    }
+
+    protected override void OnDisappearing()
+    {
+        base.OnDisappearing();
+        _vm.OnDisappearing();
     }
 
     /// <summary>

@@ -1,0 +1,358 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using Streamline.Messages;
+using Streamline.Presentation.Helpers;
+using Streamline.Presentation.Services;
+using Streamline.Presentation.UI.ViewModels.Beans;
+using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
+using Zenralix.Interfaces.Components.Custom.Appearances.Models.Beans;
+using Zenralix.Interfaces.Components.Custom.Layouts.Models.Beans;
+using Zenralix.Interfaces.Components.Logger;
+using Zenralix.Interfaces.Presenters.CustomViewActions;
+using Zenralix.Interfaces.Presenters.CustomViews;
+using Zenralix.Interfaces.Presenters.PresenterItems;
+using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
+using Zenralix.Interfaces.Presenters.SpinnerItems;
+using Zenralix.Interfaces.Presenters.SpinnerItems.Beans;
+using Zenralix.Interfaces.Presenters.SpinnerItems.EventsArgs;
+
+namespace Streamline.Presentation.UI.ViewModels;
+
+/// <summary>
+/// The records grid of one custom object: the views the user may open (the view switcher), the
+/// rows of the chosen view in the presenter's sections, each row a card of the fields its layout
+/// shows with its status, its hot buttons and, in a view that allows updates, fields edited in
+/// place; sync; a record's form opened from its card. The presenters are shared by every grid
+/// page, so the page that is shown takes their callbacks and events while it is shown.
+/// </summary>
+public partial class GridViewPageVM : ObservableObject
+{
+    private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<GridViewPageVM>();
+
+    private readonly ICustomViewPresenter _viewPresenter;
+    private readonly ICustomViewActionsPresenter _actionsPresenter;
+    private readonly ICustomViewEnterValueOperation _enterValueOperation;
+    private readonly ICustomViewSendOperation _sendOperation;
+    private readonly ISpinnerItemPresenter _spinnerItemPresenter;
+    private readonly IL10NProvider _l10NProvider;
+
+    /// <summary>
+    /// The views offered by the switcher (without the loading and no-views placeholders), and
+    /// whether the view shown lets its records be edited on the grid.
+    /// </summary>
+    private IList<SpinnerItem> _views = [];
+    private bool _allowUpdates;
+
+    [ObservableProperty]
+    private string _title = string.Empty;
+
+    [ObservableProperty]
+    private string _subtitle = string.Empty;
+
+    [ObservableProperty]
+    private string _viewName = string.Empty;
+
+    [ObservableProperty]
+    private bool _isLoading;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasMessage))]
+    private string _message = string.Empty;
+
+    public GridViewPageVM(ICustomViewPresenter viewPresenter,
+        ICustomViewActionsPresenter actionsPresenter,
+        ICustomViewEnterValueOperation enterValueOperation,
+        ICustomViewSendOperation sendOperation,
+        ISpinnerItemPresenter spinnerItemPresenter,
+        IL10NProvider l10NProvider)
+    {
+        _viewPresenter = viewPresenter;
+        _actionsPresenter = actionsPresenter;
+        _enterValueOperation = enterValueOperation;
+        _sendOperation = sendOperation;
+        _spinnerItemPresenter = spinnerItemPresenter;
+        _l10NProvider = l10NProvider;
+        Groups = new GroupedList { OnItemTap = OnCellTap };
+        SyncText = l10NProvider.GetStringFor("sync", "Sync");
+    }
+
+    public int CoId { get; set; }
+
+    public int ViewId { get; private set; } = -1;
+
+    public GroupedList Groups { get; }
+
+    public string SyncText { get; }
+
+    public bool HasMessage => !string.IsNullOrEmpty(Message);
+
+    public void OnAppearing()
+    {
+        TakeCallbacks();
+        _viewPresenter.DataSetChangedEvent += OnDataSetChanged;
+        _spinnerItemPresenter.CompleteSpinnerViewDataEvent += OnViewsReady;
+        // The views come with CompleteSpinnerViewDataEvent, at once when they are stored, else
+        // after the presenter has synced them.
+        Task.Run(() => _spinnerItemPresenter.PrepareSpinnerViewData(CoId));
+    }
+
+    public void OnDisappearing()
+    {
+        _viewPresenter.DataSetChangedEvent -= OnDataSetChanged;
+        _spinnerItemPresenter.CompleteSpinnerViewDataEvent -= OnViewsReady;
+        // Leaving the grid sends the record edited on it, before another grid takes the presenter.
+        _viewPresenter.OnLeaveView();
+    }
+
+    [RelayCommand]
+    private async Task SwitchView()
+    {
+        if (_views.Count == 0)
+            return;
+        var chosen = await new ActionSheetBuilder()
+            .WithTitle(_l10NProvider.GetStringFor("views", "Views"))
+            .WithCancel(_l10NProvider.GetStringFor("cancel", "Cancel"))
+            .AddButtons(_views.Select(v => v.Name).ToArray())
+            .ShowAsync();
+        var view = _views.FirstOrDefault(v => v.Name == chosen);
+        if (view == null || view.Id == ViewId)
+            return;
+        _spinnerItemPresenter.UpdateSpinnerViewData(CoId, view.Id);
+        OpenView(view.Id);
+    }
+
+    [RelayCommand]
+    private void Sync()
+    {
+        Message = string.Empty;
+        _viewPresenter.SyncCustomView(true);
+    }
+
+    [RelayCommand]
+    private void LoadMore() => Task.Run(_viewPresenter.LoadNextViewInstances);
+
+    private void TakeCallbacks()
+    {
+        _viewPresenter.ShowSpinner = () => SetLoading(true);
+        _viewPresenter.ShowLoadSpinner = () => SetLoading(true);
+        _viewPresenter.HideSpinner = () => SetLoading(false);
+        _viewPresenter.ShowErrorMessage = message => ToastService.ShowErrorAsync(message);
+        _viewPresenter.ShowMessage = (message, _) => OnMain(() => Message = message);
+        _viewPresenter.ShowViewLoadingError = message => OnMain(() => Message = message);
+        _viewPresenter.ShowEmptyTableMessage = message => OnMain(() => Message = message);
+        _viewPresenter.UpdateTitle = (name, lastSync, _) => OnMain(() =>
+        {
+            Title = name;
+            Subtitle = lastSync;
+        });
+        _viewPresenter.OpenForm = OpenForm;
+        _viewPresenter.UpdateRow = (_, _) => OnMain(ShowRows);
+        _viewPresenter.RemoveRow = _ => OnMain(ShowRows);
+        _viewPresenter.LockRecord = (_, ciId) => SetLocked(ciId, true);
+        _viewPresenter.UnlockRecord = (_, ciId) => SetLocked(ciId, false);
+
+        _actionsPresenter.ShowLoadSpinner = () => SetLoading(true);
+        _actionsPresenter.HideSpinner = () => SetLoading(false);
+        _actionsPresenter.ShowLockMessage = message => ToastService.ShowWarningAsync(message);
+        _actionsPresenter.ShowMessage = (message, _) => ToastService.ShowInfoAsync(message);
+        _actionsPresenter.OpenForm = OpenForm;
+        _actionsPresenter.OpenFormPopup = (coId, ciId, viewId, instance, _) => OpenForm(coId, ciId, viewId, instance);
+        _actionsPresenter.ReloadView = () => OnMain(() => OpenView(ViewId));
+
+        _enterValueOperation.ShowWarning = message => ToastService.ShowWarningAsync(message);
+        _enterValueOperation.ShowSpinner = _ => SetLoading(true);
+        _enterValueOperation.ShowOptionsDialog = (ok, title, options, _) => OnMain(async () =>
+        {
+            var chosen = await new ActionSheetBuilder()
+                .WithTitle(title)
+                .WithCancel(_l10NProvider.GetStringFor("cancel", "Cancel"))
+                .AddButtons(options.Select(o => o.Name).ToArray())
+                .ShowAsync();
+            if (options.FirstOrDefault(o => o.Name == chosen) is { } option)
+                await Task.Run(() => ok(option));
+        });
+
+        _sendOperation.LockRecord = (_, ciId) => SetLocked(ciId, true);
+        _sendOperation.UnlockRecord = (_, ciId) => SetLocked(ciId, false);
+        _sendOperation.ShowToast = message => ToastService.ShowInfoAsync(message);
+    }
+
+    private void OnViewsReady(object sender, SpinnerViewItemsArgs args)
+    {
+        var items = args.Value.ToList();
+        OnMain(() =>
+        {
+            _views = items.Where(v => v.Id > 0).ToList();
+            if (_views.Count == 0)
+            {
+                // "Loading..." or "No available views".
+                ViewName = items.FirstOrDefault()?.Name ?? string.Empty;
+                return;
+            }
+
+            // Back on the page the view shown before stays; else the last one the user chose.
+            OpenView(_views.Any(v => v.Id == ViewId) ? ViewId : _spinnerItemPresenter.LastActiveView);
+        });
+    }
+
+    private void OpenView(int viewId)
+    {
+        var view = _views.FirstOrDefault(v => v.Id == viewId) ?? _views.FirstOrDefault();
+        if (view == null)
+            return;
+        ViewId = view.Id;
+        ViewName = view.Name;
+        _allowUpdates = view.AllowUpdates;
+        Message = string.Empty;
+        Task.Run(() => _viewPresenter.RequestToBuildViewData(CoId, view.Id));
+    }
+
+    private void OnDataSetChanged(object sender, int viewId) => OnMain(ShowRows);
+
+    /// <summary>
+    /// Shows the presenter's sections as groups. A card whose content has not changed stays (with
+    /// the new handlers), so a field being edited on it is not lost.
+    /// </summary>
+    private void ShowRows()
+    {
+        try
+        {
+            var shown = new Dictionary<int, GridCellModel>();
+            foreach (var cell in Groups.SelectMany(group => group).OfType<GridCellModel>())
+                shown.TryAdd(cell.InstanceId, cell);
+
+            var groups = _viewPresenter.ViewSections.ToList().Select(section =>
+            {
+                var cells = section.Items.ToList().Select(row =>
+                {
+                    var fresh = ToCell(row);
+                    if (!shown.TryGetValue(row.InstanceId, out var old) || !old.ContentEquals(fresh))
+                        return fresh;
+                    old.TakeCallbacksFrom(fresh);
+                    return old;
+                });
+                return Groups.CreateGroup(section.Name, section.Name, true, cells.Cast<IGroupItem>().ToArray());
+            }).ToList();
+            Groups.UpdateGroups(groups);
+        }
+        catch (InvalidOperationException ex)
+        {
+            // A build changed the sections while they were read; its DataSetChangedEvent follows.
+            Logger.Debug($"Grid sections changed while shown: {ex.Message}");
+        }
+    }
+
+    private GridCellModel ToCell(GridViewRow row)
+    {
+        var cell = new GridCellModel(row.InstanceId)
+        {
+            CardBgColor = ToColor(row.RowBgColor, Colors.Transparent),
+            Actions = (row.Actions ?? []).Select(action => ToHotButton(row, action)).ToList(),
+            // In a view that allows updates a tap on a field edits it and the form opens from the
+            // card's open bar; else a tap anywhere on the card opens the form.
+            HasOpenFormIcon = _allowUpdates && row.CanOpenForm,
+            OpensFormOnTap = !_allowUpdates && row.CanOpenForm,
+            IsError = row.IsError,
+            IsNoSync = row.IsNoSync,
+            IsNotified = row.IsNotified,
+            OpenFormCommand = new RelayCommand(() => OpenForm(row.ObjectId, row.InstanceId, row.ViewId, null)),
+            FieldTapAction = (fieldId, value) => Task.Run(() => _viewPresenter.OnFieldTap(row.InstanceId, fieldId, value)),
+            ValidateFieldValue = (fieldId, value) => _enterValueOperation.ValidateFieldValue(row.ObjectId, fieldId, value),
+            IsLocked = row.IsLocked,
+            IsSubmitted = row.IsSubmitted,
+        };
+        cell.Fields = (row.Fields ?? []).Select(ToField).ToList();
+        return cell;
+    }
+
+    private static GridFieldModel ToField(GridViewField field) => new()
+    {
+        FieldId = field.FieldId,
+        FieldType = field.FieldType,
+        RawValue = field.Value ?? string.Empty,
+        IsEditable = field.IsEditable,
+        MaxLength = field.MaxLength,
+        IsInlineEditType = field.IsInlineEditing,
+        Row = field.Row,
+        Column = field.Column,
+        Width = Math.Max(1, field.Width),
+        Label = FieldText(field),
+        TextColor = ToColor(field.ItemColor, Colors.Black),
+        FontSize = field.FontSize switch
+        {
+            FontSize.Large => 16,
+            FontSize.Small => 12,
+            _ => 14,
+        },
+        FontFamily = field.IsBold ? "OpenSansSemibold" : null,
+        TextDecorations = field.IsLineThrough ? TextDecorations.Strikethrough : TextDecorations.None,
+        HorizontalTextAlignment = field.TextAlign switch
+        {
+            FontAlign.Horizontal => TextAlignment.Center,
+            FontAlign.Right => TextAlignment.End,
+            _ => TextAlignment.Start,
+        },
+        BgColor = ToColor(field.BgColor, Colors.Transparent),
+        MaxLines = field.IsWrap ? -1 : 1,
+        LineBreakMode = field.IsWrap ? LineBreakMode.WordWrap : LineBreakMode.TailTruncation,
+    };
+
+    /// <summary>
+    /// The field's title (with its colon, when the layout shows the name) and its shown value, or
+    /// the placeholder while it has none; transformed as the appearance asks.
+    /// </summary>
+    private static string FieldText(GridViewField field)
+    {
+        var value = string.IsNullOrEmpty(field.VisibleValue) ? field.Placeholder ?? string.Empty : field.VisibleValue;
+        value = field.Transformation switch
+        {
+            AppearanceRuleTransformation.Uppercase => value.ToUpperInvariant(),
+            AppearanceRuleTransformation.Lowercase => value.ToLowerInvariant(),
+            _ => value,
+        };
+        return string.IsNullOrEmpty(field.Title) ? value : $"{field.Title} {value}".TrimEnd();
+    }
+
+    private static HotButtonModel ToHotButton(GridViewRow row, CustomActionPresenterItem action) => new()
+    {
+        Label = action.Name,
+        Icon = IconHelper.GetIconName(action.Type) is { } icon ? ImageSource.FromFile(icon) : null,
+        // Sized by its content.
+        Width = -1,
+        TextColor = ToColor(action.TextColor, Colors.DarkGray),
+        FontAttributes = action.IsBold ? FontAttributes.Bold : FontAttributes.None,
+        Command = new RelayCommand(() => Task.Run(() => action.CustomActionClick(new CustomActionPresenterItemParams
+        {
+            ActionId = action.Id,
+            CoId = row.ObjectId,
+            CiId = row.InstanceId,
+            ViewId = action.ViewId,
+            ParentCoId = row.ParentCoId,
+            ParentCiId = row.ParentCiId,
+            ParentFieldId = row.ParentFieldId,
+        }))),
+    };
+
+    private void OnCellTap(IGroupItem item)
+    {
+        if (item is GridCellModel { OpensFormOnTap: true, IsLocked: false } cell)
+            cell.OpenFormCommand?.Execute(null);
+    }
+
+    private static void OpenForm(int coId, int ciId, int viewId, Zenralix.Interfaces.Components.Custom.Instances.Models.Beans.CustomInstance instance) =>
+        WeakReferenceMessenger.Default.Send(new OpenFormMessage(coId, ciId, viewId, instance));
+
+    private void SetLoading(bool isLoading) => OnMain(() => IsLoading = isLoading);
+
+    private void SetLocked(int ciId, bool isLocked) => OnMain(() =>
+    {
+        foreach (var cell in Groups.SelectMany(group => group).OfType<GridCellModel>().Where(cell => cell.InstanceId == ciId))
+            cell.IsLocked = isLocked;
+    });
+
+    private static Color ToColor(string hex, Color fallback) =>
+        !string.IsNullOrEmpty(hex) && Color.TryParse(hex, out var color) ? color : fallback;
+
+    private static void OnMain(Action action) => MainThread.BeginInvokeOnMainThread(action);
+}
