@@ -1,6 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Streamline.Messages;
+using Streamline.Presentation.Services;
 using Streamline.Presentation.UI.Pages;
+using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Logger;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Presenters.TabBar;
@@ -10,11 +12,11 @@ namespace Streamline;
 
 /// <summary>
 /// The app's shell once a user is logged in: the tab bar that the tab bar presenter builds from
-/// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes), the routes
-/// the pages navigate to (a record's form also when an OpenFormMessage asks for it), and the start
-/// page of the login.
+/// the synced metadata (rebuilt when it asks for it or a ConstructTabsMessage comes) with the
+/// objects tab, the routes the pages navigate to (a record's form on an OpenFormMessage, a view's map on an OpenMapViewMessage), and the
+/// start page of the login.
 /// </summary>
-public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>, IRecipient<OpenMapViewMessage>
+public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<OpenFormMessage>, IRecipient<OpenMapViewMessage>, IRecipient<ObjectsTabIconMessage>
 {
     // The more menu's routes (MoreMenuPresenter) and the pages opened with a query.
     private const string UserInfoRoute = "userinfo";
@@ -23,6 +25,11 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
     private const string ServerSyncRoute = "serversync";
     private const string GridRoute = "GridViewPage";
     private const string FormRoute = "COFormPage";
+
+    /// <summary>
+    /// The objects tab's own icon, which it shows while no object's grid is open on it.
+    /// </summary>
+    private const string ObjectsIcon = "table-list";
 
     private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<AppShell>();
 
@@ -35,6 +42,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
     private readonly ITabBarPresenter _tabBarPresenter;
     private readonly IAuthorizationService _authorizationService;
     private string _shownTabs;
+    private ShellContent _objectsTab;
 
     static AppShell()
     {
@@ -49,10 +57,8 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         TabPages[TabBarSectionItemType.DebugMode] = _ => new DebugModePage();
         TabPages[TabBarSectionItemType.NotificationPanel] = _ => new NotificationsPage();
         Routing.RegisterRoute(FormRoute, typeof(COFormPage));
-        // ==== Not yet compiling: the grid page (issue 14). ====
-        // Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
-        // TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
-        // ==== end ====
+        Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
+        TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
     }
 
     public AppShell()
@@ -62,25 +68,51 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         _tabBarPresenter.NeedUpdateTabBarsEvent += OnTabsChanged;
         _tabBarPresenter.NeedRemoveTabEvent += OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent += OnTabsChanged;
-        WeakReferenceMessenger.Default.Register<ConstructTabsMessage>(this);
-        WeakReferenceMessenger.Default.Register<OpenFormMessage>(this);
-        WeakReferenceMessenger.Default.Register<OpenMapViewMessage>(this);
+        WeakReferenceMessenger.Default.RegisterAll(this);
         _ = BuildTabsAsync(true);
     }
 
     public void Receive(ConstructTabsMessage message) => _ = BuildTabsAsync(message.Value);
 
     /// <summary>
-    /// The record's form over the page on show, by the route query the form page reads.
+    /// Opens the record's form on the tab shown, over the page that asked.
     /// </summary>
-    public void Receive(OpenFormMessage message) =>
-        Dispatcher.Dispatch(() => GoToAsync($"{FormRoute}?coId={message.CoId}&ciId={message.CiId}&viewId={message.ViewId ?? -1}"));
+    public void Receive(OpenFormMessage message)
+    {
+        var route = $"{FormRoute}?coId={message.CoId}&ciId={message.CiId}" + (message.ViewId is { } viewId ? $"&viewId={viewId}" : string.Empty);
+        Dispatcher.Dispatch(async () =>
+        {
+            try
+            {
+                await GoToAsync(route);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error($"Opening {route} failed: {ex.Message}", ex);
+            }
+        });
+    }
 
     /// <summary>
     /// The map of a view over the page on show.
     /// </summary>
     public void Receive(OpenMapViewMessage message) =>
         Dispatcher.Dispatch(() => Navigation.PushAsync(new MapPage(message.CoId, message.ViewId, 0, message.MapRecord, 0)));
+
+    /// <summary>
+    /// The objects tab shows the icon of the object whose grid is open on it, or its own.
+    /// </summary>
+    public void Receive(ObjectsTabIconMessage message) => Dispatcher.Dispatch(() =>
+    {
+        if (_objectsTab != null)
+            _objectsTab.Icon = FaIcon(message.Value ?? ObjectsIcon);
+    });
+
+    private static FontImageSource FaIcon(string name) => new()
+    {
+        Glyph = FontAwesomeService.GetIconUnicode(name) ?? string.Empty,
+        FontFamily = FontAwesomeService.GetFontFamily(name),
+    };
 
     /// <summary>
     /// A shell that has left the window (logout) no longer follows the presenter.
@@ -93,9 +125,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         _tabBarPresenter.NeedUpdateTabBarsEvent -= OnTabsChanged;
         _tabBarPresenter.NeedRemoveTabEvent -= OnTabsChanged;
         _tabBarPresenter.NeedUpdateTabsNamesEvent -= OnTabsChanged;
-        WeakReferenceMessenger.Default.Unregister<ConstructTabsMessage>(this);
-        WeakReferenceMessenger.Default.Unregister<OpenFormMessage>(this);
-        WeakReferenceMessenger.Default.Unregister<OpenMapViewMessage>(this);
+        WeakReferenceMessenger.Default.UnregisterAll(this);
     }
 
     private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);
@@ -125,9 +155,18 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
                         tabBar.Items.Add(new ShellContent { Title = item.Heading, ContentTemplate = new DataTemplate(() => create(item)) });
                 }
 
+                // The objects the user may see are listed on the objects tab, before "More" (which
+                // the presenter puts last); their grids open on it.
+                _objectsTab = new ShellContent
+                {
+                    Title = MauiProgram.Container.Get<IL10NProvider>().GetStringFor("objects", "Objects"),
+                    Icon = FaIcon(ObjectsIcon),
+                    ContentTemplate = new DataTemplate(() => new CustomObjectsListPage()),
+                };
+                tabBar.Items.Insert(Math.Max(0, tabBar.Items.Count - 1), _objectsTab);
+
                 Items.Clear();
-                if (tabBar.Items.Count > 0)
-                    Items.Add(tabBar);
+                Items.Add(tabBar);
             });
             if (showStartPage)
                 await Dispatcher.DispatchAsync(ShowStartPageAsync);
