@@ -221,25 +221,12 @@ public class FormPageJobsTests : IDisposable
     [Fact]
     public void RelatedListOpensFromTheForm()
     {
-        var routed = RelatedListStandIn.Register();
-        try
-        {
-            Open(Sites, 301, AllSites);
-            Assert.True(_device.WaitFor("Related Data", Patience), _device.Screen());
+        Open(Sites, 301, AllSites);
+        Assert.True(_device.WaitFor("Related Data", Patience), _device.Screen());
 
-            _device.Tap("Work orders");
+        _device.Tap("Work orders");
 
-            Assert.True(SpinWait.SpinUntil(() => CurrentPage() is not COFormPage, Patience), _device.Screen());
-            if (routed)
-                Assert.Equal(("102", "1201", "301"), RelatedListStandIn.Opened);
-            else
-                Assert.Equal("GridViewPage", CurrentPage().GetType().Name);
-        }
-        finally
-        {
-            if (routed)
-                Routing.UnRegisterRoute(RelatedListStandIn.Route);
-        }
+        Assert.True(SpinWait.SpinUntil(() => CurrentPage() is GridViewPage { CoId: 102 }, Patience), _device.Screen());
     }
 
     [Fact]
@@ -455,35 +442,5 @@ public class FormPageJobsTests : IDisposable
             entry["value"] = value;
         record["time"] = DateTime.UtcNow.Ticks;
         File.WriteAllText(path, data.ToString());
-    }
-
-    /// <summary>
-    /// Stands in for the app's grid page under its route while that page is not in the app: keeps
-    /// the object, view and parent record of the list it is opened for.
-    /// </summary>
-    private sealed class RelatedListStandIn : ContentPage, IQueryAttributable
-    {
-        public const string Route = "GridViewPage";
-
-        public static (string CoId, string ViewId, string ParentCiId) Opened { get; private set; }
-
-        /// <summary>
-        /// False when the app has its own page under the route.
-        /// </summary>
-        public static bool Register()
-        {
-            try
-            {
-                Routing.RegisterRoute(Route, typeof(RelatedListStandIn));
-                return true;
-            }
-            catch (ArgumentException)
-            {
-                return false;
-            }
-        }
-
-        public void ApplyQueryAttributes(IDictionary<string, object> query) =>
-            Opened = ($"{query["coId"]}", $"{query["viewId"]}", $"{query["parentCiId"]}");
     }
 }

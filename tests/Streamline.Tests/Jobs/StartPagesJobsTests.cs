@@ -39,10 +39,10 @@ public class StartPagesJobsTests : IDisposable
         LogIn(device);
 
         // The tab bar of the sample's metadata: its two objects, the default item in the slot they
-        // leave, notifications and More; the shell shows those whose pages are in the app.
-        string[] tabBar = ["Sites", "Work orders", "Info", "Notifications", "More"];
+        // leave, notifications and More, with the shell's objects list before More.
+        string[] tabBar = ["Sites", "Work orders", "Info", "Notifications", "Objects", "More"];
         var tabs = Tabs(device.Screen());
-        Assert.Equal(tabBar.Where(tabs.Contains), tabs);
+        Assert.Equal(tabBar, tabs);
         Assert.Contains("Info", tabs);
         Assert.Contains("More", tabs);
         Assert.Contains("\"Work orders\"", _app.Get<ITabBarSettings>().TabBarJson);
