@@ -147,6 +147,10 @@ public partial class GridViewPageVM : ObservableObject
             Subtitle = lastSync;
         });
         _viewPresenter.OpenForm = OpenForm;
+        _viewPresenter.OpenCalendar = OpenCalendar;
+        _viewPresenter.OpenCalendarCo2 = OpenCalendar;
+        _viewPresenter.OpenMapView = (coId, viewId, conditions, layers, mode, record, formMode) =>
+            WeakReferenceMessenger.Default.Send(new OpenMapViewMessage(coId, viewId, conditions, layers, mode, record, formMode));
         _viewPresenter.UpdateRow = (_, _) => OnMain(ShowRows);
         _viewPresenter.RemoveRow = _ => OnMain(ShowRows);
         _viewPresenter.LockRecord = (_, ciId) => SetLocked(ciId, true);
@@ -342,6 +346,12 @@ public partial class GridViewPageVM : ObservableObject
 
     private static void OpenForm(int coId, int ciId, int viewId, Zenralix.Interfaces.Components.Custom.Instances.Models.Beans.CustomInstance instance) =>
         WeakReferenceMessenger.Default.Send(new OpenFormMessage(coId, ciId, viewId, instance));
+
+    /// <summary>
+    /// A calendar-type view opens in the calendar page over the grid.
+    /// </summary>
+    private static void OpenCalendar(int coId, int viewId) =>
+        OnMain(() => Shell.Current?.Navigation.PushAsync(new Streamline.Presentation.UI.Pages.CalendarPage(coId, viewId)));
 
     private void SetLoading(bool isLoading) => OnMain(() => IsLoading = isLoading);
 
