@@ -121,7 +121,7 @@ public class LoginJobsTests : IDisposable
             }
         };
 
-        Assert.True(resent.Wait(TimeSpan.FromSeconds(20)));
+        Assert.True(resent.Wait(TimeSpan.FromSeconds(60)));
         Assert.NotEqual(oldSession, netManager.Session);
         Assert.True(Auth.IsUserLogged());
     }

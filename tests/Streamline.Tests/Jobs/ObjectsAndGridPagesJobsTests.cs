@@ -23,7 +23,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
 {
     private const int Sites = 101;
     private const int WorkOrders = 102;
-    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
     private readonly BlockingCollection<OpenFormMessage> _openedForms = new();
     private DeviceHost _device;

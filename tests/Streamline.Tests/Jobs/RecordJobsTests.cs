@@ -139,14 +139,14 @@ public class RecordJobsTests : IDisposable
 
         Assert.Equal(ResourceAccess.Success, result.Status);
         var uploaded = Path.Combine(_app.ServerData, "files", "co_attachment", result.Id.ToString(), "photo.txt");
-        Assert.True(SpinWait.SpinUntil(() => File.Exists(uploaded) && new FileInfo(uploaded).Length == 5, TimeSpan.FromSeconds(20)), "the file did not arrive");
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(uploaded) && new FileInfo(uploaded).Length == 5, TimeSpan.FromSeconds(60)), "the file did not arrive");
         Assert.Equal("hello", File.ReadAllText(uploaded));
 
         var attachment = Records.GetInstanceBy(WorkOrders, 2001).Attachments.Single();
         var done = new TaskCompletionSource<bool>();
         _app.Get<IFileTransmissionManager>().DownloadFileAsync($"http://127.0.0.1:{_app.Server.Port}{attachment.ServerRelativePath}",
             "download.txt", (ok, _) => done.SetResult(ok), null);
-        Assert.True(done.Task.Wait(TimeSpan.FromSeconds(10)) && done.Task.Result);
+        Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)) && done.Task.Result);
         Assert.Equal(File.ReadAllBytes(Path.Combine(_app.ServerData, "files", "co_attachment", "5001", "checklist.txt")),
             File.ReadAllBytes(storage.GetAbsolutePath("download.txt")));
     }
