@@ -40,11 +40,9 @@ public class StartPagesJobsTests : IDisposable
 
         // The tab bar of the sample's metadata: its two objects, the default item in the slot they
         // leave, notifications and More, with the shell's objects list before More.
+        // The tabs are built again as the metadata sync after login goes on.
         string[] tabBar = ["Sites", "Work orders", "Info", "Notifications", "Objects", "More"];
-        var tabs = Tabs(device.Screen());
-        Assert.Equal(tabBar, tabs);
-        Assert.Contains("Info", tabs);
-        Assert.Contains("More", tabs);
+        Assert.True(device.WaitUntil(screen => Tabs(screen).SequenceEqual(tabBar), Patience), device.Screen());
         Assert.Contains("\"Work orders\"", _app.Get<ITabBarSettings>().TabBarJson);
     }
 
