@@ -40,9 +40,7 @@ public class StartPagesJobsTests : IDisposable
 
         // The tab bar of the sample's metadata: its two objects, the default item in the slot they
         // leave, notifications and More, with the shell's objects list before More.
-        // The tabs are built again as the metadata sync after login goes on.
-        string[] tabBar = ["Sites", "Work orders", "Info", "Notifications", "Objects", "More"];
-        Assert.True(device.WaitUntil(screen => Tabs(screen).SequenceEqual(tabBar), Patience), device.Screen());
+        Assert.Equal(["Sites", "Work orders", "Info", "Notifications", "Objects", "More"], Tabs(device.Screen()));
         Assert.Contains("\"Work orders\"", _app.Get<ITabBarSettings>().TabBarJson);
     }
 
@@ -250,7 +248,10 @@ public class StartPagesJobsTests : IDisposable
         device.Type("Login", "demo");
         device.Type("Password", "demo123");
         device.Tap("Sign in");
-        Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
+        // The tabs are built again as the metadata sync after login goes on: the pages are touched
+        // once the tab bar of the synced metadata stands.
+        string[] synced = ["Sites", "Work orders", "Info", "Notifications", "Objects", "More"];
+        Assert.True(device.WaitUntil(screen => screen.Contains("tabs: ") && Tabs(screen).SequenceEqual(synced), Patience), device.Screen());
     }
 
     /// <summary>
