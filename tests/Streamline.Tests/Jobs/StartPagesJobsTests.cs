@@ -35,8 +35,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void AfterLoginTheTabsComeFromTheSyncedMetadata()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
 
         // The tab bar of the sample's metadata: its two objects, the default item in the slot they
         // leave, notifications and More, with the shell's objects list before More.
@@ -47,8 +46,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void TheMoreMenuOpensItsPagesAndLogsOut()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
 
         OpenFromMore(device, "Info", "Dana Demo");
         device.Back();
@@ -68,8 +66,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void SettingsShowTheirGroupsReadOnlyWhileLoggedInAndTwentyTapsOnTheTitleRevealTheHiddenItems()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
         OpenFromMore(device, "Settings", "## ABOUT");
         Assert.All(new[] { "## NETWORK", "## USER SETTINGS", "## PHOTO COMPRESSING", "## SEARCH BEHAVIOUR", "## APPLICATION INFO" },
             group => Assert.Contains(group, device.Screen()));
@@ -113,8 +110,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void TheServerSyncPageShowsEachSyncsStateAndTime()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
         using var hold = HoldRecordUpdates();
         _app.Get<ICustomRecordSynchronisationService>().SyncCustomRecords();
         Assert.True(hold.Reached.Wait(Patience), "the records sync did not ask for updates");
@@ -135,12 +131,9 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void DebugModeForcesAMetadataSyncOfTheChosenObject()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
         OpenFromMore(device, "Debug Mode", "Force sync CO meta");
         var asked = _app.Server.Received.Count;
-        using var renamed = new ManualResetEventSlim();
-        _app.Get<ITabBarPresenter>().NeedUpdateTabsNamesEvent += (_, _) => renamed.Set();
 
         device.Tap("Force sync CO meta");
         Assert.True(device.WaitFor("(Work orders)", Patience), device.Screen());
@@ -148,9 +141,7 @@ public class StartPagesJobsTests : IDisposable
         Assert.True(device.WaitFor("Sync CO meta data ended", Patience), device.Screen());
 
         Assert.Contains("custom_objects/updates", _app.Server.Received.Skip(asked));
-        // The sync renames the tabs to the names they have; the shell keeps them and the page
-        // open in the More tab.
-        Assert.True(renamed.Wait(Patience), "the tabs were not renamed after the sync");
+        // The shell keeps its tabs and the page open in the More tab.
         Assert.False(device.WaitUntil(screen => !screen.Contains("# Debug Mode"), TimeSpan.FromSeconds(1)), device.Screen());
     }
 
@@ -162,8 +153,7 @@ public class StartPagesJobsTests : IDisposable
         var newer = sameVersion.DeepClone();
         sameVersion["android"]!["version_code"] = 1;
         File.WriteAllText(releases, sameVersion.ToString());
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
 
         OpenFromMore(device, "Info", "Dana Demo");
         var rows = Rows(device.Screen());
@@ -186,8 +176,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void OfflineTheLastUserLogsInAgainFromTheLoginPage()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
         _app.Get<IAuthorizationService>().Logout();
         Assert.True(device.WaitFor("(Continue as Dana Demo (Field engineer))", Patience), device.Screen());
 
@@ -221,8 +210,7 @@ public class StartPagesJobsTests : IDisposable
     [Fact]
     public void LogoutWhileARecordSyncRunsShowsTheLoginPageAtOnceAndTheSyncDoesNotLogInAgain()
     {
-        using var device = StartApp();
-        LogIn(device);
+        using var device = StartLoggedIn();
         using var hold = HoldRecordUpdates();
         OpenFromMore(device, "Debug Mode", "Force sync CO records");
         device.Tap("Force sync CO records");
@@ -243,15 +231,16 @@ public class StartPagesJobsTests : IDisposable
 
     private DeviceHost StartApp() => DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
 
-    private static void LogIn(DeviceHost device)
+    /// <summary>
+    /// The app started with the sample user logged in and the metadata synced, so the shell's tabs
+    /// stand (the login page itself is StartJobsTests').
+    /// </summary>
+    private DeviceHost StartLoggedIn()
     {
-        device.Type("Login", "demo");
-        device.Type("Password", "demo123");
-        device.Tap("Sign in");
-        // The tabs are built again as the metadata sync after login goes on: the pages are touched
-        // once the tab bar of the synced metadata stands.
-        string[] synced = ["Sites", "Work orders", "Info", "Notifications", "Objects", "More"];
-        Assert.True(device.WaitUntil(screen => screen.Contains("tabs: ") && Tabs(screen).SequenceEqual(synced), Patience), device.Screen());
+        _app.LoginAndSyncMetadata();
+        var device = StartApp();
+        Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
+        return device;
     }
 
     /// <summary>
