@@ -146,10 +146,8 @@ public partial class CustomInstanceControllerStandard
         foreach (var page in serverIds.Chunk(limit > 0 ? limit : SyncInstancesLimit))
         {
             var requestData = new SyncInstance { CoId = coId, Ids = page.ToList() };
-            var reply = PerformSync(HttpCommandSyncInstances, requestData);
-            _replyParams.TryAdd(reply.Id, requestData);
-            result = FinishedOperationBase(reply, ProcessingOfResponseSyncOk, null);
-            _replyParams.TryRemove(reply.Id, out _);
+            result = PerformSync(HttpCommandSyncInstances, requestData,
+                reply => FinishedOperationBase(reply, ProcessingOfResponseSyncOk, null));
             if (result.Status != ResourceAccess.Success)
                 return result;
         }
@@ -198,21 +196,13 @@ public partial class CustomInstanceControllerStandard
         {
             CoId = coId, Time = time, Direction = direction.GetDescription(), Conditions = conditions
         };
-        var reply = PerformSync(HttpCommandGetUpdateInstances, requestData);
-        _replyParams.TryAdd(reply.Id, requestData);
-        var result = FinishedOperationGetUpdateInstancesV2(reply);
-        _replyParams.TryRemove(reply.Id, out _);
-        return result;
+        return PerformSync(HttpCommandGetUpdateInstances, requestData, FinishedOperationGetUpdateInstancesV2);
     }
 
     public IList<int> GetDeletedInstances(int coId, IList<int> ids)
     {
         var requestData = new GetDeletedInstances { CoId = coId, Instances = ids ?? new List<int>() };
-        var reply = PerformSync(HttpCommandGetDeletedInstances, requestData);
-        _replyParams.TryAdd(reply.Id, requestData);
-        var result = FinishedOperationGetDeletedInstances(reply);
-        _replyParams.TryRemove(reply.Id, out _);
-        return result;
+        return PerformSync(HttpCommandGetDeletedInstances, requestData, FinishedOperationGetDeletedInstances);
     }
 
     /// <summary>
@@ -513,9 +503,7 @@ public partial class CustomInstanceControllerStandard
 
     private ResourceOperationResult SendDelete(DeleteInstance requestData)
     {
-        var reply = PerformSync(HttpCommandInstanceDelete, requestData);
-        _replyParams.TryAdd(reply.Id, requestData);
-        return FinishedOperationDelete(reply);
+        return PerformSync(HttpCommandInstanceDelete, requestData, FinishedOperationDelete);
     }
 
     /// <summary>
@@ -638,9 +626,7 @@ public partial class CustomInstanceControllerStandard
                 _model.DeleteComment(requestData.CoId, requestData.CiId, offlineCopy.Id);
         }
 
-        var reply = PerformSync(HttpCommandInstanceCreateComments, requestData);
-        _replyParams.TryAdd(reply.Id, requestData);
-        return FinishedOperationCreateComments(reply);
+        return PerformSync(HttpCommandInstanceCreateComments, requestData, FinishedOperationCreateComments);
     }
 
     #endregion
@@ -657,6 +643,19 @@ public partial class CustomInstanceControllerStandard
         var task = _netManager.PerformRequestAsync(requestParams);
         task.Wait();
         return task.Result;
+    }
+
+    /// <summary>
+    /// Sends the request and hands the reply to its handler while the request's parameters are
+    /// kept under the reply id, where the reply handlers of the other parts look them up.
+    /// </summary>
+    private T PerformSync<T>(string command, object requestData, Func<IReply, T> finish)
+    {
+        var reply = PerformSync(command, requestData);
+        _replyParams.TryAdd(reply.Id, requestData);
+        var result = finish(reply);
+        _replyParams.TryRemove(reply.Id, out _);
+        return result;
     }
 
     /// <summary>
