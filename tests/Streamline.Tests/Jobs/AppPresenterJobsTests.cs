@@ -494,38 +494,13 @@ public class AppPresenterJobsTests : IDisposable
     /// Runs the metadata sync, after logging in when asked: true when it finished, false when the
     /// object models step failed.
     /// </summary>
-    private bool RunMetadataSync(bool login = false)
-    {
-        var sync = _app.Get<ICustomObjectSynchronisationServiceExtended>();
-        var done = new TaskCompletionSource<bool>();
-        void OnStop(object sender, CustomObjectSynchronisationServiceEventArgs args) => done.TrySetResult(true);
-        void OnState(object sender, ServiceStatesArgs args)
+    private bool RunMetadataSync(bool login = false) => _app.SyncMetadata(login
+        ? () =>
         {
-            if (args.Value.Any(s => s.Resource == ServiceStateResource.Models && s.State == ServiceStateValue.Error))
-            {
-                done.TrySetResult(false);
-            }
+            _app.Get<IAuthorizationService>().Login("demo", "demo123");
+            _app.Get<ICustomObjectSynchronisationServiceExtended>().SyncCOResources();
         }
-
-        sync.StopSynchronisationEvent += OnStop;
-        sync.StateChangedEvent += OnState;
-        try
-        {
-            if (login)
-            {
-                _app.Get<IAuthorizationService>().Login("demo", "demo123");
-            }
-
-            sync.SyncCOResources();
-            Assert.True(done.Task.Wait(Timeout), "the sync did not end");
-            return done.Task.Result;
-        }
-        finally
-        {
-            sync.StopSynchronisationEvent -= OnStop;
-            sync.StateChangedEvent -= OnState;
-        }
-    }
+        : null);
 
     private void EditServerFile(string relativePath, Action<JToken> edit)
     {

@@ -145,8 +145,7 @@ public class MetadataSyncJobsTests : IDisposable
     }
 
     /// <summary>
-    /// Runs the sync and waits for it: true when it finished (stop event), false when it ended in
-    /// an error state.
+    /// Runs the sync from an empty log of received commands; see AppHost.SyncMetadata.
     /// </summary>
     private bool RunSync(Action start = null)
     {
@@ -154,29 +153,7 @@ public class MetadataSyncJobsTests : IDisposable
         {
         }
 
-        var done = new TaskCompletionSource<bool>();
-        void OnStop(object sender, CustomObjectSynchronisationServiceEventArgs args) => done.TrySetResult(true);
-        void OnState(object sender, ServiceStatesArgs args)
-        {
-            if (args.Value.Any(s => s.Resource == ServiceStateResource.Models && s.State == ServiceStateValue.Error))
-            {
-                done.TrySetResult(false);
-            }
-        }
-
-        Sync.StopSynchronisationEvent += OnStop;
-        Sync.StateChangedEvent += OnState;
-        try
-        {
-            (start ?? (() => Sync.SyncCOResources()))();
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the sync did not end");
-            return done.Task.Result;
-        }
-        finally
-        {
-            Sync.StopSynchronisationEvent -= OnStop;
-            Sync.StateChangedEvent -= OnState;
-        }
+        return _app.SyncMetadata(start);
     }
 
     private string[] ResourceRequests() => _app.Server.Received

@@ -1,6 +1,9 @@
 using Newtonsoft.Json.Linq;
 using Streamline.Device;
 using Streamline.Infrastructure.Persistence;
+using Xunit;
+using Zenralix.Interfaces.Components.BaseComponents.BaseServices.Beans;
+using Zenralix.Interfaces.Components.BaseComponents.BaseServices.CustomEventArgs;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation.EventsArgs;
@@ -74,13 +77,37 @@ internal sealed class AppHost : IDisposable
     public void LoginAndSyncMetadata()
     {
         Get<IAuthorizationService>().Login("demo", "demo123");
+        SyncMetadata();
+    }
+
+    /// <summary>
+    /// Runs the metadata sync (started by start, or by SyncCOResources) and waits for it: true when
+    /// it finished, false when its object models step failed.
+    /// </summary>
+    public bool SyncMetadata(Action start = null)
+    {
         var sync = Get<ICustomObjectSynchronisationServiceExtended>();
-        var done = new ManualResetEventSlim();
-        void OnStop(object sender, CustomObjectSynchronisationServiceEventArgs args) => done.Set();
+        var done = new TaskCompletionSource<bool>();
+        void OnStop(object sender, CustomObjectSynchronisationServiceEventArgs args) => done.TrySetResult(true);
+        void OnState(object sender, ServiceStatesArgs args)
+        {
+            if (args.Value.Any(s => s.Resource == ServiceStateResource.Models && s.State == ServiceStateValue.Error))
+                done.TrySetResult(false);
+        }
+
         sync.StopSynchronisationEvent += OnStop;
-        sync.SyncCOResources();
-        done.Wait(TimeSpan.FromSeconds(60));
-        sync.StopSynchronisationEvent -= OnStop;
+        sync.StateChangedEvent += OnState;
+        try
+        {
+            (start ?? (() => sync.SyncCOResources()))();
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the sync did not end");
+            return done.Task.Result;
+        }
+        finally
+        {
+            sync.StopSynchronisationEvent -= OnStop;
+            sync.StateChangedEvent -= OnState;
+        }
     }
 
     /// <summary>
