@@ -35,7 +35,7 @@ public class RecordSyncJobsTests : IDisposable
     [Fact]
     public void SyncDownloadsTheRecordsOfEachObject()
     {
-        SyncRecords();
+        _app.SyncRecords();
 
         var local = Records.GetModel();
         Assert.All(new[] { 2001, 2002, 2003, 2004 }, id => Assert.NotNull(local.GetLocalInstanceBy(WorkOrders, id)));
@@ -54,7 +54,7 @@ public class RecordSyncJobsTests : IDisposable
         Records.SetCustomFieldsValues(WorkOrders, record.CiId, [Text(1021, "title", "Paint the fence white")]);
         GoOnline();
 
-        SyncRecords();
+        _app.SyncRecords();
 
         var sent = Records.GetInstanceBy(WorkOrders, record.CiId);
         Assert.True(sent.CiId > 0, "the offline id was not replaced by the server's id");
@@ -66,14 +66,14 @@ public class RecordSyncJobsTests : IDisposable
     [Fact]
     public void LocalChangeWinsOverTheDownloadAndIsSent()
     {
-        SyncRecords();
+        _app.SyncRecords();
         GoOffline();
         Records.SetCustomFieldsValues(WorkOrders, 2002, [Text(1021, "title", "Changed on the phone")]);
         Records.SetStates(WorkOrders, 2002);
         GoOnline();
         EditServerRecord(2002, r => Field(r, "title")["value"] = "Changed on the server");
 
-        SyncRecords();
+        _app.SyncRecords();
 
         Assert.Equal("Changed on the phone", Value(_app.ServerRecord(WorkOrders, 2002)));
         Assert.Equal("Changed on the phone", Value(Records.GetInstanceBy(WorkOrders, 2002), "title"));
@@ -82,14 +82,14 @@ public class RecordSyncJobsTests : IDisposable
     [Fact]
     public void RecordsDeletedOnTheServerAreRemovedLocally()
     {
-        SyncRecords();
+        _app.SyncRecords();
         var file = Path.Combine(_app.ServerData, "records", $"{WorkOrders}.json");
         var store = JObject.Parse(File.ReadAllText(file));
         store["records"].First(r => r.Value<int>("id") == 2004).Remove();
         ((JArray)store["deleted"]).Add(new JObject { ["id"] = 2004, ["time"] = DateTime.UtcNow.Ticks });
         File.WriteAllText(file, store.ToString());
 
-        SyncRecords();
+        _app.SyncRecords();
 
         var left = Records.GetModel().GetLocalInstanceBy(WorkOrders, 2004);
         Assert.True(left == null || left.Status == CustomInstanceStatuses.Deleted);
@@ -98,17 +98,6 @@ public class RecordSyncJobsTests : IDisposable
     private static void GoOffline() => DeviceServices.Connectivity.Set(NetworkAccess.None);
 
     private static void GoOnline() => DeviceServices.Connectivity.Set(NetworkAccess.Internet);
-
-    private void SyncRecords()
-    {
-        var service = _app.Get<ICustomRecordSynchronisationService>();
-        var done = new ManualResetEventSlim();
-        void OnStop(object sender, EventArgs args) => done.Set();
-        service.StopSynchronisationEvent += OnStop;
-        service.SyncCustomRecords();
-        Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the records sync did not end");
-        service.StopSynchronisationEvent -= OnStop;
-    }
 
     private void EditServerRecord(int id, Action<JObject> edit)
     {

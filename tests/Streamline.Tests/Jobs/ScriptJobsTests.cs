@@ -130,7 +130,7 @@ public class ScriptJobsTests : IDisposable
         Assert.Equal("in_progress", ServerValue(2002, "status"));
 
         DeviceServices.Connectivity.Set(NetworkAccess.Internet);
-        SyncRecords();
+        _app.SyncRecords();
         Assert.Equal("closed", ServerValue(2002, "status"));
     }
 
@@ -185,17 +185,6 @@ public class ScriptJobsTests : IDisposable
         Assert.Null(Records.GetModel().GetLocalInstanceBy(WorkOrders, 2002));
         Assert.Equal("completed", TaskValue(3001, "status"));
         Assert.Equal(("error", "Sync canceled by Condition"), (TaskValue(3002, "status"), TaskValue(3002, "error")));
-    }
-
-    private void SyncRecords()
-    {
-        var service = _app.Get<ICustomRecordSynchronisationService>();
-        using var done = new ManualResetEventSlim();
-        void OnStop(object sender, EventArgs args) => done.Set();
-        service.StopSynchronisationEvent += OnStop;
-        service.SyncCustomRecords();
-        Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the records sync did not end");
-        service.StopSynchronisationEvent -= OnStop;
     }
 
     private IJsEnvironment Environment(int coId)

@@ -288,7 +288,7 @@ public class ViewAndFormJobsTests : IDisposable
         Assert.Equal("Replace air filters", Value(_app.ServerRecord(WorkOrders, 2001), "title"));
         Assert.Contains(Records.GetNotSyncInstances(WorkOrders), r => r.Id == 2001);
         DeviceServices.Connectivity.Set(NetworkAccess.Internet, ConnectionProfile.WiFi);
-        SyncRecords();
+        _app.SyncRecords();
         Assert.Equal("Replace filters tomorrow", Value(_app.ServerRecord(WorkOrders, 2001), "title"));
     }
 
@@ -414,15 +414,6 @@ public class ViewAndFormJobsTests : IDisposable
         Assert.True(built.Wait(Wait), "the view was not built");
         view.DataSetChangedEvent -= OnChanged;
         return view.ViewSections.SelectMany(s => s.Items).Select(r => r.InstanceId).ToList();
-    }
-
-    private void SyncRecords()
-    {
-        var sync = _app.Get<Zenralix.Interfaces.Components.Services.CustomRecordSynchronisation.ICustomRecordSynchronisationService>();
-        var done = new ManualResetEventSlim();
-        sync.StopSynchronisationEvent += (_, _) => done.Set();
-        sync.SyncCustomRecords();
-        Assert.True(done.Wait(Wait), "the record sync did not end");
     }
 
     private FormParams FormOf(int coId, int ciId) => new() { CoId = coId, CiId = ciId, FormItems = [] };

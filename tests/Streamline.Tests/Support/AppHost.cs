@@ -7,6 +7,7 @@ using Zenralix.Interfaces.Components.BaseComponents.BaseServices.CustomEventArgs
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation.EventsArgs;
+using Zenralix.Interfaces.Components.Services.CustomRecordSynchronisation;
 using Zenralix.Interfaces.DependencyInjection;
 
 namespace Streamline.Tests.Support;
@@ -108,6 +109,20 @@ internal sealed class AppHost : IDisposable
             sync.StopSynchronisationEvent -= OnStop;
             sync.StateChangedEvent -= OnState;
         }
+    }
+
+    /// <summary>
+    /// Runs the record sync service's sync and waits for its end.
+    /// </summary>
+    public void SyncRecords()
+    {
+        var service = Get<ICustomRecordSynchronisationService>();
+        using var done = new ManualResetEventSlim();
+        void OnStop(object sender, EventArgs args) => done.Set();
+        service.StopSynchronisationEvent += OnStop;
+        service.SyncCustomRecords();
+        Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the records sync did not end");
+        service.StopSynchronisationEvent -= OnStop;
     }
 
     /// <summary>
