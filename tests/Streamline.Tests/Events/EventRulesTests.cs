@@ -87,7 +87,7 @@ public class EventRulesTests : IDisposable
     private ResourceOperationResult CreateMeterReading()
     {
         var presenter = _app.Get<ICreateNewEventPresenter>();
-        presenter.ChangeTableItemValue(0, "Meter reading");
+        presenter.ChooseActivity("Meter reading");
         presenter.UpdateTableSource();
         presenter.SetChosenSite(303);
         return _app.NextEventResult(presenter.CreateEvent);

@@ -93,7 +93,7 @@ public class EventJobsTests : IDisposable
         presenter.BackToScheduler = () => backToScheduler = true;
 
         Assert.Equal(new[] { "Site inspection", "Meter reading" }, presenter.ActivitiesNames);
-        presenter.ChangeTableItemValue(0, "Meter reading");
+        presenter.ChooseActivity("Meter reading");
         presenter.UpdateTableSource();
         Assert.True(presenter.CreateNewEventTableItems[1].CanEdit);
         presenter.SetChosenSite(303);

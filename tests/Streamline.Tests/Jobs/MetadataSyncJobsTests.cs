@@ -15,6 +15,7 @@ using Zenralix.Interfaces.Components.Custom.Forms.Controllers;
 using Zenralix.Interfaces.Components.Custom.GlobalScripts.Resources;
 using Zenralix.Interfaces.Components.Custom.Layouts.Controllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
+using Zenralix.Interfaces.Components.Custom.Objects.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Permissions.Controllers;
 using Zenralix.Interfaces.Components.Custom.Privileges.Controllers;
 using Zenralix.Interfaces.Components.Custom.Translations.Controllers;
@@ -26,6 +27,7 @@ using Zenralix.Interfaces.Components.Services.CustomRecordSynchronisation;
 using Zenralix.Interfaces.Components.Services.ResourcesSynchronisation;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Presenters.ServerSync.Beans;
+using Zenralix.Interfaces.Presenters.TabBar;
 
 namespace Streamline.Tests.Jobs;
 
@@ -73,6 +75,30 @@ public class MetadataSyncJobsTests : IDisposable
         var workOrder = objects.Single(co => co.Id == 102);
         Assert.Equal(workOrder.Hashes.Forms, _app.Get<ICustomFormController>().GetModel().GetHash(102));
         Assert.Equal(workOrder.Hashes.Fields, _app.Get<ICustomFieldController>().GetModel().GetHash(102));
+    }
+
+    [Fact]
+    public void AnObjectListTheTabBarStoredFirstIsSyncedAndLeftUnmarked()
+    {
+        _app.Get<ITabBarPresenter>().BuildInitialTabBars().Wait();
+        Assert.Empty(_app.Get<ICustomFieldController>().GetCustomFields(102) ?? []);
+
+        Assert.True(RunSync());
+
+        Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
+        Assert.All(_app.Get<ICustomObjectController>().GetCustomObjects(),
+            co => Assert.NotEqual(CustomObjectStatuses.NotSynced, co.Status));
+    }
+
+    [Fact]
+    public void SyncsOfAnObjectsViewsAtOnceLeaveEachViewOnce()
+    {
+        Assert.True(RunSync());
+        var views = _app.Get<ICustomViewController>();
+
+        Parallel.For(0, 4, _ => views.SyncForCoBySync(101));
+
+        Assert.Equal(new[] { 1101, 1102, 1103, 1104 }, views.GetEntriesBy(101).Select(view => view.Id).OrderBy(id => id));
     }
 
     [Fact]

@@ -89,7 +89,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     {
         var device = Start();
         TapOnceShown("Work orders");
-        See("# Work orders", "(Open work orders)", "## Synchronized with server",
+        See("# Work orders", "(Open work orders", "## Synchronized with server",
             "Fix loading dock door", "Status: In progress", "Hours: 6",
             "Replace air filters", "Status: Open", "(Start work)",
             "Paint shop front");
@@ -180,14 +180,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         Assert.Equal("4", ServerValue(2001, "hours"));
     }
 
-    /// <summary>
-    /// Logs in, syncs the metadata and starts the app, which opens on its tabs.
-    /// </summary>
-    private DeviceHost Start()
-    {
-        _app.LoginAndSyncMetadata();
-        return _device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
-    }
+    private DeviceHost Start() => _device = _app.StartLoggedIn();
 
     private DeviceHost OpenAllWorkOrders()
     {

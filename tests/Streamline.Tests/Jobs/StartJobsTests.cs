@@ -4,6 +4,8 @@ using Streamline.Tests.Support;
 using Xunit;
 using Zenralix.Interfaces.Components.Globals.States;
 using Zenralix.Interfaces.Components.Services.Authorization;
+using Zenralix.Interfaces.Components.Services.SchedulerComponents.Configurators;
+using Zenralix.Interfaces.Components.Services.SchedulerComponents.Configurators.Beans;
 
 namespace Streamline.Tests.Jobs;
 
@@ -33,6 +35,10 @@ public class StartJobsTests : IDisposable
         Assert.All(bound, key => Assert.NotNull(TinyIoC.TinyIoCContainer.Current.Resolve(key.Type)));
     }
 
+    /// <summary>
+    /// Signing in on a new phone: the scheduled work the app starts syncs the metadata and the
+    /// records, so the grids show their fields; logging out stops that work.
+    /// </summary>
     [Fact]
     public void TheLoginPageShowsTheServersMessageAndLogsIn()
     {
@@ -52,5 +58,20 @@ public class StartJobsTests : IDisposable
         device.Type("Password", "demo123");
         device.Tap("Sign in");
         Assert.True(loggedIn.Wait(Patience), device.Screen());
+        Assert.True(device.WaitFor("- Head office" + Environment.NewLine + "  Category: Office", Patience), device.Screen());
+        device.Tap("Work orders");
+        Assert.True(device.WaitFor("- Replace air filters" + Environment.NewLine + "  Status: Open" + Environment.NewLine +
+            "  Due date: 2025-03-20", Patience), device.Screen());
+        var scheduler = _app.Get<ISchedulerConfigurator>();
+        Assert.True(SpinWait.SpinUntil(() => scheduler.State == SchedulerStates.Running, Patience));
+        Assert.Subset(_app.Server.Received.ToHashSet(), new HashSet<string>
+            { "custom_objects/updates", "custom_instances/notifications", "users/position", "mobile_clients/latest" });
+
+        device.Tap("More");
+        Assert.True(device.WaitFor("Logout", Patience), device.Screen());
+        device.Tap("Logout");
+        device.Tap("Logout");
+        Assert.True(device.WaitFor("(Sign in)", Patience), device.Screen());
+        Assert.True(SpinWait.SpinUntil(() => scheduler.State == SchedulerStates.Stopped, Patience));
     }
 }

@@ -232,13 +232,11 @@ public class StartPagesJobsTests : IDisposable
     private DeviceHost StartApp() => DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
 
     /// <summary>
-    /// The app started with the sample user logged in and the metadata synced, so the shell's tabs
-    /// stand (the login page itself is StartJobsTests').
+    /// The app started with the sample user logged in (the login page itself is StartJobsTests').
     /// </summary>
     private DeviceHost StartLoggedIn()
     {
-        _app.LoginAndSyncMetadata();
-        var device = StartApp();
+        var device = _app.StartLoggedIn();
         Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
         return device;
     }

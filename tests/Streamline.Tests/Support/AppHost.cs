@@ -8,6 +8,8 @@ using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation;
 using Zenralix.Interfaces.Components.Services.CustomObjectSynchronisation.EventsArgs;
 using Zenralix.Interfaces.Components.Services.CustomRecordSynchronisation;
+using Zenralix.Interfaces.Components.Services.SchedulerComponents.Configurators;
+using Zenralix.Interfaces.Components.Services.SchedulerComponents.Configurators.Beans;
 using Zenralix.Interfaces.DependencyInjection;
 
 namespace Streamline.Tests.Support;
@@ -82,6 +84,18 @@ internal sealed class AppHost : IDisposable
     }
 
     /// <summary>
+    /// Logs in as the sample user and starts the app on the device, as it starts again with its
+    /// user still logged in; waits until its scheduled work has synced the metadata and the records.
+    /// </summary>
+    public DeviceHost StartLoggedIn()
+    {
+        Get<IAuthorizationService>().Login("demo", "demo123");
+        DeviceHost device = null;
+        SyncRecords(() => Assert.True(SyncMetadata(() => device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(Container)))));
+        return device;
+    }
+
+    /// <summary>
     /// Runs the metadata sync (started by start, or by SyncCOResources) and waits for it: true when
     /// it finished, false when its object models step failed.
     /// </summary>
@@ -112,15 +126,16 @@ internal sealed class AppHost : IDisposable
     }
 
     /// <summary>
-    /// Runs the record sync service's sync and waits for its end.
+    /// Runs the record sync service's sync (started by start, or by SyncCustomRecords) and waits
+    /// for its end.
     /// </summary>
-    public void SyncRecords()
+    public void SyncRecords(Action start = null)
     {
         var service = Get<ICustomRecordSynchronisationService>();
         using var done = new ManualResetEventSlim();
         void OnStop(object sender, EventArgs args) => done.Set();
         service.StopSynchronisationEvent += OnStop;
-        service.SyncCustomRecords();
+        (start ?? service.SyncCustomRecords)();
         Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the records sync did not end");
         service.StopSynchronisationEvent -= OnStop;
     }
@@ -134,6 +149,12 @@ internal sealed class AppHost : IDisposable
 
     public void Dispose()
     {
+        // The scheduler that a signed-in app starts would go on syncing against the next test's
+        // server; its start runs every job once before it stands, and a stop must follow that.
+        var scheduler = Get<ISchedulerConfigurator>();
+        if (Get<IAuthorizationService>() is { AfterLoginUserAction: not null } auth && auth.IsUserLogged())
+            SpinWait.SpinUntil(() => scheduler.State == SchedulerStates.Running, TimeSpan.FromSeconds(60));
+        scheduler.StopScheduler();
         Server.Dispose();
         try
         {

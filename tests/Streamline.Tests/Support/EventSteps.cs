@@ -9,6 +9,7 @@ using Zenralix.Interfaces.Components.Globals.CustomEventArgs;
 using Zenralix.Interfaces.Components.Globals.CustomEventArgs.Args;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.SlSites.Controllers;
+using Zenralix.Interfaces.Presenters.CreateNewEvent;
 using Zenralix.Interfaces.Presenters.SchedulerFe;
 
 namespace Streamline.Tests.Support;
@@ -62,6 +63,16 @@ internal static class EventSteps
         service.StopRefresh = stopped.Set;
         service.SyncEvents();
         Assert.True(stopped.Wait(Timeout));
+    }
+
+    /// <summary>
+    /// Chooses the activity of a new event and, as the due date, the day its end falls on (the due
+    /// date is today, the end an hour from now: after 23:00 that is tomorrow, which the form refuses).
+    /// </summary>
+    public static void ChooseActivity(this ICreateNewEventPresenter presenter, string activity)
+    {
+        presenter.ChangeTableItemValue(0, activity);
+        presenter.ChangeTableItemValue(5, presenter.CreateNewEventTableItems[3].Value[..10]);
     }
 
     /// <summary>

@@ -1,4 +1,6 @@
+using Newtonsoft.Json.Linq;
 using Zenralix.Implementations.Components.Custom.Objects.Standard.Models.Beans;
+using Zenralix.Implementations.Components.Custom.Objects.Standard.Models.Dao;
 using Zenralix.Interfaces.Components.BaseComponents.BaseControllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers;
 using Zenralix.Interfaces.Components.Custom.Objects.Controllers.ParametersForNetRequests;
@@ -67,11 +69,23 @@ public class CustomObjectControllerStandard : ICustomObjectController
 
     /// <summary>
     /// The server list replaces the stored one, so an object the server no longer sends is gone.
+    /// Each object keeps the object hash stored with it (none for a new one): only "show", which
+    /// the metadata sync follows, stores the server's, so the sync still finds an object whose
+    /// metadata it has not synced.
     /// </summary>
     public ResourceOperationResult SyncCustomObjectsSync(ResourcePriority priority = ResourcePriority.Hight)
     {
         var reply = Perform(HttpCommandCustomObjects, null, priority);
-        return FinishedOperation(reply, () => _model.SetCustomObjects(GetParseData(reply)));
+        return FinishedOperation(reply, () => _model.SetCustomObjects(GetParseData(reply).Select(WithStoredHash).ToList()));
+    }
+
+    private CustomObject WithStoredHash(CustomObject customObject)
+    {
+        var dto = new CustomObjectDto(customObject);
+        var hashes = JObject.Parse(dto.Hashes);
+        hashes["object"] = GetCustomObjectBy(customObject.Id)?.Hash ?? string.Empty;
+        dto.Hashes = hashes.ToString();
+        return new CustomObjectStandard(dto);
     }
 
     public void SyncSpecifiedCustomObjects(IList<int> coIds, ResourcePriority priority = ResourcePriority.Hight)

@@ -37,14 +37,23 @@ public abstract class CustomResourceModelStandard<T> : ICustomResourceModel<T> w
     /// </summary>
     protected abstract string GetResourceHash(CustomObject.ListHash hashes);
 
+    /// <summary>
+    /// One replacement of this resource's entries at a time, whichever model instance makes it,
+    /// and no read between its removal and its insertion.
+    /// </summary>
+    private static readonly object EntriesLocker = new();
+
     public void SetEntries(int coId, IList<T> entries)
     {
-        // Remove before insert, so the object ends up with exactly the given entries.
-        _dao.Remove(coId);
-        _dao.InsertAll(entries ?? new List<T>(), coId, TimeOfLastSync());
+        lock (EntriesLocker)
+        {
+            // Remove before insert, so the object ends up with exactly the given entries.
+            _dao.Remove(coId);
+            _dao.InsertAll(entries ?? new List<T>(), coId, TimeOfLastSync());
 
-        // The hash is read from the stored object after the entries are in place.
-        _coInfoModel.SaveHash(coId, ResourceName, GetResourceHash(_coInfoModel.GetHashes(coId)));
+            // The hash is read from the stored object after the entries are in place.
+            _coInfoModel.SaveHash(coId, ResourceName, GetResourceHash(_coInfoModel.GetHashes(coId)));
+        }
     }
 
     public void ClearForCoBy(int coId)
@@ -54,18 +63,27 @@ public abstract class CustomResourceModelStandard<T> : ICustomResourceModel<T> w
 
     public void UpdateEntry(int coId, T resource)
     {
-        _dao.Remove(resource.Id, coId);
-        _dao.Insert(resource, coId, TimeOfLastSync());
+        lock (EntriesLocker)
+        {
+            _dao.Remove(resource.Id, coId);
+            _dao.Insert(resource, coId, TimeOfLastSync());
+        }
     }
 
     public T GetEntryBy(int coId, int resourceId)
     {
-        return _dao.Get(resourceId, coId);
+        lock (EntriesLocker)
+        {
+            return _dao.Get(resourceId, coId);
+        }
     }
 
     public IList<T> GetEntriesBy(int coId)
     {
-        return _dao.GetList(coId);
+        lock (EntriesLocker)
+        {
+            return _dao.GetList(coId);
+        }
     }
 
     public string GetHash(int coId)
