@@ -31,6 +31,11 @@ public sealed class DeviceHost : IDisposable
 
     private readonly MainThreadStandIn _mainThread = DeviceServices.MainThread;
     private readonly List<Dialog> _dialogs = [];
+    private readonly ShareStandIn _share = DeviceServices.Share;
+
+    /// <summary>
+    /// The toasts and the files shared since the last touch, as the screen shows them.
+    /// </summary>
     private readonly List<string> _toasts = [];
     private IMauiContext _context;
     private Window _window;
@@ -152,6 +157,7 @@ public sealed class DeviceHost : IDisposable
     public void Dispose()
     {
         ToastService.Shown -= OnToastShown;
+        _share.Shared -= OnShared;
         if (_window != null)
             OnMainThread(() => ((IWindow)_window).Destroying());
     }
@@ -206,6 +212,7 @@ public sealed class DeviceHost : IDisposable
         };
         _window.ModalPushed += (_, _) => Present();
         ToastService.Shown += OnToastShown;
+        _share.Shared += OnShared;
         ((IWindow)_window).Created();
         ((IWindow)_window).Activated();
         Present();
@@ -269,7 +276,7 @@ public sealed class DeviceHost : IDisposable
 
         lock (_toasts)
             foreach (var toast in _toasts)
-                screen.Line("toast: " + toast);
+                screen.Line(toast);
         return _screen = screen;
     }
 
@@ -287,7 +294,13 @@ public sealed class DeviceHost : IDisposable
     private void OnToastShown(object sender, ToastEventArgs toast)
     {
         lock (_toasts)
-            _toasts.Add($"{toast.MessageType}: {toast.Message}");
+            _toasts.Add($"toast: {toast.MessageType}: {toast.Message}");
+    }
+
+    private void OnShared(object sender, (string Title, string File) shared)
+    {
+        lock (_toasts)
+            _toasts.Add($"shared: {shared.Title}: {Path.GetFileName(shared.File)}");
     }
 
     private void ClearToasts()

@@ -30,6 +30,8 @@ public static class DeviceServices
 
     public static LauncherStandIn Launcher { get; private set; }
 
+    public static ShareStandIn Share { get; private set; }
+
     /// <summary>
     /// Installs the device services, process-wide, over the folder: preferences.json, Documents/
     /// (the app's data folder) and cache/. The documents folder of .NET, where the app keeps its
@@ -49,6 +51,7 @@ public static class DeviceServices
         Vibration = new VibrationStandIn();
         DeviceServices.FilePicker = new FilePickerStandIn();
         DeviceServices.Launcher = new LauncherStandIn();
+        DeviceServices.Share = new ShareStandIn();
         MainThread?.Stop();
         MainThread = new MainThreadStandIn();
 
@@ -62,6 +65,7 @@ public static class DeviceServices
         SetHook(typeof(Microsoft.Maui.Devices.Sensors.Geolocation), "SetDefault", Geolocation);
         SetHook(typeof(Microsoft.Maui.Storage.FilePicker), "SetDefault", DeviceServices.FilePicker);
         SetHook(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", DeviceServices.Launcher);
+        SetHook(typeof(Microsoft.Maui.ApplicationModel.DataTransfer.Share), "SetDefault", DeviceServices.Share);
         typeof(Microsoft.Maui.ApplicationModel.MainThread)
             .GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
             .Invoke(null, [(Func<bool>)(() => MainThread.IsCurrent), (Action<Action>)MainThread.Post]);

@@ -4,7 +4,8 @@
 // streamline-device in the temp folder), points the app's Host, Port and UseSecureConnection
 // preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
 // and takes touches from the input, one a line:
-//   tap <text> | type <field> <text> | back | show | quit
+//   tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | show | quit
+// pick: the file the phone's chooser hands over next; draw: a finger's stroke through the points.
 using Streamline.Infrastructure.Persistence;
 
 namespace Streamline.Device;
@@ -17,6 +18,8 @@ public static class Program
     /// </summary>
     private static readonly TimeSpan Still = TimeSpan.FromMilliseconds(300);
     private static readonly TimeSpan StillAtMost = TimeSpan.FromSeconds(10);
+
+    private const string Usage = "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | show | quit";
 
     public static int Main(string[] args)
     {
@@ -61,16 +64,30 @@ public static class Program
                     case "back":
                         device.Back();
                         break;
+                    case "pick":
+                        DeviceServices.FilePicker.Choose(Path.GetFullPath(rest));
+                        break;
+                    case "draw":
+                        var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+                        var points = new List<Point>();
+                        while (words.Count > 1 && Point.TryParse(words[^1], out var point))
+                        {
+                            points.Insert(0, point);
+                            words.RemoveAt(words.Count - 1);
+                        }
+
+                        device.Draw(string.Join(' ', words), points.ToArray());
+                        break;
                     case "show":
                         break;
                     case "quit":
                         return 0;
                     default:
-                        Console.WriteLine("tap <text> | type <field> <text> | back | show | quit");
+                        Console.WriteLine(Usage);
                         continue;
                 }
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex) when (ex is InvalidOperationException or ArgumentException)
             {
                 Console.WriteLine(ex.Message);
                 continue;

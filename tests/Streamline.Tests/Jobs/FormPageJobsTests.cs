@@ -384,7 +384,6 @@ public class FormPageJobsTests : IDisposable
                   "co_id": 101, "view_id": 1101, "display_format": "{name}" }
                 """));
             fields.Add(JObject.Parse("""{ "id": 1055, "alias": "notes", "name": "Notes", "type": "journal" }"""));
-            fields.Add(JObject.Parse("""{ "id": 1056, "alias": "signature", "name": "Signature", "type": "signature" }"""));
             fields.Add(JObject.Parse("""{ "id": 1057, "alias": "wiring", "name": "Wiring", "type": "connector_graph" }"""));
             fields.Add(JObject.Parse("""{ "id": 1058, "alias": "icon", "name": "Icon", "type": "fa_icon" }"""));
             fields.Add(JObject.Parse("""{ "id": 1059, "alias": "visit", "name": "Visit", "type": "datetime" }"""));
@@ -392,11 +391,13 @@ public class FormPageJobsTests : IDisposable
         EditServerFile("metadata/102/forms.json", forms =>
         {
             var form = (JObject)forms[0];
-            foreach (var id in new[] { 1026, 1051, 1052, 1053, 1055, 1056, 1057, 1058, 1059 })
+            foreach (var id in new[] { 1026, 1051, 1052, 1053, 1055, 1057, 1058, 1059 })
                 ((JArray)form["fields"]).Add(new JObject { ["id"] = id });
             var tabs = (JArray)form["visualization"];
             tabs.Add(Tab("Details", "details", "cost", "urgent", "visited_sites", "notes", "icon", "visit"));
-            tabs.Add(Tab("Sign-off", "sign_off", "signature", "wiring", "route"));
+            var signOff = (JArray)tabs.Single(tab => tab.Value<string>("alias") == "sign_off")["columns"][0]["fields"];
+            signOff.Add("wiring");
+            signOff.Add("route");
         });
     }
 

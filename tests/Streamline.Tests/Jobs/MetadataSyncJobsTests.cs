@@ -59,7 +59,7 @@ public class MetadataSyncJobsTests : IDisposable
 
         var objects = _app.Get<ICustomObjectController>().GetCustomObjects();
         Assert.Equal(new[] { "map_view_cache", "site", "work_order" }, objects.Select(co => co.Alias).OrderBy(a => a));
-        Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
+        Assert.Equal(7, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
         Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(101).Count);
         Assert.Equal("Work order", _app.Get<ICustomFormController>().GetEntriesBy(102).Single().Name);
         Assert.Single(_app.Get<ICustomViewController>().GetEntriesBy(102));
@@ -85,7 +85,7 @@ public class MetadataSyncJobsTests : IDisposable
 
         Assert.True(RunSync());
 
-        Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
+        Assert.Equal(7, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
         Assert.All(_app.Get<ICustomObjectController>().GetCustomObjects(),
             co => Assert.NotEqual(CustomObjectStatuses.NotSynced, co.Status));
     }

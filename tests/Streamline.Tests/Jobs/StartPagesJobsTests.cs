@@ -174,6 +174,21 @@ public class StartPagesJobsTests : IDisposable
     }
 
     [Fact]
+    public void InfoSharesTheChosenLogFile()
+    {
+        using var device = StartLoggedIn();
+        OpenFromMore(device, "Info", "(Share logs)");
+
+        device.Tap("Share logs");
+        Assert.True(device.WaitFor("Please choose a file to share:", Patience), device.Screen());
+        var log = Regex.Match(device.Screen(), @"\((Log - \d{8}\.log)\)").Groups[1].Value;
+        device.Tap(log);
+
+        Assert.True(device.WaitFor($"shared: Share logs: {log}", Patience), device.Screen());
+        Assert.True(File.Exists(DeviceServices.Share.Requests.Single().File));
+    }
+
+    [Fact]
     public void OfflineTheLastUserLogsInAgainFromTheLoginPage()
     {
         using var device = StartLoggedIn();

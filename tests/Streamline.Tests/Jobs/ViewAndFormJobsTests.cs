@@ -58,7 +58,7 @@ public class ViewAndFormJobsTests : IDisposable
 
         var tabs = OpenForm(form, WorkOrders, 2001);
 
-        Assert.Equal(["Order"], tabs.Value);
+        Assert.Equal(["Order", "Sign-off"], tabs.Value);
         var items = form.RequestCustomObjectFormItems(0);
         Assert.Equal("Replace air filters", Item(items, "title").FieldValue);
         Assert.Equal("301", Item(items, "site").FieldValue);
