@@ -4,8 +4,11 @@
 // streamline-device in the temp folder), points the app's Host, Port and UseSecureConnection
 // preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
 // and takes touches from the input, one a line:
-//   tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | show | quit
-// pick: the file the phone's chooser hands over next; draw: a finger's stroke through the points.
+//   tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... |
+//   network off|on | show | quit
+// pick: the file the phone's chooser hands over next; draw: a finger's stroke through the points;
+// network: the phone's airplane mode on (off) or off (on).
+using Microsoft.Maui.Networking;
 using Streamline.Infrastructure.Persistence;
 
 namespace Streamline.Device;
@@ -19,7 +22,8 @@ public static class Program
     private static readonly TimeSpan Still = TimeSpan.FromMilliseconds(300);
     private static readonly TimeSpan StillAtMost = TimeSpan.FromSeconds(10);
 
-    private const string Usage = "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | show | quit";
+    private const string Usage =
+        "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | show | quit";
 
     public static int Main(string[] args)
     {
@@ -77,6 +81,12 @@ public static class Program
                         }
 
                         device.Draw(string.Join(' ', words), points.ToArray());
+                        break;
+                    case "network" when rest is "off" or "on":
+                        if (rest == "off")
+                            DeviceServices.Connectivity.Set(NetworkAccess.None);
+                        else
+                            DeviceServices.Connectivity.Set(NetworkAccess.Internet, ConnectionProfile.WiFi);
                         break;
                     case "show":
                         break;
