@@ -1,19 +1,31 @@
 using System.Windows.Input;
+using Streamline.Presentation.Helpers;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Services.Authorization;
+using Zenralix.Interfaces.Presenters.ChangePassword;
+using Zenralix.Interfaces.Presenters.ForgotPassword;
 
 namespace Streamline.Presentation.UI.Pages;
 
 /// <summary>
 /// The app's first page while no user is logged in: login and password against the server, with
 /// the server's login text and its error message, or the last user again (offline when the server
-/// cannot be reached); and the settings. Once a user is logged in the app shows its shell in this
+/// cannot be reached); a new password when the server asks for one, a forgotten one reset by
+/// e-mail, and the settings. Once a user is logged in the app shows its shell in this
 /// page's place.
 /// </summary>
 public partial class LoginPage : ContentPage
 {
+    /// <summary>
+    /// The server's text for a sign-in it refuses until the password is changed (status 20).
+    /// </summary>
+    private const string MustChangePasswordMessage = "Please change password";
+
     private readonly IAuthorizationService _authorizationService;
+    private readonly IChangePasswordPresenter _changePasswordPresenter;
+    private readonly IForgotPasswordPresenter _forgotPasswordPresenter;
     private readonly IL10NProvider _l10N;
+    private string _changePasswordFailure;
     private string _userName;
     private string _password;
     private string _errorMessage;
@@ -27,6 +39,12 @@ public partial class LoginPage : ContentPage
         _userName = _authorizationService.LastLoggedUserName;
         SignInCommand = new Command(async () => await SignInAsync(() => _authorizationService.Login(UserName ?? string.Empty, Password ?? string.Empty)));
         LastUserCommand = new Command(async () => await SignInAsync(() => _authorizationService.LoginAsLastUser()));
+        _changePasswordPresenter = MauiProgram.Container.Get<IChangePasswordPresenter>();
+        _changePasswordPresenter.FailChangePassword = message => _changePasswordFailure = message ?? string.Empty;
+        _forgotPasswordPresenter = MauiProgram.Container.Get<IForgotPasswordPresenter>();
+        _forgotPasswordPresenter.ShowSpinner = _ => IsSigningIn = true;
+        _forgotPasswordPresenter.HideSpinner = () => MainThread.BeginInvokeOnMainThread(() => IsSigningIn = false);
+        _forgotPasswordPresenter.ShowMessage = _forgotPasswordPresenter.ShowErrorMessage = message => _ = Alert(ForgotPasswordText, message);
 
         InitializeComponent();
         BindingContext = this;
@@ -43,6 +61,10 @@ public partial class LoginPage : ContentPage
     public string SignInText => Title;
 
     public string SettingsText => _l10N.GetStringFor("settings", "Settings");
+
+    public string ChangePasswordText => _l10N.GetStringFor("change_password", "Change password");
+
+    public string ForgotPasswordText => _l10N.GetStringFor("forgot_password", "Forgot password?");
 
     /// <summary>
     /// The last user by name (and role) when this run knows them, else by login.
@@ -94,10 +116,13 @@ public partial class LoginPage : ContentPage
             _errorMessage = value;
             OnPropertyChanged();
             OnPropertyChanged(nameof(HasErrorMessage));
+            OnPropertyChanged(nameof(MustChangePassword));
         }
     }
 
     public bool HasErrorMessage => !string.IsNullOrEmpty(ErrorMessage);
+
+    public bool MustChangePassword => ErrorMessage == MustChangePasswordMessage;
 
     public bool IsSigningIn
     {
@@ -114,6 +139,45 @@ public partial class LoginPage : ContentPage
     /// among them).
     /// </summary>
     private void OnSettingsClicked(object sender, EventArgs e) => _ = Navigation.PushModalAsync(new SettingsPage());
+
+    /// <summary>
+    /// The old password and the new one twice for the login typed; once the presenter has changed
+    /// it (no failure reported) the user signs in with the new password, else its message shows.
+    /// </summary>
+    private async void OnChangePasswordClicked(object sender, EventArgs e)
+    {
+        var oldPassword = await Prompt(_l10N.GetStringFor("old_password", "Old password")).ShowAsync();
+        var newPassword = oldPassword == null ? null : await Prompt(_l10N.GetStringFor("new_password", "New password")).ShowAsync();
+        var confirm = newPassword == null ? null : await Prompt(_l10N.GetStringFor("confirm_password", "Confirm new password")).ShowAsync();
+        if (confirm == null)
+            return;
+
+        _changePasswordFailure = null;
+        await SignInAsync(() =>
+        {
+            _changePasswordPresenter.ChangePasswordUnsignedUser(UserName ?? string.Empty, oldPassword, newPassword, confirm);
+            if (_changePasswordFailure == null)
+                _authorizationService.Login(UserName, newPassword);
+        });
+        if (_changePasswordFailure != null)
+            await Alert(ChangePasswordText, _changePasswordFailure);
+    }
+
+    /// <summary>
+    /// The e-mail for the reset; the presenter shows the server's answer through Alert.
+    /// </summary>
+    private async void OnForgotPasswordClicked(object sender, EventArgs e)
+    {
+        var email = await Prompt(_l10N.GetStringFor("email", "E-mail")).Keyboard(Keyboard.Email).ShowAsync();
+        if (email != null)
+            _forgotPasswordPresenter.ResetPassword(email);
+    }
+
+    private PromptBuilder Prompt(string title) =>
+        new PromptBuilder().Title(title).Accept(_l10N.GetStringFor("ok", "OK")).Cancel(_l10N.GetStringFor("cancel", "Cancel"));
+
+    private Task Alert(string title, string message) =>
+        new AlertBuilder().WithTitle(title).WithMessage(message).WithCancel(_l10N.GetStringFor("ok", "OK")).ShowAsync();
 
     /// <summary>
     /// Signs in off the main thread; on failure shows the server's message (the login text may have
