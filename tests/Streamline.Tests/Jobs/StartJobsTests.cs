@@ -74,4 +74,65 @@ public class StartJobsTests : IDisposable
         Assert.True(device.WaitFor("(Sign in)", Patience), device.Screen());
         Assert.True(SpinWait.SpinUntil(() => scheduler.State == SchedulerStates.Stopped, Patience));
     }
+
+    /// <summary>
+    /// The user the server asks for a new password changes it on the login page and is signed in
+    /// with it; logged out, a forgotten password is reset by e-mail, and the new password signs in.
+    /// </summary>
+    [Fact]
+    public void TheLoginPageChangesTheAskedForPasswordAndResetsAForgottenOne()
+    {
+        using var device = SignInAsNewbie();
+
+        ChangePassword(device, "start123", "New123!x", "New123!x");
+        Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
+        device.Tap("More");
+        Assert.True(device.WaitFor("Logout", Patience), device.Screen());
+        device.Tap("Logout");
+        device.Tap("Logout");
+
+        Assert.True(device.WaitFor("(Forgot password?)", Patience), device.Screen());
+        device.Tap("Forgot password?");
+        device.Type("E-mail", "demo@example.com");
+        device.Tap("OK");
+        Assert.True(device.WaitFor("You will receive an email with instructions", Patience), device.Screen());
+        Assert.Contains("demo@example.com", File.ReadAllText(Path.Combine(_app.ServerData, "outbox.json")));
+        device.Tap("OK");
+
+        device.Type("Password", "New123!x");
+        device.Tap("Sign in");
+        Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
+    }
+
+    [Fact]
+    public void AConfirmationThatDiffersShowsThePresentersFailureAndChangesNothing()
+    {
+        using var device = SignInAsNewbie();
+
+        ChangePassword(device, "start123", "New123!x", "New123!y");
+        Assert.True(device.WaitFor("New Password and Password confirmation are not the same", Patience), device.Screen());
+        Assert.DoesNotContain("users/change_password", _app.Server.Received);
+        Assert.Contains("\"start123\"", File.ReadAllText(Path.Combine(_app.ServerData, "accounts.json")));
+    }
+
+    private DeviceHost SignInAsNewbie()
+    {
+        var device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        device.Type("Login", "newbie");
+        device.Type("Password", "start123");
+        device.Tap("Sign in");
+        Assert.True(device.WaitFor("(Change password)", Patience), device.Screen());
+        return device;
+    }
+
+    private static void ChangePassword(DeviceHost device, string oldPassword, string newPassword, string confirm)
+    {
+        device.Tap("Change password");
+        foreach (var (prompt, text) in new[] { ("Old password", oldPassword), ("New password", newPassword), ("Confirm new password", confirm) })
+        {
+            Assert.True(device.WaitFor("!! " + prompt, Patience), device.Screen());
+            device.Type(prompt, text);
+            device.Tap("OK");
+        }
+    }
 }
