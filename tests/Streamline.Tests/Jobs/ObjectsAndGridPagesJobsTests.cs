@@ -13,10 +13,10 @@ namespace Streamline.Tests.Jobs;
 
 /// <summary>
 /// The objects tab and the records grid as the app shows them on the device host, against
-/// stubs/Server and its sample (sites 301-303 of object 101 in view 1101, work orders 2001-2004
-/// of object 102 in view 1201). The server's copy gives the work orders a second view that lets
-/// them be edited on the grid (1202, all orders), an Hours cell on their card and a "Start work"
-/// hot button for open orders.
+/// stubs/Server and its sample (sites 301-303 of object 101 in view 1101, also on map view 1102
+/// and board view 1103, work orders 2001-2004 of object 102 in view 1201). The server's copy gives
+/// the work orders a second view that lets them be edited on the grid (1202, all orders), an Hours
+/// cell on their card and a "Start work" hot button for open orders.
 /// </summary>
 [Collection(DeviceCollection.Name)]
 public class ObjectsAndGridPagesJobsTests : IDisposable
@@ -81,7 +81,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         Assert.DoesNotContain(nameof(Streamline.Presentation.UI.Pages.ObjectMenuItem), device.Screen());
 
         TapOnceShown("Sites");
-        See("# Sites", "Head office");
+        See("Sites", "Head office");
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     {
         var device = Start();
         TapOnceShown("Work orders");
-        See("# Work orders", "(Open work orders", "## Synchronized with server",
+        See("Work orders", "(Create)", "(Open work orders", "## Synchronized with server",
             "Fix loading dock door", "Status: In progress", "Hours: 6",
             "Replace air filters", "Status: Open", "(Start work)",
             "Paint shop front");
@@ -123,7 +123,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         DeviceServices.Connectivity.Set(NetworkAccess.None);
 
         device.Tap("Hours: 4");
-        device.Type(device.Fields().Single(), "5\n");
+        device.Type(CardFields().Single(), "5\n");
         See("Hours: 5");
         device.Tap("Sync");
         See("## Not yet synchronized with server", "<ic_no_sync>");
@@ -133,6 +133,58 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         device.Tap("Sync");
         WaitUntil(() => ServerValue(2001, "hours") == "5");
         Assert.True(device.WaitUntil(screen => !screen.Contains("<ic_no_sync>"), Patience), device.Screen());
+    }
+
+    [Fact]
+    public void BoardAndMapOpenOverTheSitesGridAndBackShowsTheGridAgain()
+    {
+        var device = Start();
+        TapOnceShown("Sites");
+        See("(All sites)", "Head office");
+
+        TapOnceShown("All sites");
+        TapOnceShown("Sites board");
+        See("(web page)");
+        device.Back();
+        See("(All sites)", "Head office");
+
+        TapOnceShown("All sites");
+        TapOnceShown("Sites map");
+        See("(web page)");
+        device.Back();
+        See("(All sites)", "Head office");
+    }
+
+    [Fact]
+    public void WorkOrderCreatedFromTheGridIsOnTheServerOnceSent()
+    {
+        var device = Start();
+        TapOnceShown("Work orders");
+        See("Replace air filters");
+
+        TapOnceShown("Create");
+        TapOnceShown("Title");
+        See("!! Title");
+        device.Type("Title", "Check roof drains");
+        device.Tap("OK");
+        See("Check roof drains");
+        device.Tap("Create");
+
+        WaitUntil(() => ServerRecords(WorkOrders).Contains("Check roof drains"));
+    }
+
+    [Fact]
+    public void GridSearchNarrowsTheRows()
+    {
+        var device = Start();
+        TapOnceShown("Work orders");
+        See("Fix loading dock door", "Replace air filters", "Paint shop front");
+
+        device.Type("Enter at least 3 characters", "door");
+
+        Assert.True(device.WaitUntil(screen => !screen.Contains("Replace air filters"), Patience), device.Screen());
+        See("Fix loading dock door");
+        Assert.DoesNotContain("Paint shop front", device.Screen());
     }
 
     // ---- branches
@@ -151,6 +203,19 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     }
 
     [Fact]
+    public void GridSearchThatMatchesNothingSaysSo()
+    {
+        var device = Start();
+        TapOnceShown("Work orders");
+        See("Replace air filters");
+
+        device.Type("Enter at least 3 characters", "zzz");
+
+        See("No search results");
+        Assert.DoesNotContain("Replace air filters", device.Screen());
+    }
+
+    [Fact]
     public void FieldOfARecordTheUserMayNotEditIsNotEdited()
     {
         // The sites view lets records be edited on the grid; the user has no update permission.
@@ -162,7 +227,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         device.Tap("Category: Office");
 
         See("toast: Warning: You can’t update this field");
-        Assert.Empty(device.Fields());
+        Assert.Empty(CardFields());
     }
 
     [Fact]
@@ -171,7 +236,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         var device = OpenAllWorkOrders();
 
         device.Tap("Hours: 4");
-        device.Type(device.Fields().Single(), "-1\n");
+        device.Type(CardFields().Single(), "-1\n");
 
         See("Hours: 4", "toast: Warning: The value is less than");
         device.Tap("Sync");
@@ -226,6 +291,27 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
         {
             Assert.False(timeout.IsCancellationRequested, "the condition was not met in time");
             timeout.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(50));
+        }
+    }
+
+    /// <summary>
+    /// The names of the fields on the cards: the screen's fields after the grid's search, which goes
+    /// by its hint and by the line above it.
+    /// </summary>
+    private List<string> CardFields() => _device.Fields().Skip(2).ToList();
+
+    /// <summary>
+    /// The records of an object as the server stores them; empty while the server writes its file.
+    /// </summary>
+    private string ServerRecords(int coId)
+    {
+        try
+        {
+            return File.ReadAllText(Path.Combine(_app.ServerData, "records", $"{coId}.json"));
+        }
+        catch (IOException)
+        {
+            return string.Empty;
         }
     }
 

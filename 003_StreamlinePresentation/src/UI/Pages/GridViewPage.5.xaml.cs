@@ -54,6 +54,8 @@ public partial class GridViewPage : ContentPage
         _vm.OnDisappearing();
     }
 
+    private void OnActionInvoked(object sender, int id) => _vm.RunActionCommand.Execute(id);
+
     /// <summary>
     /// The heading and the separator both bind IsVisible to Group.HasHeader, so a group without a
     /// heading shows neither line. The template's binding context is the group.

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Streamline.Messages;
 using Streamline.Presentation.Helpers;
 using Streamline.Presentation.Services;
+using Streamline.Presentation.UI.Controls;
 using Streamline.Presentation.UI.ViewModels.Beans;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Custom.Appearances.Models.Beans;
@@ -13,6 +14,7 @@ using Zenralix.Interfaces.Presenters.CustomViewActions;
 using Zenralix.Interfaces.Presenters.CustomViews;
 using Zenralix.Interfaces.Presenters.PresenterItems;
 using Zenralix.Interfaces.Presenters.PresenterItems.Beans;
+using Zenralix.Interfaces.Presenters.PresenterItems.EventsArgs;
 using Zenralix.Interfaces.Presenters.SpinnerItems;
 using Zenralix.Interfaces.Presenters.SpinnerItems.Beans;
 using Zenralix.Interfaces.Presenters.SpinnerItems.EventsArgs;
@@ -23,7 +25,9 @@ namespace Streamline.Presentation.UI.ViewModels;
 /// The records grid of one custom object: the views the user may open (the view switcher), the
 /// rows of the chosen view in the presenter's sections, each row a card of the fields its layout
 /// shows with its status, its hot buttons and, in a view that allows updates, fields edited in
-/// place; sync; a record's form opened from its card. The presenters are shared by every grid
+/// place; sync; the view's actions in the title bar (create among them); the quick search; a
+/// record's form opened from its card. A map or board view opens on a page of its own over the
+/// grid, which keeps the view whose rows it shows. The presenters are shared by every grid
 /// page, so the page that is shown takes their callbacks and events while it is shown.
 /// </summary>
 public partial class GridViewPageVM : ObservableObject
@@ -44,6 +48,12 @@ public partial class GridViewPageVM : ObservableObject
     private IList<SpinnerItem> _views = [];
     private bool _allowUpdates;
 
+    /// <summary>
+    /// The view whose rows the grid shows, and the actions of the view in the title bar.
+    /// </summary>
+    private int _rowsViewId = -1;
+    private IList<CustomActionPresenterItem> _viewActions = [];
+
     [ObservableProperty]
     private string _title = string.Empty;
 
@@ -59,6 +69,14 @@ public partial class GridViewPageVM : ObservableObject
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasMessage))]
     private string _message = string.Empty;
+
+    [ObservableProperty]
+    private IReadOnlyList<NavigationActionItem> _toolbarActions = [];
+
+    [ObservableProperty]
+    private string _searchHint = string.Empty;
+
+    private string _searchText = string.Empty;
 
     public GridViewPageVM(ICustomViewPresenter viewPresenter,
         ICustomViewActionsPresenter actionsPresenter,
@@ -87,10 +105,28 @@ public partial class GridViewPageVM : ObservableObject
 
     public bool HasMessage => !string.IsNullOrEmpty(Message);
 
+    /// <summary>
+    /// The quick search: each change goes to the presenter, which searches once the text is long
+    /// enough.
+    /// </summary>
+    public string SearchText
+    {
+        get => _searchText;
+        set
+        {
+            if (!SetProperty(ref _searchText, value))
+                return;
+            Message = string.Empty;
+            Task.Run(() => _viewPresenter.OnSymbolTyped(value ?? string.Empty));
+        }
+    }
+
     public void OnAppearing()
     {
         TakeCallbacks();
+        SearchHint = _viewPresenter.QuickSearchHint;
         _viewPresenter.DataSetChangedEvent += OnDataSetChanged;
+        _actionsPresenter.CompleteCustomViewActionsDataEvent += OnViewActions;
         _spinnerItemPresenter.CompleteSpinnerViewDataEvent += OnViewsReady;
         // The views come with CompleteSpinnerViewDataEvent, at once when they are stored, else
         // after the presenter has synced them.
@@ -100,6 +136,7 @@ public partial class GridViewPageVM : ObservableObject
     public void OnDisappearing()
     {
         _viewPresenter.DataSetChangedEvent -= OnDataSetChanged;
+        _actionsPresenter.CompleteCustomViewActionsDataEvent -= OnViewActions;
         _spinnerItemPresenter.CompleteSpinnerViewDataEvent -= OnViewsReady;
         // Leaving the grid sends the record edited on it, before another grid takes the presenter.
         _viewPresenter.OnLeaveView();
@@ -132,6 +169,16 @@ public partial class GridViewPageVM : ObservableObject
     [RelayCommand]
     private void LoadMore() => Task.Run(_viewPresenter.LoadNextViewInstances);
 
+    /// <summary>
+    /// Runs the view's action chosen in the title bar.
+    /// </summary>
+    [RelayCommand]
+    private void RunAction(int id)
+    {
+        if (_viewActions.FirstOrDefault(action => action.Id == id) is { } action)
+            Task.Run(() => action.CustomActionClick(new CustomActionPresenterItemParams { ActionId = action.Id, CoId = CoId, ViewId = action.ViewId }));
+    }
+
     private void TakeCallbacks()
     {
         _viewPresenter.ShowSpinner = () => SetLoading(true);
@@ -151,6 +198,10 @@ public partial class GridViewPageVM : ObservableObject
         _viewPresenter.OpenCalendarCo2 = OpenCalendar;
         _viewPresenter.OpenMapView = (coId, viewId, conditions, layers, mode, record, formMode) =>
             WeakReferenceMessenger.Default.Send(new OpenMapViewMessage(coId, viewId, conditions, layers, mode, record, formMode));
+        _viewPresenter.OpenMapCo2View = (coId, viewId, embeddedCoId, recordId, formId) =>
+            OnMain(() => Shell.Current?.Navigation.PushAsync(new Streamline.Presentation.UI.Pages.MapPage(coId, viewId, embeddedCoId, recordId, formId)));
+        _viewPresenter.StartSearchSpinner = () => SetLoading(true);
+        _viewPresenter.StopSearchSpinner = () => SetLoading(false);
         _viewPresenter.UpdateRow = (_, _) => OnMain(ShowRows);
         _viewPresenter.RemoveRow = _ => OnMain(ShowRows);
         _viewPresenter.LockRecord = (_, ciId) => SetLocked(ciId, true);
@@ -195,8 +246,9 @@ public partial class GridViewPageVM : ObservableObject
                 return;
             }
 
-            // Back on the page the view shown before stays; else the last one the user chose.
-            OpenView(_views.Any(v => v.Id == ViewId) ? ViewId : _spinnerItemPresenter.LastActiveView);
+            // Back on the page the view whose rows it showed stays (a map opened from the switcher
+            // is not opened again); else the last one the user chose.
+            OpenView(_views.Any(v => v.Id == _rowsViewId) ? _rowsViewId : _spinnerItemPresenter.LastActiveView);
         });
     }
 
@@ -209,10 +261,27 @@ public partial class GridViewPageVM : ObservableObject
         ViewName = view.Name;
         _allowUpdates = view.AllowUpdates;
         Message = string.Empty;
+        // The view opens without a search: the presenter drops it.
+        _searchText = string.Empty;
+        OnPropertyChanged(nameof(SearchText));
         Task.Run(() => _viewPresenter.RequestToBuildViewData(CoId, view.Id));
     }
 
-    private void OnDataSetChanged(object sender, int viewId) => OnMain(ShowRows);
+    private void OnDataSetChanged(object sender, int viewId)
+    {
+        _rowsViewId = viewId;
+        OnMain(ShowRows);
+    }
+
+    private void OnViewActions(object sender, CustomActionPresenterItemArgs args)
+    {
+        var actions = args.Value.ToList();
+        OnMain(() =>
+        {
+            _viewActions = actions;
+            ToolbarActions = actions.Select(action => new NavigationActionItem { Id = action.Id, Title = action.Name, Icon = IconHelper.GetIconName(action.Type) }).ToList();
+        });
+    }
 
     /// <summary>
     /// Shows the presenter's sections as groups. A card whose content has not changed stays (with
