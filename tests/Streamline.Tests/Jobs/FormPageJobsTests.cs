@@ -219,14 +219,18 @@ public class FormPageJobsTests : IDisposable
     }
 
     [Fact]
-    public void RelatedListOpensFromTheForm()
+    public void RelatedListOpensFromTheFormWithTheRecordsRelatedToItsRecordOnly()
     {
         Open(Sites, 301, AllSites);
-        Assert.True(_device.WaitFor("Related Data", Patience), _device.Screen());
+        Assert.True(_device.WaitFor("1 records", Patience), _device.Screen());
 
         _device.Tap("Work orders");
 
         Assert.True(SpinWait.SpinUntil(() => CurrentPage() is GridViewPage { CoId: 102 }, Patience), _device.Screen());
+        Assert.True(_device.WaitFor("- Replace air filters", Patience), _device.Screen());
+        Assert.DoesNotContain("Paint shop front", _device.Screen());
+        Assert.DoesNotContain("Fix loading dock door", _device.Screen());
+        Assert.DoesNotContain("(Open work orders)", _device.Screen());
     }
 
     [Fact]

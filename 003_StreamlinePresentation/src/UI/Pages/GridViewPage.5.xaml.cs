@@ -45,6 +45,9 @@ public partial class GridViewPage : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        // A related list shows the one view the form names.
+        if (_vm.IsRelated)
+            ToolbarItems.Remove(ViewSwitcher);
         _vm.OnAppearing();
     }
 

@@ -27,14 +27,17 @@ namespace Streamline.Presentation.UI.ViewModels;
 /// shows with its status, its hot buttons and, in a view that allows updates, fields edited in
 /// place; sync; the view's actions in the title bar (create among them); the quick search; a
 /// record's form opened from its card. A map or board view opens on a page of its own over the
-/// grid, which keeps the view whose rows it shows. The presenters are shared by every grid
-/// page, so the page that is shown takes their callbacks and events while it is shown.
+/// grid, which keeps the view whose rows it shows. A form's related list (the route's related
+/// parameters) shows the related records of the form's record through the related view
+/// presenter, with no view switcher. The presenters are shared by every grid page, so the page
+/// that is shown takes their callbacks and events while it is shown.
 /// </summary>
-public partial class GridViewPageVM : ObservableObject
+public partial class GridViewPageVM : ObservableObject, IQueryAttributable
 {
     private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<GridViewPageVM>();
 
-    private readonly ICustomViewPresenter _viewPresenter;
+    private readonly ICustomRelatedViewPresenter _relatedViewPresenter;
+    private ICustomViewPresenter _viewPresenter;
     private readonly ICustomViewActionsPresenter _actionsPresenter;
     private readonly ICustomViewEnterValueOperation _enterValueOperation;
     private readonly ICustomViewSendOperation _sendOperation;
@@ -53,6 +56,11 @@ public partial class GridViewPageVM : ObservableObject
     /// </summary>
     private int _rowsViewId = -1;
     private IList<CustomActionPresenterItem> _viewActions = [];
+
+    /// <summary>
+    /// The related list the route names, or null for the object's own views.
+    /// </summary>
+    private (int ViewId, long Id, int ParentCoId, int ParentCiId, int FieldId)? _related;
 
     [ObservableProperty]
     private string _title = string.Empty;
@@ -83,9 +91,11 @@ public partial class GridViewPageVM : ObservableObject
         ICustomViewEnterValueOperation enterValueOperation,
         ICustomViewSendOperation sendOperation,
         ISpinnerItemPresenter spinnerItemPresenter,
-        IL10NProvider l10NProvider)
+        IL10NProvider l10NProvider,
+        ICustomRelatedViewPresenter relatedViewPresenter)
     {
         _viewPresenter = viewPresenter;
+        _relatedViewPresenter = relatedViewPresenter;
         _actionsPresenter = actionsPresenter;
         _enterValueOperation = enterValueOperation;
         _sendOperation = sendOperation;
@@ -104,6 +114,8 @@ public partial class GridViewPageVM : ObservableObject
     public string SyncText { get; }
 
     public bool HasMessage => !string.IsNullOrEmpty(Message);
+
+    public bool IsRelated => _related != null;
 
     /// <summary>
     /// The quick search: each change goes to the presenter, which searches once the text is long
@@ -127,10 +139,31 @@ public partial class GridViewPageVM : ObservableObject
         SearchHint = _viewPresenter.QuickSearchHint;
         _viewPresenter.DataSetChangedEvent += OnDataSetChanged;
         _actionsPresenter.CompleteCustomViewActionsDataEvent += OnViewActions;
+        if (_related is { } related)
+        {
+            ViewId = related.ViewId;
+            Task.Run(() => _relatedViewPresenter.RequestToBuildRelatedViewData(CoId, related.ViewId, related.ParentCiId,
+                related.Id, related.ParentCoId, related.FieldId));
+            return;
+        }
+
         _spinnerItemPresenter.CompleteSpinnerViewDataEvent += OnViewsReady;
         // The views come with CompleteSpinnerViewDataEvent, at once when they are stored, else
         // after the presenter has synced them.
         Task.Run(() => _spinnerItemPresenter.PrepareSpinnerViewData(CoId));
+    }
+
+    /// <summary>
+    /// The route of a form's related list: coId, viewId, relatedId, parentCoId, parentCiId and
+    /// fieldId (the object's own grid has only coId).
+    /// </summary>
+    public void ApplyQueryAttributes(IDictionary<string, object> query)
+    {
+        if (!query.ContainsKey("relatedId"))
+            return;
+        int Number(string key) => int.Parse(query[key].ToString()!);
+        _related = (Number("viewId"), Number("relatedId"), Number("parentCoId"), Number("parentCiId"), Number("fieldId"));
+        _viewPresenter = _relatedViewPresenter;
     }
 
     public void OnDisappearing()
@@ -167,7 +200,13 @@ public partial class GridViewPageVM : ObservableObject
     }
 
     [RelayCommand]
-    private void LoadMore() => Task.Run(_viewPresenter.LoadNextViewInstances);
+    private void LoadMore() => Task.Run(() =>
+    {
+        if (IsRelated)
+            _relatedViewPresenter.LoadNextRelatedViewInstances();
+        else
+            _viewPresenter.LoadNextViewInstances();
+    });
 
     /// <summary>
     /// Runs the view's action chosen in the title bar.
