@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json.Linq;
@@ -212,10 +213,19 @@ public class FormPageJobsTests : IDisposable
     public void FormActionRunsOnTheServer()
     {
         Open(WorkOrders, 2001);
+        Prompt("Title", "Replace all filters");
+        Prompt("Hours", "6");
+        Send();
+        Show("Work orders", "Replace all filters");
+        Show("Replace all filters", "(Close order)");
 
         Toolbar("Close order");
 
-        Assert.True(SpinWait.SpinUntil(() => Value(Record(WorkOrders, 2001), "status") == "closed", Patience), _device.Screen());
+        // The form marks the chosen status with a dot.
+        Assert.True(_device.WaitUntil(s => Regex.IsMatch(s, "\uF192\\s+Closed") && !s.Contains("(Close order)"), Patience), _device.Screen());
+        _device.Back();
+        Assert.True(_device.WaitUntil(s => Regex.IsMatch(s, "Replace all filters\\s+Status: Closed"), Patience), _device.Screen());
+        Assert.Equal("closed", Value(_app.ServerRecord(WorkOrders, 2001), "status"));
     }
 
     [Fact]

@@ -593,6 +593,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectFormActions.Standard
                                                 : _formData?.FormItems?.Cast<IJsFieldData>().FirstOrDefault(x => x.id == actionParams.RelatedFieldId),
                                             Inserted = _formData?.Inserted ?? false,
                                             DynamicParams = GetRequestDynamicParam(),
+                                            ReadDynamicParams = GetRequestDynamicParam,
                                             UiParams = GetUiParams(),
                                             ExecBy = new ExecBy { Type = ExecByType.Online.GetDescription() }
                                         };

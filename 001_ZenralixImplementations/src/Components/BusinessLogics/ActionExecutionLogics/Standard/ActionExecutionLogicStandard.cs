@@ -79,6 +79,8 @@ namespace Zenralix.Implementations.Components.BusinessLogics.ActionExecutionLogi
                 // means the script produced no result of its own.
                 js.Execute("customActionResult = actions.getCustomActionResult();");
                 result = js.GetValueFor("customActionResult") as CustomActionResult;
+                // The script may have changed the record: the server gets its values as they are now.
+                requestData.DynamicParams = requestData.ReadDynamicParams?.Invoke() ?? requestData.DynamicParams;
             }
             
 

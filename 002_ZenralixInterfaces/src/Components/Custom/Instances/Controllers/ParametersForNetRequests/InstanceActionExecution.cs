@@ -57,9 +57,11 @@ public class InstanceActionExecution {
     public ExecBy ExecBy { get; set; }
 
     /// <summary>
-    /// Inserted and RelatedField carry no DataMember, so they stay on the client and never reach
-    /// the server.
+    /// Inserted, RelatedField and ReadDynamicParams carry no DataMember, so they stay on the client
+    /// and never reach the server. ReadDynamicParams gives the record's values anew, for the
+    /// request to carry them as the action's client script left them.
     /// </summary>
     public bool Inserted { get; set; }
     public IJsFieldData RelatedField { get; set; }
+    public System.Func<IList<RequestDynamicParam>> ReadDynamicParams { get; set; }
 }
