@@ -269,6 +269,20 @@ public class FormPageJobsTests : IDisposable
     }
 
     [Fact]
+    public void UpdateRefusedForAnUnknownSessionGoesWithTheNextRecordSync()
+    {
+        Open(WorkOrders, 2001);
+        Prompt("Title", "Replace all filters");
+        _app.RestartServer();
+
+        Toolbar("Update");
+        Assert.True(_device.WaitFor("Your session has expired", Patience), _device.Screen());
+        _app.SyncRecords();
+
+        Assert.Equal("Replace all filters", Value(_app.ServerRecord(WorkOrders, 2001), "title"));
+    }
+
+    [Fact]
     public void ReadOnlyFieldIsShownButNotEdited()
     {
         Open(WorkOrders, 2003);

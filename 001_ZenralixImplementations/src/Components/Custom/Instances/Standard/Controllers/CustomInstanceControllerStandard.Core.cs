@@ -698,9 +698,11 @@ public partial class CustomInstanceControllerStandard
     };
 
     /// <summary>
-    /// The request did not reach the server (no connection, or no answer in time).
+    /// The request did not reach the server (no connection, or no answer in time), or the server
+    /// did not know its session: the reply signs in again, and the record goes with the next sync.
     /// </summary>
-    private static bool IsNotDelivered(IReply reply) => reply.Status is NetOperation.Offline or NetOperation.Timeout;
+    private static bool IsNotDelivered(IReply reply) =>
+        reply.Status is NetOperation.Offline or NetOperation.Timeout or NetOperation.Unauthorized;
 
     private void RaiseResourceItemAccessStatusChangeEvent(StatusesResourceItemAccessEventArgs args)
     {
