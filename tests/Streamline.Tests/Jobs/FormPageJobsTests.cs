@@ -212,11 +212,15 @@ public class FormPageJobsTests : IDisposable
     [Fact]
     public void FormActionRunsOnTheServer()
     {
-        Open(WorkOrders, 2001);
+        _device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        Loaded("Head office");
+        _device.Tap("Work orders");
+        Loaded("Replace air filters");
+        Show("Replace air filters", "(Close order)");
         Prompt("Title", "Replace all filters");
         Prompt("Hours", "6");
         Send();
-        Show("Work orders", "Replace all filters");
+        Loaded("Replace all filters");
         Show("Replace all filters", "(Close order)");
 
         Toolbar("Close order");
@@ -329,6 +333,12 @@ public class FormPageJobsTests : IDisposable
     }
 
     private static Page CurrentPage() => Shell.Current?.CurrentPage;
+
+    /// <summary>
+    /// Waits until the grid shown has loaded its rows, the row among them.
+    /// </summary>
+    private void Loaded(string row) =>
+        Assert.True(_device.WaitUntil(s => s.Contains($"- {row}") && !s.Contains("(busy)"), Patience), _device.Screen());
 
     /// <summary>
     /// Taps a text and waits until the screen shows what the tap opens.
