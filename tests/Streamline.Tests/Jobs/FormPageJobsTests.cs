@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json.Linq;
@@ -211,11 +212,24 @@ public class FormPageJobsTests : IDisposable
     [Fact]
     public void FormActionRunsOnTheServer()
     {
-        Open(WorkOrders, 2001);
+        _device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        Loaded("Head office");
+        _device.Tap("Work orders");
+        Loaded("Replace air filters");
+        Show("Replace air filters", "(Close order)");
+        Prompt("Title", "Replace all filters");
+        Prompt("Hours", "6");
+        Send();
+        Loaded("Replace all filters");
+        Show("Replace all filters", "(Close order)");
 
         Toolbar("Close order");
 
-        Assert.True(SpinWait.SpinUntil(() => Value(Record(WorkOrders, 2001), "status") == "closed", Patience), _device.Screen());
+        // The form marks the chosen status with a dot.
+        Assert.True(_device.WaitUntil(s => Regex.IsMatch(s, "\uF192\\s+Closed") && !s.Contains("(Close order)"), Patience), _device.Screen());
+        _device.Back();
+        Assert.True(_device.WaitUntil(s => Regex.IsMatch(s, "Replace all filters\\s+Status: Closed"), Patience), _device.Screen());
+        Assert.Equal("closed", Value(_app.ServerRecord(WorkOrders, 2001), "status"));
     }
 
     [Fact]
@@ -260,6 +274,20 @@ public class FormPageJobsTests : IDisposable
 
         Assert.True(_device.WaitFor("Not all mandatory fields are filled", Patience), _device.Screen());
         Assert.Equal("Replace air filters", Value(_app.ServerRecord(WorkOrders, 2001), "title"));
+    }
+
+    [Fact]
+    public void UpdateRefusedForAnUnknownSessionGoesWithTheNextRecordSync()
+    {
+        Open(WorkOrders, 2001);
+        Prompt("Title", "Replace all filters");
+        _app.RestartServer();
+
+        Toolbar("Update");
+        Assert.True(_device.WaitFor("Your session has expired", Patience), _device.Screen());
+        _app.SyncRecords();
+
+        Assert.Equal("Replace all filters", Value(_app.ServerRecord(WorkOrders, 2001), "title"));
     }
 
     [Fact]
@@ -309,6 +337,12 @@ public class FormPageJobsTests : IDisposable
     }
 
     private static Page CurrentPage() => Shell.Current?.CurrentPage;
+
+    /// <summary>
+    /// Waits until the grid shown has loaded its rows, the row among them.
+    /// </summary>
+    private void Loaded(string row) =>
+        Assert.True(_device.WaitUntil(s => s.Contains($"- {row}") && !s.Contains("(busy)"), Patience), _device.Screen());
 
     /// <summary>
     /// Taps a text and waits until the screen shows what the tap opens.
