@@ -2228,9 +2228,13 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
             return permission == null || _js.CalculateFunction(permission.Rule);
         }
 
+        /// <summary>
+        /// Reads copies of the sections and their rows: a build may change them meanwhile (the view
+        /// is left while its rows load).
+        /// </summary>
         private void SetReadNotifiedAllViewedRows()
         {
-            foreach (GridViewSection section in ViewSections)
+            foreach (GridViewSection section in ViewSections.ToList())
             {
                 SetReadNotifiedFor(GetNotifiedInstancesFor(section));
             }
@@ -2238,7 +2242,7 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
 
         private static IEnumerable<GridViewRow> GetNotifiedInstancesFor(GridViewSection section)
         {
-            return section.Items.Where(x => x.IsNotified);
+            return section.Items.ToList().Where(x => x.IsNotified);
         }
 
         private void SetReadNotifiedFor(IEnumerable<GridViewRow> notified)
