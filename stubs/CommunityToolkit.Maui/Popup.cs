@@ -1,6 +1,7 @@
 // Stand-in for CommunityToolkit.Maui.Views.Popup and its Page.ShowPopup extension (toolkit v1
-// API). The toolkit draws a popup as a platform dialog over the page; here a shown popup is the
-// content of a modal page pushed over the page, and closing it pops that page.
+// API). The toolkit draws a popup as a platform dialog over the window, without navigating: the
+// page under it neither disappears nor appears again. Here a shown popup is a logical child of the
+// window, the last one shown on top, where the phone's screen finds it; closing it removes it.
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 
@@ -24,7 +25,7 @@ public class Popup : ContentView
     }
 
     /// <summary>
-    /// Whether the user may dismiss the popup without its own buttons (the back button here).
+    /// Whether the user may dismiss the popup without its own buttons (the phone's back button).
     /// </summary>
     public bool CanBeDismissedByTappingOutsideOfPopup
     {
@@ -33,58 +34,45 @@ public class Popup : ContentView
     }
 
     /// <summary>
-    /// The modal page showing this popup, or null while it is not shown.
+    /// What the popup closes with, for ShowPopupAsync; null while it is not shown.
     /// </summary>
-    internal PopupPage Host { get; set; }
-
-    public void Close() => _ = CloseAsync();
-
-    public async Task CloseAsync()
-    {
-        var host = Host;
-        Host = null;
-        if (host == null)
-            return;
-
-        // A popup is closed only while its page is the top modal page; a page shown over it
-        // closes first.
-        var navigation = host.Navigation;
-        if (navigation.ModalStack.Count > 0 && navigation.ModalStack[^1] == host)
-            await navigation.PopModalAsync(false);
-    }
+    internal TaskCompletionSource<object> Result { get; set; }
 
     /// <summary>
-    /// The modal page that shows a popup.
+    /// Takes the popup off the screen at once, also when its show has just been asked for, and
+    /// hands the result to ShowPopupAsync (null when the user dismisses it).
     /// </summary>
-    internal sealed class PopupPage : ContentPage
+    public void Close(object result = null)
     {
-        private readonly Popup _popup;
+        (Parent as Window)?.RemoveLogicalChild(this);
+        Result?.TrySetResult(result);
+        Result = null;
+    }
 
-        public PopupPage(Popup popup)
-        {
-            _popup = popup;
-            BackgroundColor = popup.Color;
-            Content = popup;
-        }
-
-        protected override bool OnBackButtonPressed()
-        {
-            if (_popup.CanBeDismissedByTappingOutsideOfPopup)
-                _popup.Close();
-            return true;
-        }
+    public Task CloseAsync()
+    {
+        Close();
+        return Task.CompletedTask;
     }
 }
 
 public static class PopupExtensions
 {
     /// <summary>
-    /// Shows the popup over the page without waiting for it to close.
+    /// Shows the popup over the page's window without waiting for it to close.
     /// </summary>
     public static void ShowPopup<TPopup>(this Page page, TPopup popup) where TPopup : Popup
     {
-        var host = new Popup.PopupPage(popup);
-        popup.Host = host;
-        _ = page.Navigation.PushModalAsync(host, false);
+        popup.Result = new TaskCompletionSource<object>();
+        page.Window.AddLogicalChild(popup);
+    }
+
+    /// <summary>
+    /// Shows the popup over the page's window; the task ends with the result it closes with.
+    /// </summary>
+    public static Task<object> ShowPopupAsync<TPopup>(this Page page, TPopup popup) where TPopup : Popup
+    {
+        page.ShowPopup(popup);
+        return popup.Result.Task;
     }
 }

@@ -3,9 +3,10 @@
 // (IApplication.CreateWindow with the app's MauiContext, then Created and Activated), and from then
 // on does what the platform does for what is shown: makes the shell's current content, gives each
 // page shown a handler, answers the alerts, action sheets and prompts the app asks for, and draws
-// the app's toasts. The screen is read as text (ScreenReader) and touched by text: tap, type, draw
-// (a finger's stroke on a drawing surface), back.
+// the app's toasts and popups. The screen is read as text (ScreenReader) and touched by text: tap,
+// type, draw (a finger's stroke on a drawing surface), back.
 // The device services (DeviceServices.Install) must be in place first.
+using CommunityToolkit.Maui.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -112,9 +113,9 @@ public sealed class DeviceHost : IDisposable
     });
 
     /// <summary>
-    /// The phone's back button: closes the open dialog as cancelled, else goes to the app's window
-    /// (the top modal page or the page, which may handle it); a modal page that does not is
-    /// closed.
+    /// The phone's back button: closes the open dialog as cancelled, else goes to the popup on top
+    /// (which closes where it may be dismissed), else to the app's window (the top modal page or
+    /// the page, which may handle it); a modal page that does not is closed.
     /// </summary>
     public void Back() => OnMainThread(() =>
     {
@@ -125,6 +126,14 @@ public sealed class DeviceHost : IDisposable
         if (dialog != null)
         {
             dialog.Cancel();
+            return;
+        }
+
+        // The popup on top takes the back button; it closes where the user may dismiss it.
+        if (Popups().LastOrDefault() is { } popup)
+        {
+            if (popup.CanBeDismissedByTappingOutsideOfPopup)
+                popup.Close();
             return;
         }
 
@@ -263,6 +272,15 @@ public sealed class DeviceHost : IDisposable
         if (page != null)
             screen.Page(page);
 
+        foreach (var popup in Popups())
+        {
+            // A popup covers the page: only the popup on top can be touched.
+            screen.Touches.Clear();
+            screen.Fields.Clear();
+            screen.Surfaces.Clear();
+            screen.Popup(popup);
+        }
+
         lock (_dialogs)
         {
             if (_dialogs.FirstOrDefault() is { } dialog)
@@ -279,6 +297,11 @@ public sealed class DeviceHost : IDisposable
                 screen.Line(toast);
         return _screen = screen;
     }
+
+    /// <summary>
+    /// The popups shown over the window (CommunityToolkit.Maui), the last one on top.
+    /// </summary>
+    private List<Popup> Popups() => ((IElementController)_window).LogicalChildren.OfType<Popup>().ToList();
 
     private void Show(Dialog dialog)
     {

@@ -4,10 +4,12 @@
 // streamline-device in the temp folder), points the app's Host, Port and UseSecureConnection
 // preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
 // and takes touches from the input, one a line:
-//   tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... |
-//   network off|on | show | quit
-// pick: the file the phone's chooser hands over next; draw: a finger's stroke through the points;
-// network: the phone's airplane mode on (off) or off (on).
+//   tap <text> | tap <day> <hh>:00 | type <field> <text> | back | pick <path> |
+//   draw <surface> <x,y> <x,y> ... | network off|on | show | quit
+// tap <day> <hh>:00: a free hour of a day a calendar's week shows (e.g. "tap WED 19 10:00"; an
+// item there is tapped by its title); type: a date as yyyy-MM-dd, a time as HH:mm; pick: the file
+// the phone's chooser hands over next; draw: a finger's stroke through the points; network: the
+// phone's airplane mode on (off) or off (on).
 using Microsoft.Maui.Networking;
 using Streamline.Infrastructure.Persistence;
 
@@ -23,7 +25,8 @@ public static class Program
     private static readonly TimeSpan StillAtMost = TimeSpan.FromSeconds(10);
 
     private const string Usage =
-        "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | show | quit";
+        "tap <text> | tap <day> <hh>:00 (a free hour in a week) | type <field> <text> (a date yyyy-MM-dd, a time HH:mm) | back | " +
+        "pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | show | quit";
 
     public static int Main(string[] args)
     {

@@ -1,14 +1,20 @@
 // What the phone's screen shows, as text: the page's title (or its title view) and toolbar items,
 // its labels (*marked* where a part has a background of its own), entries, buttons, switches, date
 // and time pickers, drawing surfaces and images in order, the items of its lists as their
-// templates draw them, the shell's tabs and flyout items. Each text that can be touched is noted
-// with what a touch on it does, as the platform would do it: a button is clicked, the nearest tap
-// gesture fires, a list item is selected, a tab or flyout item is chosen.
+// templates draw them, the days of a week view with their items, the shell's tabs and flyout
+// items, and the popups over it. Each text that can be touched is noted with what a touch on it
+// does, as the platform would do it: a button is clicked, the nearest tap gesture fires, a list
+// item is selected, a tab or flyout item is chosen, a week view's item or free hour is tapped.
 using System.Collections;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Streamline.Presentation.Helpers;
+using Streamline.Presentation.UI.Controls.WeekView;
+using Streamline.Presentation.UI.Controls.WeekView.Core.Models;
+using Streamline.Presentation.UI.Controls.WeekView.Core.ViewModels;
 
 namespace Streamline.Device;
 
@@ -18,8 +24,8 @@ namespace Streamline.Device;
 internal sealed record Touch(string Text, Action Act);
 
 /// <summary>
-/// An entry on the screen: the names it goes by (placeholder, the label before it, its
-/// accessible name) and how typing into it sets its text.
+/// An entry, date or time picker on the screen: the names it goes by (placeholder or "date" and
+/// "time", the label before it, its accessible name) and how typing into it sets its value.
 /// </summary>
 internal sealed record Field(IReadOnlyList<string> Names, Action<string> Type);
 
@@ -39,6 +45,11 @@ internal sealed class ScreenReader
     /// item that compares by its values may change them while it is shown.
     /// </summary>
     private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> ItemViews = new();
+
+    /// <summary>
+    /// The days and laid-out items of each week view, kept as its platform handler keeps them.
+    /// </summary>
+    private static readonly ConditionalWeakTable<WeekView, WeekViewController> Weeks = new();
 
     private readonly List<string> _lines = [];
     private string _lastLabel;
@@ -75,6 +86,17 @@ internal sealed class ScreenReader
                 ReadContentPage(page);
                 break;
         }
+    }
+
+    /// <summary>
+    /// Reads a popup drawn over the page; its lines are marked "> ".
+    /// </summary>
+    public void Popup(View popup)
+    {
+        var start = _lines.Count;
+        Walk(popup, null, false);
+        for (var i = start; i < _lines.Count; i++)
+            _lines[i] = "> " + _lines[i];
     }
 
     private void ReadShell(Shell shell)
@@ -206,10 +228,19 @@ internal sealed class ScreenReader
                 _lines.Add("(web page)");
                 return;
             case DatePicker datePicker:
-                _lines.Add($"[date: {datePicker.Date:yyyy-MM-dd}]");
+                ReadPicker(datePicker, "date", $"{datePicker.Date:yyyy-MM-dd}", transparent, value =>
+                    datePicker.Date = DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+                        ? date
+                        : throw new ArgumentException($"A date is typed as yyyy-MM-dd, not '{value}'."));
                 return;
             case TimePicker timePicker:
-                _lines.Add($"[time: {timePicker.Time:hh\\:mm}]");
+                ReadPicker(timePicker, "time", $"{timePicker.Time:hh\\:mm}", transparent, value =>
+                    timePicker.Time = TimeSpan.TryParseExact(value, "hh\\:mm", CultureInfo.InvariantCulture, out var time)
+                        ? time
+                        : throw new ArgumentException($"A time is typed as HH:mm, not '{value}'."));
+                return;
+            case WeekView week:
+                ReadWeek(week, transparent);
                 return;
             case GraphicsView graphics:
                 var surface = NameOf(graphics) ?? "drawing";
@@ -229,14 +260,70 @@ internal sealed class ScreenReader
 
     private void ReadField(InputView input, bool transparent)
     {
-        var placeholder = input.Placeholder;
-        var names = new[] { placeholder, NameOf(input), _lastLabel }.Where(name => !string.IsNullOrEmpty(name)).Distinct().ToList();
+        var names = Names(input.Placeholder, input);
         var text = input.Text ?? string.Empty;
         var shown = input is Entry { IsPassword: true } ? new string('•', text.Length) : text;
         _lines.Add($"[{names.FirstOrDefault()}: {shown}]");
         if (!transparent && input.IsEnabled && !input.IsReadOnly)
             Fields.Add(new Field(names, value => Type(input, value)));
     }
+
+    /// <summary>
+    /// A date or time picker is typed into as an entry: the value is read as the line shows it.
+    /// </summary>
+    private void ReadPicker(View picker, string kind, string value, bool transparent, Action<string> type)
+    {
+        _lines.Add($"[{kind}: {value}]");
+        if (!transparent && picker.IsEnabled)
+            Fields.Add(new Field(Names(kind, picker), text => type(text.TrimEnd('\n'))));
+    }
+
+    private List<string> Names(string first, VisualElement element) =>
+        new[] { first, NameOf(element), _lastLabel }.Where(name => !string.IsNullOrEmpty(name)).Distinct().ToList();
+
+    /// <summary>
+    /// Reads the days a week view shows (NumOfDays from InitDate) as its Android handler, which
+    /// needs the Android workload, lays them out: each day under its date header ("TUE 18"), its
+    /// items with their hours. A touch on an item's title selects it (EventSelected); one on
+    /// "TUE 18 10:00" taps that hour of the day where no item covers it (TapFreeSpace). The month
+    /// the days mostly fall in is reported as the handler's scrolling does (VisibleMonthChanged).
+    /// </summary>
+    private void ReadWeek(WeekView week, bool transparent)
+    {
+        var controller = Weeks.GetValue(week, _ =>
+        {
+            var model = new WeekViewModel(new WeekViewConfiguration { Culture = AppCultureProvider.Current });
+            model.VisibleMonthChanged += week.RaiseVisibleMonthChanged;
+            return new WeekViewController(week, model);
+        });
+        controller.UpdateDaysWindow();
+
+        // The days' window holds two pages before the one shown.
+        var first = 2 * week.NumOfDays;
+        var days = controller.ViewModel.Days.Skip(first).Take(week.NumOfDays).ToList();
+        controller.ViewModel.UpdateVisibleMonth(first, first + days.Count - 1);
+        var touchable = !transparent && week.IsEnabled;
+        foreach (var day in days)
+        {
+            var header = $"{day.Date.ToString("ddd", controller.ViewModel.Configuration.Culture).ToUpper()} {day.Date.Day}";
+            _lines.Add("## " + header);
+            foreach (var item in day.LayoutedEvents.Select(layout => layout.Event))
+            {
+                _lines.Add($"- {Hour(item.IntraStartDate, day.Date)}-{Hour(item.IntraEndDate, day.Date)} {item.Title}".TrimEnd());
+                if (touchable && !string.IsNullOrEmpty(item.Title))
+                    Touches.Add(new Touch(item.Title, () => week.RaiseEventSelected(item)));
+            }
+
+            for (var hour = 0; hour < 24 && touchable; hour++)
+            {
+                var time = day.Date.Date.AddHours(hour);
+                if (!day.Events.Any(item => item.IntraStartDate <= time && time < item.IntraEndDate))
+                    Touches.Add(new Touch($"{header} {hour:D2}:00", () => week.RaiseTapFreeSpace(time)));
+            }
+        }
+    }
+
+    private static string Hour(DateTime time, DateTime day) => time.Date > day.Date ? "24:00" : time.ToString("HH:mm");
 
     /// <summary>
     /// Typing replaces the text; a line break at its end presses the keyboard's return key, which

@@ -376,11 +376,11 @@ public class FormPageJobsTests : IDisposable
     }
 
     /// <summary>
-    /// A title bar action, from the bar or its overflow menu.
+    /// A title bar action, from the bar or its overflow menu, once no spinner covers the page.
     /// </summary>
     private void Toolbar(string action)
     {
-        Assert.True(_device.WaitUntil(s => s.Contains("(ic_menu_filled)") || s.Contains($"({action})"), Patience), _device.Screen());
+        Assert.True(_device.WaitUntil(s => (s.Contains("(ic_menu_filled)") || s.Contains($"({action})")) && !s.Contains("(busy)"), Patience), _device.Screen());
         if (!_device.Screen().Contains($"({action})"))
             Show("ic_menu_filled", $"({action})");
         _device.Tap(action);

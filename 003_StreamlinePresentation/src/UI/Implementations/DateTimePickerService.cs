@@ -1,11 +1,12 @@
+using CommunityToolkit.Maui.Views;
 using Streamline.Presentation.Services;
 
 namespace Streamline.Presentation.UI.Implementations;
 
 /// <summary>
-/// Asks for a date or a time on a modal page over the app's window: the title, a date or time
-/// picker starting at the given value, and OK and Cancel. Cancel, the back button or no window
-/// give null.
+/// Asks for a date or a time in a popup over the app's window, as the platform's picker dialog
+/// (the page under it does not disappear): the title, a date or time picker starting at the given
+/// value, and OK and Cancel. Cancel, the back button or no window give null.
 /// </summary>
 public class DateTimePickerService : IDateTimePickerService
 {
@@ -32,10 +33,9 @@ public class DateTimePickerService : IDateTimePickerService
         var window = Application.Current?.Windows.FirstOrDefault();
         if (window?.Page == null) return null;
 
-        var result = new TaskCompletionSource<DateTime?>();
         var ok = new Button { Text = "OK" };
         var cancel = new Button { Text = "Cancel" };
-        var page = new PickerPage(() => result.TrySetResult(null))
+        var popup = new Popup
         {
             Content = new VerticalStackLayout
             {
@@ -50,26 +50,9 @@ public class DateTimePickerService : IDateTimePickerService
                 }
             }
         };
-        ok.Clicked += (_, _) => result.TrySetResult(pickedValue());
-        cancel.Clicked += (_, _) => result.TrySetResult(null);
+        ok.Clicked += (_, _) => popup.Close(pickedValue());
+        cancel.Clicked += (_, _) => popup.Close();
 
-        var navigation = window.Page.Navigation;
-        await navigation.PushModalAsync(page, false);
-        var picked = await result.Task;
-        if (navigation.ModalStack.Count > 0 && navigation.ModalStack[^1] == page)
-            await navigation.PopModalAsync(false);
-        return picked;
-    }
-
-    /// <summary>
-    /// The modal page of a picker; the back button cancels it.
-    /// </summary>
-    private sealed class PickerPage(Action onBack) : ContentPage
-    {
-        protected override bool OnBackButtonPressed()
-        {
-            onBack();
-            return true;
-        }
+        return (DateTime?)await window.Page.ShowPopupAsync(popup);
     }
 }
