@@ -32,6 +32,7 @@ public sealed class DeviceHost : IDisposable
     private readonly MainThreadStandIn _mainThread = DeviceServices.MainThread;
     private readonly List<Dialog> _dialogs = [];
     private readonly ShareStandIn _share = DeviceServices.Share;
+    private readonly WebAuthenticatorStandIn _browser = DeviceServices.WebAuthenticator;
 
     /// <summary>
     /// The toasts and the files shared since the last touch, as the screen shows them.
@@ -125,6 +126,12 @@ public sealed class DeviceHost : IDisposable
         if (dialog != null)
         {
             dialog.Cancel();
+            return;
+        }
+
+        if (_browser.IsOpen)
+        {
+            _browser.Cancel();
             return;
         }
 
@@ -262,6 +269,14 @@ public sealed class DeviceHost : IDisposable
         var screen = new ScreenReader();
         if (page != null)
             screen.Page(page);
+
+        if (_browser.IsOpen)
+        {
+            // The browser's sheet covers the page: only the sheet can be touched.
+            screen.Touches.Clear();
+            screen.Fields.Clear();
+            _browser.Read(screen);
+        }
 
         lock (_dialogs)
         {

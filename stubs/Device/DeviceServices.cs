@@ -32,6 +32,8 @@ public static class DeviceServices
 
     public static ShareStandIn Share { get; private set; }
 
+    public static WebAuthenticatorStandIn WebAuthenticator { get; private set; }
+
     /// <summary>
     /// Installs the device services, process-wide, over the folder: preferences.json, Documents/
     /// (the app's data folder) and cache/. The documents folder of .NET, where the app keeps its
@@ -52,6 +54,7 @@ public static class DeviceServices
         DeviceServices.FilePicker = new FilePickerStandIn();
         DeviceServices.Launcher = new LauncherStandIn();
         DeviceServices.Share = new ShareStandIn();
+        DeviceServices.WebAuthenticator = new WebAuthenticatorStandIn();
         MainThread?.Stop();
         MainThread = new MainThreadStandIn();
 
@@ -66,6 +69,7 @@ public static class DeviceServices
         SetHook(typeof(Microsoft.Maui.Storage.FilePicker), "SetDefault", DeviceServices.FilePicker);
         SetHook(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", DeviceServices.Launcher);
         SetHook(typeof(Microsoft.Maui.ApplicationModel.DataTransfer.Share), "SetDefault", DeviceServices.Share);
+        SetHook(typeof(Microsoft.Maui.Authentication.WebAuthenticator), "SetDefault", DeviceServices.WebAuthenticator);
         typeof(Microsoft.Maui.ApplicationModel.MainThread)
             .GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!
             .Invoke(null, [(Func<bool>)(() => MainThread.IsCurrent), (Action<Action>)MainThread.Post]);

@@ -1,7 +1,8 @@
 // Accounts and sessions of the stand-in of the company's server (for local runs and tests), and
-// the users/* commands: login, logout, change_password, forgot_password. Accounts live in
-// <data>/accounts.json (password changes are written back); sessions are random tokens kept in
-// memory; forgot_password "letters" are appended to <data>/outbox.json.
+// the users/* commands: login (with a password, or with a one-time single sign-on token), logout,
+// change_password, forgot_password. Accounts live in <data>/accounts.json (password changes are
+// written back); sessions and single sign-on tokens are random tokens kept in memory;
+// forgot_password "letters" are appended to <data>/outbox.json.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security.Cryptography;
@@ -36,6 +37,7 @@ public sealed class Accounts
     private readonly string _outboxFile;
     private readonly List<Account> _accounts;
     private readonly ConcurrentDictionary<string, long> _sessions = new();
+    private readonly ConcurrentDictionary<string, long> _ssoTokens = new();
     private readonly object _lock = new();
 
     public Accounts(string dataFolder)
@@ -69,9 +71,25 @@ public sealed class Accounts
         server.Register("users/forgot_password", ForgotPassword, needsSession: false);
     }
 
+    /// <summary>A one-time token for users/login's sso_token when login and password match an
+    /// account (the single sign-on page), else null.</summary>
+    public string IssueSsoToken(string login, string password)
+    {
+        var account = FindByCredentials(new JObject { ["login"] = login, ["passwd"] = password });
+        if (account == null)
+        {
+            return null;
+        }
+
+        var token = NewToken();
+        _ssoTokens[token] = account.Id;
+        return token;
+    }
+
     private Reply Login(Call call)
     {
-        var account = FindByCredentials(call.Params);
+        var ssoToken = call.Params.Value<string>("sso_token");
+        var account = string.IsNullOrEmpty(ssoToken) ? FindByCredentials(call.Params) : FindBySsoToken(ssoToken);
         if (account == null)
         {
             return Reply.Error(Status.Error, IncorrectLogin);
@@ -82,7 +100,7 @@ public sealed class Accounts
             return Reply.Error(Status.MustChangePassword, "Please change password");
         }
 
-        var session = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+        var session = NewToken();
         _sessions[session] = account.Id;
         lock (_lock)
         {
@@ -166,6 +184,22 @@ public sealed class Accounts
         }
 
         return Reply.Ok();
+    }
+
+    private static string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+
+    /// <summary>The account a single sign-on token was issued for; the token is then used up.</summary>
+    private Account FindBySsoToken(string token)
+    {
+        if (!_ssoTokens.TryRemove(token, out var id))
+        {
+            return null;
+        }
+
+        lock (_lock)
+        {
+            return _accounts.FirstOrDefault(a => a.Id == id);
+        }
     }
 
     private Account FindByCredentials(JObject parameters)

@@ -1,5 +1,6 @@
 // A stand-in of the company's server for local runs and tests: HTTP on loopback, the JSON
-// envelope, routing on the body's "cmd", chunked binary uploads (files/create) and GET downloads.
+// envelope, routing on the body's "cmd", chunked binary uploads (files/create), GET downloads and
+// the single sign-on page (Sso.cs).
 // Not the real server; it follows the protocol as the client code (NetManager,
 // NetBinaryConnection) shows it. See README.md.
 using System.Net;
@@ -188,7 +189,11 @@ public sealed partial class StubServer : IDisposable
         try
         {
             var path = Uri.UnescapeDataString(request.Url!.AbsolutePath);
-            if (request.HttpMethod is "GET" or "HEAD")
+            if (path == SsoPath && request.HttpMethod is "GET" or "POST")
+            {
+                ServeSso(context);
+            }
+            else if (request.HttpMethod is "GET" or "HEAD")
             {
                 ServeDownload(context, path);
             }

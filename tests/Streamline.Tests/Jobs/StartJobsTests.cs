@@ -2,6 +2,7 @@ using Streamline.Device;
 using Streamline.Tests.Platform;
 using Streamline.Tests.Support;
 using Xunit;
+using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.Globals.States;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.Services.SchedulerComponents.Configurators;
@@ -113,6 +114,50 @@ public class StartJobsTests : IDisposable
         Assert.True(device.WaitFor("New Password and Password confirmation are not the same", Patience), device.Screen());
         Assert.DoesNotContain("users/change_password", _app.Server.Received);
         Assert.Contains("\"start123\"", File.ReadAllText(Path.Combine(_app.ServerData, "accounts.json")));
+    }
+
+    /// <summary>
+    /// The login page's SSO button opens the server's sign-on page in the phone's browser; the
+    /// account's login and password there sign the user in to the tabs.
+    /// </summary>
+    [Fact]
+    public void SsoSignsInThroughTheLoginPage()
+    {
+        using var device = OpenSsoPage();
+
+        device.Type("Login", "demo");
+        device.Type("Password", "demo123");
+        device.Tap("Sign in");
+        Assert.True(device.WaitFor("tabs:", Patience), device.Screen());
+        Assert.True(_app.Get<IAuthorizationService>().IsUserLogged());
+    }
+
+    [Fact]
+    public void AWrongPairOrBackOnTheSsoPageLeavesTheUserOnTheLoginPage()
+    {
+        using var device = OpenSsoPage();
+
+        device.Type("Login", "demo");
+        device.Type("Password", "wrong");
+        device.Tap("Sign in");
+        Assert.True(device.WaitFor("Incorrect login or password", Patience), device.Screen());
+        device.Back();
+        Assert.True(device.WaitUntil(screen => !screen.Contains("== browser"), Patience), device.Screen());
+        Assert.Contains("(Log in over SSO)", device.Screen());
+        Assert.False(_app.Get<IAuthorizationService>().IsUserLogged());
+        Assert.DoesNotContain("users/login", _app.Server.Received);
+    }
+
+    /// <summary>
+    /// The app started with the SSO URL pointed at the server's sign-on page, that page open.
+    /// </summary>
+    private DeviceHost OpenSsoPage()
+    {
+        _app.Get<ISsoSettings>().SsoCustomAuthUrl = _app.Server.Url + "pages/login_mc_sso";
+        var device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        device.Tap("Log in over SSO");
+        Assert.True(device.WaitFor("# Single sign-on", Patience), device.Screen());
+        return device;
     }
 
     private DeviceHost SignInAsNewbie()

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Streamline.Presentation.Helpers;
+using Zenralix.Interfaces.Components.CommonComponents;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Presenters.ChangePassword;
@@ -10,9 +11,9 @@ namespace Streamline.Presentation.UI.Pages;
 /// <summary>
 /// The app's first page while no user is logged in: login and password against the server, with
 /// the server's login text and its error message, or the last user again (offline when the server
-/// cannot be reached); a new password when the server asks for one, a forgotten one reset by
-/// e-mail, and the settings. Once a user is logged in the app shows its shell in this
-/// page's place.
+/// cannot be reached), or over the single sign-on page of the SSO settings in the phone's browser;
+/// a new password when the server asks for one, a forgotten one reset by e-mail, and the settings.
+/// Once a user is logged in the app shows its shell in this page's place.
 /// </summary>
 public partial class LoginPage : ContentPage
 {
@@ -21,10 +22,17 @@ public partial class LoginPage : ContentPage
     /// </summary>
     private const string MustChangePasswordMessage = "Please change password";
 
+    /// <summary>
+    /// Where the single sign-on page sends the browser back to the app (as redirect_uri), with the
+    /// token in access_token.
+    /// </summary>
+    private const string SsoCallbackUrl = "streamline://sso";
+
     private readonly IAuthorizationService _authorizationService;
     private readonly IChangePasswordPresenter _changePasswordPresenter;
     private readonly IForgotPasswordPresenter _forgotPasswordPresenter;
     private readonly IL10NProvider _l10N;
+    private readonly ISsoSettings _ssoSettings;
     private string _changePasswordFailure;
     private string _userName;
     private string _password;
@@ -39,6 +47,8 @@ public partial class LoginPage : ContentPage
         _userName = _authorizationService.LastLoggedUserName;
         SignInCommand = new Command(async () => await SignInAsync(() => _authorizationService.Login(UserName ?? string.Empty, Password ?? string.Empty)));
         LastUserCommand = new Command(async () => await SignInAsync(() => _authorizationService.LoginAsLastUser()));
+        _ssoSettings = MauiProgram.Container.Get<ISsoSettings>();
+        SsoCommand = new Command(async () => await SignInOverSsoAsync());
         _changePasswordPresenter = MauiProgram.Container.Get<IChangePasswordPresenter>();
         _changePasswordPresenter.FailChangePassword = message => _changePasswordFailure = message ?? string.Empty;
         _forgotPasswordPresenter = MauiProgram.Container.Get<IForgotPasswordPresenter>();
@@ -83,6 +93,18 @@ public partial class LoginPage : ContentPage
     }
 
     public bool HasLastUser => !string.IsNullOrEmpty(_authorizationService.LastLoggedUserName);
+
+    public bool SsoEnabled => _ssoSettings.SsoCustomEnabled;
+
+    public string SsoText => _ssoSettings.SsoCustomName;
+
+    public string SsoIcon => _ssoSettings.SsoCustomIcon;
+
+    public bool ShowUserNamePassword => !_ssoSettings.HideUserNamePassword;
+
+    public bool ShowForgotPassword => _ssoSettings.ForgotPassword;
+
+    public ICommand SsoCommand { get; }
 
     public ICommand SignInCommand { get; }
 
@@ -135,6 +157,16 @@ public partial class LoginPage : ContentPage
     }
 
     /// <summary>
+    /// Shows the SSO settings as they are now: they change on the settings page.
+    /// </summary>
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        foreach (var name in new[] { nameof(SsoEnabled), nameof(SsoText), nameof(SsoIcon), nameof(ShowUserNamePassword), nameof(ShowForgotPassword) })
+            OnPropertyChanged(name);
+    }
+
+    /// <summary>
     /// The settings, which can be changed only while no user is logged in (the server's address
     /// among them).
     /// </summary>
@@ -171,6 +203,28 @@ public partial class LoginPage : ContentPage
         var email = await Prompt(_l10N.GetStringFor("email", "E-mail")).Keyboard(Keyboard.Email).ShowAsync();
         if (email != null)
             _forgotPasswordPresenter.ResetPassword(email);
+    }
+
+    /// <summary>
+    /// Opens the single sign-on page in the phone's browser and signs in with the token the page
+    /// sends back to the app; closing the browser leaves the page as it was.
+    /// </summary>
+    private async Task SignInOverSsoAsync()
+    {
+        var url = _ssoSettings.SsoCustomAuthUrl;
+        WebAuthenticatorResult result;
+        try
+        {
+            result = await WebAuthenticator.Default.AuthenticateAsync(
+                new Uri($"{url}{(url.Contains('?') ? '&' : '?')}redirect_uri={Uri.EscapeDataString(SsoCallbackUrl)}"),
+                new Uri(SsoCallbackUrl));
+        }
+        catch (TaskCanceledException)
+        {
+            return;
+        }
+
+        await SignInAsync(() => _authorizationService.Login(result.AccessToken));
     }
 
     private PromptBuilder Prompt(string title) =>
