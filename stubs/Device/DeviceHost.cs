@@ -33,6 +33,7 @@ public sealed class DeviceHost : IDisposable
     private readonly MainThreadStandIn _mainThread = DeviceServices.MainThread;
     private readonly List<Dialog> _dialogs = [];
     private readonly ShareStandIn _share = DeviceServices.Share;
+    private readonly WebAuthenticatorStandIn _browser = DeviceServices.WebAuthenticator;
 
     /// <summary>
     /// The toasts and the files shared since the last touch, as the screen shows them.
@@ -113,9 +114,10 @@ public sealed class DeviceHost : IDisposable
     });
 
     /// <summary>
-    /// The phone's back button: closes the open dialog as cancelled, else goes to the popup on top
-    /// (which closes where it may be dismissed), else to the app's window (the top modal page or
-    /// the page, which may handle it); a modal page that does not is closed.
+    /// The phone's back button: closes the open dialog as cancelled, else the browser's sheet, else
+    /// goes to the popup on top (which closes where it may be dismissed), else to the app's window
+    /// (the top modal page or the page, which may handle it); a modal page that does not is
+    /// closed.
     /// </summary>
     public void Back() => OnMainThread(() =>
     {
@@ -126,6 +128,12 @@ public sealed class DeviceHost : IDisposable
         if (dialog != null)
         {
             dialog.Cancel();
+            return;
+        }
+
+        if (_browser.IsOpen)
+        {
+            _browser.Cancel();
             return;
         }
 
@@ -279,6 +287,14 @@ public sealed class DeviceHost : IDisposable
             screen.Fields.Clear();
             screen.Surfaces.Clear();
             screen.Popup(popup);
+        }
+
+        if (_browser.IsOpen)
+        {
+            // The browser's sheet covers the page: only the sheet can be touched.
+            screen.Touches.Clear();
+            screen.Fields.Clear();
+            _browser.Read(screen);
         }
 
         lock (_dialogs)
