@@ -25,6 +25,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
     private const string ServerSyncRoute = "serversync";
     private const string GridRoute = "GridViewPage";
     private const string FormRoute = "COFormPage";
+    private const string ReportRoute = "CoReportPage";
 
     /// <summary>
     /// The objects tab's own icon, which it shows while no object's grid is open on it.
@@ -58,6 +59,7 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         TabPages[TabBarSectionItemType.NotificationPanel] = _ => new NotificationsPage();
         Routing.RegisterRoute(FormRoute, typeof(COFormPage));
         Routing.RegisterRoute(GridRoute, typeof(GridViewPage));
+        Routing.RegisterRoute(ReportRoute, typeof(CoReportPage));
         TabPages[TabBarSectionItemType.Co] = item => new GridViewPage(item.CoId);
     }
 

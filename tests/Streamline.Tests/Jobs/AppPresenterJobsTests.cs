@@ -52,6 +52,11 @@ public class AppPresenterJobsTests : IDisposable
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
     private readonly AppHost _app = new();
 
+    /// <summary>
+    /// The sample's notifications to views are left out: these jobs follow n-1.
+    /// </summary>
+    public AppPresenterJobsTests() => EditServerFile("notifications.json", notifications => notifications.Where(n => n.Value<string>("id") != "n-1").ToList().ForEach(n => n.Remove()));
+
     public void Dispose() => _app.Dispose();
 
     [Fact]

@@ -15,9 +15,9 @@ using Zenralix.Interfaces.Presenters.CalendarPresenters.Beans;
 namespace Streamline.Tests.Jobs;
 
 /// <summary>
-/// The calendar page's view model as the container joins it, against stubs/Server with a calendar
-/// view 1202 of the work orders (appearance 1203: starts at the due date, closed ones grey) added
-/// to the sample: open orders 2002 (18 March 2025), 2001 (20 March) and 2004 (1 April).
+/// The calendar page's view model as the container joins it, against stubs/Server and the sample's
+/// calendar view 1202 of the work orders (appearance 1203: starts at the due date, closed ones grey):
+/// open orders 2002 (18 March 2025), 2001 (20 March) and 2004 (1 April).
 /// </summary>
 [Collection(DeviceCollection.Name)]
 public class CalendarJobsTests : IDisposable
@@ -32,19 +32,6 @@ public class CalendarJobsTests : IDisposable
 
     public CalendarJobsTests()
     {
-        EditServerFile($"metadata/{WorkOrders}/views.json", views => ((JArray)views).Add(new JObject
-        {
-            ["id"] = CalendarView, ["hash"] = 1, ["name"] = "Due dates", ["alias"] = "due_dates", ["type"] = "calendar",
-            ["visible"] = true, ["visibility_rule"] = "true", ["condition_script"] = "", ["order"] = 2,
-            ["layout"] = new JObject { ["id"] = 1201 }, ["filter"] = new JObject { ["id"] = 1201 }, ["appearance"] = 1203
-        }));
-        EditServerFile($"metadata/{WorkOrders}/appearances.json", appearances => ((JArray)appearances).Add(new JObject
-        {
-            ["id"] = 1203, ["hash"] = 1, ["type"] = "calendar", ["name"] = "Due dates",
-            ["start_at_field"] = new JObject { ["id"] = 1024 }, ["default_background_color"] = "#2196F3",
-            ["background_color_rules"] = new JArray(new JObject { ["filter"] = "status=in_progress", ["name_on_legend"] = "In progress", ["color"] = "#FF9800" }),
-            ["text_rules"] = new JArray(new JObject { ["row_text"] = "{{title}}" })
-        }));
         MauiProgram.Container = _app.Container;
         WeakReferenceMessenger.Default.Register<OpenFormMessage>(this, (_, message) => _openedForms.Add(message));
         _calendar = new CalendarViewModel(WorkOrders, CalendarView, new AcceptingPicker());

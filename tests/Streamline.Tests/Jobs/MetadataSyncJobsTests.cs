@@ -62,7 +62,7 @@ public class MetadataSyncJobsTests : IDisposable
         Assert.Equal(7, _app.Get<ICustomFieldController>().GetCustomFields(102).Count);
         Assert.Equal(6, _app.Get<ICustomFieldController>().GetCustomFields(101).Count);
         Assert.Equal("Work order", _app.Get<ICustomFormController>().GetEntriesBy(102).Single().Name);
-        Assert.Single(_app.Get<ICustomViewController>().GetEntriesBy(102));
+        Assert.Equal(2, _app.Get<ICustomViewController>().GetEntriesBy(102).Count);
         Assert.Single(_app.Get<ICustomLayoutController>().GetEntriesBy(101));
         Assert.Single(_app.Get<ICustomActionController>().GetEntriesBy(102));
         Assert.Single(_app.Get<ICustomUiRuleController>().GetEntriesBy(102));

@@ -15,7 +15,7 @@ namespace Streamline.Tests.Jobs;
 /// The objects tab and the records grid as the app shows them on the device host, against
 /// stubs/Server and its sample (sites 301-303 of object 101 in view 1101, also on map view 1102
 /// and board view 1103, work orders 2001-2004 of object 102 in view 1201). The server's copy gives
-/// the work orders a second view that lets them be edited on the grid (1202, all orders), an Hours
+/// the work orders a second view that lets them be edited on the grid (1204, all orders), an Hours
 /// cell on their card and a "Start work" hot button for open orders.
 /// </summary>
 [Collection(DeviceCollection.Name)]
@@ -32,7 +32,7 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     {
         EditServerFile($"metadata/{WorkOrders}/fields.json", fields => fields[4]["cell_edit"] = "true");
         EditServerFile($"metadata/{WorkOrders}/views.json", views => views.Add(JObject.Parse("""
-            { "id": 1202, "hash": 1, "name": "All work orders", "alias": "all_orders", "type": "client",
+            { "id": 1204, "hash": 1, "name": "All work orders", "alias": "all_orders", "type": "client",
               "visible": true, "visibility_rule": "true", "condition_script": "true", "order": 2,
               "layout": { "id": 1201 }, "appearance": 0, "editable": true, "show_actions_on_grid": true }
             """)));

@@ -35,6 +35,8 @@ public class PageViewModelJobsTests : IDisposable
 
     public PageViewModelJobsTests()
     {
+        // The sample's notifications to views are left out: these pages follow n-1.
+        EditServerFile("notifications.json", notifications => notifications.Where(n => n.Value<string>("id") != "n-1").ToList().ForEach(n => n.Remove()));
         MauiProgram.Container = _app.Container;
         WeakReferenceMessenger.Default.Register<OpenFormMessage>(this, (_, message) => _openedForms.Add(message));
         ToastService.Shown += OnToast;

@@ -34,6 +34,7 @@ namespace Streamline.Presentation.UI.ViewModels;
 /// </summary>
 public partial class GridViewPageVM : ObservableObject, IQueryAttributable
 {
+    private const string ReportRoute = "CoReportPage";
     private static readonly IAppLogger Logger = LoggerFactoryWrapper.GetLogger<GridViewPageVM>();
 
     private readonly ICustomRelatedViewPresenter _relatedViewPresenter;
@@ -61,6 +62,13 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
     /// The related list the route names, or null for the object's own views.
     /// </summary>
     private (int ViewId, long Id, int ParentCoId, int ParentCiId, int FieldId)? _related;
+
+    /// <summary>
+    /// The view the route names (a notification, a form's action, a map's link), opened once: the
+    /// shell hands the route's query again when the page shows after the one over it has gone.
+    /// -1 while the route names none yet, 0 once it has opened.
+    /// </summary>
+    private int _routeViewId = -1;
 
     [ObservableProperty]
     private string _title = string.Empty;
@@ -155,12 +163,16 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
 
     /// <summary>
     /// The route of a form's related list: coId, viewId, relatedId, parentCoId, parentCiId and
-    /// fieldId (the object's own grid has only coId).
+    /// fieldId; of one view: coId and viewId (the object's own grid has only coId).
     /// </summary>
     public void ApplyQueryAttributes(IDictionary<string, object> query)
     {
         if (!query.ContainsKey("relatedId"))
+        {
+            if (_routeViewId < 0 && query.TryGetValue("viewId", out var viewId))
+                _routeViewId = int.Parse(viewId.ToString()!);
             return;
+        }
         int Number(string key) => int.Parse(query[key].ToString()!);
         _related = (Number("viewId"), Number("relatedId"), Number("parentCoId"), Number("parentCiId"), Number("fieldId"));
         _viewPresenter = _relatedViewPresenter;
@@ -235,6 +247,7 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
         _viewPresenter.OpenForm = OpenForm;
         _viewPresenter.OpenCalendar = OpenCalendar;
         _viewPresenter.OpenCalendarCo2 = OpenCalendar;
+        _viewPresenter.OpenReport = (coId, viewId) => OnMain(() => Shell.Current?.GoToAsync($"{ReportRoute}?coId={coId}&viewId={viewId}"));
         _viewPresenter.OpenMapView = (coId, viewId, conditions, layers, mode, record, formMode) =>
             WeakReferenceMessenger.Default.Send(new OpenMapViewMessage(coId, viewId, conditions, layers, mode, record, formMode));
         _viewPresenter.OpenMapCo2View = (coId, viewId, embeddedCoId, recordId, formId) =>
@@ -285,9 +298,19 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
                 return;
             }
 
+            // The view the route names opens first, through the presenter also where the switcher
+            // does not list it (a calendar or a report opens its page over the grid).
+            var routeViewId = _routeViewId;
+            _routeViewId = 0;
+            if (routeViewId > 0 && _views.All(v => v.Id != routeViewId))
+            {
+                Task.Run(() => _viewPresenter.RequestToBuildViewData(CoId, routeViewId));
+                return;
+            }
+
             // Back on the page the view whose rows it showed stays (a map opened from the switcher
             // is not opened again); else the last one the user chose.
-            OpenView(_views.Any(v => v.Id == _rowsViewId) ? _rowsViewId : _spinnerItemPresenter.LastActiveView);
+            OpenView(routeViewId > 0 ? routeViewId : _views.Any(v => v.Id == _rowsViewId) ? _rowsViewId : _spinnerItemPresenter.LastActiveView);
         });
     }
 

@@ -1,0 +1,61 @@
+using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using Streamline.Device;
+using Streamline.Presentation.UI.Pages;
+using Streamline.Tests.Platform;
+using Streamline.Tests.Support;
+using Xunit;
+
+namespace Streamline.Tests.Jobs;
+
+/// <summary>
+/// Notifications that point at a view, as the app shows them on the device host against
+/// stubs/Server and its sample: "Plan the week" at the work orders' calendar view 1202 "Due dates",
+/// "Sites report" at the sites' report view 1104 (report sites_by_category).
+/// </summary>
+[Collection(DeviceCollection.Name)]
+public class ViewNotificationsJobsTests : IDisposable
+{
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
+    private readonly AppHost _app = new();
+    private DeviceHost _device;
+
+    public void Dispose()
+    {
+        _device?.Dispose();
+        _app.Dispose();
+    }
+
+    [Fact]
+    public void NotificationToTheCalendarViewOpensTheCalendarPage()
+    {
+        OpenNotification("Plan the week");
+
+        // The calendar's loading popup covers the page on the device host (issue 28), so the page is
+        // read under it.
+        Assert.True(_device.WaitUntil(_ => OnMain(() => Shell.Current.Navigation.NavigationStack[^1]) is CalendarPage { Title: "Due dates" }, Patience),
+            _device.Screen());
+    }
+
+    [Fact]
+    public void ReportNotificationShowsTheReportWithItsData()
+    {
+        OpenNotification("Sites report");
+
+        Assert.True(_device.WaitFor("(web page)", Patience), _device.Screen());
+        var report = OnMain(() => Assert.IsType<CoReportPage>(Shell.Current.CurrentPage).GetVisualTreeDescendants().OfType<WebView>().Single().Source);
+        Assert.Contains("Head office", Assert.IsType<HtmlWebViewSource>(report).Html);
+    }
+
+    private void OpenNotification(string title)
+    {
+        _device = _app.StartLoggedIn();
+        Assert.True(_device.WaitFor("tabs:", Patience), _device.Screen());
+        _device.Tap("Notifications");
+        Assert.True(_device.WaitFor(title, Patience), _device.Screen());
+        _device.Tap(title);
+    }
+
+    private static T OnMain<T>(Func<T> read) => MainThread.InvokeOnMainThreadAsync(read).GetAwaiter().GetResult();
+}
