@@ -39,6 +39,30 @@ public class ViewNotificationsJobsTests : IDisposable
     }
 
     [Fact]
+    public void TheCalendarPageShowsTheWeeksItemsAndOpensOnesForm()
+    {
+        OpenNotification("Plan the week");
+        Ready("(Select Date)");
+        Show("Select Date", "> [date: ");
+        _device.Type("date", "2025-03-17");
+        Show("OK", "## MON 17");
+        Show("Day", "(Week)");
+        _device.Tap("Week");
+
+        Ready("## SUN 23");
+        var week = _device.Screen();
+        Assert.Contains(Lines("## TUE 18", "- 00:00-01:00 Fix loading dock door"), week);
+        Assert.Contains(Lines("## THU 20", "- 00:00-01:00 Replace air filters"), week);
+        Assert.DoesNotContain("Paint shop front", week);
+
+        // In the week a tap on the item shows its day; in the day it opens the item's form.
+        _device.Tap("Fix loading dock door");
+        Assert.True(_device.WaitUntil(s => s.Contains("## TUE 18") && !s.Contains("## WED 19") && !s.Contains("(busy)"), Patience), _device.Screen());
+        Show("Fix loading dock door", "(Update)");
+        Assert.Contains(Lines("- - Title *", "    Fix loading dock door"), _device.Screen());
+    }
+
+    [Fact]
     public void ReportNotificationShowsTheReportWithItsData()
     {
         OpenNotification("Sites report");
@@ -56,6 +80,23 @@ public class ViewNotificationsJobsTests : IDisposable
         Assert.True(_device.WaitFor(title, Patience), _device.Screen());
         _device.Tap(title);
     }
+
+    /// <summary>
+    /// Taps a text and waits until the screen shows what the tap opens.
+    /// </summary>
+    private void Show(string tap, string shown)
+    {
+        _device.Tap(tap);
+        Ready(shown);
+    }
+
+    /// <summary>
+    /// Waits until the screen shows the text with no spinner over it.
+    /// </summary>
+    private void Ready(string shown) =>
+        Assert.True(_device.WaitUntil(s => s.Contains(shown) && !s.Contains("(busy)"), Patience), _device.Screen());
+
+    private static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
 
     private static T OnMain<T>(Func<T> read) => MainThread.InvokeOnMainThreadAsync(read).GetAwaiter().GetResult();
 }
