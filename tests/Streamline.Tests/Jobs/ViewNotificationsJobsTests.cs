@@ -28,21 +28,11 @@ public class ViewNotificationsJobsTests : IDisposable
     }
 
     [Fact]
-    public void NotificationToTheCalendarViewOpensTheCalendarPage()
-    {
-        OpenNotification("Plan the week");
-
-        // The calendar's loading popup covers the page on the device host (issue 28), so the page is
-        // read under it.
-        Assert.True(_device.WaitUntil(_ => OnMain(() => Shell.Current.Navigation.NavigationStack[^1]) is CalendarPage { Title: "Due dates" }, Patience),
-            _device.Screen());
-    }
-
-    [Fact]
     public void TheCalendarPageShowsTheWeeksItemsAndOpensOnesForm()
     {
         OpenNotification("Plan the week");
         Ready("(Select Date)");
+        Assert.Contains("Due dates", _device.Screen());
         Show("Select Date", "> [date: ");
         _device.Type("date", "2025-03-17");
         Show("OK", "## MON 17");
