@@ -212,7 +212,7 @@ public class FormPageJobsTests : IDisposable
     [Fact]
     public void FormActionRunsOnTheServer()
     {
-        _device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        _device = _app.StartLoggedIn();
         Loaded("Head office");
         _device.Tap("Work orders");
         Loaded("Replace air filters");
@@ -329,7 +329,7 @@ public class FormPageJobsTests : IDisposable
     /// </summary>
     private string Open(int coId, int ciId, int viewId = OpenOrders)
     {
-        _device = DeviceHost.Start(() => MauiProgram.CreateMauiApp(_app.Container));
+        _device = _app.StartLoggedIn();
         Assert.True(_device.WaitFor("tabs:", Patience), _device.Screen());
         WeakReferenceMessenger.Default.Send(new OpenFormMessage(coId, ciId, viewId, null));
         Assert.True(_device.WaitUntil(s => s.Contains("Last sync") && s.Contains("- - "), Patience), _device.Screen());
