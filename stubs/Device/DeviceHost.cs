@@ -4,7 +4,8 @@
 // on does what the platform does for what is shown: makes the shell's current content, gives each
 // page shown a handler, answers the alerts, action sheets and prompts the app asks for, and draws
 // the app's toasts. The screen is read as text (ScreenReader) and touched by text: tap, type, draw
-// (a finger's stroke on a drawing surface), back.
+// (a finger's stroke on a drawing surface), back; a web page on it can be made to navigate, as its
+// script would.
 // The device services (DeviceServices.Install) must be in place first.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -109,6 +110,18 @@ public sealed class DeviceHost : IDisposable
         foreach (var touch in touches.Skip(1))
             view.DragInteraction([touch]);
         view.EndInteraction([touches[^1]], true);
+    });
+
+    /// <summary>
+    /// The web page on the screen goes to the URL, as its script does to hand the app a message
+    /// (the map's events: streamline-map://&lt;JSON&gt;); the platform tells the app, which may cancel it.
+    /// </summary>
+    public void Navigate(string url) => OnMainThread(() =>
+    {
+        IWebView page = Read().WebPages.FirstOrDefault()
+                        ?? throw new InvalidOperationException($"No web page on the screen:{Environment.NewLine}{_screen.Text}");
+        ClearToasts();
+        page.Navigating(WebNavigationEvent.NewPage, url);
     });
 
     /// <summary>

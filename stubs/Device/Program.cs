@@ -5,9 +5,11 @@
 // preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
 // and takes touches from the input, one a line:
 //   tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... |
-//   network off|on | show | quit
+//   network off|on | web <url> | show | quit
 // pick: the file the phone's chooser hands over next; draw: a finger's stroke through the points;
-// network: the phone's airplane mode on (off) or off (on).
+// network: the phone's airplane mode on (off) or off (on); web: the web page on the screen goes to
+// the URL, as its script does (the map's events, e.g. streamline-map://{"type":"emptyTapped","lat":52.36,"lng":4.9}),
+// which plays the map the phone cannot show.
 using Microsoft.Maui.Networking;
 using Streamline.Infrastructure.Persistence;
 
@@ -23,7 +25,7 @@ public static class Program
     private static readonly TimeSpan StillAtMost = TimeSpan.FromSeconds(10);
 
     private const string Usage =
-        "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | show | quit";
+        "tap <text> | type <field> <text> | back | pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | web <url> | show | quit";
 
     public static int Main(string[] args)
     {
@@ -87,6 +89,9 @@ public static class Program
                             DeviceServices.Connectivity.Set(NetworkAccess.None);
                         else
                             DeviceServices.Connectivity.Set(NetworkAccess.Internet, ConnectionProfile.WiFi);
+                        break;
+                    case "web":
+                        device.Navigate(rest);
                         break;
                     case "show":
                         break;

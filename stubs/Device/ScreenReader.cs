@@ -49,6 +49,8 @@ internal sealed class ScreenReader
 
     public List<Surface> Surfaces { get; } = [];
 
+    public List<WebView> WebPages { get; } = [];
+
     public string Text => string.Join(Environment.NewLine, _lines);
 
     public void Line(string line) => _lines.Add(line);
@@ -202,8 +204,10 @@ internal sealed class ScreenReader
                     _lines.Add($"<{icon}>");
 
                 return;
-            case WebView:
+            case WebView web:
                 _lines.Add("(web page)");
+                if (!transparent)
+                    WebPages.Add(web);
                 return;
             case DatePicker datePicker:
                 _lines.Add($"[date: {datePicker.Date:yyyy-MM-dd}]");

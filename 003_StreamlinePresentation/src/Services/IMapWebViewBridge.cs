@@ -58,6 +58,12 @@ public interface IMapWebViewBridge
 	/// </summary>
 	event Action<string> ErrorOccurred;
 
+	/// <summary>
+	/// The map's zoom level as its last event told it (17, the closest the map fits its drawing
+	/// to, before any).
+	/// </summary>
+	double Zoom { get; }
+
 	// Map/JS → platform
 	void DrawGeoJsonRaw(string geoJsonString, bool fitBounds);
 

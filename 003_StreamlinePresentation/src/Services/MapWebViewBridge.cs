@@ -12,8 +12,8 @@ namespace Streamline.Presentation.Services;
 /// Joins a WebView to the map page the app ships (map/index.html, drawn with Leaflet). Calls into
 /// the map run its functions on <c>window.streamlineMap</c>; the page posts each of its events as
 /// a navigation to <c>streamline-map://</c> followed by the URL-encoded JSON of the event
-/// (<c>{type, id, lat, lng, index, coordinates, message}</c>), which the bridge cancels and raises
-/// as the matching .NET event.
+/// (<c>{type, id, lat, lng, index, coordinates, message, zoom}</c>), which the bridge cancels and
+/// raises as the matching .NET event.
 /// </summary>
 public class MapWebViewBridge : IMapWebViewBridge
 {
@@ -38,6 +38,8 @@ public class MapWebViewBridge : IMapWebViewBridge
 	public event Action<string, double[][]> LineMidpointDragEnded;
 	public event Action SnapEngaged;
 	public event Action<string> ErrorOccurred;
+
+	public double Zoom { get; private set; } = 17;
 
 	public void DrawGeoJsonRaw(string geoJsonString, bool fitBounds) =>
 		Run("drawGeoJsonRaw", JToken.Parse(string.IsNullOrEmpty(geoJsonString) ? "{}" : geoJsonString), fitBounds);
@@ -114,6 +116,7 @@ public class MapWebViewBridge : IMapWebViewBridge
 		var lat = json.Value<double?>("lat") ?? 0;
 		var lng = json.Value<double?>("lng") ?? 0;
 		var index = json.Value<int?>("index") ?? -1;
+		Zoom = json.Value<double?>("zoom") ?? Zoom;
 		switch (json.Value<string>("type"))
 		{
 			case "mapReady": MapReady?.Invoke(); break;

@@ -18,7 +18,7 @@ namespace Streamline.Tests.Jobs;
 /// The record form page (COFormPage) as the app opens it on the device host, against stubs/Server
 /// and its sample data. The work order form gets more fields on the server's copy for the kinds
 /// the sample lacks, on two more tabs: Details (cost, urgent, visited sites, notes, icon, visit)
-/// and Sign-off (signature, wiring, route); its title is read-only once the order is closed. The
+/// and Sign-off (signature, wiring); its title is read-only once the order is closed. The
 /// site form gets a tab Board whose section shows the CO2 map view 1103.
 /// </summary>
 [Collection(DeviceCollection.Name)]
@@ -140,6 +140,7 @@ public class FormPageJobsTests : IDisposable
         _device.Tap("In 1");
         Assert.True(_device.WaitFor("Out 1 → In 1", Patience), _device.Screen());
         _device.Tap("Save");
+        _device.Tap("Order");
         Show("Route", "(Close)");
         _device.Tap("Close");
         Send();
@@ -429,13 +430,12 @@ public class FormPageJobsTests : IDisposable
         EditServerFile("metadata/102/forms.json", forms =>
         {
             var form = (JObject)forms[0];
-            foreach (var id in new[] { 1026, 1051, 1052, 1053, 1055, 1057, 1058, 1059 })
+            foreach (var id in new[] { 1051, 1052, 1053, 1055, 1057, 1058, 1059 })
                 ((JArray)form["fields"]).Add(new JObject { ["id"] = id });
             var tabs = (JArray)form["visualization"];
             tabs.Add(Tab("Details", "details", "cost", "urgent", "visited_sites", "notes", "icon", "visit"));
             var signOff = (JArray)tabs.Single(tab => tab.Value<string>("alias") == "sign_off")["columns"][0]["fields"];
             signOff.Add("wiring");
-            signOff.Add("route");
         });
     }
 

@@ -1,3 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Maui.Controls;
+using Newtonsoft.Json.Linq;
+using Streamline.Device;
+using Streamline.Messages;
+using Streamline.Presentation.UI.Pages;
 using Streamline.Tests.Platform;
 using Streamline.Tests.Support;
 using Xunit;
@@ -9,18 +15,17 @@ using MapLayer = Zenralix.Interfaces.Components.Custom.InstanceMapViews.Models.B
 using Zenralix.Interfaces.Components.Custom.Instances.Controllers;
 using Zenralix.Interfaces.Presenters.CoReportPresenter;
 using Zenralix.Interfaces.Presenters.CoReportPresenter.Beans;
-using Zenralix.Interfaces.Presenters.GeoJsonPresenters.Beans;
 using Zenralix.Interfaces.Presenters.MapCo2Presenters;
 using GeoLegendSection = Zenralix.Interfaces.Presenters.MapCo2Presenters.Beans.GeoLegendSection;
 using Zenralix.Interfaces.Presenters.MapPresenters;
-using Zenralix.Interfaces.Presenters.CustomViews;
 
 
 
 /// <summary>
 /// Map, geo and report jobs through their presenters as the container joins them, against
 /// stubs/Server and its sample: sites 101 placed on the map (views 1102 map, 1103 map_co2, 1104
-/// report), work order 2001 whose route (field 1026) is geo JSON 6001.
+/// report), work order 2001 whose route (field 1026) is geo JSON 6001. The route is edited on the
+/// app's geo field page on the device host, its map played by the events its web page posts.
 /// </summary>
 [Collection(DeviceCollection.Name)]
 public class MapJobsTests : IDisposable
@@ -28,13 +33,18 @@ public class MapJobsTests : IDisposable
     private const int Sites = 101;
     private static readonly TimeSpan Timeout = GeoEditor.Timeout;
     private readonly AppHost _app = new();
+    private DeviceHost _device;
 
     public MapJobsTests()
     {
         _app.LoginAndSyncMetadata();
     }
 
-    public void Dispose() => _app.Dispose();
+    public void Dispose()
+    {
+        _device?.Dispose();
+        _app.Dispose();
+    }
 
     [Fact]
     public void MapOfAViewDrawsItsGeoJsonWithALegend()
@@ -61,59 +71,58 @@ public class MapJobsTests : IDisposable
     [Fact]
     public void GeoFieldIsDrawnAndEditedWithItsTools()
     {
-        var editor = new GeoEditor(_app);
-        editor.Open();
+        OpenRoute();
 
-        Assert.Equal(6, editor.Drawn.Count);
-        Assert.Equal(new[] { "Objects", "Free points", "Free lines" }, editor.Legend.Select(l => l.Name));
-        Assert.Equal(new[] { HoverToolType.Point, HoverToolType.Line }, editor.HoverTools.Select(t => t.Type));
+        Assert.Contains("[x] Objects (3)", _device.Screen());
+        Assert.Contains("[x] Free points (1)", _device.Screen());
+        Assert.Contains("[x] Free lines (2)", _device.Screen());
+        Assert.Contains("(Point) (Line)", string.Join(" ", Lines()));
+        Assert.Equal(6, Lines().SkipWhile(l => l != "(Line)").Skip(1).TakeWhile(l => l != "(Close)").Count());
 
         // A free point drawn with the point tool, then a line of two taps with the line tool.
-        editor.HoverTools.Single(t => t.Type == HoverToolType.Point).Action();
-        editor.Presenter.HandleTap(GeoEditor.At(4.90, 52.36));
-        editor.WaitForServer(e => e.ServerDrawing().Count == 4);
-        editor.HoverTools.Single(t => t.Type == HoverToolType.Line).Action();
-        editor.Presenter.HandleTap(GeoEditor.At(4.88, 52.35));
-        editor.Presenter.HandleTap(GeoEditor.At(4.89, 52.355));
-        editor.HoverTools.Single(t => t.Type == HoverToolType.Line).Action();
-        editor.WaitForServer(e => e.ServerDrawing().Count == 5);
+        _device.Tap("Point");
+        Map("emptyTapped", 4.90, 52.36);
+        GeoEditor.WaitForServer(() => GeoEditor.ServerDrawing(_app).Count == 4);
+        _device.Tap("Line");
+        Map("emptyTapped", 4.88, 52.35);
+        Map("emptyTapped", 4.89, 52.355);
+        _device.Tap("Line");
+        GeoEditor.WaitForServer(() => GeoEditor.ServerDrawing(_app).Count == 5);
 
-        // Switching the free lines off in the legend hides them.
-        editor.Legend.Single(l => l.Name == "Free lines").Checked = false;
-        editor.Presenter.OnLegendItemsSwitched(editor.Legend);
-        editor.WaitForRedraw();
-        Assert.All(editor.Drawn.OfType<GeoPolyline>().Where(l => l.IsDefault), l => Assert.False(l.IsEnabled));
+        // Switching the free lines off in the legend hides them: the free points stay listed.
+        Assert.True(_device.WaitFor("[x] Free lines (3)", Timeout), _device.Screen());
+        _device.Tap("Free lines");
+        Assert.True(_device.WaitUntil(_ => Lines().Count(l => l == "#-1") == 2, Timeout), _device.Screen());
 
         // Removed from the map through the free point's context actions.
-        editor.RunAction(GeoEditor.At(4.91, 52.37), "Remove from map");
-        editor.WaitForRedraw();
-        Assert.DoesNotContain(editor.ServerDrawing(), f => f["geometry"]!.ToString().Contains("4.91"));
+        RunAction(4.91, 52.37, "Remove from map");
+        Assert.True(_device.WaitFor("(Yes)", Timeout), _device.Screen());
+        _device.Tap("Yes");
+        GeoEditor.WaitForServer(() => !GeoEditor.ServerDrawing(_app).Any(f => f["geometry"]!.ToString().Contains("4.91")));
     }
 
     [Fact]
     public void RecordIsAssociatedWithAMapObjectAndTheAssociationRemoved()
     {
-        var editor = new GeoEditor(_app);
-        (int CoId, int FieldId) opened = default;
-        editor.Presenter.OpenQuickAssociation = (coId, fieldId) => opened = (coId, fieldId);
-        editor.Open();
-        var freePoint = GeoEditor.At(4.91, 52.37);
+        OpenRoute();
 
-        editor.RunAction(freePoint, "Associate");
-        Assert.Equal((102, 1026), opened);
-        // The association list the editor opened: the user picks work order 2002.
-        _app.Get<ICustomAssociationViewPresenter>().OnSelected(102, 2002, 1026);
-        editor.WaitForRedraw();
+        RunAction(4.91, 52.37, "Associate");
+        // The association list: the user picks work order 2002.
+        Assert.True(_device.WaitUntil(s => s.Contains("- Fix loading dock door") && !s.Contains("(busy)"), Timeout), _device.Screen());
+        Assert.True(Shell.Current.CurrentPage is GridViewPage { CoId: 102 });
+        _device.Tap("Fix loading dock door");
 
-        var associated = Assert.Single(editor.Drawn.OfType<GeoPoint>(), p => p.Id == 2002);
-        Assert.Equal(4.91, associated.Coordinates.Longitude);
-        Assert.DoesNotContain(editor.ServerDrawing(), f => f["geometry"]!["type"]!.ToString() == "Point");
+        Assert.True(_device.WaitUntil(s => s.Contains("(Point)") && s.Contains("Fix loading dock door"), Timeout), _device.Screen());
+        var associated = GeoEditor.ServerGeo(_app)["elements"]!.Single(e => e.Value<int?>("record_id") == 2002);
+        Assert.Equal("[4.91,52.37]", associated["coordinates"]!.ToString(Newtonsoft.Json.Formatting.None));
+        Assert.DoesNotContain(GeoEditor.ServerDrawing(_app), f => f["geometry"]!["type"]!.ToString() == "Point");
 
-        editor.RunAction(freePoint, "Remove association");
-        editor.WaitForRedraw();
+        RunAction(4.91, 52.37, "Remove association");
+        Assert.True(_device.WaitFor("(Yes)", Timeout), _device.Screen());
+        _device.Tap("Yes");
 
-        Assert.DoesNotContain(editor.Drawn, o => o.Id == 2002);
-        Assert.Contains(editor.ServerDrawing(), f => f["geometry"]!["type"]!.ToString() == "Point");
+        Assert.True(_device.WaitUntil(s => !s.Contains("Fix loading dock door"), Timeout), _device.Screen());
+        GeoEditor.WaitForServer(() => GeoEditor.ServerDrawing(_app).Any(f => f["geometry"]!["type"]!.ToString() == "Point"));
     }
 
     [Fact]
@@ -177,4 +186,41 @@ public class MapJobsTests : IDisposable
         Assert.Equal((Sites, 301), form);
         Assert.Equal((Sites, 1102), map);
     }
+
+    /// <summary>
+    /// Opens the route (geo JSON 6001) of work order 2001 from its form as the user does: the geo
+    /// field's page, with its map, legend and tools.
+    /// </summary>
+    private void OpenRoute()
+    {
+        _app.Get<ICustomInstanceController>().SyncInstancesForSync([2001, 2002], 102);
+        _device = DeviceHost.Start(() => Streamline.MauiProgram.CreateMauiApp(_app.Container));
+        Assert.True(_device.WaitFor("tabs:", Timeout), _device.Screen());
+        WeakReferenceMessenger.Default.Send(new OpenFormMessage(102, 2001, 1201, null));
+        Assert.True(_device.WaitUntil(s => s.Contains("Route") && !s.Contains("(busy)"), Timeout), _device.Screen());
+        _device.Tap("Route");
+        Assert.True(_device.WaitUntil(s => s.Contains("(web page)") && s.Contains("(Line)") && !s.Contains("(busy)"), Timeout), _device.Screen());
+    }
+
+    /// <summary>
+    /// An event of the map as its web page posts it, at a zoom where a touch reaches about 30 m.
+    /// </summary>
+    private void Map(string type, double longitude, double latitude) =>
+        _device.Navigate("streamline-map://" + Uri.EscapeDataString(new JObject
+        {
+            ["type"] = type, ["id"] = "", ["lat"] = latitude, ["lng"] = longitude, ["zoom"] = 17
+        }.ToString(Newtonsoft.Json.Formatting.None)));
+
+    /// <summary>
+    /// Taps the point on the map, long-presses it and chooses the action from its sheet.
+    /// </summary>
+    private void RunAction(double longitude, double latitude, string action)
+    {
+        Map("markerClicked", longitude, latitude);
+        Map("markerLongPressed", longitude, latitude);
+        Assert.True(_device.WaitFor($"({action})", Timeout), _device.Screen());
+        _device.Tap(action);
+    }
+
+    private List<string> Lines() => _device.Screen().Split(Environment.NewLine).Select(l => l.Trim()).ToList();
 }

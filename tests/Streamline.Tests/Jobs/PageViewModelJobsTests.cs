@@ -301,6 +301,7 @@ public class PageViewModelJobsTests : IDisposable
         public event Action<string, double[][]> LineMidpointDragEnded { add => _events.LineMidpointDragEnded += value; remove => _events.LineMidpointDragEnded -= value; }
         public event Action SnapEngaged { add => _events.SnapEngaged += value; remove => _events.SnapEngaged -= value; }
         public event Action<string> ErrorOccurred { add => _events.ErrorOccurred += value; remove => _events.ErrorOccurred -= value; }
+        public double Zoom => _events.Zoom;
 
         public void Raise(string type, string id = null, double lat = 0, double lng = 0) =>
             OnMessageReceived(new JObject { ["type"] = type, ["id"] = id, ["lat"] = lat, ["lng"] = lng }.ToString());

@@ -61,24 +61,30 @@ internal sealed class GeoEditor
     public static Coordinates At(double longitude, double latitude) => new(latitude, longitude);
 
     /// <summary>The geo JSON 6001 as the server keeps it.</summary>
-    public JObject ServerGeo() => JObject.Parse(File.ReadAllText(Path.Combine(_app.ServerData, "geo_json.json")));
+    public static JObject ServerGeo(AppHost app) => JObject.Parse(File.ReadAllText(Path.Combine(app.ServerData, "geo_json.json")));
 
-    public JArray ServerDrawing() => (JArray)ServerGeo()["geo_jsons"]![0]!["drawing"]!["features"];
+    public static JArray ServerDrawing(AppHost app) => (JArray)ServerGeo(app)["geo_jsons"]![0]!["drawing"]!["features"];
+
+    public JObject ServerGeo() => ServerGeo(_app);
+
+    public JArray ServerDrawing() => ServerDrawing(_app);
 
     public JObject ServerElement(int id) => ServerGeo()["elements"]!.OfType<JObject>().FirstOrDefault(e => e.Value<int>("id") == id);
 
     /// <summary>Waits until the server's geo JSON meets the condition (the editor saves drawings
     /// in the background).</summary>
-    public void WaitForServer(Func<GeoEditor, bool> condition) =>
+    public static void WaitForServer(Func<bool> condition) =>
         Assert.True(SpinWait.SpinUntil(() =>
         {
             try
             {
-                return condition(this);
+                return condition();
             }
             catch (Exception)
             {
                 return false; // read while the server was writing it
             }
         }, Timeout), "the server's geo JSON did not change");
+
+    public void WaitForServer(Func<GeoEditor, bool> condition) => WaitForServer(() => condition(this));
 }

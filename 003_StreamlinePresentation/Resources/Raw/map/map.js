@@ -1,7 +1,7 @@
 // The map screen's page script. The app calls the functions of window.streamlineMap (see
 // MapWebViewBridge); the page posts the user's taps, long presses and drags back as navigations to
 // streamline-map://<URL-encoded JSON>. Coordinates come in GeoJSON order (longitude first) inside
-// GeoJSON and as lat/lng in the posted events.
+// GeoJSON and as lat/lng in the posted events, each of which also tells the map's zoom.
 (function () {
     'use strict';
 
@@ -28,6 +28,7 @@
     var sending = false;
 
     function post(message) {
+        message.zoom = map.getZoom();
         queue.push(message);
         if (!sending) {
             flush();

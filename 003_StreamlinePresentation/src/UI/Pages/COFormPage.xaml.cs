@@ -13,6 +13,7 @@ namespace Streamline.Presentation.UI.Pages;
 [QueryProperty(nameof(CoId), "coId")]
 [QueryProperty(nameof(CiId), "ciId")]
 [QueryProperty(nameof(ViewId), "viewId")]
+[QueryProperty(nameof(AssociationFieldId), "associationFieldId")]
 public partial class COFormPage : ContentPage
 {
     private readonly COFormViewModel _viewModel;
@@ -50,6 +51,14 @@ public partial class COFormPage : ContentPage
                 _viewModel.InitViewId(value);
             }
         }
+    }
+
+    /// <summary>
+    /// The geo field through which the new record is associated with the selected map object.
+    /// </summary>
+    public int AssociationFieldId
+    {
+        set => _viewModel.InitAssociationFieldId(value);
     }
 
     public COFormPage() : this(0, 0, -1)

@@ -29,7 +29,9 @@ namespace Streamline.Presentation.UI.ViewModels;
 /// record's form opened from its card. A map or board view opens on a page of its own over the
 /// grid, which keeps the view whose rows it shows. A form's related list (the route's related
 /// parameters) shows the related records of the form's record through the related view
-/// presenter, with no view switcher. The presenters are shared by every grid page, so the page
+/// presenter, with no view switcher. A geo field's association list (the route's association
+/// parameters) shows the records of an object over an association view presenter, where a tapped
+/// row is picked instead of opened. The presenters are shared by every grid page, so the page
 /// that is shown takes their callbacks and events while it is shown.
 /// </summary>
 public partial class GridViewPageVM : ObservableObject, IQueryAttributable
@@ -61,6 +63,13 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
     /// The related list the route names, or null for the object's own views.
     /// </summary>
     private (int ViewId, long Id, int ParentCoId, int ParentCiId, int FieldId)? _related;
+
+    /// <summary>
+    /// On an association list, what picking a row (its record's id) does, and whether the map
+    /// object of an object types list is a point; else null.
+    /// </summary>
+    private Action<int> _pick;
+    private bool _isPoint;
 
     [ObservableProperty]
     private string _title = string.Empty;
@@ -159,11 +168,54 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
     /// </summary>
     public void ApplyQueryAttributes(IDictionary<string, object> query)
     {
+        if (ApplyAssociationQuery(query))
+            return;
         if (!query.ContainsKey("relatedId"))
             return;
         int Number(string key) => int.Parse(query[key].ToString()!);
         _related = (Number("viewId"), Number("relatedId"), Number("parentCoId"), Number("parentCiId"), Number("fieldId"));
         _viewPresenter = _relatedViewPresenter;
+    }
+
+    /// <summary>
+    /// The route of a geo field's association list: associationFieldId, the field through which a
+    /// picked record of the object is associated with the selected map object (association view
+    /// presenter), after which the list goes back; or isPoint and addNew, the object types a map
+    /// object may be associated with (association type view presenter), whose pick opens the list
+    /// or the new record's form of that type in its place.
+    /// </summary>
+    private bool ApplyAssociationQuery(IDictionary<string, object> query)
+    {
+        string Value(string key) => query[key].ToString()!;
+        if (query.ContainsKey("associationFieldId"))
+        {
+            var association = MauiProgram.Container.Get<ICustomAssociationViewPresenter>();
+            var fieldId = int.Parse(Value("associationFieldId"));
+            _viewPresenter = association;
+            _pick = ciId =>
+            {
+                association.OnSelected(CoId, ciId, fieldId);
+                OnMain(() => Shell.Current?.GoToAsync(".."));
+            };
+            return true;
+        }
+
+        if (!query.ContainsKey("isPoint"))
+            return false;
+        var types = MauiProgram.Container.Get<ICustomAssociationTypeViewPresenter>();
+        var addNew = bool.Parse(Value("addNew"));
+        _isPoint = bool.Parse(Value("isPoint"));
+        _viewPresenter = types;
+        _pick = ciId => types.OnSelected(CoId, ciId, addNew);
+        types.OpenAssociation = (coId, fieldId) => OnMain(() => Shell.Current?.GoToAsync($"../GridViewPage?coId={coId}&associationFieldId={fieldId}"));
+        types.OpenAssociationForm = (coId, ciId, fieldId) =>
+            OnMain(() => Shell.Current?.GoToAsync($"../COFormPage?coId={coId}&ciId={ciId}&associationFieldId={fieldId}"));
+        types.ExitWithError = message => OnMain(() =>
+        {
+            _ = ToastService.ShowErrorAsync(message);
+            Shell.Current?.GoToAsync("..");
+        });
+        return true;
     }
 
     public void OnDisappearing()
@@ -303,7 +355,13 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
         // The view opens without a search: the presenter drops it.
         _searchText = string.Empty;
         OnPropertyChanged(nameof(SearchText));
-        Task.Run(() => _viewPresenter.RequestToBuildViewData(CoId, view.Id));
+        Task.Run(() =>
+        {
+            if (_viewPresenter is ICustomAssociationTypeViewPresenter types)
+                types.RequestToBuildViewData(CoId, view.Id, null, _isPoint);
+            else
+                _viewPresenter.RequestToBuildViewData(CoId, view.Id);
+        });
     }
 
     private void OnDataSetChanged(object sender, int viewId)
@@ -448,6 +506,13 @@ public partial class GridViewPageVM : ObservableObject, IQueryAttributable
 
     private void OnCellTap(IGroupItem item)
     {
+        if (_pick != null)
+        {
+            if (item is GridCellModel { IsLocked: false } picked)
+                Task.Run(() => _pick(picked.InstanceId));
+            return;
+        }
+
         if (item is GridCellModel { OpensFormOnTap: true, IsLocked: false } cell)
             cell.OpenFormCommand?.Execute(null);
     }

@@ -9,6 +9,7 @@ using Streamline.Presentation.Services;
 using Streamline.Presentation.UI.Controls;
 using Streamline.Presentation.UI.ViewModels.Beans;
 using Zenralix.Interfaces.Components.CommonComponents.IL10NProviders;
+using Zenralix.Interfaces.Components.Custom.Instances.Models.EventsArgs;
 using Zenralix.Interfaces.Components.Custom.Instances.Models.Beans;
 using Zenralix.Interfaces.Components.Custom.Views.Controllers;
 using Zenralix.Interfaces.Components.Custom.Views.Models.Beans;
@@ -30,7 +31,9 @@ namespace Streamline.Presentation.UI.ViewModels.COForm;
 /// of what was entered. The presenter's tabs become the tab bar and the carousel's tabs, their
 /// sections groups of field rows; the record's related lists are a section of the first tab. The
 /// title bar shows the form's actions (update, delete, attachments, the object's actions) with
-/// Save (the draft) and Sync (the record again from the server).
+/// Save (the draft) and Sync (the record again from the server). A new record made for a map
+/// object (a geo field's association form) runs on the association form presenter, which
+/// associates the record with the object once it is created.
 /// </summary>
 public partial class COFormViewModel : ObservableObject
 {
@@ -46,7 +49,7 @@ public partial class COFormViewModel : ObservableObject
     /// </summary>
     private static COFormViewModel _current;
 
-    private readonly ICustomObjectFormPresenter _presenter;
+    private ICustomObjectFormPresenter _presenter;
     private readonly ICustomObjectFormActionsPresenterExtended _actions;
     private readonly ICustomObjectFormRelatedOperation _related;
     private readonly IMakeCustomAttachmentsItemsOperation _attachments;
@@ -56,6 +59,7 @@ public partial class COFormViewModel : ObservableObject
     private IList<ReferenceToListPresenterItem> _rtlItems = [];
     private IList<RelatedViewPresenterItem> _relatedItems = [];
     private bool _isSetUp;
+    private Action<int, int> _associate;
 
     public COFormViewModel(int coId, int ciId, int viewId)
     {
@@ -122,6 +126,13 @@ public partial class COFormViewModel : ObservableObject
     public void InitCiId(int ciId) => CiId = ciId;
 
     public void InitViewId(int viewId) => ViewId = viewId;
+
+    public void InitAssociationFieldId(int fieldId)
+    {
+        var association = MauiProgram.Container.Get<ICustomAssociationFormPresenter>();
+        _presenter = association;
+        _associate = (coId, ciId) => association.Associate(coId, ciId, fieldId);
+    }
 
     private bool IsNew => CiId < 0;
 
@@ -198,6 +209,7 @@ public partial class COFormViewModel : ObservableObject
         _presenter.CompletedCustomObjectRelatedItemsEvent += OnRelatedItems;
         _presenter.CompletedCustomObjectRTLItemsEvent += OnRtlItems;
         _actions.CompleteCustomObjectFormActionsDataEvent += OnFormActions;
+        _presenter.CoFormSendOperation.OnCreateSuccessEvent += OnCreated;
         AttachActions();
         AttachFields();
         AttachRecordOperations();
@@ -211,7 +223,10 @@ public partial class COFormViewModel : ObservableObject
         _presenter.CompletedCustomObjectRelatedItemsEvent -= OnRelatedItems;
         _presenter.CompletedCustomObjectRTLItemsEvent -= OnRtlItems;
         _actions.CompleteCustomObjectFormActionsDataEvent -= OnFormActions;
+        _presenter.CoFormSendOperation.OnCreateSuccessEvent -= OnCreated;
     }
+
+    private void OnCreated(object sender, CustomItemsIdsArgs args) => _associate?.Invoke(args.CoId, args.ItemId);
 
     private void OnTabsCompleted(object sender, CustomObjectFormTabsArgs args) => OnMain(() =>
     {
