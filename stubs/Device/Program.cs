@@ -5,11 +5,13 @@
 // preferences at the server, starts the app through MauiProgram.CreateMauiApp, prints the screen
 // and takes touches from the input, one a line:
 //   tap <text> | tap <day> <hh>:00 | type <field> <text> | back | pick <path> |
-//   draw <surface> <x,y> <x,y> ... | network off|on | show | quit
+//   draw <surface> <x,y> <x,y> ... | network off|on | web <url> | show | quit
 // tap <day> <hh>:00: a free hour of a day a calendar's week shows (e.g. "tap WED 19 10:00"; an
 // item there is tapped by its title); type: a date as yyyy-MM-dd, a time as HH:mm; pick: the file
 // the phone's chooser hands over next; draw: a finger's stroke through the points; network: the
-// phone's airplane mode on (off) or off (on).
+// phone's airplane mode on (off) or off (on); web: the web page on the screen goes to the URL, as
+// its script does (the map's events, e.g. streamline-map://{"type":"emptyTapped","lat":52.36,"lng":4.9}),
+// which plays the map the phone cannot show.
 using Microsoft.Maui.Networking;
 using Streamline.Infrastructure.Persistence;
 
@@ -26,7 +28,7 @@ public static class Program
 
     private const string Usage =
         "tap <text> | tap <day> <hh>:00 (a free hour in a week) | type <field> <text> (a date yyyy-MM-dd, a time HH:mm) | back | " +
-        "pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | show | quit";
+        "pick <path> | draw <surface> <x,y> <x,y> ... | network off|on | web <url> | show | quit";
 
     public static int Main(string[] args)
     {
@@ -90,6 +92,9 @@ public static class Program
                             DeviceServices.Connectivity.Set(NetworkAccess.None);
                         else
                             DeviceServices.Connectivity.Set(NetworkAccess.Internet, ConnectionProfile.WiFi);
+                        break;
+                    case "web":
+                        device.Navigate(rest);
                         break;
                     case "show":
                         break;

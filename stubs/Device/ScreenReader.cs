@@ -60,6 +60,8 @@ internal sealed class ScreenReader
 
     public List<Surface> Surfaces { get; } = [];
 
+    public List<WebView> WebPages { get; } = [];
+
     public string Text => string.Join(Environment.NewLine, _lines);
 
     public void Line(string line) => _lines.Add(line);
@@ -224,8 +226,10 @@ internal sealed class ScreenReader
                     _lines.Add($"<{icon}>");
 
                 return;
-            case WebView:
+            case WebView web:
                 _lines.Add("(web page)");
+                if (!transparent)
+                    WebPages.Add(web);
                 return;
             case DatePicker datePicker:
                 ReadPicker(datePicker, "date", $"{datePicker.Date:yyyy-MM-dd}", transparent, value =>
