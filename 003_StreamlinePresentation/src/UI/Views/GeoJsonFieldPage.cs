@@ -286,18 +286,9 @@ public class GeoJsonFieldPage : ContentPage
     /// The point of the line nearest to the point, on the local plane LineSegmentFinder measures on
     /// (longitudes shrunk by the cosine of the latitude).
     /// </summary>
-    private static Coordinates ClosestPoint(IList<Coordinates> line, Coordinates point)
-    {
-        if (LineSegmentFinder.Find(line.Select(c => new[] { c.Longitude, c.Latitude }).ToArray(), point) is not { } segment)
-            return line.Count > 0 ? line[0] : point;
-        var (start, end) = (segment.Start, segment.End);
-        var scale = Math.Cos(point.Latitude * Math.PI / 180);
-        var dx = (end.Longitude - start.Longitude) * scale;
-        var dy = end.Latitude - start.Latitude;
-        var length = dx * dx + dy * dy;
-        var t = length > 0 ? Math.Clamp(((point.Longitude - start.Longitude) * scale * dx + (point.Latitude - start.Latitude) * dy) / length, 0, 1) : 0;
-        return new Coordinates(start.Latitude + t * (end.Latitude - start.Latitude), start.Longitude + t * (end.Longitude - start.Longitude));
-    }
+    private static Coordinates ClosestPoint(IList<Coordinates> line, Coordinates point) =>
+        LineSegmentFinder.ClosestPoint(line.Select(c => new[] { c.Longitude, c.Latitude }).ToArray(), point)
+        ?? (line.Count > 0 ? line[0] : point);
 
     /// <summary>
     /// A switch for each legend item (its name and how many objects it holds); switching one sends

@@ -61,23 +61,48 @@ public static class LineSegmentFinder
 		return nearest;
 	}
 
+	/// <summary>
+	/// Returns the point of the line nearest to the point, on the nearest segment and the same
+	/// local plane; null when the line has fewer than two usable points.
+	/// </summary>
+	public static Coordinates? ClosestPoint(double[][] linePoints, Coordinates point)
+	{
+		if (Find(linePoints, point) is not { } segment)
+		{
+			return null;
+		}
+
+		var (start, end) = (segment.Start, segment.End);
+		var scale = Math.Cos(point.Latitude * Math.PI / 180.0);
+		var t = Projection(
+			point.Longitude * scale, point.Latitude,
+			start.Longitude * scale, start.Latitude,
+			end.Longitude * scale, end.Latitude);
+		return new Coordinates(start.Latitude + t * (end.Latitude - start.Latitude), start.Longitude + t * (end.Longitude - start.Longitude));
+	}
+
 	private static bool IsPosition(double[] position) => position != null && position.Length >= 2;
 
 	private static Coordinates ToCoordinates(double[] position) => new Coordinates(position[1], position[0]);
 
 	private static double SquaredDistanceToSegment(double px, double py, double ax, double ay, double bx, double by)
 	{
+		var t = Projection(px, py, ax, ay, bx, by);
+		var cx = ax + t * (bx - ax) - px;
+		var cy = ay + t * (by - ay) - py;
+		return cx * cx + cy * cy;
+	}
+
+	/// <summary>
+	/// Where the point projects onto the segment, from 0 at its start to 1 at its end: clamped to
+	/// the segment's ends; a zero-length segment is treated as its start point.
+	/// </summary>
+	private static double Projection(double px, double py, double ax, double ay, double bx, double by)
+	{
 		var dx = bx - ax;
 		var dy = by - ay;
 		var lengthSquared = dx * dx + dy * dy;
-
-		// The projection of the point onto the segment is clamped to the segment's ends; a
-		// zero-length segment is treated as its start point.
 		var t = lengthSquared > 0 ? ((px - ax) * dx + (py - ay) * dy) / lengthSquared : 0;
-		t = Math.Max(0, Math.Min(1, t));
-
-		var cx = ax + t * dx - px;
-		var cy = ay + t * dy - py;
-		return cx * cx + cy * cy;
+		return Math.Max(0, Math.Min(1, t));
 	}
 }
