@@ -296,17 +296,14 @@ public sealed class DeviceHost : IDisposable
         foreach (var popup in Popups())
         {
             // A popup covers the page: only the popup on top can be touched.
-            screen.Touches.Clear();
-            screen.Fields.Clear();
-            screen.Surfaces.Clear();
+            screen.Cover();
             screen.Popup(popup);
         }
 
         if (_browser.IsOpen)
         {
             // The browser's sheet covers the page: only the sheet can be touched.
-            screen.Touches.Clear();
-            screen.Fields.Clear();
+            screen.Cover();
             _browser.Read(screen);
         }
 

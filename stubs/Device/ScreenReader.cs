@@ -91,6 +91,18 @@ internal sealed class ScreenReader
     }
 
     /// <summary>
+    /// Something drawn over what has been read so far covers it: only what is read after it can be
+    /// touched.
+    /// </summary>
+    public void Cover()
+    {
+        Touches.Clear();
+        Fields.Clear();
+        Surfaces.Clear();
+        WebPages.Clear();
+    }
+
+    /// <summary>
     /// Reads a popup drawn over the page; its lines are marked "> ".
     /// </summary>
     public void Popup(View popup)
