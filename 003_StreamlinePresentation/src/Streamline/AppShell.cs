@@ -130,6 +130,18 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
         WeakReferenceMessenger.Default.UnregisterAll(this);
     }
 
+    /// <summary>
+    /// A switch to another tab sends Disappearing to the tab's root page alone; a page pushed on
+    /// the tab gets it here, so that it leaves the shared presenters to the page shown, and takes
+    /// them again when its tab shows it (Appearing).
+    /// </summary>
+    protected override void OnNavigating(ShellNavigatingEventArgs args)
+    {
+        base.OnNavigating(args);
+        if (args.Source == ShellNavigationSource.ShellSectionChanged && !args.Cancelled && args.Target?.Location != args.Current?.Location)
+            CurrentPage?.SendDisappearing();
+    }
+
     private void OnTabsChanged(object sender, EventArgs e) => _ = BuildTabsAsync(false);
 
     /// <summary>

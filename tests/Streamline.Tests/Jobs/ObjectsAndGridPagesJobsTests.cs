@@ -85,6 +85,23 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     }
 
     [Fact]
+    public void TabsGridKeepsItsRowsAfterAGridPushedOnAnotherTabWasLeftByATabSwitch()
+    {
+        var device = Start();
+        TapOnceShown("Objects");
+        See("- Sites", "- Work orders");
+        device.Tap("Work orders");
+        See("(Open work orders", "Fix loading dock door");
+
+        device.Tap("Sites");
+        Assert.True(device.WaitUntil(screen => InOrder(screen, ["Sites", "(All sites)", "Head office"]) && !screen.Contains("(busy)"), Patience), device.Screen());
+        device.Tap("Objects");
+        See("(Open work orders", "Fix loading dock door");
+        device.Tap("Sites");
+        See("(All sites)", "Head office");
+    }
+
+    [Fact]
     public void GridShowsTheRecordsInSectionsWithTheirFieldsRunsAHotButtonAndOpensAForm()
     {
         var device = Start();
