@@ -133,12 +133,13 @@ public class AppShell : Shell, IRecipient<ConstructTabsMessage>, IRecipient<Open
     /// <summary>
     /// A switch to another tab sends Disappearing to the tab's root page alone; a page pushed on
     /// the tab gets it here, so that it leaves the shared presenters to the page shown, and takes
-    /// them again when its tab shows it (Appearing).
+    /// them again when its tab shows it (Appearing). The root keeps the shell's own order.
     /// </summary>
     protected override void OnNavigating(ShellNavigatingEventArgs args)
     {
         base.OnNavigating(args);
-        if (args.Source == ShellNavigationSource.ShellSectionChanged && !args.Cancelled && args.Target?.Location != args.Current?.Location)
+        if (args.Source == ShellNavigationSource.ShellSectionChanged && !args.Cancelled && CurrentItem?.CurrentItem?.Stack.Count > 1
+            && args.Target?.Location != args.Current?.Location)
             CurrentPage?.SendDisappearing();
     }
 
