@@ -136,7 +136,7 @@ namespace Zenralix.Implementations.Components.BusinessLogics.ActionExecutionLogi
             {
                 // With the Default mode, an unknown-error or unavailable server falls back to
                 // local execution; every other failure is rethrown.
-                if (action.Options?.MC?.Exec == MCExec.Default && 
+                if ((action.Options?.MC?.Exec).GetValueOrDefault() == MCExec.Default && 
                     x.Value?.Status is Statuses.ResourceAccess.UnknownError or Statuses.ResourceAccess.Unavailable)
                 {
                     return ExecuteActionLocally(js, action, requestData);
