@@ -338,9 +338,9 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
 
             var newPoints =
                 new List<GeoJson.Net.Geometry.IPosition> { new GeoJson.Net.Geometry.Position(breakPoint.Latitude, breakPoint.Longitude) };
-            // Count - 1 starts at the break vertex, which is skipped past by the Position above
-            // only if it was found in the line.
-            newPoints.AddRange(lineCoordinates.Skip(oldPoints.Count - 1));
+            // Count skips past the break vertex, already added as the Position above, when it was
+            // found in the line.
+            newPoints.AddRange(lineCoordinates.Skip(oldPoints.Count));
             var newLinkFeature = new Feature(new GeoJson.Net.Geometry.LineString(newPoints));
             var newGeoElement = _geoElementFactory.Create(_geoJsonId, -1, newLinkFeature, _featureCollections);
 
