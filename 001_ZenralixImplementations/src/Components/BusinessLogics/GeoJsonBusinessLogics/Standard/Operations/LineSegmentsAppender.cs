@@ -60,12 +60,15 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
 
 				_children.Remove(neighbour);
 				var neighbourPoints = FeatureHelper.GetLineCoordinates(neighbour).ToList();
+				var freeTip = GetFreeTip(neighbourPoints, position);
+				if ((direction == DirectionBefore) == FeatureHelper.IsPointsEquals(neighbourPoints.First(), position))
+					neighbourPoints.Reverse();
 				neighbourPoints.Remove(position);
 
 				var neighbourTransformed = neighbourPoints.Select(x => new Coordinates(x.Latitude, x.Longitude));
 				_points.InsertRange(index, neighbourTransformed);
 
-				position = GetFreeTip(neighbourPoints, position);
+				position = freeTip;
 			}
 		}
 
@@ -97,8 +100,8 @@ namespace Zenralix.Implementations.Components.BusinessLogics.GeoJsonBusinessLogi
 		private IPosition GetFreeTip(IList<IPosition> neighbourPoints, IPosition position)
 		{
 			return FeatureHelper.IsPointsEquals(neighbourPoints.First(), position)
-				? neighbourPoints.First()
-				: neighbourPoints.Last();
+				? neighbourPoints.Last()
+				: neighbourPoints.First();
 		}
 	}
 }
