@@ -41,7 +41,8 @@ namespace Zenralix.Implementations.Components.BusinessLogics.Permissions.Standar
             {
                 return IsInternetConnectionAvailable
                     ? HasPermissionByName(PermissionNames.CREATE.GetDescription())
-                    : HasPermissionByName(PermissionNames.IS_INTERNET_CONNECTION_AVAILABLE.GetDescription()) &&
+                    : HasPermissionByName(PermissionNames.CREATE_ENTRIES_OFFLINE.GetDescription()
+) &&
                       HasPermissionByName(PermissionNames.CREATE.GetDescription());
             }
         }
