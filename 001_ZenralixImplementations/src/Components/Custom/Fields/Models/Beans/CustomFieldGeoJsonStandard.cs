@@ -68,6 +68,12 @@ public class CustomFieldGeoJsonStandard :
 	/// </summary>
 	private void DeserializeGeoJsonType(string json)
 	{
+		if (json == null)
+		{
+			GeoJsonType = CustomFieldGeoJsonType.Point;
+			return;
+		}
+
 		try
 		{
 			GeoJsonType = JsonConvert.DeserializeObject<CustomFieldGeoJsonType>(json);
@@ -83,6 +89,11 @@ public class CustomFieldGeoJsonStandard :
 	/// </summary>
 	private void DeserializeDefaultObjectTypePoints(string json)
 	{
+		if (json == null)
+		{
+			return;
+		}
+
 		try
 		{
 			DefaultObjectTypePoints = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
@@ -94,6 +105,11 @@ public class CustomFieldGeoJsonStandard :
 
 	private void DeserializeDefaultObjectTypeLinks(string json)
 	{
+		if (json == null)
+		{
+			return;
+		}
+
 		try
 		{
 			DefaultObjectTypeLinks = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
@@ -105,6 +121,11 @@ public class CustomFieldGeoJsonStandard :
 
 	private void DeserializeSearchDataSource(string json)
 	{
+		if (json == null)
+		{
+			return;
+		}
+
 		try
 		{
 			SearchDataSource = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
@@ -116,6 +137,11 @@ public class CustomFieldGeoJsonStandard :
 
 	private void DeserializeLinkPoints(string json)
 	{
+		if (json == null)
+		{
+			return;
+		}
+
 		try
 		{
 			LinkPoints = JsonConvert.DeserializeObject<LinkPoints>(json);
