@@ -47,8 +47,8 @@ namespace Zenralix.Implementations.Components.Custom.Fields.Standard.Models.Dao
         }
 
         /// <summary>
-        /// Not wrapped in try/catch, so a database failure reaches the caller, unlike InsertAll
-        /// which logs and swallows it.
+        /// Not wrapped in try/catch, so a database failure reaches the caller; InsertAll logs it
+        /// first and then rethrows.
         /// </summary>
         public void Insert(ICustomField data, int coId)
         {
@@ -57,7 +57,7 @@ namespace Zenralix.Implementations.Components.Custom.Fields.Standard.Models.Dao
 
         /// <summary>
         /// The whole list is converted before inserting, so one bad item stops the insert; any
-        /// failure is only logged and the caller gets no signal.
+        /// failure is logged and rethrown to the caller.
         /// </summary>
         public void InsertAll(IList<ICustomField> data, int coId)
         {
@@ -68,6 +68,7 @@ namespace Zenralix.Implementations.Components.Custom.Fields.Standard.Models.Dao
             catch (Exception e)
             {
                 Logger.Error($"InsertAll throws {e.Message} {e.StackTrace}", e);
+                throw;
             }
         }
 
