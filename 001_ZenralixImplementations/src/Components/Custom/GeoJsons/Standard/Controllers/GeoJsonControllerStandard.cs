@@ -169,6 +169,12 @@ public class GeoJsonControllerStandard : IGeoJsonController
         // local cache is rekeyed before the update is sent.
         IReply geoJsonCreationReply = RequestCreateNewGeoJson(objectInfo.Value.ParentCoId, objectInfo.Value.FieldId);
         int newGeoJsonId = GetNewGeoJsonId(geoJsonCreationReply);
+        if (newGeoJsonId == DefaultId)
+        {
+            return geoJsonCreationReply.Status != NetOperation.OK
+                ? HandleResourceResponse(geoJsonCreationReply)
+                : new ResourceOperationResult(DefaultId, ResourceAccess.ERROR, "");
+        }
         // This sets data_id on the first drawing collection in the list. That is the same
         // collection selected above, since IsDrawingType is applied in the same order.
         SetGeoJsonId(featureCollections, newGeoJsonId);
