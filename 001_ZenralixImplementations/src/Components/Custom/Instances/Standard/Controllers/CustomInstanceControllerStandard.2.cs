@@ -220,11 +220,13 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controll
 				var currentRad = PositioningExtension.DeterminingDistances(lon, lat, alt, checkLon, checkLat, checkAlt);
 				if (currentRad <= 1.5 * rad) {
 					// A matching attachment instance is mapped back to its owning instance through
-					// the attachment's CiId; when no attachment matches, ciId 0 is used and the
-					// lookup may add a null entry.
+					// the attachment's CiId; when no attachment matches, ciId 0 is used and an
+					// owning instance that is not found is skipped.
 					var ciId = attachments.FirstOrDefault(x => x.Id == instance.Id)?.CiId ?? 0;
 					var instances = GetInstanceBy(coId, ciId);
-					nearestInstances.Add(instances);
+					if (instances != null) {
+						nearestInstances.Add(instances);
+					}
 				}
 			});
 			return nearestInstances;
@@ -271,8 +273,8 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controll
 				// until their instance is synced.
 				if (comment.CiId > 0) {
 					// The local comment is deleted before it is resent; if the send fails,
-					// CreateCommentsSync stores it offline again only when the ciId is negative,
-					// so here it is not restored.
+					// CreateCommentsSync stores it again as a new offline comment, so it is not
+					// kept here.
 					_model.DeleteComment(coId, ciId, comment.Id);
 					var commentResult = CreateCommentsSync(coId, ciId, comment.Comment, comment.FieldId);
 					if (commentResult.Status != ResourceAccess.OK) {
