@@ -89,9 +89,8 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Controll
                 switch (field.FieldType)
                 {
                     case CustomFieldType.Array:
-                        // An empty array value is sent as null. A null FieldValue would throw
-                        // here, because ToString is called on it.
-                        if (field.FieldValue.ToString().Length == 0)
+                        // An empty or null array value is sent as null.
+                        if (string.IsNullOrEmpty($"{field.FieldValue}"))
                         {
                             value = null;
                         }
