@@ -322,7 +322,7 @@ public partial class CustomInstanceControllerStandard : ICustomInstanceControlle
         // A reply that carries a positive ci id is stored locally with an error status.
         if (instanceData != null && instanceData.CiId > 0)
         {
-            var coId = (requestData as CreateAttachments)?.CoId ?? -1;
+            var coId = GetAttachmentCustomObjectId();
             AddLocalInstance(coId, instanceData, CustomInstanceStatuses.ErrorResponse);
         }
 
