@@ -55,8 +55,8 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Models.B
 
             // Params and related counts are stored as JSON text; null text gives null lists, which
             // the DynamicParams getter later replaces with an empty list.
-            _dynamicParams = JsonConvert.DeserializeObject<IList<CustomDynamicParam>>(dto.DynamicParams);
-            _relatedParameters = JsonConvert.DeserializeObject<IList<CustomRelatedDynamicCount>>(dto.RelatedParameters);
+            _dynamicParams = dto.DynamicParams == null ? null : JsonConvert.DeserializeObject<IList<CustomDynamicParam>>(dto.DynamicParams);
+            _relatedParameters = dto.RelatedParameters == null ? null : JsonConvert.DeserializeObject<IList<CustomRelatedDynamicCount>>(dto.RelatedParameters);
 
             _inserted = dto.Inserted;
 
