@@ -22,10 +22,13 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Models.B
         }
 
 
+        [DataMember]
         public string Text { get; set; }
 
+        [DataMember]
         public DateTime Date { get; set; }
 
+        [DataMember]
         public JournalDynamicParamUser User { get; set; }
     }
 }
