@@ -11,8 +11,10 @@ namespace Zenralix.Implementations.Components.Custom.Instances.Standard.Models.B
         }
 
 
+        [DataMember]
         public int Id { get; set; }
 
+        [DataMember]
         public string Name { get; set; }
     }
 }
