@@ -141,7 +141,7 @@ public class CustomInstanceDaoSeparateTables(IDbManager dbManager)
                 : [];
             var fieldName = usedDynParamListFromMapTable.Length != 0
                 ? $"{usedDynParamListFromMapTable.LastOrDefault()}"
-                : $"{field.Alias[..2]}{field.Id}";
+                : $"{field.Alias.PadRight(2, '_')[..2]}{field.Id}";
             var newCol = new Tuple<string, CustomFieldType>(fieldName, field.FieldType);
             if (usedDynParamListFromMapTable.Length == 0)
             {
