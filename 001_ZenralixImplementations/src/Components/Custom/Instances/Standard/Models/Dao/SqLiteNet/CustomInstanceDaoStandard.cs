@@ -563,7 +563,7 @@ public class CustomInstanceDaoStandard : ICustomInstanceDao
 
     /// <summary>
     /// Evaluates a condition tree recursively. An empty OR or AND group matches everything, and an
-    /// instance missing the condition's alias fails every leaf condition.
+    /// instance missing the condition's alias fails every operand condition.
     /// </summary>
     private static bool Matches(CustomInstance instance, ICondition condition)
     {
@@ -576,7 +576,8 @@ public class CustomInstanceDaoStandard : ICustomInstanceDao
             return and.IsEmpty || and.Conditions.All(x => Matches(instance, x));
         }
         var param = instance.DynamicParams.FirstOrDefault(x => Equals(x.Alias, condition.Alias));
-        if (param is null)
+        // A range condition tests the instance Id, so it needs no parameter.
+        if (param is null && condition is not RangeCondition)
             return false;
         var isTrue = false;
         // Comparison operators pass when any listed value satisfies them, using either the numeric
