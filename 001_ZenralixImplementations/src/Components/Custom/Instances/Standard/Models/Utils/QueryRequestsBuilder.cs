@@ -118,7 +118,7 @@ public static class QueryRequestsBuilder
 
     /// <summary>
     /// Values are matched against the alias column with the "_typed" suffix. The text operators
-    /// join several values with OR.
+    /// join several values with OR, except NOTLIKE, which joins them with AND.
     /// </summary>
     private static string GetConditionSqlFor(OperandCondition condition)
     {
@@ -132,7 +132,7 @@ public static class QueryRequestsBuilder
                     condition.Values.Select((value) => $"{condition.Alias}_typed LIKE '%{value.Trim('\'').SqliteQuotes()}%'"));
             case "NOTLIKE":
                 return string.Join(
-                           " OR ",
+                           " AND ",
                            condition.Values.Select((value) => $"{condition.Alias}_typed NOT LIKE '%{value.Trim('\'').SqliteQuotes()}%'"))
                        + (condition.Values.Count > 0 ? $" OR {condition.Alias}_typed is NULL" : string.Empty);
             case "STARTSWITH":
@@ -226,20 +226,21 @@ public static class QueryRequestsBuilder
     }
 
     /// <summary>
-    /// List forms: "=" becomes IN and "NOTIN" becomes NOT IN. Other operators pass through
+    /// List forms: "=" becomes IN, and "NOTIN" and "!=" become NOT IN. Other operators pass through
     /// unchanged.
     /// </summary>
     private static string GetSqlOperandForMultiple(string operand) =>
         operand switch
         {
             "=" => "IN",
+            "!=" => "NOT IN",
             "NOTIN" => "NOT IN",
             _ => operand
         };
 
     /// <summary>
     /// Single-value forms: "=" becomes IS and "!=" becomes IS NOT, which treat NULL as a comparable
-    /// value. "NOTIN" with one value becomes plain !=.
+    /// value. "NOTIN" with one value becomes plain != and "IN" becomes plain =.
     /// </summary>
     private static string GetSqlOperandForSingle(string operand) =>
         operand switch
@@ -247,6 +248,7 @@ public static class QueryRequestsBuilder
             "=" => "IS",
             "!=" => "IS NOT",
             "NOTIN" => "!=",
+            "IN" => "=",
             _ => operand,
         };
 
