@@ -128,7 +128,7 @@ public class MapViewCacheControllerStandard : IMapViewCacheController
         // The -1 id marks a result that did not come from a network reply.
         if (cacheModel == null) return new ResourceOperationResult<string>(-1, ResourceAccess.NotFound, $"Can't detect modelId for alias: {DefaultCoAlias}");
 
-        var localConditions = new Dictionary<string, object>{{"view_id", $"{viewId}"}};
+        var localConditions = new Dictionary<string, object>{{"view_id", $"{viewId}"}, {"parent_model", null}, {"parent_id", null}};
         
         // Passing 0 for ciId and embeddedCoId makes the server request omit EmbeddedTo and the
         // saved record omit parent fields.
@@ -171,9 +171,9 @@ public class MapViewCacheControllerStandard : IMapViewCacheController
         if (cacheModel == null) return;
         
         // The three-day shift keeps expired records for a grace period: one that expired at 10:00
-        // today is only deleted once its expiry is earlier than now plus three days. The first
-        // check is implied by the second, so both together act as the wider test.
-        var date = _serverTimeProvider.CurrentTime.AddDays(3);
+        // today is only deleted once its expiry is earlier than now minus three days. The first
+        // check is implied by the second, so both together act as the three-day test.
+        var date = _serverTimeProvider.CurrentTime.AddDays(-3);
 
         var allCaches = _instanceController.GetModel().GetLocalInstancesBy(cacheModel.Id);
         
