@@ -177,8 +177,8 @@ public abstract class CustomResourceControllerStandard<T, Tm> : ICustomResourceC
                         new ResourceOperationResult(
                             reply.ResourceId,
                             ResourceAccess.Ok)));
-                // Built from reply.Id, while the per-company event uses reply.ResourceId.
-                return new ResourceOperationResult(reply.Id, ResourceAccess.Ok);
+                // Built from reply.ResourceId, the same id the per-company event uses.
+                return new ResourceOperationResult(reply.ResourceId, ResourceAccess.Ok);
             case NetOperation.Timeout:
                 RaiseResourceAccessStatusChangeEvent(
                     new StatusesResourceAccessEventArgs(ResourceAccess.ResponseTimeout));
@@ -187,7 +187,7 @@ public abstract class CustomResourceControllerStandard<T, Tm> : ICustomResourceC
                         new ResourceOperationResult(
                             reply.ResourceId,
                             ResourceAccess.ResponseTimeout)));
-                return new ResourceOperationResult(reply.Id, ResourceAccess.ResponseTimeout);
+                return new ResourceOperationResult(reply.ResourceId, ResourceAccess.ResponseTimeout);
         }
 
         RaiseResourceAccessStatusChangeEvent(
@@ -197,7 +197,7 @@ public abstract class CustomResourceControllerStandard<T, Tm> : ICustomResourceC
                 new ResourceOperationResult(
                     reply.ResourceId,
                     ResourceAccess.Fail)));
-        return new ResourceOperationResult(reply.Id, ResourceAccess.Fail);
+        return new ResourceOperationResult(reply.ResourceId, ResourceAccess.Fail);
     }
 
     private void ProcessingOfResponse(IReply reply)
