@@ -302,9 +302,8 @@ public class EventModelStandard : IEventModel
     {
         try
         {
-            // TryAdd returns false rather than throwing when the key is already present, so an
-            // existing entry under this id is kept.
-            _events.TryAdd(entry.Id, entry);
+            // The indexer replaces any existing entry under this id with the new one.
+            _events[entry.Id] = entry;
         }
         catch (ArgumentException e)
         {
