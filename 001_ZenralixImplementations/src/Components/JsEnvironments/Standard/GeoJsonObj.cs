@@ -142,8 +142,8 @@ public class GeoJsonObj : IGeoJsonObj, IGeoJsonObjReadOnly
     public void AddOrReplaceSection(IDictionary<string, object> section)
     {
         var sectionIndex = FindSectionIndex(section);
-        // If the collection has no sections list, the call does nothing.
-        FeatureCollection.Sections?.AddOrReplace(sectionIndex, section);
+        // A collection without a sections list gets one.
+        (FeatureCollection.Sections ??= new List<IDictionary<string, object>>()).AddOrReplace(sectionIndex, section);
     }
 
     public IDictionary<string, object> GetGroup(string sectionId, string id, string name = null)
@@ -166,7 +166,7 @@ public class GeoJsonObj : IGeoJsonObj, IGeoJsonObjReadOnly
     public void AddOrReplaceGroup(IDictionary<string, object> group)
     {
         var groupIndex = FindGroupIndex(group);
-        FeatureCollection.Groups.AddOrReplace(groupIndex, group);
+        (FeatureCollection.Groups ??= new List<IDictionary<string, object>>()).AddOrReplace(groupIndex, group);
     }
     private static FeatureCollection Deserialize(string str)
     {
