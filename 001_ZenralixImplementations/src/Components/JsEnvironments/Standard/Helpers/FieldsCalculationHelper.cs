@@ -398,6 +398,10 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
 		{
 			var fields = _fieldCacheLogic.GetFieldsBy(coId);
 			var field = fields.FirstOrDefault(x => x.Id == fieldId);
+			if (field == null)
+			{
+				return val ?? fieldData?.value;
+			}
 			return CalculateValueObj(field, val, fieldData);
 		}
 
@@ -415,6 +419,10 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
 			{
 				case CustomFieldType.Enum:
 				{
+					if (val == null)
+					{
+						return fieldData.value;
+					}
 					if (field is ICustomFieldArray { SubType: CustomFieldArrayType.Integer })
 					{
 						if (!(val is object?[] objects))
