@@ -15,7 +15,8 @@ public static class GeoJsonExtensions {
     /// </summary>
     public static Dictionary<string, object>? ToNestedDictionary(this Feature feature) {
         var json = JsonConvert.SerializeObject(feature);
-        var jObject = JObject.Parse(json);
+        var jObject = JsonConvert.DeserializeObject<JObject>(json,
+            new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })!;
         return ToValue(jObject) as Dictionary<string, object>;
     }
 
