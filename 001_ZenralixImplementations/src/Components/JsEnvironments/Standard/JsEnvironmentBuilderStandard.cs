@@ -227,7 +227,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard
                     },
 
                     getResultValues: function(records, alias) {
-                        if (records.length < 2) {
+                        if (records.length < 1) {
                             return [];
                         }
 
