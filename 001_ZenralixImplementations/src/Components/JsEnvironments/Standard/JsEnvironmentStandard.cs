@@ -220,11 +220,15 @@ public class JsEnvironmentStandard : IJsEnvironment
 
         // Cleared first so that a failing script yields defaultResult instead of a stale result
         // from an earlier run.
-        _completionValue = JsValue.Undefined;
+        object completionValue;
+        lock (_locker)
+        {
+            _completionValue = JsValue.Undefined;
 
-        Execute(script, showError, false);
+            Execute(script, showError, false);
 
-        object completionValue = GetCompletionValue();
+            completionValue = GetCompletionValue();
+        }
 
         // Only a boolean, or an object with a boolean "result", counts; numbers, strings and
         // undefined give defaultResult.
