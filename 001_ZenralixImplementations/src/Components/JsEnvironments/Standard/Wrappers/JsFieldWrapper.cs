@@ -258,7 +258,7 @@ public class JsFieldWrapper : IJsPlasticineFieldWrapper
         // A DefaultValue id takes precedence over the raw value. For example, DefaultValue.Id 42
         // is converted from "42".
         var val = CoTypeConverter.ConvertBy(
-            fieldData.DefaultValue != null ? $"{fieldData.DefaultValue.Id}" : fieldData.Value,
+            fieldData.DefaultValue is { Id: not 0 } ? $"{fieldData.DefaultValue.Id}" : fieldData.Value,
             refInstanceField.FieldType,
             _fieldsCalculationHelper.GetSubType(refInstanceField),
             (refInstanceField as ICustomFieldArray)?.Multiselect ?? false);
