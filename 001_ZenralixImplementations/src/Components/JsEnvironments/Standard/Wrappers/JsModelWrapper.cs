@@ -428,12 +428,12 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
 
             var fields = _fieldCacheLogic.GetFieldsBy(id);
 
-            // Values are taken by alias position, so a row shorter than the alias list throws an
-            // index error.
+            // Values are taken by alias position; aliases beyond the end of a shorter row are
+            // skipped.
             for (int i = 0; i < aliases.Length; ++i)
             {
                 var field = fields.FirstOrDefault(x => Equals(x.Alias, aliases[i]));
-                if (field != null)
+                if (field != null && i < values.Length)
                 {
                     result.Add(new CustomFieldValueHolder
                     {
