@@ -183,9 +183,9 @@ public class JsPlasticineRecordWrapper : IJsonSerializable
 
     public bool submit(bool validate)
     {
-        // With validate false nothing is submitted and true is returned. Otherwise submit runs
+        // With validate false submit runs without validation. Otherwise submit runs
         // only when validation passes.
-        return !validate || _instanceWrapper.validateFields() && _instanceWrapper.submit();
+        return (!validate || _instanceWrapper.validateFields()) && _instanceWrapper.submit();
     }
 
     public void save()
