@@ -28,7 +28,7 @@ public class JsPlasticineRequestWrapper : IJsonSerializable
     /// Longer operators come before their prefixes, such as NOTLIKE before LIKE and &lt;= before
     /// &lt;, so alternation finds the full operator first.
     /// </summary>
-    private const string SimpleOperandPattern = "\\^OR|\\^\\^|\\^\\|NOTON|ON|NOTLIKE|LIKE|!=|<=|>=|<|>|=|NOTIN|IN|ENDSWITH|ISNOTNULL|ISNULL|STARTSWITH";
+    private const string SimpleOperandPattern = "\\^OR|\\^\\^|\\^\\|\\bNOTON\\b|\\bON\\b|NOTLIKE|LIKE|!=|<=|>=|<|>|=|\\bNOTIN\\b|\\bIN\\b|ENDSWITH|ISNOTNULL|ISNULL|STARTSWITH";
     /// <summary>
     /// Marker wrapped around each operator match so a split keeps the operator as its own token.
     /// </summary>
@@ -105,9 +105,9 @@ public class JsPlasticineRequestWrapper : IJsonSerializable
             var parentAlias = _fieldController.GetModel()?
                 .GetCustomFieldBy(RequestParams.CoId, RequestParams.ParentFieldId ?? -1)?
                 .Alias;
-            // Add throws if the view filter already produced the same alias.
+            // The parent link replaces any value the view filter produced for the same alias.
             if (!string.IsNullOrEmpty(parentAlias))
-                attributes.Add(parentAlias, RequestParams.ParentCiId);
+                attributes[parentAlias] = RequestParams.ParentCiId;
         }
 
         return attributes.JsValueFromObject();
@@ -161,7 +161,7 @@ public class JsPlasticineRequestWrapper : IJsonSerializable
     {
         var viewFilter = GetViewFilter() ?? string.Empty;
 
-        var boolOperandRegex = new Regex(@" *[\^OR|\^\^|\^\|] *");
+        var boolOperandRegex = new Regex($" *(?:{BoolOperationPattern}) *");
 
         return boolOperandRegex.Split(viewFilter)
             .Select(ParseFilterToken)
