@@ -218,7 +218,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             // A missing "id" gives int.MinValue. A value that is present but not numeric becomes
             // 0.
             var ciId = FindRecordId(recordAttributes);
-            CustomInstance customInstance = _instanceController.GetInstanceBy(ToCustomInstanceValueHolder(customObject.Id, ciId, options));
+            CustomInstance customInstance = _instanceController.GetInstanceBy(ToCustomInstanceValueHolder(customObject.Id, ciId, recordAttributes));
 
             try
             {
