@@ -269,7 +269,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
             }
             // Convert.ToBoolean throws on values it cannot convert, such as a non-boolean string,
             // so a bad option value fails the call.
-            return permissionOptions.ContainsKey(permission) && !Convert.ToBoolean(permissionOptions[permission]);
+            return !permissionOptions.ContainsKey(permission) || Convert.ToBoolean(permissionOptions[permission]);
         }
     }
 
