@@ -348,9 +348,8 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Wrappers
                 customInstance = _instanceController.GetInstanceBy(customObject.Id, ciId);
             }
 
-            // When force_load is set, this check does not return undefined even if the record is
-            // still missing, so execution continues with a null instance into the steps below.
-            if (customInstance == null && !optionsAsDictionary.IsTrue(ForceLoadKey))
+            // A record still missing after the sync returns undefined, with or without force_load.
+            if (customInstance == null)
                 return JsEngineHelper.JsUndefined;
 
             // load_extra_fields only pulls referenced records into local storage; the returned
