@@ -80,7 +80,11 @@ namespace Zenralix.Implementations.Components.Logger.AppLoggersNLog
         {
             get
             {
-                var logfile = (FileTarget)LogManager.Configuration.FindTargetByName(FileTargetName);
+                var logfile = LogManager.Configuration?.FindTargetByName(FileTargetName) as FileTarget;
+                if (logfile?.FileName is null)
+                {
+                    return null;
+                }
                 var logEventInfo = new LogEventInfo {TimeStamp = DateTime.Now};
                 var fileName = logfile.FileName.Render(logEventInfo);
                 return File.Exists(fileName) ? fileName : null;
@@ -145,7 +149,13 @@ namespace Zenralix.Implementations.Components.Logger.AppLoggersNLog
             }
 
             LogManager.DisableLogging();
-            var bytes = File.ReadAllBytes(currentFileName);
+            byte[] bytes;
+            using (var stream = new FileStream(currentFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                bytes = memory.ToArray();
+            }
             File.WriteAllBytes(destination, bytes);
             Array.Clear(bytes, 0, bytes.Length);
             LogManager.EnableLogging();
