@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Zenralix.Interfaces.Components.Logger;
 
@@ -8,6 +9,8 @@ public class AppLoggerNLog : IAppLogger
 {
     private readonly ILoggerSettings _loggerSettings;
     private readonly NLog.ILogger _logger;
+    private readonly Queue<Action> _pending = new Queue<Action>();
+    private bool _draining;
 
     private AppLogLevel MinLogLevel => _loggerSettings.MinLogLevel;
 
@@ -187,17 +190,41 @@ public class AppLoggerNLog : IAppLogger
 
     private void RunInSeparateThreadWithLock(Action actionToRun)
     {
+        lock (_pending)
+        {
+            _pending.Enqueue(actionToRun);
+            if (_draining)
+            {
+                return;
+            }
+            _draining = true;
+        }
+
         TaskScheduler.Run(() =>
         {
-            lock (_logger)
+            while (true)
             {
-                try
+                Action next;
+                lock (_pending)
                 {
-                    actionToRun?.Invoke();
+                    if (_pending.Count == 0)
+                    {
+                        _draining = false;
+                        return;
+                    }
+                    next = _pending.Dequeue();
                 }
-                catch (Exception e)
+
+                lock (_logger)
                 {
-                    Console.WriteLine(e.Message + " " + e.StackTrace);
+                    try
+                    {
+                        next?.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.Message + " " + e.StackTrace);
+                    }
                 }
             }
         });
