@@ -158,13 +158,12 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void SyncCOResources(int coIdFilter = FakeId)
         {
-            _coIdFilter = coIdFilter;
-            
             if (_isCoMetaDataInSync || IsOffline())
             {
                 Logger.Debug("Ignore sync iteration");
                 return;
             }
+            _coIdFilter = coIdFilter;
 
             // Set before the task starts. It is cleared only on success, on logout, after the
             // retry limit, or by the retry timer.
@@ -235,7 +234,12 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
                 _isCoMetaDataInSync = false;
                 _tryRestarting = 0;
                 RaiseStopSynchronisationEvent(new CustomObjectSynchronisationServiceEventArgs());
-            });
+            }).ContinueWith(t =>
+            {
+                var ex = t.Exception?.GetBaseException();
+                Logger.Error($"{ex?.Message} {ex?.StackTrace}", ex);
+                RestartSyncCoResourcesBy(new ResourceOperationResult(FakeId, ResourceAccess.Error, ex?.Message));
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private long ConstructTimeOfLastSync()
@@ -296,7 +300,12 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
                 _syncCoSettings.TimeOfLastBgSync = ConstructTimeOfLastSync();
                 Logger.Debug("End records BG sync");
                 _isCoMetaDataInSync = false;
-            });
+            }).ContinueWith(t =>
+            {
+                var ex = t.Exception?.GetBaseException();
+                Logger.Error($"{ex?.Message} {ex?.StackTrace}", ex);
+                _isCoMetaDataInSync = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
