@@ -150,7 +150,11 @@ namespace Zenralix.Implementations.Components.Services.CustomRecordSynchronisati
                 _isCRecordsInSync = false;
                 
                 RaiseStopSynchronisationEvent();
-            });
+            }).ContinueWith(t =>
+            {
+                Logger.Error($"Records sync failed {t.Exception!.Message}", t.Exception!);
+                _isCRecordsInSync = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void SyncCustomRecordsIfNeed()
@@ -211,7 +215,11 @@ namespace Zenralix.Implementations.Components.Services.CustomRecordSynchronisati
                 Logger.Debug("End records BG sync");
                 
                 _isCRecordsInSync = false;
-            });
+            }).ContinueWith(t =>
+            {
+                Logger.Error($"Records BG sync failed {t.Exception!.Message}", t.Exception!);
+                _isCRecordsInSync = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void SyncCustomRecordsInBGIfNeed()
