@@ -26,7 +26,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
         /// before &lt;, NOTIN before IN, ISNOTNULL before ISNULL. Reordering would split "NOTIN"
         /// into "NOT" and "IN".
         /// </summary>
-        protected const string SimpleOperandPattern = @"NOTON|ON|NOTLIKE|LIKE|!=|<=|>=|<|>|=|NOTIN|IN|ENDSWITH|ISNOTNULL|ISNULL|STARTSWITH";
+        protected const string SimpleOperandPattern = @"\bNOTON\b|\bON\b|NOTLIKE|LIKE|!=|<=|>=|<|>|=|\bNOTIN\b|\bIN\b|ENDSWITH|ISNOTNULL|ISNULL|STARTSWITH";
 
         private const string OperationsPattern = BoolOperationPattern + SimpleOperandPattern;
         /// <summary>
@@ -1021,7 +1021,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
                     }
                     if (rightOperands.Count > 0)
                     {
-                        return ContainsString(jsFieldData?.visibleValue?.ToString(), rightOperands.FirstOrDefault());
+                        return !ContainsString(jsFieldData?.visibleValue?.ToString(), rightOperands.FirstOrDefault());
                     }
                     return false;
 
