@@ -522,7 +522,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
 		{
 			var replacingString = input;
 			
-			foreach (var entry in substringDictionary)
+			foreach (var entry in substringDictionary.OrderByDescending(x => x.Key))
 			{
 				var value = entry.Value;
 				var key = entry.Key;
@@ -621,7 +621,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
 
 		/// <summary>
 		/// Gives the display name of the group a record falls into for the group-by field. Missing
-		/// values fall back to "No group". An unknown field type throws.
+		/// values fall back to "No group". A field type not listed here groups by its raw value.
 		/// </summary>
 		private string GetGroupName(ICustomField field, CustomDynamicParam dynParam)
 		{
@@ -709,7 +709,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
 					return dynParam.Value ?? NoGroup;
 
 				default:
-					throw new ArgumentOutOfRangeException(nameof(field), field, null);
+					return dynParam.Value ?? NoGroup;
 			}
 		}
 		
@@ -763,12 +763,12 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
 			}
 
 			var layout = _customLayoutController.GetEntryBy(coId, view.Layout.Id);
-			ICustomField groupByField = layout.IsGrouped
+			ICustomField groupByField = (layout?.IsGrouped ?? false)
 				? _customFieldController.GetModel().GetCustomFieldBy(coId, layout.GroupBy)
 				: null;
 			var defaultGroupName = instanceView.ListGroups?.FirstOrDefault()?.Name ?? NoGroup;
 			var groupName = defaultGroupName;
-			if (layout.IsGrouped && groupByField != null)
+			if ((layout?.IsGrouped ?? false) && groupByField != null)
 			{
 				var dynParam = instance.DynamicParams?.FirstOrDefault(x => x.Id == layout.GroupBy);
 				groupName = GetGroupName(groupByField, dynParam);
