@@ -210,7 +210,8 @@ namespace Zenralix.Implementations.Components.Services.SchedulerComponents.Confi
         {
             // Each call replaces _startTimer without unhooking the previous one, so an earlier
             // delayed start can still fire.
-            _startTimer = new Timer(time);
+            _startTimer = new Timer();
+            if (time > 0) _startTimer.Interval = time;
             _startTimer.Elapsed += OnTimedEvent;
             _startTimer.Enabled |= time > 0;
             // A single shot: the delayed start happens only once.
