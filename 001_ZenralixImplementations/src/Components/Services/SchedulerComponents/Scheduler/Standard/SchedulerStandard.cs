@@ -133,9 +133,9 @@ namespace Zenralix.Implementations.Components.Services.SchedulerComponents.Sched
 				// it just clears the flag and lets the timer carry on.
 				if (!NeedRunAsPossible) return;
 				NeedRunAsPossible = false;
-				// The timer is rebuilt so the next tick is a full interval after this catch-up
+				// A periodical timer is rebuilt so the next tick is a full interval after this catch-up
 				// run. Without this, a second run could follow almost at once.
-				ResetTimer();
+				if (ActionTimer?.AutoReset == true) ResetTimer();
 				if (Action != null) Logger.Debug($"Resume and run {Action.Method}");
 				Task.Factory.StartNew(() => Action?.Invoke());
 			}
