@@ -777,7 +777,7 @@ public class CustomSyncTasksWorkerStandard : ICustomSyncTasksWorker
         {
             DynParamId = cfError.Id,
             FieldAlias = cfError.Alias,
-            FieldType = CustomFieldType.Array,
+            FieldType = CustomFieldType.Text,
             FieldValue = errorMsg,
             FieldVisibleValue = errorMsg
         });
