@@ -577,8 +577,7 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
 
     /// <summary>
     /// Turns a field value into a group title. A null param or an empty value gives "No group", and
-    /// a missing field is treated as Text. A field type not listed here throws
-    /// ArgumentOutOfRangeException, and that ends the whole view loop of the caller.
+    /// a missing field is treated as Text. A field type not listed here groups by its raw value.
     /// </summary>
     private string GetGroupName(ICustomField field, CustomDynamicParam dynParam)
     {
@@ -654,7 +653,7 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
             case CustomFieldType.RichText:
                 return dynParam.Value ?? NoGroup;
             default:
-                throw new ArgumentOutOfRangeException(nameof(field), field, null);
+                return dynParam.Value ?? NoGroup;
         }
     }
 
@@ -1041,11 +1040,13 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
     }
     
     /// <summary>
-    /// Creates server shapes for NotSynced records whose GeoJson field has no server id yet.
+    /// Creates server shapes for NotSynced, Inserted and Updated records whose GeoJson field has no server id yet.
     /// </summary>
     private void SyncGeoJsonsIfNeed(int coId, IList<CustomInstance> notSyncInstances, ref ResourceOperationResult commonResult)
     {
-        List<CustomInstance> records = notSyncInstances.Where(x => x.Status == CustomInstanceStatuses.NotSynced).ToList();
+        List<CustomInstance> records = notSyncInstances.Where(x => x.Status == CustomInstanceStatuses.NotSynced
+                                                                   || x.Status == CustomInstanceStatuses.Inserted
+                                                                   || x.Status == CustomInstanceStatuses.Updated).ToList();
 
         if (!records.Any())
         {
@@ -1118,11 +1119,8 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
             return new ResourceOperationResult(geoJsonId, ResourceAccess.OK, "");
         }
 
-        SyncGeoJson(coId, ciId, geoJsonParam.Id);
-
-        // Reports the old id and OK even though a shape was just created. The outcome of the
-        // create call is not checked here.
-        return new ResourceOperationResult(geoJsonId, ResourceAccess.OK, "");
+        // Reports the outcome of the create call, which holds the new id on success.
+        return SyncGeoJson(coId, ciId, geoJsonParam.Id);
     }
 
     private int DeserializeGeoJsonId(string paramValue)
@@ -1130,11 +1128,14 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
         return paramValue.ToNumeric();
     }
 
-    private void SyncGeoJson(int coId, int ciId, int fieldId)
+    private ResourceOperationResult SyncGeoJson(int coId, int ciId, int fieldId)
     {
-
-        // The result's status is not checked. On failure the field gets whatever Id comes back.
+        // The field is written only when the shape was created.
         ResourceOperationResult result = _geoJsonController.CreateNewGeoJson(coId, fieldId);
+        if (result.Status != ResourceAccess.OK)
+        {
+            return result;
+        }
 
         _instanceController.SetCustomFieldValue(
             coId,
@@ -1144,6 +1145,7 @@ public class PeriodicSyncWorkerStandard : IPeriodicSyncWorker
             $"{result.Id}", //Remote
             $"{result.Id}" //View
             );
+        return result;
     }
 
     private void UpdatingInstancesIfNeed(IList<CustomInstance> notSyncInstances, ref ResourceOperationResult commonResult)
