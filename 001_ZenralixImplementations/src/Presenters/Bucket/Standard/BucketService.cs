@@ -52,8 +52,14 @@ namespace Zenralix.Implementations.Presenters.Bucket.Standard
             StartRefresh();
             Task.Factory.StartNew(() =>
             {
-                _eventController.SyncEventsBucket(SyncMode.Both);
-                StopRefresh();
+                try
+                {
+                    _eventController.SyncEventsBucket(SyncMode.Both);
+                }
+                finally
+                {
+                    StopRefresh();
+                }
             });
         }
 
