@@ -104,6 +104,11 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 		/// </summary>
 		private readonly IList<CustomActionPresenterItemsGroup> _actions;
 
+		/// <summary>
+		/// Guards _childIds and _actions, which are written on a worker task and read on tap.
+		/// </summary>
+		private readonly object _listsLock = new object();
+
 		public CalendarPresenter(
 			ICustomObjectController objectController,
 			ICustomInstanceController instanceController,
@@ -187,7 +192,8 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 			_coId = coId;
 			_viewId = viewId;
 			
-			_childIds.Clear();
+			lock (_listsLock)
+				_childIds.Clear();
 
 			// Everything runs on a worker task, so the spinner, raised events and callbacks are
 			// invoked off the calling thread.
@@ -195,9 +201,10 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 			{
 				ShowSpinner();
 
-				// Cleared inside the task, so a second request that starts before the first
-				// finishes can interleave entries in this shared list.
-				_actions.Clear();
+				// Built in local lists and copied into the shared lists under the lock, so a
+				// second request cannot interleave entries with the first.
+				var actions = new List<CustomActionPresenterItemsGroup>();
+				var childIds = new List<ChildIds>();
 				var legendGroup = new List<LegendGroup>();
 				var events = new List<CalendarEvent>();
 
@@ -205,7 +212,7 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 				// children.
 				BuildViewDataFor(_coId, _viewId, date, ref legendGroup, ref events);
 
-				_actions.Add(new CustomActionPresenterItemsGroup(
+				actions.Add(new CustomActionPresenterItemsGroup(
 					GetModelName(_coId),
 					_coId,
 					_viewId,
@@ -216,9 +223,9 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 				{
 					foreach (var child in (view.ChildViews ?? new List<CustomChildView>()).OrderBy(x => x.Order))
 					{
-						_childIds.Add(new ChildIds(child.CoId, child.ViewId));
+						childIds.Add(new ChildIds(child.CoId, child.ViewId));
 
-						_actions.Add(new CustomActionPresenterItemsGroup(
+						actions.Add(new CustomActionPresenterItemsGroup(
 							GetModelName(child.CoId),
 							child.CoId,
 							child.ViewId,
@@ -228,9 +235,19 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 					}
 				}
 
+				lock (_listsLock)
+				{
+					_actions.Clear();
+					foreach (var item in actions)
+						_actions.Add(item);
+					_childIds.Clear();
+					foreach (var item in childIds)
+						_childIds.Add(item);
+				}
+
 				// Groups with no items are dropped so the screen shows no empty sections.
 				RaiseViewActionsGroups(
-					_actions
+					actions
 						.Where(x => x.Items.Count > 0)
 						.ToList());
 				RaiseLegendItems(legendGroup);
@@ -254,7 +271,11 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 			// Each permission check rebuilds the shared script environment _js as a side effect.
 			var hasPermForCreateMainModel = HasPermissionForCreate(_coId, _viewId);
 
-			if (_childIds.Count == 0)
+			List<ChildIds> childIds;
+			lock (_listsLock)
+				childIds = _childIds.ToList();
+
+			if (childIds.Count == 0)
 			{
 				if (hasPermForCreateMainModel)
 				{
@@ -270,7 +291,7 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 			if (hasPermForCreateMainModel)
 				models.Add(new ShortModelInfo(GetModelName(_coId), _coId));
 
-			models.AddRange(_childIds
+			models.AddRange(childIds
 				.Where(x => HasPermissionForCreate(x.CoId, x.ViewId))
 				.Select(child => new ShortModelInfo(GetModelName(child.CoId), child.CoId)));
 
@@ -589,7 +610,15 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 		private void OnDateSelected(int coId, DateTime date)
 		{
 			// A child not in _childIds falls back to view id 0.
-			var viewId = coId == _coId ? _viewId : _childIds.FirstOrDefault(x => x.CoId == coId)?.ViewId ?? 0;
+			List<ChildIds> childIds;
+			List<CustomActionPresenterItemsGroup> actions;
+			lock (_listsLock)
+			{
+				childIds = _childIds.ToList();
+				actions = _actions.ToList();
+			}
+
+			var viewId = coId == _coId ? _viewId : childIds.FirstOrDefault(x => x.CoId == coId)?.ViewId ?? 0;
 			var view = GetView(coId, viewId);
 			if (view is null)
 				return;
@@ -604,7 +633,7 @@ namespace Zenralix.Implementations.Presenters.CalendarPresenters.Standard
 
 			// Engine 1 needs the action with alias sysdef_new. Engine 2 takes the first action by
 			// order, whatever its alias.
-			var action = _actions
+			var action = actions
 				.FirstOrDefault(x => x.CoId == coId)
 				?.Items?.OrderBy(x => x.Order)
 				.FirstOrDefault(y => IsCo2() || Equals(y.Alias, AliasForCreateAction));
