@@ -207,6 +207,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
                                                             AlertMessage = alertMessage
                                                         });
 
+                                                        _isNetOperationComplete = true;
                                                         HideSpinner?.Invoke();
                                                     },
                                                     (percent, nameOfFile) => { },
@@ -381,7 +382,7 @@ namespace Zenralix.Implementations.Presenters.CoReportPresenter.Standard
                    "                                  }\n" +
                    "                              }\n" +
                    "                              data.tooltip = CustomTooltip.build(data.tooltip);\n\n" +
-                   "                              var labelsAreInside = data.chart.type == 'pie' && data.plotOptions.pie && data.plotOptions.pie.dataLabels && data.plotOptions.pie.dataLabels.inside;\n" +
+                   "                              var labelsAreInside = data.chart && data.chart.type == 'pie' && data.plotOptions && data.plotOptions.pie && data.plotOptions.pie.dataLabels && data.plotOptions.pie.dataLabels.inside;\n" +
                    "                              if (labelsAreInside && data.chart.events && !data.chart.events.load) {\n" +
                    "                                  data.plotOptions.pie.dataLabels.distance = '-48%';\n" +
                    "                              }\n\n" +
