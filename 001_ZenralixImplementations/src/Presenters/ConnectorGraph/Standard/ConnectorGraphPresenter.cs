@@ -154,6 +154,11 @@ namespace Zenralix.Implementations.Presenters.ConnectorGraph.Standard
 
         public void OnSwitchPanelItem()
         {
+            if (_connectorGraphValue is null)
+            {
+                return;
+            }
+
             ShowSpinner?.Invoke(_l10NProvider.GetStringFor("please_wait", "Please wait..."));
 
             _connectorGraphValue.ReCalculate();
