@@ -53,6 +53,7 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
         private readonly IJsEnvironmentBuilder _jsEnvironmentBuilder;
 
         private IJsEnvironment? _js;
+        private bool _jsBuiltHere;
         private readonly IL10NProvider _l10NProvider;
         private readonly IRemoteSettingsController _remoteSettingsController;
         private int _coId;
@@ -124,6 +125,7 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
         public void InitEnvironment(IJsEnvironment js)
         {
             _js = js;
+            _jsBuiltHere = false;
         }
 
         public IList<CustomAttachmentItem> MakeAttachmentItems(int coId, int ciId)
@@ -216,9 +218,9 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
             {
                 var host = _settingsPresenter.Host.TrimEnd('/');
                 var src = $"{host}{attachment.ServerRelativePath}";
-                // The saved file name is taken from the server path, not from the attachment's
-                // stored file name.
-                var fileName = Path.GetFileName(src);
+                // The saved file name is the attachment's stored file name, falling back to the
+                // server path when none is stored.
+                var fileName = string.IsNullOrEmpty(attachment.FileName) ? Path.GetFileName(src) : attachment.FileName;
 
                 _fileTransmissionManager.DownloadFileAsync(src, PathHelper.GetOriginAttachmentSubPath(id, coId, ciId, fileName),
                     OnFinishLoadingProcess, UpdateLoadingProgress);
@@ -258,8 +260,8 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
 
         /// <summary>
         /// Skips reloading when the object id is unchanged, so a second call for the same object
-        /// reuses the cached permissions. A script environment set through InitEnvironment or built
-        /// earlier is kept even when the object id changes.
+        /// reuses the cached permissions. A script environment set through InitEnvironment is kept
+        /// even when the object id changes; one built here is rebuilt for the new object id.
         /// </summary>
         private void SetupFor(int coId)
         {
@@ -270,11 +272,12 @@ namespace Zenralix.Implementations.Presenters.CustomAttachmentsItemsOperations.S
 
             _coId = coId;
 
-            if (_js == null)
+            if (_js == null || _jsBuiltHere)
             {
                 var configuration = _jsEnvironmentBuilder.GetEmptyConfiguration()
                     .SetCustomObjectId(coId);
                 _js = _jsEnvironmentBuilder.Build(configuration);
+                _jsBuiltHere = true;
             }
             
             _permissions = GetPermissionsBy(coId);
