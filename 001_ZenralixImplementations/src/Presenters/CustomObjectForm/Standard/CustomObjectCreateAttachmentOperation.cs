@@ -638,8 +638,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
             var tempName = PathHelper.GetTempAttachmentSubPath(file.TempId, _formPresenterData.ObjectId, _formPresenterData.InstanceId, file.Name);
             var originName = PathHelper.GetOriginAttachmentSubPath(file.TempId, _formPresenterData.ObjectId, _formPresenterData.InstanceId, file.Name);
 
-            // This follows the same staging rules as the create path, but the write further down
-            // targets file.Name rather than originName.
+            // This follows the same staging rules as the create path.
             if (file.FileBytes == null || file.FileBytes.Length == 0)
             {
                 fileSize = _storageManager.GetFileSize(tempName);
@@ -663,7 +662,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
 
             if (file.FileBytes != null && file.FileBytes.Length > 0)
             {
-                _storageManager.WriteFile(file.Name, file.FileBytes);
+                _storageManager.WriteFile(originName, file.FileBytes);
             }
             else
             {
@@ -678,8 +677,8 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
 
                 var reduceDecorator = _imageTransformDecoratorFactory.CreateDecorator<AbstractReduceImageTransformDecorator>(null);
 
-                // Unlike the create paths, the origin sub-path is handed over without CreatePath.
-                reduceDecorator.ProcessImage(originName);
+                // As in the create paths, the origin sub-path is resolved with CreatePath.
+                reduceDecorator.ProcessImage(_storageManager.CreatePath(originName));
             }
 
             // Only attachments whose stored status is Asynced are re-sent as a file transfer. All
