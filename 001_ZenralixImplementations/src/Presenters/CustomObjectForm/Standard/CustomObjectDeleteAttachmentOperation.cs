@@ -131,7 +131,14 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                     }
                     RaiseFieldAttachmentsChangeEvent(fieldId);
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                var error = t.Exception?.GetBaseException().Message;
+                Logger.Debug($"Deleting attachment failed for coId {coId}: {error}");
+                HideSpinner?.Invoke();
+                ShowMessage?.Invoke(_l10NProvider.GetStringFor("error", "Error!") + " " + error);
+                RaiseDeleteAttachmentEvent(Statuses.ResourceAccess.InternalError);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public void DeleteAttachments(IList<int> ids, int coId, int ciId)
@@ -152,6 +159,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                 // after it do not clear it.
                 var result = new ResourceOperationResult(ids.FirstOrDefault(), Statuses.ResourceAccess.Ok, "");
                 var fieldId = 0;
+                var anyDeleted = false;
 
                 if (!IsDeleteAttachmentPermitted)
                 {
@@ -198,6 +206,7 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                                 // holds the list as it was before the last removal only.
                                 field.OldFieldAttachments = field.FieldAttachments.ToList();
                                 RemoveAttachmentFromFieldItem(id, field);
+                                anyDeleted = true;
                             }
                         }
                     }
@@ -208,13 +217,21 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
 
                 if (result.Status == Statuses.ResourceAccess.Ok
                     || result.Status == Statuses.ResourceAccess.Created
-                    || result.Status == Statuses.ResourceAccess.Accepted)
+                    || result.Status == Statuses.ResourceAccess.Accepted
+                    || anyDeleted)
                 {
-                    // Skipped when any delete failed, even though earlier successes already
+                    // Also raised when some deletes failed but earlier successes already
                     // changed local lists.
                     RaiseFieldAttachmentsChangeEvent(fieldId);
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                var error = t.Exception?.GetBaseException().Message;
+                Logger.Debug($"Deleting attachments failed for coId {coId}: {error}");
+                HideSpinner?.Invoke();
+                ShowMessage?.Invoke(_l10NProvider.GetStringFor("error", "Error!") + " " + error);
+                RaiseDeleteAttachmentEvent(Statuses.ResourceAccess.InternalError);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         #endregion
