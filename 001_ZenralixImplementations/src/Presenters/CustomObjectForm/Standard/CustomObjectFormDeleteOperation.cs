@@ -65,6 +65,8 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                     // Runs on a worker task, so the spinner and result callbacks are invoked off
                     // the calling thread.
                     ShowSpinner(startOperationMessage);
+                    try
+                    {
                     var result = _customInstanceController.DeleteInstanceSync(coId, ciId);
                     // Any status other than AccessDelivered starts as ConnectionError; the check
                     // below narrows it to Error unless the delete was queued.
@@ -87,6 +89,14 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                     // this order on every status.
                     HideSpinner();
                     ShowDeleteOperationResult(operationStatus, messageToShow);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Debug($"{nameof(DeleteForm)}(coId:{coId}, ciId:{ciId}) throws error: {ex.Message} {ex.StackTrace}", ex);
+                        HideSpinner();
+                        ShowDeleteOperationResult(DeleteOperationStatus.Error,
+                                _l10NProvider.GetStringFor("internet_connection_error_try_again", "Internet connection error, please try again"));
+                    }
                     return;
                 });
 
