@@ -1707,7 +1707,7 @@ public class CustomObjectFormPresenter : ICustomObjectFormPresenter
                     var formItemsFactory = _formItemsFactoryCreator.Create(_instance);
                     fieldVisibleValue = formItemsFactory.GetFormItemVisibleValue(field);
                     fieldVisibleValues = formItemsFactory.GetFormItemVisibleValues(field);
-                    fieldValue = formItemsFactory.GetFormItemVisibleValue(field);
+                    fieldValue = formItemsFactory.GetFormItemValue(field);
                 }
                 var fieldAttachments = CreatePresentersAttachment(_instance.Attachments, field.Id);
                 var fieldComments = CreatePresentersComments(_instance.Comments, field.Id);
