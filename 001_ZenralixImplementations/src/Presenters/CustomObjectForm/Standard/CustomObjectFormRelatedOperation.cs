@@ -76,7 +76,12 @@ public class CustomObjectFormRelatedOperation : ICustomObjectFormRelatedOperatio
       // The spinner is hidden on every path before any message or navigation.
       HideSpinner?.Invoke();
       OpenRelatedView?.Invoke(new RelatedItemParams { Id = id, CoId = coId, ViewId = viewId, FieldId = fieldId }, formId);
-    });
+    }).ContinueWith(t =>
+    {
+      Logger.Error("Opening the related view failed: " + t.Exception);
+      HideSpinner?.Invoke();
+      ShowMessage?.Invoke(_l10NProvider.GetStringFor("error", "Error"), _l10NProvider.GetStringFor("unknown_error", "Unknown Error"));
+    }, TaskContinuationOptions.OnlyOnFaulted);
   }
 
   private bool HasPermissionForAccess(int coId)
