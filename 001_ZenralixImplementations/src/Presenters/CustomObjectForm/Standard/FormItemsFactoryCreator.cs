@@ -106,7 +106,7 @@ public class FormItemsFactoryCreator : IFormItemsFactoryCreator
             return field.FieldType switch
             {
                 CustomFieldType.Reference       => GetFormItemValueForReference(field as ICustomFieldReference, dynamicVal),
-                CustomFieldType.Text            => GetFormItemVisibleValueForText(field as ICustomFieldText, dynamicVal?.Value ?? string.Empty),
+                CustomFieldType.Text            => dynamicVal?.Value ?? string.Empty,
                 CustomFieldType.Boolean         => GetFormItemValueForBoolean(dynamicVal),
                 CustomFieldType.Journal         => dynamicVal?.Value ?? string.Empty,
                 CustomFieldType.ReferenceToList => GetFormItemValueForReferenceToList(dynamicVal),
