@@ -62,10 +62,10 @@ namespace Zenralix.Implementations.Presenters.CustomViewActions.Standard
 
         private IList<CustomPermission> _permissions;
 
+        private readonly object _prepareLock = new object();
+
         /// <summary>
-        /// Shared between calls and mutated in place; the list returned by
-        /// PrepareCustomViewActionsDataSync is this same instance, so a later rebuild changes what
-        /// callers already hold.
+        /// Shared between calls and rebuilt under _prepareLock; callers are given a copy.
         /// </summary>
         private readonly IList<CustomActionPresenterItem> _customActionPresenterItems;
 
@@ -162,107 +162,108 @@ namespace Zenralix.Implementations.Presenters.CustomViewActions.Standard
             CustomActionViewMode viewMode,
             CustomActionType customActionType)
         {
-            BuildJsEnvironment(coId, viewId, viewMode, customActionType);
-            _permissions = GetPermissionsBy(coId);
-
-            _customActionPresenterItems.Clear();
-
-            // The built-in create item is offered only for engines below 2, never on map views,
-            // and only if the create permission holds; it is added first so a configured
-            // "sysdef_new" action can remove it below.
-            if (GetCoEngine() < 2 && HasPermissionForCreate() && customActionType != CustomActionType.MapView)
+            lock (_prepareLock)
             {
-                _customActionPresenterItems.Add(
-                    new CustomActionPresenterItem(
-                        IdForCustomCreateAction, AliasForCustomCreateAction, _nameForCustomCreateAction,
-                        viewId, CustomViewActionCreateClick, ConditionForCustomCreateAction, int.MinValue,
-                        CustomActionPresenterItemTypes.Phone, "#778899", false));
-            }
+                BuildJsEnvironment(coId, viewId, viewMode, customActionType);
+                _permissions = GetPermissionsBy(coId);
 
-            // Engine 2 and above lists actions in descending Order, older engines ascending.
-            // CoEngine is read twice, so both calls must see the same remote settings for the
-            // create item and ordering to agree.
-            var actions = (GetCoEngine() < 2
-                ? GetActions(coId).OrderBy(x => x.Order)
-                : GetActions(coId).OrderByDescending(x => x.Order)).ToList();
+                _customActionPresenterItems.Clear();
 
-            // Moves the "rtl_new" and "rtl_edit" actions to the front while keeping their relative
-            // order and the order of the rest, e.g. [a, rtl_edit, b, rtl_new] becomes [rtl_edit,
-            // rtl_new, a, b].
-            var rtlAliases = new HashSet<string> { AliasForRtlCreateAction, AliasForRtlEditAction };
-            var rtlActions = actions.Where(x => rtlAliases.Contains(x.Alias)).ToList();
-            if (rtlActions.Count > 0)
-            {
-                actions = rtlActions.Concat(actions.Where(x => !rtlAliases.Contains(x.Alias))).ToList();
-            }
-
-            foreach (var actionBean in actions)
-            {
-                if (actionBean.ActionType != customActionType)
+                // The built-in create item is offered only for engines below 2, never on map views,
+                // and only if the create permission holds; it is added first so a configured
+                // "sysdef_new" action can remove it below.
+                if (GetCoEngine() < 2 && HasPermissionForCreate() && customActionType != CustomActionType.MapView)
                 {
-                    continue;
+                    _customActionPresenterItems.Add(
+                        new CustomActionPresenterItem(
+                            IdForCustomCreateAction, AliasForCustomCreateAction, _nameForCustomCreateAction,
+                            viewId, CustomViewActionCreateClick, ConditionForCustomCreateAction, int.MinValue,
+                            CustomActionPresenterItemTypes.Phone, "#778899", false));
                 }
 
-                // Skipped when the action is hidden from grids, not allowed in this view mode,
-                // lacks permission, or its script condition evaluates false. The condition runs in
-                // the environment built at the top, so BuildJsEnvironment must precede this loop.
-                if (actionBean.ViewType?.Grid == false ||
-                    IsNotAllowedByViewMode(actionBean, viewMode) ||
-                    !HasPermissionByAlias(actionBean.Alias) ||
-                    !_js.CalculateFunction(actionBean.Condition, false, false))
+                // Engine 2 and above lists actions in descending Order, older engines ascending.
+                // CoEngine is read twice, so both calls must see the same remote settings for the
+                // create item and ordering to agree.
+                var actions = (GetCoEngine() < 2
+                    ? GetActions(coId).OrderBy(x => x.Order)
+                    : GetActions(coId).OrderByDescending(x => x.Order)).ToList();
+
+                // Moves the "rtl_new" and "rtl_edit" actions to the front while keeping their relative
+                // order and the order of the rest, e.g. [a, rtl_edit, b, rtl_new] becomes [rtl_edit,
+                // rtl_new, a, b].
+                var rtlAliases = new HashSet<string> { AliasForRtlCreateAction, AliasForRtlEditAction };
+                var rtlActions = actions.Where(x => rtlAliases.Contains(x.Alias)).ToList();
+                if (rtlActions.Count > 0)
                 {
-                    continue;
+                    actions = rtlActions.Concat(actions.Where(x => !rtlAliases.Contains(x.Alias))).ToList();
                 }
 
-                // Only removes anything when this action's alias is "sysdef_new"; then the
-                // configured action takes the place of the built-in one.
-                RemoveCustomActionOverride(actionBean.Alias, AliasForCustomCreateAction);
-
-                var customName = _l10NProvider.GetStringFor(coId, $"actions.{actionBean.Id}.name", actionBean.Name);
-                switch (actionBean.Alias)
+                foreach (var actionBean in actions)
                 {
-                    // On an RTL page the two RTL aliases get fixed handlers: create opens a new
-                    // local record and edit switches the page to edit mode, instead of calling the
-                    // server.
-                    case AliasForRtlCreateAction when viewMode?.Rtl == true:
-                        _customActionPresenterItems.Add(
-                            new CustomActionPresenterItem(
-                                actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionCreateClick,
-                                actionBean.Condition, actionBean.Order, GetActionType(actionBean.Alias),
-                                "#778899", false));
+                    if (actionBean.ActionType != customActionType)
+                    {
                         continue;
-                    case AliasForRtlEditAction when viewMode?.Rtl == true:
-                        _customActionPresenterItems.Add(
-                            new CustomActionPresenterItem(
-                                actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionEditClick,
-                                actionBean.Condition, actionBean.Order, GetActionType(actionBean.Alias),
-                                "#778899", false));
+                    }
+
+                    // Skipped when the action is hidden from grids, not allowed in this view mode,
+                    // lacks permission, or its script condition evaluates false. The condition runs in
+                    // the environment built at the top, so BuildJsEnvironment must precede this loop.
+                    if (actionBean.ViewType?.Grid == false ||
+                        IsNotAllowedByViewMode(actionBean, viewMode) ||
+                        !HasPermissionByAlias(actionBean.Alias) ||
+                        !_js.CalculateFunction(actionBean.Condition, false, false))
+                    {
                         continue;
+                    }
+
+                    // Only removes anything when this action's alias is "sysdef_new"; then the
+                    // configured action takes the place of the built-in one.
+                    RemoveCustomActionOverride(actionBean.Alias, AliasForCustomCreateAction);
+
+                    var customName = _l10NProvider.GetStringFor(coId, $"actions.{actionBean.Id}.name", actionBean.Name);
+                    switch (actionBean.Alias)
+                    {
+                        // On an RTL page the two RTL aliases get fixed handlers: create opens a new
+                        // local record and edit switches the page to edit mode, instead of calling the
+                        // server.
+                        case AliasForRtlCreateAction when viewMode?.Rtl == true:
+                            _customActionPresenterItems.Add(
+                                new CustomActionPresenterItem(
+                                    actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionCreateClick,
+                                    actionBean.Condition, actionBean.Order, GetActionType(actionBean.Alias),
+                                    "#778899", false));
+                            continue;
+                        case AliasForRtlEditAction when viewMode?.Rtl == true:
+                            _customActionPresenterItems.Add(
+                                new CustomActionPresenterItem(
+                                    actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionEditClick,
+                                    actionBean.Condition, actionBean.Order, GetActionType(actionBean.Alias),
+                                    "#778899", false));
+                            continue;
+                    }
+
+                    // Ordinary actions take their icon type from the action's Icon value, while the
+                    // RTL items above take it from their alias.
+                    _customActionPresenterItems.Add(
+                        new CustomActionPresenterItem(
+                            actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionClick,
+                            actionBean.Condition, actionBean.Order, GetActionType(actionBean.Icon),
+                            "#778899", false));
                 }
 
-                // Ordinary actions take their icon type from the action's Icon value, while the
-                // RTL items above take it from their alias.
-                _customActionPresenterItems.Add(
-                    new CustomActionPresenterItem(
-                        actionBean.Id, actionBean.Alias, customName, viewId, CustomViewActionClick,
-                        actionBean.Condition, actionBean.Order, GetActionType(actionBean.Icon),
-                        "#778899", false));
+                return _customActionPresenterItems.ToList();
             }
-
-            return _customActionPresenterItems;
         }
 
         public void PrepareCustomViewActionsData(int coId, int viewId, CustomActionViewMode viewMode,
             CustomActionType customActionType)
         {
             // Runs on a pool thread, and the completion event is raised there too, so handlers
-            // that touch UI must marshal to the UI thread themselves. Overlapping calls share _js
-            // and the item list.
+            // that touch UI must marshal to the UI thread themselves. Overlapping calls share _js.
             Task.Factory.StartNew(() =>
             {
-                PrepareCustomViewActionsDataSync(coId, viewId, viewMode, customActionType);
-                RaiseCompleteCustomViewActionsDataEvent(new CustomActionPresenterItemArgs(
-                    _customActionPresenterItems));
+                var items = PrepareCustomViewActionsDataSync(coId, viewId, viewMode, customActionType);
+                RaiseCompleteCustomViewActionsDataEvent(new CustomActionPresenterItemArgs(items));
             });
         }
 
