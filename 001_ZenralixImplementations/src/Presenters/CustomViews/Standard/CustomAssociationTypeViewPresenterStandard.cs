@@ -301,8 +301,8 @@ public class CustomAssociationTypeViewPresenterStandard(
 
         // The comparison is exact and case-sensitive. Any other type value, such as "Point", is
         // filtered out in both modes.
-        return typeParam.Value.Equals("point") && _isPoint ||
-               typeParam.Value.Equals("link") && !_isPoint;
+        return "point".Equals(typeParam.Value) && _isPoint ||
+               "link".Equals(typeParam.Value) && !_isPoint;
     }
 
     private bool HasPermissionOnCreate(int coId)
