@@ -462,7 +462,7 @@ public class CustomRtlViewPresenterStandard : CustomViewPresenterStandard, ICust
                         if (layoutCell.Type != 0)
                             return;
 
-                        var field = GetFieldSafe(coId, layoutCell.Field?.Id ?? 0);
+                        var field = GetFieldSafe(refCoId, layoutCell.Field?.Id ?? 0);
                         if (field != null) searchFields += (string.IsNullOrEmpty(searchFields) ? string.Empty : " ") + "{{" + field.Alias + "}}";
                     });
                 }
