@@ -436,15 +436,23 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
             // change event is therefore raised off the calling thread.
             Task.Factory.StartNew(() =>
             {
-                var visualValue = ciIds.Count == 0 ? string.Empty : BuildRtlVisualValue(ciIds);
-                _touchedField.VisibleValue = visualValue;
+                try
+                {
+                    var visualValue = ciIds.Count == 0 ? string.Empty : BuildRtlVisualValue(ciIds);
+                    _touchedField.VisibleValue = visualValue;
 
-                // Ids are stored comma-separated with no spaces, for example "12,40".
-                // CurrentRtlValue parses this same form.
-                var values = ciIds.Count == 0 ? string.Empty : string.Join(",", ciIds.ToArray());
-                _touchedField.Value = values;
+                    // Ids are stored comma-separated with no spaces, for example "12,40".
+                    // CurrentRtlValue parses this same form.
+                    var values = ciIds.Count == 0 ? string.Empty : string.Join(",", ciIds.ToArray());
+                    _touchedField.Value = values;
 
-                RaiseFieldValueChangeEvent(_touchedField.FieldId);
+                    RaiseFieldValueChangeEvent(_touchedField.FieldId);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex.Message + " " + ex.StackTrace, ex);
+                    ShowWarning?.Invoke(ex.Message);
+                }
             });
         }
 
