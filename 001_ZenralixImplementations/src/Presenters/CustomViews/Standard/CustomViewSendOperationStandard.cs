@@ -405,9 +405,9 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
 
         private static void FormatBooleanItemValues(GridViewField item)
         {
-            // Any value other than "true", ignoring case, becomes "false"/"No"; a null Value would
-            // throw here.
-            if (item.Value.ToLower().Equals("true"))
+            // Any value other than "true", ignoring case, becomes "false"/"No"; a null Value is
+            // treated as false.
+            if (item.Value?.ToLower().Equals("true") == true)
             {
                 item.Value = "true";
                 item. VisibleValue = "Yes";
