@@ -41,26 +41,34 @@ namespace Zenralix.Implementations.Presenters.ForgotPassword.Standard
             
             ShowSpinner?.Invoke(_l10NProvider.GetStringFor("please_wait", "Please wait..."));
 
-            // Exceptions thrown by ResetPassword stay inside the task and skip HideSpinner, so the
-            // spinner would remain.
+            // Exceptions thrown by ResetPassword are caught inside the task, which hides the
+            // spinner and reports an error.
             Task.Factory.StartNew(() =>
             {
-                var result = _userProfileController.ResetPassword(email);
-
-                // Spinner is hidden before either outcome is reported, so success and failure both
-                // clear it.
-                HideSpinner?.Invoke();
-
-                if (result.Status == Statuses.ResourceAccess.Success)
+                try
                 {
-                    ShowMessage?.Invoke(_l10NProvider.GetStringFor("success_reset_password", "You will receive an email with instructions about how to reset your password in a few minutes"));
-                    // Page closes only after success; on failure it stays open with the error
-                    // shown.
-                    ClosePage?.Invoke();
-                    return;
+                    var result = _userProfileController.ResetPassword(email);
+
+                    // Spinner is hidden before either outcome is reported, so success and failure both
+                    // clear it.
+                    HideSpinner?.Invoke();
+
+                    if (result.Status == Statuses.ResourceAccess.Success)
+                    {
+                        ShowMessage?.Invoke(_l10NProvider.GetStringFor("success_reset_password", "You will receive an email with instructions about how to reset your password in a few minutes"));
+                        // Page closes only after success; on failure it stays open with the error
+                        // shown.
+                        ClosePage?.Invoke();
+                        return;
+                    }
+                    
+                    ShowErrorMessage?.Invoke(result.ErrorMessage);
                 }
-                
-                ShowErrorMessage?.Invoke(result.ErrorMessage);
+                catch (Exception)
+                {
+                    HideSpinner?.Invoke();
+                    ShowErrorMessage?.Invoke(_l10NProvider.GetStringFor("error_reset_password", "Password could not be reset. Please try again later"));
+                }
             });
         }
     }
