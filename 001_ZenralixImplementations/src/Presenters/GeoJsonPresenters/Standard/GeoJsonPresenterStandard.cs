@@ -115,6 +115,7 @@ namespace Zenralix.Implementations.Presenters.GeoJsonPresenters.Standard
             {
                 return
                     !_isReadOnly &&
+                    !_isReadOnlyPrivilege &&
                     !Equals(_field.GeoJsonType, CustomFieldGeoJsonType.Rectangle) &&
                     HasPermissionForUpdate() &&
                     !_drawLineTool;
@@ -146,23 +147,31 @@ namespace Zenralix.Implementations.Presenters.GeoJsonPresenters.Standard
             Task.Factory.StartNew(() =>
             {
                 StartLoading?.Invoke();
+                try
+                {
+                    _dataId = id;
+                    _isReadOnly = isReadOnly;
+                    _drawLineTool = false;
+                    _drawPointTool = false;
+                    _legendItems.Clear();
 
-                _dataId = id;
-                _isReadOnly = isReadOnly;
-                _drawLineTool = false;
-                _drawPointTool = false;
-                _legendItems.Clear();
+                    _businessLogic.LoadGeoJson(id, coId, ciId, fieldId);
 
-                _businessLogic.LoadGeoJson(id, coId, ciId, fieldId);
-
-                SetupField(coId, fieldId);
-                SetupAppearance(coId);
-                SetupPrivileges(coId);
-                SetupPermissions(coId);
-                SetupJsEnvironment(coId);
-                RedrawGeoObjects();
-
-                StopLoading?.Invoke();
+                    SetupField(coId, fieldId);
+                    SetupAppearance(coId);
+                    SetupPrivileges(coId);
+                    SetupPermissions(coId);
+                    SetupJsEnvironment(coId);
+                    RedrawGeoObjects();
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(e.Message + " " + e.StackTrace, e);
+                }
+                finally
+                {
+                    StopLoading?.Invoke();
+                }
             });
         }
 
@@ -625,12 +634,8 @@ namespace Zenralix.Implementations.Presenters.GeoJsonPresenters.Standard
         private void SetupPrivileges(int coId)
         {
             var privilege = _privilegesController.GetCustomPrivilegeBy(coId);
-            // Read and Hide privileges both mean read-only. The flag is set only here, and this
-            // method never clears it.
-            if (Equals(privilege?.Privilege, PrivilegeType.Read) || Equals(privilege?.Privilege, PrivilegeType.Hide))
-            {
-                _isReadOnlyPrivilege = true;
-            }
+            // Read and Hide privileges both mean read-only; set anew for every object opened.
+            _isReadOnlyPrivilege = Equals(privilege?.Privilege, PrivilegeType.Read) || Equals(privilege?.Privilege, PrivilegeType.Hide);
         }
 
         private void SetupPermissions(int coId)
@@ -1033,7 +1038,7 @@ namespace Zenralix.Implementations.Presenters.GeoJsonPresenters.Standard
 
         private void BuildDrawingToolsIfNeed()
         {
-            if (_isReadOnly || !HasPermissionForUpdate() || Equals(_field?.GeoJsonType, CustomFieldGeoJsonType.Rectangle))
+            if (_isReadOnly || _isReadOnlyPrivilege || !HasPermissionForUpdate() || Equals(_field?.GeoJsonType, CustomFieldGeoJsonType.Rectangle))
             {
                 return;
             }
