@@ -314,7 +314,7 @@ public class JsBgActionsPresenterStandard : IJsBgActionsPresenter
             CustomFieldType.REFTOLIST =>
                 ConstructRtlVisibleValue(field, val ?? dynParam.Value),
             _ =>
-                (val ?? dynParam.Value).ToString()
+                (val ?? dynParam.Value)?.ToString() ?? string.Empty
         };
     }
 
