@@ -604,7 +604,7 @@ namespace Zenralix.Implementations.Presenters.MapCo2Presenters.Optimized
                         var upper2 = char.IsUpper(ch2);
                         if (group1 == CharGroup.Letters && upper1 != upper2)
                         {
-                            return upper1 ? ch2 - ch1 : ch1 - ch2;
+                            return ch2 - ch1;
                         }
                         return ch1 - ch2;
                     }
