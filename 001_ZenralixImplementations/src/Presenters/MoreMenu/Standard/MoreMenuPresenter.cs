@@ -156,7 +156,7 @@ public class MoreMenuPresenter : IMoreMenuPresenter
     {
         // Matching is exact and case-sensitive. A key that is missing from the list counts as not
         // allowed, as does every key once the user has logged out and the list is gone.
-        var item = _userProfileController.UserProfile.AllowedFunctions?
+        var item = _userProfileController.UserProfile?.AllowedFunctions?
             .FirstOrDefault(x => Equals(x.Name, key));
 
         return item is not null && item.IsAllow;
