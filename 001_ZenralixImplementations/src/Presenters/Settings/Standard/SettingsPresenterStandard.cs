@@ -873,22 +873,22 @@ public class SettingsPresenterStandard(
                 LogSettingUpdate(resultItem.Header, settings.DebugMode, resultItem.SwitchOn);
                 settings.DebugMode = resultItem.SwitchOn;
             }
-            else if (resultItem.Header == l10NProvider.GetStringFor("default_idfa", "Default IDFA") + ":")
+            else if (resultItem.Header == l10NProvider.GetStringFor("default_idfa", "Default IDFA"))
             {
                 LogSettingUpdate(resultItem.Header, userProfileSettings.DefaultDeviceIdentifierSetting, resultItem.SwitchOn);
                 userProfileSettings.DefaultDeviceIdentifierSetting = resultItem.SwitchOn;
             }
-            else if (resultItem.Header == l10NProvider.GetStringFor("default_idfa_value", "Default IDFA Value") + ":")
+            else if (resultItem.Header == l10NProvider.GetStringFor("default_idfa_value", "Default IDFA Value"))
             {
                 LogSettingUpdate(resultItem.Header, userProfileSettings.DefaultDeviceIdentifier, resultItem.Value);
                 userProfileSettings.DefaultDeviceIdentifier = resultItem.Value;
             }
-            else if (resultItem.Header == l10NProvider.GetStringFor("default_imei", "Default IMEI") + ":")
+            else if (resultItem.Header == l10NProvider.GetStringFor("default_imei", "Default IMEI"))
             {
                 LogSettingUpdate(resultItem.Header, userProfileSettings.DefaultDeviceIdentifierSetting, resultItem.SwitchOn);
                 userProfileSettings.DefaultDeviceIdentifierSetting = resultItem.SwitchOn;
             }
-            else if (resultItem.Header == l10NProvider.GetStringFor("default_imei_value", "Default IMEI Value") + ":")
+            else if (resultItem.Header == l10NProvider.GetStringFor("default_imei_value", "Default IMEI Value"))
             {
                 LogSettingUpdate(resultItem.Header, userProfileSettings.DefaultDeviceIdentifier, resultItem.Value);
                 userProfileSettings.DefaultDeviceIdentifier = resultItem.Value;
