@@ -285,6 +285,12 @@ public class TabBarPresenter : ITabBarPresenter
         _defaultTabBarItems = ConstructDefaultTabBarItems();
         foreach (var item in _defaultTabBarItems)
         {
+            if ((Equals(item.ItemType, TabBarSectionItemType.Scheduler) && !IsAllowed(KeyScheduler)) ||
+                (Equals(item.ItemType, TabBarSectionItemType.TxManager) && !IsAllowed(KeyTx)))
+            {
+                continue;
+            }
+
             // Compared by type only, since default items carry no object id; "== false" also skips
             // adding when the active list is null.
             if (editTabBarMenu.FirstOrDefault()?.Items?
@@ -385,7 +391,7 @@ public class TabBarPresenter : ITabBarPresenter
     /// </summary>
     private bool IsAllowed(string key)
     {
-        var permission = _userProfileController.UserProfile.AllowedFunctions
+        var permission = _userProfileController.UserProfile?.AllowedFunctions?
             .FirstOrDefault(x => Equals(x.Name, key));
 
         return permission != null && permission.IsAllow;
@@ -497,8 +503,8 @@ public class TabBarPresenter : ITabBarPresenter
     }
 
     /// <summary>
-    /// Keeps saved order but drops scheduler without permission, debug mode when it is off, and
-    /// custom objects that are gone or hidden; other types are rebuilt as they are.
+    /// Keeps saved order but drops scheduler and TX manager without permission, debug mode when it
+    /// is off, and custom objects that are gone or hidden; other types are rebuilt as they are.
     /// </summary>
     private List<TabBarSectionItem> FilterTabs(IList<TabBarSectionItem> savedTabBarItems)
     {
@@ -512,6 +518,13 @@ public class TabBarPresenter : ITabBarPresenter
                     if (IsAllowed(KeyScheduler))
                     {
                         tabBarItems.Add(GetTabBarSectionItemBy(TabBarSectionItemType.Scheduler));
+                    }
+
+                    break;
+                case TabBarSectionItemType.TxManager:
+                    if (IsAllowed(KeyTx))
+                    {
+                        tabBarItems.Add(GetTabBarSectionItemBy(TabBarSectionItemType.TxManager));
                     }
 
                     break;
@@ -668,12 +681,18 @@ public class TabBarPresenter : ITabBarPresenter
         lock (Locker)
         {
             _isConstructVisibleCustomObjects = true;
-            var visibleCustomObjects = GetSortedCustomObjects()
-                .Where(VisibleAndHasPermission)
-                .ToList();
+            try
+            {
+                var visibleCustomObjects = GetSortedCustomObjects()
+                    .Where(VisibleAndHasPermission)
+                    .ToList();
 
-            _isConstructVisibleCustomObjects = false;
-            return visibleCustomObjects.ToList();
+                return visibleCustomObjects.ToList();
+            }
+            finally
+            {
+                _isConstructVisibleCustomObjects = false;
+            }
         }
     }
 
@@ -753,6 +772,11 @@ public class TabBarPresenter : ITabBarPresenter
 
         for (var i = 1; items.Count < maxCount && i < _defaultTabBarItems.Count; i++)
         {
+            if (Equals(_defaultTabBarItems[i].ItemType, TabBarSectionItemType.TxManager) && !IsAllowed(KeyTx))
+            {
+                continue;
+            }
+
             items.Add(_defaultTabBarItems[i]);
         }
 
