@@ -33,9 +33,8 @@ public abstract class AbstractImageTransformDecorator(
     else
     {
       //обработан декоратор, пора приступить к обработке своей части логики
-      return await _wrapped
-        .ProcessImageAsync(fileName)
-        .ContinueWith(t => DoProcess(t.Result.PhotoPath), TaskContinuationOptions.NotOnFaulted);
+      ExifResult inner = await _wrapped.ProcessImageAsync(fileName);
+      return await Task.Run(() => DoProcess(inner.PhotoPath));
     }
   }
 
