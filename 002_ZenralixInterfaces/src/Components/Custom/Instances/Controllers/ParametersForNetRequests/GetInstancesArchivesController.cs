@@ -37,9 +37,9 @@ public class GetInstancesArchivesResponse {
 }
 
 /// <summary>
-/// Also lacks DataContract; the snake_case keys apply only if a serializer honours DataMember
-/// without it.
+/// Marked DataContract, so the snake_case keys given by DataMember apply.
 /// </summary>
+[DataContract]
 public class InstancesArchiveResponse {
     private const string KeyCount = "count";
     private const string KeyStartTime = "start_time";
