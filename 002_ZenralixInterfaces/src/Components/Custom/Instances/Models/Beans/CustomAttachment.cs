@@ -213,11 +213,9 @@ public class CustomAttachment
         if (String.IsNullOrEmpty(path))
             return String.Empty;
         
-        // Throws UriFormatException for relative paths such as the "/photos/..." values the
-        // ServerRelativePath getter returns.
-        Uri uri = new Uri(path);
-
-        if (!uri.IsFile)
+        // Relative paths such as the "/photos/..." values the ServerRelativePath getter returns may
+        // not parse as a URI; they yield "".
+        if (!Uri.TryCreate(path, UriKind.Absolute, out Uri uri) || !uri.IsFile)
             return String.Empty;
         
         return Path.GetFileName(uri.LocalPath);
