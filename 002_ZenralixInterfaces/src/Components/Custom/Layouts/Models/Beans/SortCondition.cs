@@ -29,11 +29,11 @@ namespace Zenralix.Interfaces.Components.Custom.Layouts.Models.Beans
         {
             get
             {
-                // A null or empty direction means no sorting.
-                if (String.IsNullOrEmpty(_direction))
+                // A null, empty or "none" direction means no sorting.
+                if (String.IsNullOrEmpty(_direction) || object.Equals(_direction, "none"))
                 { return LayoutSortOrder.None; }
 
-                // Any value other than exactly "asc", including "ASC", counts as descending.
+                // Any remaining value other than exactly "asc", including "ASC", counts as descending.
                 if (!object.Equals(_direction, "asc"))
                 { return LayoutSortOrder.Desc; }
 
