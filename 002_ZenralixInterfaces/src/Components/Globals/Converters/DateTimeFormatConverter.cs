@@ -47,9 +47,14 @@ namespace Zenralix.Interfaces.Components.Globals.Converters
             // value is treated as local time before output.
             var defUtcDt = serverDt.Kind == DateTimeKind.Utc ? serverDt : serverDt.ToUniversalTime();
 
-                // WriteRawValue emits the text without quotes or escaping, so the mask decides
-                // whether the output is valid JSON.
-                writer.WriteRawValue(defUtcDt.ToString(FullDateMaskForVisualValue, CultureInfo.InvariantCulture));
+                var text = defUtcDt.ToString(FullDateMaskForVisualValue, CultureInfo.InvariantCulture);
+                // A date on its own is written bare, as callers take the text as the value and
+                // parse it back with ToDateTime; inside an object or array it is written as a
+                // quoted JSON string so the output stays valid JSON.
+                if (writer.WriteState == WriteState.Start)
+                    writer.WriteRawValue(text);
+                else
+                    writer.WriteValue(text);
             }
         #endregion Constructions
 
