@@ -20,12 +20,12 @@ namespace Zenralix.Interfaces.Components.Globals.Converters
                 try
                 {
                 // Convert.ToInt64 on the original value is tried first; if that throws, for
-                // example on out-of-range input, the parsed double is converted instead.
+                // example on out-of-range input, the parsed double is written as is instead.
                 writer.WriteValue(Convert.ToInt64(value));
                 }
             catch
                 {
-                writer.WriteValue(Convert.ToInt64(d));
+                writer.WriteValue(d);
                 }
             else
                 writer.WriteValue(d);
