@@ -112,11 +112,11 @@ namespace Zenralix.Interfaces.Components.Globals.Extensions
             double endLat = (Math.PI * end.Latitude) / 180; 
             double deltaLongitude = start.Longitude - end.Longitude;
             double deltaLat = (Math.PI * deltaLongitude) / 180;
-            // Acos gives NaN when rounding pushes the argument slightly above 1, which can happen
-            // for nearly identical points.
-            var distance = Math.Acos(Math.Sin(startLat) 
+            // The argument is clamped to [-1, 1]: for nearly identical points rounding can push it
+            // slightly above 1, where Acos would give NaN.
+            var distance = Math.Acos(Math.Min(1.0, Math.Max(-1.0, Math.Sin(startLat) 
                                      * Math.Sin(endLat) + Math.Cos(startLat) 
-                                     * Math.Cos(endLat) * Math.Cos(deltaLat));   
+                                     * Math.Cos(endLat) * Math.Cos(deltaLat))));   
             distance = ((distance * 180) / Math.PI) * 60 * 1.1515f * 1.609344f * 1000;
             return distance; 
         }
