@@ -187,7 +187,7 @@ public class AppearanceOptionsConverter : JsonConverter<AppearanceOptions>
 		// written above.
 		foreach (var kv in value.ExtraData)
 		{
-			optionsObject[kv.Key] = JToken.FromObject(kv.Value);
+			optionsObject[kv.Key] = kv.Value == null ? JValue.CreateNull() : JToken.FromObject(kv.Value);
 		}
 
 		optionsObject.WriteTo(writer);
