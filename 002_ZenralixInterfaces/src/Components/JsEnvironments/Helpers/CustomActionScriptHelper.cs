@@ -39,16 +39,22 @@ public static class CustomActionScriptHelper
 			if (lines[i].Contains(".find(") || lines[i].Contains(".findOne(") || lines[i].Contains(".orFind("))
 			{
 				var compiled = lines[i];
-				// Only the text up to the last semicolon is kept. For example, a.find(x); // c
-				// becomes a.find(x).Run(); and the trailing comment is dropped.
-				var semicolonIndex = compiled.LastIndexOf(";", System.StringComparison.Ordinal);
+				// Run is inserted before the first semicolon after the last find call. For example, a.find(x); // c
+				// becomes a.find(x).Run(); // c and the rest of the line is kept.
+				var findIndex = System.Math.Max(compiled.LastIndexOf(".find(", System.StringComparison.Ordinal),
+					System.Math.Max(compiled.LastIndexOf(".findOne(", System.StringComparison.Ordinal), compiled.LastIndexOf(".orFind(", System.StringComparison.Ordinal)));
+				var semicolonIndex = compiled.IndexOf(";", findIndex, System.StringComparison.Ordinal);
 
 				if (semicolonIndex >= 0)
 				{
-					compiled = compiled.Substring(0, semicolonIndex);
+					compiled = compiled.Substring(0, semicolonIndex) + ".Run()" + compiled.Substring(semicolonIndex);
+				}
+				else
+				{
+					compiled += ".Run();";
 				}
 				
-				lines[i] = compiled + ".Run();";
+				lines[i] = compiled;
 			}
 		}
 
