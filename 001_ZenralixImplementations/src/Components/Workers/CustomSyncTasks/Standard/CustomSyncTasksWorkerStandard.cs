@@ -536,7 +536,10 @@ public class CustomSyncTasksWorkerStandard : ICustomSyncTasksWorker
                 coId = instance.CoId,
                 type = a.field?.FieldType ?? CustomFieldType.None,
                 subType = CalculateSubType(a.field),
-                multiselect = (a.field as ICustomFieldArray)?.Multiselect ?? false
+                multiselect = (a.field as ICustomFieldArray)?.Multiselect ?? false,
+                attachments = instance.Attachments?
+                    .Where(x => x.FieldId == a.dynamicParam.Id && !x.IsFileField)
+                    .Select(x => x.FileName).ToArray()
             }).Cast<IJsFieldData>()
             .ToArray();
     }

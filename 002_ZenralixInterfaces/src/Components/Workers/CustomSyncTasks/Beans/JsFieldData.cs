@@ -26,9 +26,9 @@ namespace Zenralix.Interfaces.Components.Workers.CustomSyncTasks.Beans
         public IOptionItemWrapper[] options { get; set; }
         public string fieldOptions { get; set; }
         /// <summary>
-        /// Has no setter, so it stays null unless set elsewhere.
+        /// Stays null unless set when the field data is built.
         /// </summary>
-        public string[] attachments { get; }
+        public string[] attachments { get; set; }
         public string name { get; set; }
         public bool isAttachmentEnabled { get; set; }
         public bool isCommentEnabled { get; set; }
