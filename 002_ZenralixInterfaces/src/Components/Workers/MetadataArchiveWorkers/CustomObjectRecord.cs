@@ -28,8 +28,12 @@ namespace Zenralix.Interfaces.Components.Workers.MetadataArchiveWorkers
         [OnSerializing]
         void OnSerializing(StreamingContext context)
         {
-            // Replaces the dictionary with Attributes before writing; a null Attributes throws
-            // here.
+            // Replaces the dictionary with Attributes before writing; a null Attributes leaves
+            // the dictionary as it is.
+            if (Attributes == null)
+            {
+                return;
+            }
             Clear();
             foreach (var position in Attributes)
             {
