@@ -86,9 +86,9 @@ namespace Zenralix.Interfaces.Presenters.Common.Helpers.EnterValueOperationHelpe
                         dMax = FieldBoundaryValues.DecimalMax;
                     }
 
-                    // The double bounds become decimal here; Convert.ToDecimal throws
-                    // OverflowException for a parsed double outside decimal range.
-                    return CheckFloatValue(decimalValue, Convert.ToDecimal(dMin), Convert.ToDecimal(dMax));
+                    // The double bounds become decimal here; a bound outside decimal range is
+                    // clamped to it.
+                    return CheckFloatValue(decimalValue, ToDecimalBound(dMin, decimal.MinValue), ToDecimalBound(dMax, decimal.MaxValue));
 
                 case CustomFieldFloatType.Single:
                     if (!double.TryParse(minValue, out double min))
@@ -101,7 +101,7 @@ namespace Zenralix.Interfaces.Presenters.Common.Helpers.EnterValueOperationHelpe
                         max = FieldBoundaryValues.SingleMax;
                     }
 
-                    return CheckFloatValue(decimalValue, Convert.ToDecimal(min), Convert.ToDecimal(max));
+                    return CheckFloatValue(decimalValue, ToDecimalBound(min, decimal.MinValue), ToDecimalBound(max, decimal.MaxValue));
 
                 case CustomFieldFloatType.Double:
                     if (!decimal.TryParse(minValue, out var fMin))
@@ -240,6 +240,26 @@ namespace Zenralix.Interfaces.Presenters.Common.Helpers.EnterValueOperationHelpe
             }
 
             return Tuple.Create(true, string.Empty);
+        }
+
+        private static decimal ToDecimalBound(double bound, decimal nanBound)
+        {
+            if (double.IsNaN(bound))
+            {
+                return nanBound;
+            }
+
+            if (bound >= (double)decimal.MaxValue)
+            {
+                return decimal.MaxValue;
+            }
+
+            if (bound <= (double)decimal.MinValue)
+            {
+                return decimal.MinValue;
+            }
+
+            return Convert.ToDecimal(bound);
         }
 
         private Tuple<bool, string> CheckIntValue(long longValue, long min, long max)
