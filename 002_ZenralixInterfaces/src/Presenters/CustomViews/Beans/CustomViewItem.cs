@@ -149,7 +149,7 @@ namespace Zenralix.Interfaces.Presenters.CustomViews.Beans
 
 		public IList<OptionItem> Options
 		{
-			get { return JsonConvert.DeserializeObject<IList<OptionItem>>(_optionsStr); }
+			get { return _optionsStr == null ? new List<OptionItem>() : JsonConvert.DeserializeObject<IList<OptionItem>>(_optionsStr); }
 			set { _optionsStr = JsonConvert.SerializeObject(value); }
 		}
 
