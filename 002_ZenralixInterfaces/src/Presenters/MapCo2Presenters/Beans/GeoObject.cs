@@ -59,9 +59,8 @@ public class GeoObject
 		Section = feature.Properties?.TryGetValue(SectionKey, out o) == true ? o.ToString() : "";
 		Group = feature.Properties?.TryGetValue(GroupKey, out o) == true ? o.ToString() : "";
 		// True when "selected" is missing, or when it converts to true. When Properties itself is
-		// null, the lookup yields null rather than false, so o is the initial empty string and
-		// Convert.ToBoolean is called on it.
-		IsEnabled = feature.Properties?.TryGetValue(EnabledKey, out o) == false || Convert.ToBoolean(o ?? "true");
+		// null, the lookup yields null, which is treated the same as a missing key.
+		IsEnabled = feature.Properties?.TryGetValue(EnabledKey, out o) != true || Convert.ToBoolean(o ?? "true");
 		
 		// Only the first property of the "ref" object is used: its name is converted with
 		// ToNumeric and its value is read as an int.
