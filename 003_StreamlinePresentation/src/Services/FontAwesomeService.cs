@@ -55,7 +55,7 @@ public static class FontAwesomeService
             if (_isInitialized)
                 return;
 
-            await LoadIconsJsonAsync();
+            await LoadIconsJsonAsync().ConfigureAwait(false);
         }
         finally
         {
@@ -68,16 +68,16 @@ public static class FontAwesomeService
     /// </summary>
     private static async Task LoadIconsJsonAsync()
     {
-        // This guard is needed because GetIconUnicode calls this method directly without taking
-        // InitializationLock.
+        // This guard repeats the check made by InitializeAsync, which holds InitializationLock
+        // while calling this method.
         if (_isInitialized)
             return; // Already initialized
 
         try
         {
-            using var stream = await FileSystem.OpenAppPackageFileAsync("FontAwesome/icons.json");
+            using var stream = await FileSystem.OpenAppPackageFileAsync("FontAwesome/icons.json").ConfigureAwait(false);
             using var reader = new StreamReader(stream);
-            var json = await reader.ReadToEndAsync();
+            var json = await reader.ReadToEndAsync().ConfigureAwait(false);
             var jsonObject = JObject.Parse(json);
 
             foreach (var property in jsonObject)
@@ -161,9 +161,9 @@ public static class FontAwesomeService
         if (!_isInitialized)
         {
             _logger?.Warn("FontAwesomeService not initialized. Call InitializeAsync() during app startup.");
-            // Blocking here can deadlock if this runs on the UI thread, because the file read may
-            // need that thread to finish.
-            LoadIconsJsonAsync().Wait();
+            // The load runs on a thread-pool thread under InitializationLock, so blocking here does
+            // not wait on the UI thread.
+            Task.Run(() => InitializeAsync(_logger)).Wait();
         }
 
         var normalized = iconName.ToLower().Replace(" ", "-");
