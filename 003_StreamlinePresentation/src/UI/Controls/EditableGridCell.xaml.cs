@@ -68,7 +68,13 @@ public partial class EditableGridCell : ContentView
             foreach (var child in FieldsGrid.Children)
             {
                 if (child is Border pill)
-                    ApplyField(pill, vm.Fields[childIndex++]);
+                {
+                    var field = vm.Fields[childIndex++];
+                    ApplyField(pill, field);
+                    Grid.SetRow(pill, field.Row * 2);
+                    Grid.SetColumn(pill, field.Column);
+                    Grid.SetColumnSpan(pill, field.Width);
+                }
             }
         }
         else
