@@ -49,13 +49,13 @@ public class NotificationsPopup : View, INotificationsPopupController
 
     public void OnAppearing()
     {
-        _viewModel.CloseRequested += CloseRequested;
+        _viewModel.CloseRequested += OnViewModelCloseRequested;
         _viewModel.OnAppearing();
     }
 
     public void OnDisappearing()
     {
-        _viewModel.CloseRequested -= CloseRequested;
+        _viewModel.CloseRequested -= OnViewModelCloseRequested;
         _viewModel.OnDisappearing();
     }
 
@@ -63,6 +63,8 @@ public class NotificationsPopup : View, INotificationsPopupController
          _viewModel.AddNotification(notificationItem);
     
     public event EventHandler? CloseRequested;
+
+    private void OnViewModelCloseRequested(object? sender, EventArgs e) => CloseRequested?.Invoke(sender, e);
 
     public void OnItemSelected(NotificationDisplayItem item) => _viewModel.SelectNotification(item);
     public void OnSwipeUp() => _viewModel.SwipeUpCommand.Execute(null);
