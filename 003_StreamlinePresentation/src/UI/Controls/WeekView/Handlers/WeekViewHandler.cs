@@ -81,6 +81,8 @@ public class WeekViewHandler : ViewHandler<Controls.WeekView.WeekView, View>
         // Post to UI thread
         _recyclerView.Post(() =>
         {
+            if (_recyclerView == null || _weekViewModel == null) return;
+
             // Find today's position in adapter
             var todayPosition = _weekViewModel.Days.ToList().FindIndex(d => d.Date.Date == DateTime.Today);
             // If today is not in the loaded days, or its column is off screen, nothing is redrawn.
@@ -433,6 +435,7 @@ public class WeekViewHandler : ViewHandler<Controls.WeekView.WeekView, View>
         // Initialize layout and set up adapter
         _containerView.Post(() =>
         {
+            if (_containerView == null || _recyclerView == null) return;
             var containerWidth = _containerView.Width;
             // If the container has not been measured yet, the width, adapter refresh and initial
             // scroll are all skipped, and nothing tries again later.
@@ -461,7 +464,7 @@ public class WeekViewHandler : ViewHandler<Controls.WeekView.WeekView, View>
             // Scroll to center day (Today) horizontally
             _recyclerView.Post(() =>
             {
-                if (_recyclerView.GetLayoutManager() is LinearLayoutManager rlm)
+                if (_recyclerView?.GetLayoutManager() is LinearLayoutManager rlm)
                 {
                     // The vertical scroll waits for this horizontal jump because both run in order
                     // on the same queue.
