@@ -108,9 +108,9 @@ public class WeekViewGestureDetector : RecyclerView.SimpleOnItemTouchListener
         float density = _recyclerView.Resources!.DisplayMetrics!.Density;
         double hourHeightPixels = _config.HourHeight * density;
 
-        // Unlike DayView's grid, this ignores the half-hour offset: y = 0 maps to 00:00. For
-        // example, y = 300 px with HourHeight 60 at density 2 gives 2.5 h, which is 02:30.
-        double hoursFromStart = localY / hourHeightPixels;
+        // Like DayView's grid, this applies the half-hour offset: y = half an hour maps to 00:00. For
+        // example, y = 300 px with HourHeight 60 at density 2 gives 2.5 h, which is 02:00.
+        double hoursFromStart = localY / hourHeightPixels - 0.5;
 
         int hour = (int)hoursFromStart;
         int minutes = (int)((hoursFromStart - hour) * 60);
