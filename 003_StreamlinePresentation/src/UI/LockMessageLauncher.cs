@@ -6,8 +6,8 @@ public class LockMessageLauncher
 {
     private Popup? _currentPopup;
     /// <summary>
-    /// Only changed on the main thread, but Show reads it before dispatching, so two quick calls
-    /// from the caller can both pass the check before either popup is created.
+    /// Only changed on the main thread. Show reads it before dispatching, and two quick calls can
+    /// both pass that check; the queued action checks again, so only one popup is created.
     /// </summary>
     private bool _isPresent = false;
 
@@ -18,6 +18,7 @@ public class LockMessageLauncher
         
         MainThread.BeginInvokeOnMainThread(() =>
         {
+            if (_isPresent) return;
             _currentPopup = new UI.Views.LockMessagePopup(message);
             _isPresent = true;
         
@@ -44,6 +45,7 @@ public class LockMessageLauncher
         
         MainThread.BeginInvokeOnMainThread(() =>
         {
+            if (_isPresent) return;
             _currentPopup = new UI.Views.LockMessagePopup(message, actionTitle, action);
             _isPresent = true;
         
@@ -72,7 +74,7 @@ public class LockMessageLauncher
         {
             // The popup is captured when the lambda runs, and both checks ran earlier; a Show that
             // starts after this clears the state can open a new popup.
-            _currentPopup.Close();
+            _currentPopup?.Close();
             _currentPopup = null;
             _isPresent = false;
         });
