@@ -10,7 +10,7 @@ namespace Streamline.Presentation.UI.Pages
     {
         private void OnToggleModeClicked()
         {
-            CurrentViewMode = IsListMode ? CoListViewMode.Grid : CoListViewMode.List;
+            CurrentViewMode = IsListMode ? CoListViewMode.Tiles : CoListViewMode.List;
         }
         /// <summary>
         /// Marks or unmarks a favourite locally and refilters before the presenter call, so the
