@@ -22,10 +22,10 @@ namespace Streamline.Presentation.UI.Pages
 			LoadDataCommand = new LoadGridDataCommand(dispatcher);
 			LoadTableCommand = new LoadTableCommand(dispatcher);
 
-			// This call runs before navigation has applied the "coId" query value, so CoId still
-			// holds its initial value at this point; the result is discarded and any exception
-			// stays in the returned task.
-			_ = LoadDataAsync(HideCode, Session, TableType, CoId);
+			// Navigation applies "coId" after construction and the CoId setter loads then; here a
+			// load runs only if CoId already holds a value.
+			if (!string.IsNullOrEmpty(CoId))
+				_ = LoadDataAsync(HideCode, Session, TableType, CoId);
 		}
 
 		private readonly IRequestDispatcher _dispatcher;
