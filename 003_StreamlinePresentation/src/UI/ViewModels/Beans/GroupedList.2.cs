@@ -106,11 +106,17 @@ public class GroupedList : ObservableCollection<Group>
                         var oldGroup = this[index];
                         var newGroup = newGroupsCopied[index];
 
+                        // A collapsed group shows no rows, so expand it briefly to read all of its items.
+                        var newIsExpanded = newGroup.IsExpanded;
+                        newGroup.IsExpanded = true;
+                        var newItems = newGroup.ToList();
+                        newGroup.IsExpanded = newIsExpanded;
+
                         //update
-                        oldGroup.IsExpanded = newGroup.IsExpanded;
+                        oldGroup.IsExpanded = newIsExpanded;
                         // Matching groups are kept and updated in place without setting updated,
                         // so item changes do not cause a Reset.
-                        oldGroup.UpdateItems(newGroup.ToList());
+                        oldGroup.UpdateItems(newItems);
                     }
                 }
             }
