@@ -68,6 +68,8 @@ namespace Streamline.Presentation.UI.ViewModels.Beans
         {
             // The whole new list becomes the backing list used when the group is expanded again.
             _items = newItems;
+            // A collapsed group shows no rows; expanding it inserts the new backing list.
+            if (!_isExpanded) return;
 
             BatchUpdate(() =>
             {
@@ -323,13 +325,18 @@ namespace Streamline.Presentation.UI.ViewModels.Beans
                         var newGroup = newGroupsList[i];
 
                         // The existing instance is kept, so handlers from AttachHandlers survive.
-                        // Expansion is applied before the items. newGroup.ToList() copies the new
-                        // group's visible rows, not its backing list.
+                        // Expansion is applied before the items. A collapsed new group is expanded
+                        // briefly so newGroup.ToList() copies its whole backing list.
                         oldGroup.IsExpanded = newGroup.IsExpanded;
+
+                        var collapsedNewGroup = !newGroup.IsExpanded && newGroup.Count == 0 && !newGroup.IsEmpty;
+                        if (collapsedNewGroup) newGroup.IsExpanded = true;
 
                         // Group items raise their own change notifications internally
                         // via their custom method UpdateItems(...).
                         oldGroup.UpdateItems(newGroup.ToList());
+
+                        if (collapsedNewGroup) newGroup.IsExpanded = false;
                     }
                 }
 
