@@ -148,6 +148,10 @@ public class RoundedEdgeView : GraphicsView
                     90, 0, true, false);
                 canvas.DrawArc(0, 0, 2 * radius, 2 * radius, 90, 180, false, false);
             }
+            else
+            {
+                canvas.DrawLine(0, 0, rect.Width, 0);
+            }
 
             // Right edge down to bottom-right corner
             canvas.DrawLine(
@@ -174,6 +178,10 @@ public class RoundedEdgeView : GraphicsView
                     0, rect.Height - 2 * radius,
                     2 * radius, 2 * radius,
                     180, 270, false, false);
+            }
+            else
+            {
+                canvas.DrawLine(0, rect.Height, rect.Width, rect.Height);
             }
 
             // Left edge closes the outline; when a corner is rounded, that end stops one radius
