@@ -268,7 +268,7 @@ public partial class CustomInstanceControllerStandard : ICustomInstanceControlle
         // status.
         if (instance != null && instance.CiId > 0)
         {
-            var coId = (param as ParametersForNetRequests.CreateComments)?.CoId ?? -1;
+            var coId = GetCommentCustomObjectId();
             AddLocalInstance(coId, instance, CustomInstanceStatuses.Error);
         }
         return tempInstanceIdCreateComment;
