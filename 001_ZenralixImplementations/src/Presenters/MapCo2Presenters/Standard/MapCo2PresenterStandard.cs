@@ -1295,7 +1295,7 @@ namespace Zenralix.Implementations.Presenters.MapCo2Presenters.Standard
 
                    // Case only decides when both are letters of different case; the lowercase one
                    // wins, so "b" sorts before "A" even though 'A' has the smaller code.
-                   return isUp1 ? ch2 - ch1 : ch1 - ch2;
+                   return ch2 - ch1;
                }
 
                // All of the shorter string matched, so length decides; equal strings that are not
