@@ -1555,7 +1555,12 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                 customObjectFormItem.FieldValue = fieldValue;
 
                 RaiseFieldValueChangeEvent(_fieldIdOfTouchField);
-            });
+            }).ContinueWith(t =>
+            {
+                var ex = t.Exception?.GetBaseException();
+                Logger.Error($"OnRtlSelected throws: {ex?.Message} {ex?.StackTrace}", ex);
+                ShowErrorMessage?.Invoke(ex?.Message);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private IList<string> BuildRtlVisualValue(IList<int> ciIds)
