@@ -94,6 +94,28 @@ public class PageViewModelJobsTests : IDisposable
         Assert.Equal((WorkOrders, 2004), (opened.CoId, opened.CiId));
     }
 
+    /// <summary>
+    /// The settings page refills its groups keeping a collapsed section collapsed; the section must
+    /// still show its rows when it is expanded again.
+    /// </summary>
+    [Fact]
+    public void CollapsedGroupKeepsItsRowsAcrossARefresh()
+    {
+        Group Section(bool expanded) => new("Network", "Network", expanded,
+            [new SettingsItemModel("Host:", "a"), new SettingsItemModel("Port:", "1")]);
+        var list = new GroupedList<Group>();
+        var shown = Section(true);
+        list.AttachHandlers(shown);
+        list.SetGroups([shown]);
+        shown.HeaderTapCommand!.Execute(null);
+
+        list.UpdateGroups([Section(false)]);
+
+        Assert.Empty(shown);
+        shown.HeaderTapCommand!.Execute(null);
+        Assert.Equal(["Host:", "Port:"], shown.Cast<SettingsItemModel>().Select(i => i.Id));
+    }
+
     [Fact]
     public void NotificationsPageWithoutNotificationsSaysSo()
     {

@@ -75,6 +75,22 @@ public class RecordJobsTests : IDisposable
     }
 
     [Fact]
+    public void LocalSearchExcludesAListAndIncludesASingleValue()
+    {
+        Records.SyncInstancesForSync([2001, 2002, 2003, 2004], WorkOrders);
+        string Status(CustomInstance r) => r.DynamicParams.Single(p => p.Alias == "status").Value;
+
+        var notOpenOrClosed = Records.Find(WorkOrders, new Dictionary<string, object>
+            { ["status"] = new Dictionary<string, object> { ["!="] = new object[] { "open", "closed" } } }, true);
+        var closed = Records.Find(WorkOrders, new Dictionary<string, object>
+            { ["status"] = new Dictionary<string, object> { ["IN"] = new object[] { "closed" } } }, true);
+
+        Assert.Equal(["in_progress"], notOpenOrClosed.Select(Status));
+        Assert.NotEmpty(closed);
+        Assert.All(closed, r => Assert.Equal("closed", Status(r)));
+    }
+
+    [Fact]
     public void NotificationsAreFetchedAndMarkedRead()
     {
         var notifications = _app.Get<ICustomInstanceNotificationController>();

@@ -142,6 +142,12 @@ public class ScriptJobsTests : IDisposable
         using var js = Environment(WorkOrders);
         Assert.True(js.CalculateFunction("p.currentUser.canUpdate()"));
         Assert.False(js.CalculateFunction("p.currentUser.canDelete()"));
+
+        // check_permission names the checks that run; one set to false is skipped.
+        js.Execute("p.currentUser.setOptions(102, {check_permission:{delete:true}})");
+        Assert.False(js.CalculateFunction("p.currentUser.canDelete()"));
+        js.Execute("p.currentUser.setOptions(102, {check_permission:{delete:false}})");
+        Assert.True(js.CalculateFunction("p.currentUser.canDelete()"));
     }
 
     /// <summary>
@@ -156,6 +162,27 @@ public class ScriptJobsTests : IDisposable
 
         Assert.True(filters.IsSuit(filter, WorkOrders, 2001));
         Assert.False(filters.IsSuit(filter, WorkOrders, 2003));
+    }
+
+    [Fact]
+    public void FilterValueHoldingTheLettersOfAnOperatorIsComparedWhole()
+    {
+        Records.SyncInstancesForSync([2001, 2002], WorkOrders);
+        var filters = _app.Get<IFilterCalculationService>();
+
+        Assert.True(filters.IsSuit("title LIKE %LOADING%", WorkOrders, 2002));
+        Assert.False(filters.IsSuit("title LIKE %LOADING%", WorkOrders, 2001));
+    }
+
+    [Fact]
+    public void ResultValuesOfASingleRecordAreReturned()
+    {
+        Records.SyncInstancesForSync([2001], WorkOrders);
+        using var js = Form(Records.GetInstanceBy(WorkOrders, 2001)).Js;
+
+        js.Execute("utils.getResultValues([ctx.instance], 'status')");
+
+        Assert.Equal(new object[] { "open" }, (object[])js.GetCompletionValue());
     }
 
     [Fact]
