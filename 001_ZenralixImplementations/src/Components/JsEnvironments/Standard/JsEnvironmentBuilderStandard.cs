@@ -345,7 +345,7 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard
                     value: function Run() {
                         return this.valueOf();
                     },
-                    enumerable: false // Make it non-enumerable for Bug #63515
+                    enumerable: false // Make it non-enumerable
                 });
 
                 actionData = 'edit';
