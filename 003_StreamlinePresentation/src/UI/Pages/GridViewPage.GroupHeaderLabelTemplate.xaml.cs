@@ -7,7 +7,7 @@ namespace Streamline.Presentation.UI.Pages;
 
 public partial class GridViewPage : ContentPage
 {
-    private sealed partial class lw
+    private sealed partial class GroupHeaderLabelTemplate
     {
         internal object LoadDataTemplate()
         {

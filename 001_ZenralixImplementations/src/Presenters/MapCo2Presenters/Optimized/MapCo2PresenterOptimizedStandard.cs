@@ -458,7 +458,7 @@ namespace Zenralix.Implementations.Presenters.MapCo2Presenters.Optimized
 
         private void BuildJsEnvironment()
         {
-            var jsEnvectBuilder = _jsEnvironmentBuilder.GetEmptyConfiguration()
+            var configuration = _jsEnvironmentBuilder.GetEmptyConfiguration()
                 .SetCustomObjectId(_coId)
                 .SetCreatedViewId(_viewId)
                 .SetAlert(_jsUiActionsPresenter.AlertAction)
@@ -474,7 +474,7 @@ namespace Zenralix.Implementations.Presenters.MapCo2Presenters.Optimized
                 .SetOnClientBack(_jsBgActionsPresenter.GoBack)
                 .SetUiType("map");
 
-            _js = _jsEnvironmentBuilder.Build(jsEnvectBuilder);
+            _js = _jsEnvironmentBuilder.Build(configuration);
             _geoJson.FillContext(_js);
         }
 

@@ -116,7 +116,7 @@ namespace Zenralix.Interfaces.Components.Events.Models
 		/// <summary>
 		/// Ключ для поля wrong_location_reason.
 		/// </summary>
-		protected const string KetWrongLocationReason = "wrong_location_reason";
+		protected const string KeyWrongLocationReason = "wrong_location_reason";
 		/// <summary>
 		/// Ключ для Координат места НЕ по месту объекта wrong_location.
 		/// </summary>

@@ -270,7 +270,7 @@ namespace Zenralix.Implementations.Components.BusinessLogics.InstanceViews.Stand
             
             var layout = _layoutController.GetEntryBy(coId, view.Layout.Id);
 
-            var mortar = new List<Tuple<string, int, long>>();
+            var groupedInstances = new List<Tuple<string, int, long>>();
 
             var field = layout?.IsGrouped ?? false
                 ? _fieldController.GetModel().GetCustomFieldBy(coId, layout.GroupBy)
@@ -295,12 +295,12 @@ namespace Zenralix.Implementations.Components.BusinessLogics.InstanceViews.Stand
 
                 // Each tuple is (group name, ciId, time); an instance without Time is stored with
                 // 0.
-                mortar.Add(Tuple.Create(mainGroupName, ciId, instance?.Time ?? 0));
+                groupedInstances.Add(Tuple.Create(mainGroupName, ciId, instance?.Time ?? 0));
             }
 
             // Additions are applied before removals, so an instance that is both new and in the
             // deleted list ends up removed.
-            _instanceViewController.AddInstances(coId, view.Id, mortar);
+            _instanceViewController.AddInstances(coId, view.Id, groupedInstances);
 
             _instanceViewController.RemoveInstances(coId, view.Id, deletedInstances);
 
@@ -427,7 +427,7 @@ namespace Zenralix.Implementations.Components.BusinessLogics.InstanceViews.Stand
             
             var layout = _layoutController.GetEntryBy(coId, view.Layout.Id);
 
-            var mortar = new List<Tuple<string, int, long>>();
+            var groupedInstances = new List<Tuple<string, int, long>>();
 
             var field = layout?.IsGrouped ?? false
                 ? _fieldController.GetModel().GetCustomFieldBy(coId, layout.GroupBy)
@@ -445,10 +445,10 @@ namespace Zenralix.Implementations.Components.BusinessLogics.InstanceViews.Stand
                     mainGroupName = GetGroupName(field, dynamicParam);
                 }
 
-                mortar.Add(Tuple.Create(mainGroupName, ciId, instance?.Time ?? 0));
+                groupedInstances.Add(Tuple.Create(mainGroupName, ciId, instance?.Time ?? 0));
             }
             
-            _instanceViewController.AddInstancesToRelated(view.Id, coId, parentCiId, parentCoId, parentFieldId, mortar);
+            _instanceViewController.AddInstancesToRelated(view.Id, coId, parentCiId, parentCoId, parentFieldId, groupedInstances);
 
             _instanceViewController.RemoveInstancesFromRelated(view.Id, coId, parentCiId, parentCoId, parentFieldId,
                 deletedInstances);
