@@ -625,8 +625,8 @@ namespace Zenralix.Implementations.Presenters.CustomObjectForm.Standard
                     {
                         return string.Format(
                             _l10NProvider.GetStringFor("should_be_between", "Should be between {0} and {1}"),
-                            _touchedField.MinValue ?? (-922_337_203_685_477m).ToDecimalString(),
-                            _touchedField.MaxValue ?? (9_223_372_036_854_775m).ToDecimalString());
+                            _touchedField.MinValue ?? FieldBoundaryValues.FloatMin.ToDecimalString(),
+                            _touchedField.MaxValue ?? FieldBoundaryValues.FloatMax.ToDecimalString());
                     }
 
                     // Below engine level 2 the default range depends on the subtype. An unset

@@ -897,7 +897,7 @@ public class SettingDefaultUser : ISettings, ISlSiteConfig, IActivityEventConfig
     /// The long default is widened to double because longs are stored as doubles.
     /// </summary>
     private long GetLong(string key) => (long)Preferences.Get(key, _defaults.TryGetValue(key, out var v) && v is long l ? (double)l : 0.0);
-    private double GetDouble(string key) => Preferences.Get(key, _defaults.TryGetValue(key, out var v) && v is double d ? (double)d : 0);
+    private double GetDouble(string key) => Preferences.Get(key, _defaults.TryGetValue(key, out var v) && v is double d ? d : 0);
     private string PrefixForHost => Normalize(Host);
     /// <summary>
     /// Example: user "Ann" on that host gives "ann_https___server_example_". An empty user name

@@ -246,7 +246,7 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
         { // if put not UTC time, on sync after return diff = date.Ticks - _serverTimeProvider.CurrentTime.Ticks and sync will failed
             // A tick is 100 ns, so dividing by 10,000,000 stores whole seconds and drops the
             // fraction. For example, 638,000,000,005,000,000 ticks become 63,800,000,000 s.
-            var resultingTimeOfLastSyncAsLong = _serverTimeProvider.CurrentTime.Ticks/10000000;
+            var resultingTimeOfLastSyncAsLong = _serverTimeProvider.CurrentTime.Ticks/TimeSpan.TicksPerSecond;
             Logger.Debug($"ConstructTimeOfLastSync return: {resultingTimeOfLastSyncAsLong}");
             return resultingTimeOfLastSyncAsLong;
         }
@@ -263,7 +263,7 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
             // TimeOfLastSync holds whole seconds. Multiplying by 10,000,000 gives ticks, and
             // dividing by 10,000 gives milliseconds, which matches the current time in Ticks /
             // 10,000. For example, 63,800,000,000 s becomes 63,800,000,000,000 ms.
-            var timeOfLastSyncOriginalTicks = _syncCoSettings.TimeOfLastSync * 10000000L / 10000L;
+            var timeOfLastSyncOriginalTicks = _syncCoSettings.TimeOfLastSync * TimeSpan.TicksPerSecond / TimeSpan.TicksPerMillisecond;
             // The check is strictly greater, so a sync starts only once the elapsed milliseconds
             // exceed the interval.
             if (_serverTimeProvider.CurrentTime.Ticks / 10000L - timeOfLastSyncOriginalTicks > timeNeededSync)
@@ -337,7 +337,7 @@ namespace Zenralix.Implementations.Components.Services.CustomObjectSynchronisati
             var timeNeededSync = remoteSettings.CoUpdateInterval > 0
                 ? remoteSettings.CoUpdateInterval * MilliSecsPerMinute
                 : SyncCoResourcesDefaultTime;
-            var timeOfLastSyncOriginalTicks = _syncCoSettings.TimeOfLastBgSync *10000000L/10000L;
+            var timeOfLastSyncOriginalTicks = _syncCoSettings.TimeOfLastBgSync * TimeSpan.TicksPerSecond / TimeSpan.TicksPerMillisecond;
             if (_serverTimeProvider.CurrentTime.Ticks/10000L - timeOfLastSyncOriginalTicks > timeNeededSync)
             { 
                 SyncCOResourcesInBG();

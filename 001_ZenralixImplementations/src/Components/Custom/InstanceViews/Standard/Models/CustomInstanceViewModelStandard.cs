@@ -493,7 +493,7 @@ namespace Zenralix.Implementations.Components.Custom.InstanceViews.Standard.Mode
         /// </summary>
         private static long ConstructTimeOfLastSync(long ticks)
         {
-            return ticks / 10000000;
+            return ticks / TimeSpan.TicksPerSecond;
         }
 
         private void CreateOrUpdateRelatedInstanceView(int coId,

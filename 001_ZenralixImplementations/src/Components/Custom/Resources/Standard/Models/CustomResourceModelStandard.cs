@@ -97,6 +97,6 @@ public abstract class CustomResourceModelStandard<T> : ICustomResourceModel<T> w
     /// </summary>
     private long TimeOfLastSync()
     {
-        return _serverTimeProvider.CurrentTime.Ticks / 10000000;
+        return _serverTimeProvider.CurrentTime.Ticks / TimeSpan.TicksPerSecond;
     }
 }
