@@ -96,15 +96,13 @@ namespace Zenralix.Implementations.Components.Logger.AppLoggersNLog
         public IAppLogger GetLogger<T>()
         {
             var logger = LogManager.GetLogger(typeof(T).Name);
-            var appLogger = new AppLoggerNLog(_loggerSettings, logger);
-            return appLogger;
+            return new AppLoggerNLog(_loggerSettings, logger);
         }
 
         public IAppLogger GetLogger(Type type)
         {
             var logger = LogManager.GetLogger(type.Name);
-            var appLogger = new AppLoggerNLog(_loggerSettings, logger);
-            return appLogger;
+            return new AppLoggerNLog(_loggerSettings, logger);
         }
         
         /// <summary>

@@ -1535,24 +1535,21 @@ public class CustomObjectFormPresenter : ICustomObjectFormPresenter
     {
         var oldValue = CoTypeConverter.ConvertBy(formItem.OldValue, formItem.FieldType, formItem.FieldSubType,
             formItem.Multiselect);
-        var jsValue = _jsConverter.ToJsValue(oldValue);
-        return jsValue;
+        return _jsConverter.ToJsValue(oldValue);
     }
 
     private object GetJsValue(CustomObjectFormItem formItem)
     {
         var value = CoTypeConverter.ConvertBy(formItem.Value, formItem.FieldType, formItem.FieldSubType,
             formItem.Multiselect);
-        var jsValue = _jsConverter.ToJsValue(value);
-        return jsValue;
+        return _jsConverter.ToJsValue(value);
     }
 
     private object GetJsValue(CustomObjectFormItem formItem, string strValue)
     {
         var value = CoTypeConverter.ConvertBy(strValue, formItem.FieldType, formItem.FieldSubType,
             formItem.Multiselect);
-        var jsValue = _jsConverter.ToJsValue(value);
-        return jsValue;
+        return _jsConverter.ToJsValue(value);
     }
 
     private CustomForm GetVisibleForm()

@@ -798,13 +798,11 @@ namespace Zenralix.Implementations.Presenters.MapPresenters.Standard
             Logger.Debug("Get actual location");
             var actualLocation = _locationProvider.GetActualLocationPoint();
             // With no device fix, this returns 0,0 rather than null.
-            GeoPoint? temp = new GeoPoint()
+            return new GeoPoint()
             {
                 Latitude = actualLocation?.Latitude ?? 0,
                 Longitude = actualLocation?.Longitude ?? 0
             };
-
-            return temp;
         }
 
         private void SaveMapLayerToDB(int coId, int viewId, string conditions, string mapLayers, IList<MapLayer> layers)

@@ -321,22 +321,19 @@ namespace Zenralix.Implementations.Components.Custom.InstanceViews.Standard.Mode
         public CustomInstanceView GetGridInstanceView(int coId, int viewId, string conditions, string query,
             long timeSec = 0)
         {
-            var model = _dao.GetGrid(viewId, coId, conditions, query);
-            return model;
+            return _dao.GetGrid(viewId, coId, conditions, query);
         }
 
         public CustomInstanceView GetRelatedInstanceView(int id, int coId, int parentCiId, int parentCoId,
             int parentFieldId, string query, long timeSec)
         {
-            var model = _dao.GetRelated(id, coId, parentCiId, parentCoId, parentFieldId, query);
-            return model;
+            return _dao.GetRelated(id, coId, parentCiId, parentCoId, parentFieldId, query);
         }
 
         public IList<CustomInstanceView> GetRelatedInstanceViews(int id, int coId, int parentCiId, int parentCoId,
             string query, long timeSec)
         {
-            var models = _dao.GetRelatedList(id, coId, parentCiId, parentCoId, query);
-            return models;
+            return _dao.GetRelatedList(id, coId, parentCiId, parentCoId, query);
         }
 
         public IList<CustomInstanceViewGroup> GetInstancesGroupsFromView(int coId, int viewId, string conditions,
