@@ -41,8 +41,7 @@ namespace Zenralix.Implementations.Components.BusinessLogics.Permissions.Standar
             {
                 return IsInternetConnectionAvailable
                     ? HasPermissionByName(PermissionNames.CREATE.GetDescription())
-                    : HasPermissionByName(PermissionNames.CREATE_ENTRIES_OFFLINE.GetDescription()
-) &&
+                    : HasPermissionByName(PermissionNames.CREATE_ENTRIES_OFFLINE.GetDescription()) &&
                       HasPermissionByName(PermissionNames.CREATE.GetDescription());
             }
         }

@@ -63,22 +63,16 @@ public class CustomFieldGeoJsonStandard :
 	public LinkPoints LinkPoints { get; protected internal set; }
 
 	/// <summary>
-	/// Only JsonException is caught; any other exception from deserialization still propagates out
-	/// of the constructor.
+	/// Only JsonException, and the ArgumentNullException that a null value gives, are caught; any
+	/// other exception from deserialization still propagates out of the constructor.
 	/// </summary>
 	private void DeserializeGeoJsonType(string json)
 	{
-		if (json == null)
-		{
-			GeoJsonType = CustomFieldGeoJsonType.Point;
-			return;
-		}
-
 		try
 		{
 			GeoJsonType = JsonConvert.DeserializeObject<CustomFieldGeoJsonType>(json);
 		}
-		catch (JsonException)
+		catch (Exception e) when (e is JsonException or ArgumentNullException)
 		{
 			GeoJsonType = CustomFieldGeoJsonType.Point;
 		}
@@ -89,64 +83,44 @@ public class CustomFieldGeoJsonStandard :
 	/// </summary>
 	private void DeserializeDefaultObjectTypePoints(string json)
 	{
-		if (json == null)
-		{
-			return;
-		}
-
 		try
 		{
 			DefaultObjectTypePoints = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
 		}
-		catch (JsonException)
+		catch (Exception e) when (e is JsonException or ArgumentNullException)
 		{
 		}
 	}
 
 	private void DeserializeDefaultObjectTypeLinks(string json)
 	{
-		if (json == null)
-		{
-			return;
-		}
-
 		try
 		{
 			DefaultObjectTypeLinks = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
 		}
-		catch (JsonException)
+		catch (Exception e) when (e is JsonException or ArgumentNullException)
 		{
 		}
 	}
 
 	private void DeserializeSearchDataSource(string json)
 	{
-		if (json == null)
-		{
-			return;
-		}
-
 		try
 		{
 			SearchDataSource = JsonConvert.DeserializeObject<CoIdAliasPair>(json);
 		}
-		catch (JsonException)
+		catch (Exception e) when (e is JsonException or ArgumentNullException)
 		{
 		}
 	}
 
 	private void DeserializeLinkPoints(string json)
 	{
-		if (json == null)
-		{
-			return;
-		}
-
 		try
 		{
 			LinkPoints = JsonConvert.DeserializeObject<LinkPoints>(json);
 		}
-		catch (JsonException)
+		catch (Exception e) when (e is JsonException or ArgumentNullException)
 		{
 		}
 	}
