@@ -9,8 +9,8 @@ namespace Streamline.Presentation.UI.Pages
     public partial class CustomObjectsListPage : ContentPage
     {
         /// <summary>
-        /// Builds the row for each menu entry; every binding path is relative to the ObjectMenuItem
-        /// set as the row's BindingContext.
+        /// Builds the row for each menu entry; every binding path but the favourite command's is
+        /// relative to the ObjectMenuItem set as the row's BindingContext.
         /// </summary>
         private static DataTemplate CreateObjectMenuItemTemplate()
         {
@@ -44,6 +44,8 @@ namespace Streamline.Presentation.UI.Pages
                 // "." binds the parameter to the whole entry, so the tap passes the ObjectMenuItem
                 // itself.
                 favoriteTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                favoriteTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(ToggleFavoriteCommand),
+                    source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(CustomObjectsListPage))));
                 favoriteLabel.GestureRecognizers.Add(favoriteTap);
                 // When IsFavorite is false the label is hidden and its tap cannot fire.
                 favoriteLabel.SetBinding(IsVisibleProperty, nameof(ObjectMenuItem.IsFavorite));

@@ -277,9 +277,10 @@ public partial class CustomObjectsListPage : ContentPage {
 		if (_presenter == null) return;
 		var isPresenterLoaded = _presenter.IsLoaded;
 		var visible = _presenter.GetVisibleObjects();
-		// Rebuilding is skipped when the visible count and loaded state are unchanged, so a change
-		// that keeps the same count (a rename, a favourite flip) is not picked up here.
-		if (visible.Count == _lastVisibleCount && isPresenterLoaded == _lastPresenterLoadedState) return;
+		// Rebuilding is skipped when the loaded state and the visible ids and names are unchanged; a
+		// favourite flip is shown by the tap itself.
+		if (visible.Count == _lastVisibleCount && isPresenterLoaded == _lastPresenterLoadedState
+			&& visible.Select(o => (o.Id, o.Name)).SequenceEqual(_allObjects.Select(o => (o.Id, o.Name)))) return;
 		_lastVisibleCount = visible.Count;
 		_lastPresenterLoadedState = isPresenterLoaded;
 		_allObjects.Clear();
