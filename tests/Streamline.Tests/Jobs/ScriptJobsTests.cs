@@ -80,9 +80,16 @@ public class ScriptJobsTests : IDisposable
     [Fact]
     public void DefaultValueComesFromTheFieldScript()
     {
+        var fields = Path.Combine(_app.ServerData, "metadata", $"{WorkOrders}", "fields.json");
+        var list = JArray.Parse(File.ReadAllText(fields));
+        list.Add(new JObject { ["id"] = 1028, ["alias"] = "note", ["name"] = "Note", ["type"] = "text", ["default_value_script"] = "missing.note" });
+        File.WriteAllText(fields, list.ToString());
+        Assert.True(_app.SyncMetadata());
+
         var record = Records.CreateLocalInstance(WorkOrders);
 
         Assert.Equal("8", Value(Records.GetInstanceBy(WorkOrders, record.CiId), "hours"));
+        Assert.Equal("", Value(Records.GetInstanceBy(WorkOrders, record.CiId), "note"));
     }
 
     [Fact]

@@ -32,6 +32,7 @@ public class JsEnvironmentStandard
 
             // A null script evaluates "true", so the completion value becomes true.
             script ??= "true";
+            _completionValue = JsValue.Undefined;
 
             try
             {
@@ -42,7 +43,7 @@ public class JsEnvironmentStandard
             }
             catch (Exception exp)
             {
-                // On failure, _completionValue keeps the result of the previous script.
+                // On failure, _completionValue stays undefined, not the previous script's result.
                 Logger.Error($"Script [{script}] throw {exp.Message} {exp.StackTrace}", exp);
             }
         }
