@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Connection;
 using Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Parser;
 using Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.RequestParams;
 using Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.TransmissionManagers;
@@ -122,6 +123,19 @@ public sealed class NetworkLayerTests : IDisposable
         }
 
         net.PortionSize = 0;
+    }
+
+    [Fact]
+    public async Task UploadOfAFileThatCannotBeReadFinishesAsFailed()
+    {
+        _kit.Storage.WriteFile("empty.bin", []);
+        using var stream = _kit.Storage.ReadFileStream("empty.bin");
+        var connection = new NetBinaryConnection(_kit.Checker) { Body = "{}"u8.ToArray(), BodyStream = stream, PortionSize = 1000 };
+        var finished = NextFinish(connection.Reply);
+
+        connection.GetReply();
+
+        Assert.Equal(NetOperation.Fail, await finished.WaitAsync(StubServerKit.Timeout));
     }
 
     private static Task<NetOperation> NextFinish(IReply reply)

@@ -587,6 +587,7 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
             switch (arg.Value)
             {
                 case Statuses.NetOperation.NoError:
+                    lock (Locker)
                     {
                         var connection = _connectionOfflineQueue.FirstOrDefault(x => x.Reply.Id == reply.Id);
                         if (connection != null)
@@ -622,7 +623,10 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg
             // its head.
             if (arg.Value != NetworkConnectionStatuses.OFFLINE)
             {
-                this.TryResentQueue();
+                lock (Locker)
+                {
+                    this.TryResentQueue();
+                }
             }
         }
 

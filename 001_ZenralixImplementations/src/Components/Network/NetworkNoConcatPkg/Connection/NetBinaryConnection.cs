@@ -1054,8 +1054,17 @@ namespace Zenralix.Implementations.Components.Network.NetworkNoConcatPkg.Connect
 
         private void FinishingGetData(Task<string> getStringResponseTask)
         {
-            // Result rethrows a fault from GetResponseData, such as the end-of-file exception,
-            // wrapped in an AggregateException.
+            // A fault from GetResponseData, such as the end-of-file exception, finishes the reply
+            // as Fail with no data.
+            if (getStringResponseTask.IsFaulted)
+            {
+                var e = getStringResponseTask.Exception.InnerException;
+                Logger.Error($"Request ID = {_reply.Id} Exception = {e.Message} {e.StackTrace}", e);
+                _reply.Status = Statuses.NetOperation.Fail;
+                FillReply(string.Empty);
+                return;
+            }
+
             FillReply(getStringResponseTask.Result);
         }
 
