@@ -12,6 +12,7 @@ using Zenralix.Interfaces.Components.Network.RequestParams;
 using Zenralix.Interfaces.Components.Services.Authorization;
 using Zenralix.Interfaces.Components.UserProfiles.Controllers;
 using Zenralix.Interfaces.Components.Users.Controllers;
+using Zenralix.Interfaces.Presenters.ChangePassword;
 
 namespace Streamline.Tests.Jobs;
 
@@ -90,6 +91,14 @@ public class LoginJobsTests : IDisposable
         Profile.ChangePasswordUnsignedUser("newbie", "start123", "fresh789");
         Auth.Login("newbie", "fresh789");
         Assert.True(Auth.IsUserLogged());
+
+        var presenter = _app.Get<IChangePasswordPresenter>();
+        var finished = 0;
+        string failure = null;
+        presenter.FinishChangePassword = () => finished++;
+        presenter.FailChangePassword = message => failure = message;
+        presenter.ChangePassword("fresh789", "Better123!", "Better123!");
+        Assert.Equal((1, null), (finished, failure));
     }
 
     [Fact]

@@ -147,11 +147,11 @@ namespace Zenralix.Implementations.Presenters.ChangePassword.Standard
         
         private void OnResourceAccessStatusChange(object? sender, StatusesResourceAccessEventArgs args)
         {
-            // Only non-Ok statuses are handled here. Finish is raised before Fail, so the view
+            // Every status ends the pending state. Finish is raised before Fail, so the view
             // ends its pending state before it shows the network error.
+            FinishChangePassword();
             if (args.Value != Statuses.ResourceAccess.Ok)
             {
-                FinishChangePassword();
                 FailChangePassword(_userProfileController.NetErrorMessage);
             }
         }
