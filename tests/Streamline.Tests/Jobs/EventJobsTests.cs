@@ -108,6 +108,24 @@ public class EventJobsTests : IDisposable
     }
 
     [Fact]
+    public void NewEventWithAnActivityThatIsNotListedIsRefused()
+    {
+        _app.Get<IAuthorizationService>().Login("demo", "demo123");
+        _app.SyncSitesAndActivities();
+        var presenter = _app.Get<ICreateNewEventPresenter>();
+        var backToScheduler = false;
+        string error = null;
+        presenter.BackToScheduler = () => backToScheduler = true;
+        presenter.ShowErrorMessage = message => error = message;
+
+        presenter.ChooseActivity("Meter");
+        presenter.UpdateTableSource();
+        presenter.CreateEvent();
+
+        Assert.Equal(("Please select Activity", false), (error, backToScheduler));
+    }
+
+    [Fact]
     public void EventFormIsFilledAndItsReportSent()
     {
         _app.SignInWithEventsToday();

@@ -187,7 +187,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
         private void UpdateCreateNewEventTableItems()
         {
             if (_createNewEventTableItems.Count == 0 ||
-                string.IsNullOrEmpty(_createNewEventTableItems.FirstOrDefault(x => x.Header.Equals(_activityHeader))?.Value))
+                !_activitiesNames.Contains(_createNewEventTableItems.FirstOrDefault(x => x.Header.Equals(_activityHeader))?.Value))
             {
                 return;
             }
@@ -318,7 +318,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
         /// </summary>
         private bool AllFieldsPromptAndCorrect()
         {
-            if (string.IsNullOrEmpty(_createNewEventTableItems.FirstOrDefault(x => x.Header.Equals(_activityHeader))?.Value))
+            if (!_activitiesNames.Contains(_createNewEventTableItems.FirstOrDefault(x => x.Header.Equals(_activityHeader))?.Value))
             {
                 ShowErrorMessage?.Invoke(_l10NProvider.GetStringFor("select_activity", "Please select Activity"));
                 return false;
@@ -382,7 +382,7 @@ namespace Zenralix.Implementations.Presenters.CreateNewEvent.Standard
         }
 
         /// <summary>
-        /// Called only after AllFieldsPromptAndCorrect has passed, so an activity value is present
+        /// Called only after AllFieldsPromptAndCorrect has passed, so a listed activity is chosen
         /// when this runs.
         /// </summary>
         private EventTemplate CreateTemplateForNewEvent()
