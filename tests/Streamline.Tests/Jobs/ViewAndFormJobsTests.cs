@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Maui.Networking;
 using Newtonsoft.Json.Linq;
 using Streamline.Device;
@@ -324,6 +325,29 @@ public class ViewAndFormJobsTests : IDisposable
         // The site layout sorts by name ascending: City shop, Head office, North warehouse.
         Assert.Equal([303, 301, 302], rows);
         Assert.Equal([303, 301, 302], rtl.Select(i => i.Id));
+    }
+
+    [Fact]
+    public void SitesSortedByLatitudeAreInOrderWhereTheDecimalSeparatorIsAComma()
+    {
+        var layouts = Path.Combine(_app.ServerData, "metadata", Sites.ToString(), "layouts.json");
+        File.WriteAllText(layouts, File.ReadAllText(layouts).Replace("\"sort\": { \"field\": { \"id\": 1011 }", "\"sort\": { \"field\": { \"id\": 1015 }"));
+        Assert.True(_app.SyncMetadata());
+        DeviceServices.Connectivity.Set(NetworkAccess.None);
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            var reference = _app.Get<ICustomReferenceViewPresenter>();
+            var rows = BuildView(reference, () => reference.RequestReferenceItems(WorkOrders, 2001, 1022, 0, 0));
+
+            // 52.36, 52.3702, 52.39
+            Assert.Equal([303, 301, 302], rows);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     }
 
     [Theory]

@@ -1968,9 +1968,10 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
                     
                     // same as string, but `4` is still less than `14`
                     case CustomFieldType.Float:
-                        // A value that does not parse as float is compared as 0.
-                        float.TryParse(a.SortField, out float floatA);
-                        float.TryParse(b.SortField, out float floatB);
+                        // Values are read in the en-GB format they are shown in; a value that does
+                        // not parse as float is compared as 0.
+                        float.TryParse(a.SortField, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-GB"), out float floatA);
+                        float.TryParse(b.SortField, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-GB"), out float floatB);
                         return direction * floatA.CompareTo(floatB);
 
                     // stored as strings - sorted as dates
