@@ -4,6 +4,7 @@ using Xunit;
 using Zenralix.Implementations.Components.Custom.GeoJsons.Standard.Models;
 using Zenralix.Implementations.Components.Custom.GeoJsons.Standard.Models.Dao;
 using Zenralix.Implementations.Components.DbManager.SqLiteNetPcl;
+using Zenralix.Implementations.Components.JsEnvironments.Standard;
 using Zenralix.Interfaces.Components.Custom.GeoJsons.Models.Beans;
 using Zenralix.Interfaces.Components.Logger;
 
@@ -16,6 +17,17 @@ namespace Streamline.Tests.Records;
 /// </summary>
 public class GeoJsonsModelTests
 {
+    [Fact]
+    public void SectionAddedWithoutAnIdIsKeptBesideTheOthers()
+    {
+        LoggerFactoryWrapper.LoggerFactory ??= new Network.TestLoggerFactory();
+        var geo = new GeoJsonObj("""{ "type": "FeatureCollection", "features": [], "sections": [ { "id": "a", "name": "A" } ] }""");
+
+        geo.AddOrReplaceSection(new Dictionary<string, object> { ["name"] = "B" });
+
+        Assert.Equal(["A", "B"], geo.Sections.Select(s => s["name"]));
+    }
+
     [Fact]
     public void OfflineGeoJsonIsKeptMovedToServerIdAndCleared()
     {

@@ -80,6 +80,16 @@ public class ScriptRulesTests : IDisposable
         Assert.DoesNotContain(_alerts, a => a.Type == AlertType.Warning);
     }
 
+    [Fact]
+    public void EnumValueGivenAsBracketedTextIsStored()
+    {
+        using var js = WorkOrder();
+
+        js.Execute("form.getFieldByAlias('status').setValue('[closed]')");
+
+        Assert.True(js.CalculateFunction("form.getFieldByAlias('status').getValue() == 'closed'"));
+    }
+
     /// <summary>
     /// Work order 2001 in an environment as PrepareJsHelper builds it for a form, with the
     /// alerts of its scripts collected.

@@ -195,11 +195,11 @@ public class GeoJsonObj : IGeoJsonObj, IGeoJsonObjReadOnly
     private int FindSectionIndex(IDictionary<string, object> section)
     {
         // "key" wins over "id", matching lookups done through the script wrapper; with neither,
-        // GetSection treats id as a wildcard and the first section is replaced.
+        // the section is appended.
         var id = section.TryGetValue("key", out var key) || section.TryGetValue("id", out key)
             ? key?.ToString()
             : null;
-        var exists = GetSection(id);
+        var exists = id == null ? null : GetSection(id);
 
         return exists != null
             ? FeatureCollection.Sections.IndexOf(exists)

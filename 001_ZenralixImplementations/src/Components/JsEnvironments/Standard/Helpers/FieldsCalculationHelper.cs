@@ -871,10 +871,10 @@ namespace Zenralix.Implementations.Components.JsEnvironments.Standard.Helpers
 		{
 			var trimmedValues = value.Trim('[', ']').Split(',').Select(y => y.Trim()).ToList();
 			// A list with at most one entry, or a single-select field, is matched as one id
-			// against the whole trimmed text.
+			// against the trimmed text without its brackets.
 			if (!customFieldArray.Multiselect || trimmedValues.Count <= 1)
 			{
-				return customFieldArray.Options.FirstOrDefault(x => x.Id == value.Trim())?.Id;
+				return customFieldArray.Options.FirstOrDefault(x => x.Id == value.Trim().Trim('[', ']').Trim())?.Id;
 			}
 			return string.Join(",",
 				customFieldArray.Options.Where(x => trimmedValues.Any(y => y == x.Id))
