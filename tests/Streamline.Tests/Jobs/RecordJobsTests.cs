@@ -58,6 +58,10 @@ public class RecordJobsTests : IDisposable
 
         Assert.Contains(_app.ServerRecord(WorkOrders, 2002)["comments"], c => c.Value<string>("text") == "Gate is locked");
         Assert.Contains(Records.GetInstanceBy(WorkOrders, 2002).Comments, c => c.Comment == "Gate is locked");
+
+        // A record that is not stored on the device
+        Assert.Equal(ResourceAccess.Success, Records.CreateCommentsSync(WorkOrders, 2003, "Parts ordered").Status);
+        Assert.Contains(_app.ServerRecord(WorkOrders, 2003)["comments"], c => c.Value<string>("text") == "Parts ordered");
     }
 
     [Fact]
@@ -88,6 +92,8 @@ public class RecordJobsTests : IDisposable
         Assert.Equal(["in_progress"], notOpenOrClosed.Select(Status));
         Assert.NotEmpty(closed);
         Assert.All(closed, r => Assert.Equal("closed", Status(r)));
+        Assert.Empty(Records.Find(WorkOrders, new Dictionary<string, object>
+            { ["title"] = new Dictionary<string, object> { ["!@>"] = Array.Empty<object>() } }, true));
     }
 
     [Fact]

@@ -250,7 +250,7 @@ public partial class CustomInstanceControllerStandard : ICustomInstanceControlle
             // may then be null.
             var currentInstance = GetInstanceBy((param as ParametersForNetRequests.CreateComments)?.CoId ?? -1, (param as ParametersForNetRequests.CreateComments)?.CiId ?? -1);
             CustomComment comment = new CustomCommentStandard((param as ParametersForNetRequests.CreateComments)?.CoId ?? -1, (param as ParametersForNetRequests.CreateComments)?.CiId ?? -1, instance.Id, (param as ParametersForNetRequests.CreateComments)?.FieldId ?? -1, (param as ParametersForNetRequests.CreateComments)?.Text ?? string.Empty, CustomCommentStatuses.Ok);
-            currentInstance.Comments.Add(comment);
+            currentInstance?.Comments.Add(comment);
             _model.CreateOrUpdateLocalInstance(currentInstance);
             return instance.CiId;
         }

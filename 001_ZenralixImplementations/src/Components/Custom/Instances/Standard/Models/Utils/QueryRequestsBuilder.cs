@@ -166,7 +166,7 @@ public static class QueryRequestsBuilder
                     : "";
                 return str;
             // "@~" matches if any value occurs as a substring, while "@>" requires all of them.
-            // Both need at least one value, otherwise Substring gets a negative length and throws.
+            // With no values each gives an empty condition, as LIKE does.
             case "@~":
                 str = "";
                 foreach (var value in condition.Values)
@@ -175,7 +175,7 @@ public static class QueryRequestsBuilder
                     str += " OR ";
                 }
 
-                return str.Substring(0, str.Length - 4);
+                return condition.Values.Count > 0 ? str.Substring(0, str.Length - 4) : str;
             case "@>":
                 str = "";
                 foreach (string value in condition.Values)
@@ -184,7 +184,7 @@ public static class QueryRequestsBuilder
                     str += " AND ";
                 }
 
-                return str.Substring(0, str.Length - 5);
+                return condition.Values.Count > 0 ? str.Substring(0, str.Length - 5) : str;
             case "!@>":
                 str = "";
                 foreach (string value in condition.Values)
@@ -194,7 +194,7 @@ public static class QueryRequestsBuilder
 
                     str += " AND ";
                 }
-                str = str.Substring(0, str.Length - 5);
+                str = condition.Values.Count > 0 ? str.Substring(0, str.Length - 5) : str;
                 if (condition.Values.Count > 0)
                     str += $"OR {condition.Alias}_typed is NULL";
 
