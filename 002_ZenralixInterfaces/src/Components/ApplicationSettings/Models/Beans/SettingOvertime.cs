@@ -2,10 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Zenralix.Interfaces.Components.ApplicationSettings.Models.Beans
 {
-    /// <summary>
-    /// No DataContract on this class, so the DataMember names here are not applied by the data
-    /// contract serializer.
-    /// </summary>
+    [DataContract]
     public class SettingOvertime
     {
         private const string KeyThreshold = "threshold";
