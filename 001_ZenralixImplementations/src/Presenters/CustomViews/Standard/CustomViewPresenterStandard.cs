@@ -1968,11 +1968,9 @@ namespace Zenralix.Implementations.Presenters.CustomViews.Standard
                     
                     // same as string, but `4` is still less than `14`
                     case CustomFieldType.Float:
-                        // Values are read in the en-GB format they are shown in; a value that does
-                        // not parse as float is compared as 0.
-                        float.TryParse(a.SortField, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-GB"), out float floatA);
-                        float.TryParse(b.SortField, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("en-GB"), out float floatB);
-                        return direction * floatA.CompareTo(floatB);
+                        // Values are shown with a point whatever the device's culture, and ToDouble
+                        // reads them so; a value that does not parse is compared as 0.
+                        return direction * a.SortField.ToDouble().CompareTo(b.SortField.ToDouble());
 
                     // stored as strings - sorted as dates
                     case CustomFieldType.Date:
