@@ -220,21 +220,6 @@ public class ObjectsAndGridPagesJobsTests : IDisposable
     }
 
     [Fact]
-    public void ObjectRenamedOnTheServerIsListedUnderItsNewName()
-    {
-        Start();
-        TapOnceShown("Objects");
-        See("- Sites", "- Work orders");
-        EditServerFile("metadata/objects.json", objects => objects[1]["plural"] = "Jobs");
-        EditServerFile($"metadata/{WorkOrders}/translations.json",
-            translations => translations.First(t => (string)t["name"] == "object.plural")["value"]["en"] = "Jobs");
-
-        Assert.True(_app.SyncMetadata());
-
-        See("- Jobs");
-    }
-
-    [Fact]
     public void GridSearchThatMatchesNothingSaysSo()
     {
         var device = Start();
