@@ -169,6 +169,10 @@ public class ScriptJobsTests : IDisposable
 
         Assert.True(filters.IsSuit(filter, WorkOrders, 2001));
         Assert.False(filters.IsSuit(filter, WorkOrders, 2003));
+
+        // Single-day ON and NOTON are each other's negation, whatever the time of day.
+        Assert.True(filters.IsSuit("due_date ON 2025-03-20 15:00", WorkOrders, 2001));
+        Assert.False(filters.IsSuit("due_date NOTON 2025-03-20 15:00", WorkOrders, 2001));
     }
 
     [Fact]

@@ -83,6 +83,12 @@ public class StartPagesJobsTests : IDisposable
         Assert.True(device.WaitFor("## CONNECTION CHECKING", Patience), device.Screen());
         Assert.All(new[] { "## MAP VIEW SETTINGS", "## LOGGER SETTINGS", "## SSO SETTINGS", "Debug Mode:" },
             hidden => Assert.Contains(hidden, device.Screen()));
+
+        // The revealed items stay when the page appears again on its tab.
+        device.Tap("Sites");
+        device.Tap("More");
+        Assert.True(device.WaitFor("## ABOUT", Patience), device.Screen());
+        Assert.False(device.WaitUntil(screen => !screen.Contains("## CONNECTION CHECKING"), TimeSpan.FromSeconds(3)), device.Screen());
     }
 
     [Fact]

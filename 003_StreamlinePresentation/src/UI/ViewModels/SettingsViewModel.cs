@@ -256,7 +256,7 @@ public partial class SettingsViewModel : ObservableObject, IRecipient<Messages.L
             ?? new Dictionary<string, IList<SettingItem>>();
 
         // Hidden sections come back in a rebuild only after ShowHiddenItems has set the flag.
-        // Without this check, a language change or dependency refresh would drop them.
+        // Without this check, a language change, dependency refresh or reappearing page would drop them.
         if (!_showHiddenItems) return;
 
         var hiddenItems = SettingsPresenter?
@@ -355,16 +355,8 @@ public partial class SettingsViewModel : ObservableObject, IRecipient<Messages.L
 
     private async Task RequestSettingsItemsAsync()
     {
-        await Task.Run(() =>
-        {
-            _tableItems = SettingsPresenter?
-                              .ConstructSettingsItems()?
-                              .ToDictionary(x => x.Header,
-                                  x => (IList<SettingItem>)x.SectionItems
-                                      .Select(y => new SettingItem(y))
-                                      .ToList())
-                          ?? new Dictionary<string, IList<SettingItem>>();
-        });
+        // A rebuild, so hidden items that were revealed are shown again when the page reappears.
+        await Task.Run(RebuildTableItems);
 
         MainThread.BeginInvokeOnMainThread(() =>
         {

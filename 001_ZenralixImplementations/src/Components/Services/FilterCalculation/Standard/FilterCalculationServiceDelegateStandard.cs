@@ -943,8 +943,8 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
 
         private bool CalculateNotOn(IList<string> leftOperands, IList<string> rightOperands, CustomFieldType type)
         {
-            // One right value means "not that exact instant". Two or more mean outside the
-            // inclusive range from the first to the last value.
+            // One right value means "not on that UTC calendar day", the negation of ON. Two or more
+            // mean outside the inclusive range from the first to the last value.
             if (type == CustomFieldType.Date)
             {
                 var onlyDate = leftOperands.FirstOrDefault().ToDateTime().ToUniversalTime();
@@ -952,7 +952,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
                 var lastOnlyDate = rightOperands.LastOrDefault().ToDateTime().ToUniversalTime();
                 if (rightOperands.Count == 1)
                 {
-                    return onlyDate.Ticks != firstOnlyDate.Ticks;
+                    return !(onlyDate.Year == firstOnlyDate.Year && onlyDate.DayOfYear == firstOnlyDate.DayOfYear);
                 }
 
                 return onlyDate.Ticks < firstOnlyDate.Ticks || onlyDate.Ticks > lastOnlyDate.Ticks;
