@@ -952,7 +952,7 @@ namespace Zenralix.Implementations.Components.Services.FilterCalculation.Standar
                 var lastOnlyDate = rightOperands.LastOrDefault().ToDateTime().ToUniversalTime();
                 if (rightOperands.Count == 1)
                 {
-                    return !(onlyDate.Year == firstOnlyDate.Year && onlyDate.DayOfYear == firstOnlyDate.DayOfYear);
+                    return !CalculateOn(leftOperands, rightOperands, type);
                 }
 
                 return onlyDate.Ticks < firstOnlyDate.Ticks || onlyDate.Ticks > lastOnlyDate.Ticks;
